@@ -1,14 +1,10 @@
 using UnityEngine;
 
 public partial class gameSystem {
-  int[] soubi_idx_tbl;
-  int[] soubi_type_tbl;
-  int[] item_type_tbl;
   int[] num_col_slash_tbl;
 
   int[] stat_darw_list;
   short[] stat_darw_icon_tbl;
-  int[][] item_dat_tbl;
 
   void ply_stat_one_draw(GameLib app, int x, int y, int party_idx, int mode, int act_flg)
   {

@@ -16,7 +16,6 @@ public partial class gameSystem
     /// <summary>
     /// Indexed by armor id - 150.
     /// </summary>
-    private short[] amr_def_tbl;
     /// <summary>
     /// Starts or stops an ice slide for character cidx, keeping its step in slot midx. On the map's
     /// ice tile the step is one 60-unit tile in the facing direction, shortened on each blocked

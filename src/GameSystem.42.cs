@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 
 public partial class gameSystem
 {
-	private SHARED_DATA shared_data;
 	
 
 	/// <summary>
@@ -498,7 +497,7 @@ public partial class gameSystem
 				app.gchr_move_muki[ num ] = app.gchr_muki[ n ];
 				// lif_thw_flg is set only around this call.
 				app.lif_thw_flg = 1;
-				w = talk_chk( app, (int)num, (int)app.gchr_x[num], (int)app.gchr_y[num], app.gchr_muki[ n ], 3 );
+				w = talk_chk( app, (int)num, app.gchr_x[num], app.gchr_y[num], app.gchr_muki[ n ], 3 );
 				app.lif_thw_flg = 0;
 				// If the spot ahead is walkable, the character flies on as action 11 instead of
 				// resting. h = 1 then skips the lift save.

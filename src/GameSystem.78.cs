@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 
 public partial class gameSystem
 {
-		private SHARED_DATA shared_data;
 		
 		/// <summary>
 		/// A negative key_dir acts on all slots 0..KEY_DIR_MAX-1. -2 only marks every slot for

@@ -252,14 +252,14 @@ public partial class gameSystem
 		// character.
 		while (j < 8)
 		{
-			app.scr_hensu[738 + j] = (int)ini_ply_data[j][0];
+			app.scr_hensu[738 + j] = (short)ini_ply_data[j][0];
 			app.scr_hensu[514 + j] = -1;
 			app.scr_hensu[522 + j] = -1;
 			app.scr_hensu[530 + j] = -1;
 			app.scr_hensu[466 + j] = -1;
-			app.scr_hensu[872 + j * 3] = (int)ini_ply_data[j][1];
-			app.scr_hensu[873 + j * 3] = (int)ini_ply_data[j][2];
-			app.scr_hensu[874 + j * 3] = (int)ini_ply_data[j][3];
+			app.scr_hensu[872 + j * 3] = (short)ini_ply_data[j][1];
+			app.scr_hensu[873 + j * 3] = (short)ini_ply_data[j][2];
+			app.scr_hensu[874 + j * 3] = (short)ini_ply_data[j][3];
 			app.scr_hensu[538 + j] = 0;
 			app.scr_hensu[800 + j] = KEY_DIR_13;
 			app.scr_hensu[984 + j] = 0;
@@ -291,7 +291,7 @@ public partial class gameSystem
 			app.scr_hensu[410 + j] = (short)(app.scr_hensu[418 + j] + app.scr_hensu[554 + j] + app.scr_hensu[730 + j]);
 			for (k = 0; k < 2; k++)
 			{
-				app.scr_hensu[work[k] + j] = (int)ini_zoku_data[j][k];
+				app.scr_hensu[work[k] + j] = (short)ini_zoku_data[j][k];
 				app.scr_hensu[426 + j + k * 8] = 0;
 			}
 			app.scr_hensu[1013 + j] = 2;
@@ -660,8 +660,8 @@ public partial class gameSystem
 				else
 				{
 					app.scr_flg[KEY_DIR_3] = 0;
-					app.scr_hensu[299] = (int)num2;
-					app.scr_hensu[300] = (int)num;
+					app.scr_hensu[299] = (short)num2;
+					app.scr_hensu[300] = (short)num;
 					app.gamPha = 11;
 					app.map_reload_flg = 0;
 					if (app.worp_name_bk != -1)

@@ -12,7 +12,6 @@ public partial class gameSystem{
 	public float[] layer_zoom;					// ズームレイヤー表示
 
 	/* gameSystemで使用する共有データ */
-	private SHARED_DATA shared_data;			// 共有データ
 
 	private short[] chr_ptn;					// キャラ用ポインタ
 	private short[][] chr_ptn_tbl;				// ポインタのポインタ

@@ -1,10 +1,7 @@
 using UnityEngine;
 
 public partial class gameSystem {
-	public float[] layer_zoom;
-    SHARED_DATA shared_data;
 
-	short[][] chr_ptn_tbl;
 	short[][] chr_ptn_idx_tbl;
 
 	void gchr_disp(GameLib app, int num){

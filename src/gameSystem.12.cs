@@ -811,7 +811,7 @@ public partial class gameSystem
                                  app, 
                                  app.gchr_x[app.plyIdx], 
                                  app.gchr_y[app.plyIdx], 
-                                 (int)app.gchr_muki[app.plyIdx], 
+                                 (sbyte)app.gchr_muki[app.plyIdx], 
                                  1);
                     // Flags 64 and 128 prevent pushing. Only type 4 with a nonzero facing, within
                     // a Manhattan distance of 60, can be pushed, and only when its target tile

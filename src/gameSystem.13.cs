@@ -1,6 +1,5 @@
 public partial class gameSystem
 {
-	private gameSystem.SHARED_DATA shared_data;
 
 	private short[][] map_hit_tbl;
 

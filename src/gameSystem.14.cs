@@ -3,8 +3,6 @@ using UnityEngine;
 #pragma warning disable 162,219,164
 
 public partial class gameSystem {
-  public float[] layer_zoom;
-  SHARED_DATA shared_data;
   short[] sys00_ptn;
   short[] sys01_ptn;
   short[] sys02_ptn;
@@ -12,8 +10,6 @@ public partial class gameSystem {
   short[] kumo00_ptn;
   short[] kumo01_ptn;
   short[] kumo02_ptn;
-  short[][] chr_ptn_idx_tbl;
-  short[][] top_obj_make_area_tbl;
   
   void chara_worp(GameLib app , short chipx , short chipy , sbyte muki )
   {

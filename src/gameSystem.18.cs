@@ -2,14 +2,11 @@ using UnityEngine;
 
 public partial class gameSystem {
 
-	private SHARED_DATA	shared_data;
 
 	private short[] quest_narabi_tbl;
 	private int[] soubi_idx_tbl = {178, 181, 177};
 	private int[] soubi_type_tbl = {0, 3, 7};
 	private int[] item_type_tbl = {1, 0, 0, 2, 3, 0, 0};
-	private short[] wep_str_tbl;
-	private short[] amr_def_tbl;
 
 	private sbyte[][]	map_item_max_tbl = new sbyte[][]{
 			new sbyte[]{3, 0, 0, 0,  0, 0, 0, 0,  0, 0},

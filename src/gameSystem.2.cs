@@ -17,12 +17,8 @@ public partial class gameSystem
 	private string[][] e_notify_achievement_tbl;
 	private string[] achievement_id_tbl;
 	public Texture2D[] tex_tbl;
-	public float[] layer_zoom;
 	public gameSystem.GameLib gameLibWork;
-	private gameSystem.SHARED_DATA shared_data;
 	private Hashtable uni;
-	private byte touch_mode;
-	private short[] quest_narabi_tbl;
 
 
 	private int j_abs(int num)

@@ -1,6 +1,5 @@
 public partial class gameSystem
 {
-    private SHARED_DATA shared_data;
     /// <summary>
     /// One row per map; see map_chr_img_set2 for the triple layout.
     /// </summary>

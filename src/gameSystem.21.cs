@@ -72,8 +72,8 @@ public partial class gameSystem
                     image_ptn_set_name(app, "set", 14 + wk, null, -1, img_no, pal_num_wk);
                     app.map_mon_use_img[wk] = (short)(map_mon_png_tbl[map_num][mon_wk] | (paln_num << 8));
                 }
-                app.map_mon_put_dat[mon_wk / 3][0] = (int)((short)(14 + wk));
-                app.map_mon_put_dat[mon_wk / 3][1] = (int)(map_mon_png_tbl[map_num][mon_wk + 1]);
+                app.map_mon_put_dat[mon_wk / 3][0] = (short)((short)(14 + wk));
+                app.map_mon_put_dat[mon_wk / 3][1] = (short)(map_mon_png_tbl[map_num][mon_wk + 1]);
 
                 // The pattern entry is rewritten even when the slot is shared. Width and height
                 // come from the raw image number.

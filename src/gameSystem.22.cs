@@ -1,22 +1,14 @@
 public partial class gameSystem {
 
-	private gameSystem.SHARED_DATA shared_data;
 
-	private short[] chr_ptn;
-	private short[][] chr_ptn_idx_tbl;
 	
 	private short[][] MyukaTbl;	//地形による滑り足場テーブル
-	private sbyte[] KyukaTbl;	//地形による急角度よろめきテーブル
 	
-	private short[] quest_narabi_tbl;
 
-	private int[] soubi_idx_tbl;
 	private int[] soubi_type_tbl2;
 
 	private short[][] skill_data_tbl;
-	private int[][] item_dat_tbl;
 
-	private short[] amr_def_tbl;
 
 
 	/*

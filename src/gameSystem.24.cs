@@ -4,15 +4,10 @@ using System.Globalization;
 using UnityEngine;
 
 public partial class gameSystem {
-	gameSystem.SHARED_DATA	shared_data;
 
-	short[,]	kakin_item_para;
 	
 	//  テーブル参照
-	private short[]	item_base_tbl;
-	private int[][]	item_dat_tbl; 		//  アイテムテーブルデータ
 	private int[]	item_shop_tbl;		//  商店アイテムテーブルデータ
-	private int[] item_price_tbl;		//  値段テーブル
 
 	/*==========================================*/
 	//	アクションチェック

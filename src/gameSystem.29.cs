@@ -3,7 +3,6 @@ using UnityEngine;
 
 public partial class gameSystem
 {
-    private SHARED_DATA shared_data;
 
     /// <summary>
     /// 24-bit RGB text colours, indexed by the col argument of code_string_draw. Entry 0 is the
@@ -37,12 +36,6 @@ public partial class gameSystem
     /// First item number of each equipment category, indexed by the slot argument of equ_set. For
     /// example, slot 2 with index 5 gives item 1951 + 5 = 1956.
     /// </summary>
-    private short[] item_base_tbl =  {
-      0,
-      1308,
-      1951,
-      2095
-  };
 
     /// <summary>
     /// Sets a flag or variable to a random value below rmax that differs from rnot.

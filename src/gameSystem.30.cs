@@ -1,6 +1,5 @@
 public partial class gameSystem {
 	
-	private gameSystem.SHARED_DATA shared_data;
 	
 	private int[] tbl_make_base;
 	

@@ -1,7 +1,6 @@
 using System;
 
 public partial class gameSystem {
-    private SHARED_DATA shared_data;
     private string[] num_str_large;
     private string[] e_num_str_large;
 

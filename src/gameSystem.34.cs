@@ -5,8 +5,6 @@ using UnityEngine;
 //=================================================
 public partial class gameSystem
 {
-	private SHARED_DATA shared_data;
-	private int[] drag_start_y;
 
 	/*--------------------------------------*/
 	//	履歴保存
@@ -460,7 +458,7 @@ public partial class gameSystem
 				}else if( (app.joyTrg & _KEY_DIR_SELECT) != 0 || flag != 0 ) {
 					snd_req_sub( app, 14, 1 );
 					if( app.selAsk == 0 ) {
-				kakin_menu_save_init(app,app.selGrp);
+				kakin_menu_save_init(app,(short)app.selGrp);
 					}else {
 					app.selSys = 0;
 		      		app.sftKeyChg = 4;

@@ -3,10 +3,8 @@ using System;
 
 public partial class gameSystem {
 	// レイヤーの拡大率
-	public float [] layer_zoom = new float[] { 1.0f, 1.0f, 1.0f, 1.0f };
 
 	// private変数----------------------------------------------------------------
-	private SHARED_DATA shared_data;
 
 	private Int16	[][][][] map_ani_ofs_tbl;
 	private sbyte [][] shake_pos_tbl;

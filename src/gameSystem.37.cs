@@ -2,11 +2,8 @@ using UnityEngine;
 
 public partial class gameSystem{
 
-public float[] layer_zoom;
 
 //共有データ
-private SHARED_DATA shared_data;
-private short[] chr_ptn;
 private int[] mark_alpha_tbl;
 
 

@@ -2,9 +2,6 @@ using System;
 
 public partial class gameSystem
 {
-    SHARED_DATA shared_data;
-    Int16[][] chr_ptn_tbl;
-    Int16[][] chr_ptn_idx_tbl;
     Int16[] dam_ptn_tbl;
     Int16[][] dam_cen_tbl;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 
 public partial class gameSystem
 {
-	SHARED_DATA shared_data;
 	sbyte[][] saikoro_ptn_chg_tbl;
 
 	/// <summary>

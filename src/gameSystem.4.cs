@@ -5,7 +5,6 @@ public partial class gameSystem
 {
 	private GameObject[] gcam_tbl;
 	private GameObject[] gobj2d_tbl;
-	public Texture2D[] tex_tbl;
 	private int[] req_tno;
 	private Vector3[][] req_vert;
 	private Vector2[][] req_uv;
@@ -14,8 +13,6 @@ public partial class gameSystem
 	private int[] req_flg;
 	private Font[] tex_font_res;
 	private int[][] save_clip;
-	public GameLib gameLibWork;
-	private SHARED_DATA shared_data;
 
 	private void roll_vert(Vector3[] vert, float roll, float rcx, float rcy)
 	{

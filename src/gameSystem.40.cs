@@ -1,6 +1,5 @@
 public partial class gameSystem
 {
-	private gameSystem.SHARED_DATA shared_data;
 	/// <summary>
 	/// Probe offsets indexed by the raw move code; only [move][0][0] and [move][0][1] are read, as
 	/// x and y offsets added to the current position before snapping to the 15 grid.

@@ -1,8 +1,5 @@
 public partial class gameSystem
 {
-	private gameSystem.SHARED_DATA shared_data;
-	private short[][][] nuru_chk_tbl;
-	private sbyte[][] move_point_tbl2;
 	private sbyte[] ply_act_kyori_tbl;
 	private int chr_nuru_move_chk(gameSystem.GameLib app, int num, int vec, int speed)
 	{
@@ -50,8 +47,8 @@ public partial class gameSystem
 				{
 					if (app.gchr_move_muki[num] <= 3)
 					{
-						num4 = this.muki_pos_get(app, 0, (int)app.nuru_xw, (int)app.gchr_move_muki[num], 15);
-						num5 = this.muki_pos_get(app, 1, (int)app.nuru_yw, (int)app.gchr_move_muki[num], 15);
+						num4 = this.muki_pos_get(app, 0, (short)app.nuru_xw, (sbyte)app.gchr_move_muki[num], 15);
+						num5 = this.muki_pos_get(app, 1, (short)app.nuru_yw, (sbyte)app.gchr_move_muki[num], 15);
 					}
 					if (this.land_hit_chk(app, num, num4, num5) != 0)
 					{
@@ -107,7 +104,7 @@ public partial class gameSystem
 					{
 						// The mov_hit_chk test uses the last snapped probe point and only the low
 						// two bits of vec as direction.
-						num6 = this.mov_hit_chk(app, num, (int)app.nuru_xw, (int)app.nuru_yw, (sbyte)(vec & 3), 0);
+						num6 = this.mov_hit_chk(app, num, (short)app.nuru_xw, (short)app.nuru_yw, (sbyte)(vec & 3), 0);
 					}
 					// A slide is allowed only when the result is below atrWlk[1] and bit 8192 is
 					// clear.
@@ -287,8 +284,8 @@ public partial class gameSystem
 	{
 		// Probes one full 60-unit tile ahead in the facing direction. The result is 1 only if the
 		// land is passable and no character is there.
-		int x = this.muki_pos_get(app, 0, (int)app.gchr_x[num], (int)app.gchr_muki[num], 60);
-		int y = this.muki_pos_get(app, 1, (int)app.gchr_y[num], (int)app.gchr_muki[num], 60);
+		int x = this.muki_pos_get(app, 0, app.gchr_x[num], app.gchr_muki[num], 60);
+		int y = this.muki_pos_get(app, 1, app.gchr_y[num], app.gchr_muki[num], 60);
 		if (this.land_hit_chk(app, num, x, y) != 0 && this.squ_hit_chk(app, num, x, y, 0) < 0)
 		{
 			return 1;
@@ -468,7 +465,7 @@ public partial class gameSystem
 				int spd = 10;
 				// Moves the lifted character from its bottom-centre toward the player's centre, 8
 				// below its top, at 10*32 = 320.
-				this.chr_spd_set(app, num, (int)num5, spd * 32);
+				this.chr_spd_set(app, num, (short)num5, spd * 32);
 				app.ply_fmov_muki[app.plyIdx] = app.gchr_muki[app.plyIdx];
 				app.ply_fmov_muki[app.ply_sub_num] = app.gchr_muki[app.ply_sub_num];
 			}
@@ -610,7 +607,7 @@ public partial class gameSystem
 			}
 			app.ply_act_flg = act;
 			short num16 = this.sub_deg_get(app, (int)app.gchr_x[num], (int)app.gchr_y[num], (int)app.chr_eve_pos_x, (int)app.chr_eve_pos_y);
-			this.chr_spd_set(app, num, (int)num16, 480);
+			this.chr_spd_set(app, num, (short)num16, 480);
 			app.draw_chr_zoom = 100;
 			app.draw_chr_zoom_fall[0] = 100;
 			app.draw_chr_zoom_fall[1] = 100;

@@ -5,15 +5,6 @@ public partial class gameSystem
 	/// codes: 0 is the object origin, 1 adds width-1, 2 adds height-1 and 3 adds both. This matches
 	/// the corner order in chr_height_set, so gchr_height[oya][code] compares the same corner.
 	/// </summary>
-	sbyte[][] move_point_tbl = {
-		new sbyte[]{1,3}, // 斜め左の場合のチェックポイント
-		new sbyte[]{0,2}, // 右の場合のチェックポイント
-		new sbyte[]{0,1}, // 斜め右の場合のチェックポイント
-		new sbyte[]{2,3}, // 左の場合のチェックポイント
-		new sbyte[]{0,0}, // 止まっている場合スルーできないよ！
-		new sbyte[]{1,1}, // 上の場合のチェックポイント
-		new sbyte[]{2,0}, // 斜め左下の場合のチェックポイント
-		new sbyte[]{3,2}};// 下の場合のチェックポイント
 
 
 	short [][][] mag_bom_tbl =	{

@@ -1,8 +1,6 @@
 public partial class gameSystem {
 	sbyte[]		sikake_wit;
 	short[]		sikake_pos;
-	sbyte[][]	map_flo_max_tbl;
-	short[][]	flo_thk_tbl;
 	sbyte[][]	mst_think_tbl;
 
 	/// <summary>

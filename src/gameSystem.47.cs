@@ -360,7 +360,7 @@ public partial class gameSystem
         // -202 is ~0xC9, meaning everything except the four direction bits 0x80, 0x40, 0x08 and
         // 0x01. Any non-direction key during route control saves the trigger for replay and
         // cancels the tap destination.
-        if ((((app.joy | app.joyTrg) & -202L) != 0L) && (this.GSYS.route_ctrl_init(3) != 0))
+        if ((((app.joy | app.joyTrg) & -202L) != 0L) && (GSYS.route_ctrl_init(3) != 0))
         {
             app.next_key_trg = app.joyTrg;
             this.ply_next_pos_init(app);

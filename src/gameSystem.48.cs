@@ -408,7 +408,7 @@ public partial class gameSystem
 				if (num == app.plyIdx) {
 					app.worpPosX = num4;
 					app.worpPosY = num5;
-					app.worpMuki = (int)app.gchr_muki[num];
+					app.worpMuki = (sbyte)app.gchr_muki[num];
 					app.worpMap = (int)app.scr_hensu[1464 + app.plyIdx];
 					app.scr_hensu[6] = 6;
 					app.local_map_jmp = -1;
@@ -615,7 +615,7 @@ public partial class gameSystem
 					if (app.ply_act_num < 2) {
 						app.ply_fmov_x[app.ply_act_num] = (int)app.gchr_x[app.ply_act_num] << 16;
 						app.ply_fmov_y[app.ply_act_num] = (int)app.gchr_y[app.ply_act_num] << 16;
-						app.ply_fmov_muki[app.ply_act_num] = (int)app.gchr_muki[app.ply_act_num];
+						app.ply_fmov_muki[app.ply_act_num] = (sbyte)app.gchr_muki[app.ply_act_num];
 					}
 				}
 				else if (app.old_ply_act_num == -1) {
@@ -943,12 +943,8 @@ public partial class gameSystem
 		return (dmg);
 	}
 
-	private int[] tbl_make_base;
-	private int[] tbl_make_makFlg;
 	private short[][] bos_war_item_stat_tbl;
 	private string[] bos_war_item_name_tbl;
 	private int[][] fall_area_tbl;
 	private int[][] fall_worp_tbl;
-	private int[][] item_dat_tbl;
-	private SHARED_DATA shared_data;
 }

@@ -3,10 +3,6 @@ public partial class gameSystem {
 	long[][] spc_key_buff;
 	gameSystem.COBWEB_CTRL[] cobweb_ctrl_work;
 	int[][] vect_spd_tbl;
-	public gameSystem.GameLib gameLibWork;
-	gameSystem.SHARED_DATA shared_data;
-	short[][] chr_ptn_idx_tbl;
-	short[][] bos_war_item_stat_tbl;
 	short[] cobweb_yure_tbl;
 	short[] mini_map_png_size_tbl;
 	short[][] mini_map_png_data_tbl;

@@ -1,28 +1,22 @@
 public partial class gameSystem
 {
-    private long[][] spc_key_buff;
 
     public int[] file_cash_buff_size;
 
-    public gameSystem.GameLib gameLibWork;
 
-    private gameSystem.SHARED_DATA shared_data;
 
     private gameSystem.Delegate[][] menu_func_tbl;
 
     /// <summary>
     /// Indexed [group][layer][entry], and each entry is laid out as {pattern, wait, frames...}.
     /// </summary>
-    private short[][][][] map_ani_ofs_tbl;
 
-    private int[] col_tbl;
 
     /// <summary>
     /// Indexed by weapon slot count, 0..4.
     /// </summary>
     private int[] col_idx_tbl;
 
-    private string[][] map_atr_file_table;
 
     private string[][] map_png_name_tbl;
 
@@ -32,9 +26,7 @@ public partial class gameSystem
 
     private short[][][] map_floor_num_sp_data;
 
-    private short[] mini_map_png_size_tbl;
 
-    private short[][] mini_map_png_data_tbl;
 
     private short[][] home_map_pos_tbl;
 

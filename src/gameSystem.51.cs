@@ -13,9 +13,7 @@ public partial class gameSystem {
 		153, 154, 157, 159, 160, 161, 171, 174, 176, 185
 	};
 	// 武器パラメータテーブル .
-	private int[][] item_dat_tbl;
 	// 武器情報テーブル .
-	private short[] wep_str_tbl;
 	#endregion
 
 

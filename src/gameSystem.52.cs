@@ -3,9 +3,7 @@ using UnityEngine;
 
 public partial class gameSystem
 {
-	private gameSystem.SHARED_DATA shared_data;
 
-	private byte touch_mode;
 
 	private short[] sys_sav_tbl;
 
@@ -476,7 +474,7 @@ public partial class gameSystem
 				this.sel_ctrl_sub_init(app, 1, app.selSys, 5, 1, 1);
 				this.vib_time_set(app, 99);
 				this.txt_spd_chg(app);
-				app.scr_flg[140] = (int)app.sys_save[(int)KEY_DIR_13];
+				app.scr_flg[140] = (sbyte)app.sys_save[(int)KEY_DIR_13];
 				app.title_jump = 0;
 				this.data_idx_save(app, app.sys_save, 0, 0, 256);
 				this.analytics_setting(app);
@@ -895,7 +893,7 @@ public partial class gameSystem
 				int questNum = this.get_story_quest_num(app);
 				this.analytics_gameLV_change(app, (int)(app.sys_save[(int)KEY_DIR_13] & 255), questNum, 1);
 			}
-			app.scr_flg[140] = (int)app.sys_save[(int)KEY_DIR_13];
+			app.scr_flg[140] = (sbyte)app.sys_save[(int)KEY_DIR_13];
 			app.chrMakChk = true;
 			this.sel_ctrl_sub_init(app, 1, app.selSys, 5, 1, 1);
 			app.sub_cock_draw_cancel_flg = 0;

@@ -7,13 +7,9 @@ using Random = UnityEngine.Random;
 
 public partial class gameSystem
 {
-	private gameSystem.SHARED_DATA shared_data;
 	
-	private byte touch_mode;
-	private int[] drag_start_y;
 	private short[] help03_ptn;
 	private int[][] help_ptn_tbl;
-	private int[][] item_dat_tbl;
 	private int[][] item_effect_no_tbl;
 	
 	private void menu_setting_draw(GameLib app)

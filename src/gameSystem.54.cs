@@ -2,14 +2,11 @@ using System;
 
 public partial class gameSystem
 {
-    private SHARED_DATA shared_data;
-    private byte touch_mode;
 
     private short[][] map_jump_pos_tbl;
     private short[][] ship_jump_pos_tbl;
     private short[][] air_ship_jump_pos_tbl;
     private short[][] map_bit_tbl;
-    private short[][] skill_data_tbl;
 
     private void menu_item_draw(GameLib app)
     {

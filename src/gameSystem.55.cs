@@ -8,9 +8,7 @@ public partial class gameSystem {
 	
 	public static bool japan = false;
 	
-	private byte touch_mode = 0;
 	private short[,] wep_custom_per_tbl;
-	private int[][] item_dat_tbl;
 	
 	private void menu_custom_sub_ctrl(GameLib app)
 	{

@@ -3,15 +3,10 @@ using System;
 
 public partial class gameSystem
 {
-	byte touch_mode;
-	int[] para_icon_tbl;
 	string[] add_para_str;
 	string[] add_para_name;
-	string[] num_str_large;
 	string[] e_add_para_str;
 	string[] e_add_para_name;
-	string[] e_num_str_large;
-	int[][] item_dat_tbl;
 
 	//----------------------------
 	// カスタマイズ武器

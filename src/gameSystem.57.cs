@@ -1,11 +1,5 @@
 using System;
 public partial class gameSystem{
-	SHARED_DATA shared_data;
-	byte touch_mode;
-	short[] chr_ptn;
-	short[][] chr_ptn_idx_tbl;
-	int[] soubi_idx_tbl;
-	short[] amr_def_tbl;
 
 	void menu_stat_draw(GameLib app){
 		int		i,j,n,v;

@@ -2,19 +2,13 @@ using UnityEngine;
 using System;
 
 public partial class gameSystem {
-private byte touch_mode;
 private string[] quest_name_tbl;
 private string[][] quest_setumei_tbl;
 private short[,] sub_quest_mon_cnt;
-private int[] soubi_idx_tbl;
-private string[] num_str_large;
 private string[] rireki_str_tbl;
 private string[] e_quest_name_tbl;
 private string[][] e_quest_setumei_tbl;
-private string[] e_num_str_large;
 private string[] e_rireki_str_tbl;
-private short[] amr_def_tbl;
-private sbyte[][] map_item_max_tbl;
 
 private void menu_soubi_draw( GameLib app ) {
 	int y;

@@ -1,8 +1,4 @@
 public partial class gameSystem {
-	private SHARED_DATA shared_data;
-	private byte touch_mode;
-	private short[][] chr_ptn_tbl;
-	private short[][] skill_data_tbl;
 
 	void menu_skill_init(GameLib app)
 	{
@@ -123,7 +119,7 @@ public partial class gameSystem {
 								app.mnuFlg |= 1048576;
 								menu_item_warp_init(app, new Delegate(menu_skill_draw));
 								app.item_use_mode = (byte)5;
-								app.use_item_num = (int)app.have_item_list[(int)app.itemIdx];
+								app.use_item_num = (short)app.have_item_list[(int)app.itemIdx];
 								app.use_item_chr = app.scr_hensu[269 + app.show_chr];
 							}
 							else {
@@ -153,7 +149,7 @@ public partial class gameSystem {
 								app.item_use_mode = (byte)6;
 								sel_ctrl_init(app, 0, app.selUse, 1);
 							}
-							app.use_item_num = (int)app.have_item_list[(int)app.itemIdx];
+							app.use_item_num = (short)app.have_item_list[(int)app.itemIdx];
 							app.use_item_chr = app.scr_hensu[269 + app.show_chr];
 							// Bit 8192 stops menu_skill_draw from drawing the list while the
 							// target prompt is up.
@@ -439,7 +435,7 @@ public partial class gameSystem {
 				if (pos != 0)
 					sys_key_req(pos, 132 + i * 100, 154 + j * 95, 90, 68, 1, 2);
 			}
-			draw_chr(app, 0, (147 + app.scr_hensu[538 + tmp_img] * 100), 154 + j * 95, (int)chr_ptn_tbl[app.image_ptn[2 + chr_idx]][12], 0, 0);
+			draw_chr(app, 0, (147 + app.scr_hensu[538 + tmp_img] * 100), 154 + j * 95, (short)chr_ptn_tbl[app.image_ptn[2 + chr_idx]][12], 0, 0);
 		}
 
 

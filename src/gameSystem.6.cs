@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 
 public partial class gameSystem {
-    public GameLib gameLibWork;
-    private SHARED_DATA shared_data;
     private int[] lvup_par_tbl;
     private int[][] chr_up_rank;
     private int[][] chr_stat_hosei;
@@ -11,7 +9,6 @@ public partial class gameSystem {
     private sbyte[] map_monster_lv_tbl;
     private int[] ply_next_lv;
     private int[] ply_next_lv2;
-    private int[] soubi_idx_tbl;
     private short[][] equ_up_stat_tbl;
 
     /// <summary>

@@ -7,13 +7,10 @@ public partial class gameSystem {
     //////////////////////////////////////////////////////////////////
 
     //texture図の登録領域
-    public Texture2D[] tex_tbl;     //テクスチャバッファ
 
     //３Dリソース
-    public byte[] cobj_ani_type;
 
     //グローバル変数
-    private SHARED_DATA shared_data;
 
     /// <summary>
     /// Three floats per enemy image number (x, y, z); an x of 0 makes obj_size_set measure the

@@ -8,7 +8,6 @@ using Object = UnityEngine.Object;
 public partial class gameSystem {
 
 	//スキルデータ
-	private short[][] skill_data_tbl;
 
 	//ダメージ段階テーブル
 	private int[] dam_dankai_tbl;
@@ -25,7 +24,6 @@ public partial class gameSystem {
 	private int[] sup_chk_para_tbl;
 	private int[] sort_mode_tbl;
 	private int[] chk_flg_tbl;
-	private int[][] item_effect_no_tbl;
 	private short[][] item_heal_hmp_add_tbl;
 
 	/// <summary>

@@ -2,14 +2,12 @@ using UnityEngine;
 
 public partial class gameSystem {
 
-  short[][] skill_data_tbl;
   int[] chr_brain_idx_tbl;
   sbyte[,] job_brain_tbl_sub;
   int[] sta_dowm_flg_tbl;
   int[] sta_dowm_tim_flg_tbl;
   int[] sta_ijyou_flg_tbl;
   int[] sta_ijyou_tim_flg_tbl;
-  int[][] item_effect_no_tbl;
 
   /// <summary>
   /// Returns 1 when no status effect in skill columns 8 and 9 can land: every checked target

@@ -2,19 +2,14 @@ using UnityEngine;
 
 public partial class gameSystem
 {
-    private gameSystem.SHARED_DATA shared_data;
 
-    private short[][] skill_data_tbl;
 
-    private int[][] item_dat_tbl;
 
     /// <summary>
     /// A row is picked by the item id in have_item_list[itemIdx]. Column 2 holds effect bits,
     /// column 3 the effect value, and column 5 the duration passed to btl_status_set.
     /// </summary>
-    private int[][] item_effect_no_tbl;
 
-    private short[][] item_heal_hmp_add_tbl;
 
     /// <summary>
     /// Resolves the visible result of one action on idx. btl_effect 14 is an item use, and 13 and

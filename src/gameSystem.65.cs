@@ -3,13 +3,9 @@ using System;
 
 public partial class gameSystem
 {
-    public byte[] cobj_ani_type;              // キャラ終了時動作
 
 	// ボスクエストで逃げられない時のモンスターのフラグ
-    private short[,] sub_quest_mon_cnt;
 
-	private short[][] skill_data_tbl;          // 技データ構造(基本)
-	private string[] emy_anime_name_tbl;            // モンスターのアニメーションのバカな名前が変わるので
 
 	// ReferenceDamage処理をしたか(STの演出をした人、選択した技ではないとき)
 	private void ref_ere_del(GameLib app,int idx)

@@ -2,8 +2,6 @@ using UnityEngine;
 
 public partial class gameSystem
 {
-	private short[][] skill_data_tbl;
-	private int[][] item_dat_tbl;
 	/// <summary>
 	/// Sets every one of the KEY_DIR_0 queued position slots to -1, which marks the slot as unset.
 	/// </summary>

@@ -3,7 +3,6 @@ public partial class gameSystem
 {
 	public byte[] cobj_ani_type = null;
 
-	private SHARED_DATA shared_data = null;
 
 	private sbyte[] dam_move = null;
 

@@ -3,8 +3,6 @@ using UnityEngine;
 
 public partial class gameSystem
 {
-    public byte[] cobj_ani_type;
-    private Int16[][] skill_data_tbl;
     private Int16[][] takara_tbl;
     private Int16[] kara_percent;
     private int[] wep_atk_upper_idx;

@@ -6,7 +6,6 @@ using killer_wait_type = qte_data.killer_wait_type;
 using QTE_DATA = qte_data.QTE_DATA;
 
 public partial class gameSystem {
-	private short[][] skill_data_tbl;
 	private sbyte[] dam_move2;
 	private int[] ptn_top_tbl2;
 	private int[,] num_size_tbl2;

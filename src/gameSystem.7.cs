@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-public partial class gameSystem:sys
+public partial class gameSystem
 {
 	 void paint_sub( GameLib app)
 	{

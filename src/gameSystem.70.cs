@@ -5,14 +5,10 @@ public partial class gameSystem{
     short[][] btl_mon_tap_aera_ofs_tbl;
     short[] btl_mon_atk_efe_dat;
 
-    short[][] skill_data_tbl;
 
-    int[] stat_darw_list;
-    short[] stat_darw_icon_tbl;
     sbyte[] pos_back_tbl;
     short[] pos_back_tbl2;
 
-    int[] tag_idx;
 
     short[] buki_effect_no_tbl;
 

@@ -5,11 +5,7 @@ using UnityEngine;
 
 public partial class gameSystem
 {
-    private short[][] btl_mon_tap_aera_ofs_tbl;
-    private short[][] skill_data_tbl;
     private int[] mon_zoku_list;
-    private int[][] item_dat_tbl;
-    private int[][] item_effect_no_tbl;
 
     /// <summary>
     /// Modes 0-3 raise and modes 4-7 lower the agl, str, def and mnd bonus of fighter idx, in that

@@ -178,7 +178,6 @@ public partial class gameSystem
 		
 		}
 
-    private short[][] skill_data_tbl;
     private float[] act_fade_time;
     private int[] act_fade_frame;
 }

@@ -1,12 +1,7 @@
 using UnityEngine;
 
 public partial class gameSystem : MonoBehaviour {
-    private gameSystem.SHARED_DATA shared_data;
     private short[][] btl_chr_cen_pos_tbl;
-    private string[] anime_name_tbl;
-    private string[] emy_anime_name_tbl;
-    private short[] emy_anime_layer_tbl;
-    private int[][] item_dat_tbl;
 
     /// <summary>
     /// This resets all battle state for 12 fighter slots, of which 6 are enemy slots and 4 are

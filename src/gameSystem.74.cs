@@ -1,17 +1,13 @@
 using UnityEngine;
 
 public partial class gameSystem {
-	private short[][] skill_data_tbl;
 	private float[,] btl_result_pos_tbl;
 
 	private short[] emy_ico_ptn_tbl;
 	private short[] emy_ico_ptn_tbl2;
 
-	private int[][] item_dat_tbl;
-	private int[][] item_effect_no_tbl;
 	private short[] item_heal_hp_add_tbl;
 	private short[] item_heal_mp_add_tbl;
-	private short[][] item_heal_hmp_add_tbl;
 
 	private void btl_skill_use_dat_set(GameLib app, int s_idx, int tag)
 	{

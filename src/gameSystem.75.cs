@@ -3,7 +3,6 @@ using System.Text;
 
 public partial class gameSystem
 	{
-		private gameSystem.SHARED_DATA shared_data;
 
 		private short[][] monster_skill_tbl;
 
@@ -11,7 +10,6 @@ public partial class gameSystem
 
 		private short[][] monster_dat_tbl2;
 
-		private short[][] skill_data_tbl;
 
 		private short[][] ran_efe_draw_tbl;
 
@@ -206,7 +204,7 @@ public partial class gameSystem
 							app.getWepSetIdx[(int)i] = -1;
 						}
 					}
-					else if (this.get_have_item_num(app, (int)app.getItem[(int)i], 0) < 99)
+					else if (this.get_have_item_num(app, (short)app.getItem[(int)i], 0) < 99)
 					{
 						this.item_chk(app, (int)app.getItem[(int)i], 1);
 					}

@@ -3,9 +3,7 @@ using System;
 
 public partial class gameSystem
 {
-    public float[] layer_zoom = { 1.44f, 1.44f, 1.2f };
 
-    SHARED_DATA shared_data;
 
     short[] btl_ptn_start = {
         0, 1, 2, 3, 4, 5, 6, 7,
@@ -160,9 +158,6 @@ public partial class gameSystem
         new short[] { 3,  -20, 13, -10, 20, 15, 100, 15, 200, 10, 255,  8 }
     };
 
-    string[] anime_name_tbl = {
-        "tatazumu01", "tatazumu02", "motionA", "stop",
-    };
 
     string[] emy_anime_name_tbl = {
         "tatazumu01", "tatazumu02", "motionA", "motionB",

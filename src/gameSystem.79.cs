@@ -2,7 +2,6 @@ using UnityEngine;
 
 public partial class gameSystem
 {
-    public gameSystem.GameLib gameLibWork;
 
     public volatile int[] old_mv_x = new int[3];
 
@@ -12,7 +11,6 @@ public partial class gameSystem
 
     public volatile int[] old_mv_y2 = new int[3];
 
-    private gameSystem.SHARED_DATA shared_data;
     /// <summary>
     /// There are three touch slots, and -1 means no data. A slot counts as held while touch_pos is
     /// set and last_touch_pos is -1. drag_ctrl reads last_touch_pos as the release point.

@@ -5,8 +5,6 @@ public partial class gameSystem
     bool[] icade_button_selected = new bool[KEY_DIR_0];
     short[] icade_button_type = new short[KEY_DIR_0];
     int[][] check_key_dim_tbl;
-    public GameLib gameLibWork;
-    SHARED_DATA shared_data;
 
     /// <summary>
     /// Turns the latched cursor direction into a number. Horizontal input wins over vertical: 0 =

@@ -1,9 +1,6 @@
 using UnityEngine;
 
 public partial class gameSystem {
-    private bool[] icade_button_selected;
-    private short[] icade_button_type;
-    public GameLib gameLibWork;
 
     private class SHARED_DATA {
         public long menuKeyChk;
@@ -105,7 +102,7 @@ public partial class gameSystem {
 
         public short efe_req_idx_start;
         public sbyte sprite_hanten_flg;
-        public sbyte effect_data_num;
+        public short effect_data_num;
         public sbyte now_effect_draw_flg;
         public sbyte efe_chr_draw_flg;
         public sbyte wait_ofs;

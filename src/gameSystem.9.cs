@@ -2,7 +2,6 @@ using System;
 
 public partial class gameSystem
 {
-	private SHARED_DATA shared_data;
 	private int[] ptn_top_tbl;
 	private int[,] num_size_tbl;
 

@@ -368,7 +368,7 @@ public partial class gameSystem
 	/// Rotates pos in place by +rt about (cx, cy). rt is not normalized, so it must stay within the
 	/// range sin_get and cos_get accept.
 	/// </summary>
-	private void spr_rotate2(int rt, int cx, int cy, int[] pos)
+	private static void spr_rotate2(int rt, int cx, int cy, int[] pos)
 	{
 		int cos;
 		int sin = sin_get(rt);
@@ -785,7 +785,7 @@ public partial class gameSystem
 		__fillRect(x1,y1,sx,dankai_sz);
 	}
 
-	private int cos_get(int ang)
+	private static int cos_get(int ang)
 	{
 		// Uses cos(a) = sin(90 - a).
 		ang = 90 - ang;
@@ -799,7 +799,7 @@ public partial class gameSystem
 	/// -360..719. Angles above 180 are folded back with the sign flipped, and 91..180 mirrors to
 	/// 180 - ang.
 	/// </summary>
-	private int sin_get(int ang)
+	private static int sin_get(int ang)
 	{
 		int sgn = 1;
 		if (ang < 0)

@@ -2,9 +2,7 @@ public partial class gameSystem
 {
 	public int[] e_pos;
 
-	public float[] layer_zoom;
 
-	private gameSystem.SHARED_DATA shared_data;
 
 	private sbyte[] img_load_type;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 
 public partial class gameSystem
 {
-    private byte touch_mode;
 
     private void menu_save_ctrl(gameSystem.GameLib app)
     {
@@ -216,9 +215,9 @@ public partial class gameSystem
                             {
                                 // Restore order matches keep_msg_game: [0] goes to 276, [1] to
                                 // 277, [2] to 7.
-                                app.scr_hensu[276] = (int)app.keep_msg_game[0];
-                                app.scr_hensu[277] = (int)app.keep_msg_game[1];
-                                app.scr_hensu[7] = (int)app.keep_msg_game[2];
+                                app.scr_hensu[276] = (short)app.keep_msg_game[0];
+                                app.scr_hensu[277] = (short)app.keep_msg_game[1];
+                                app.scr_hensu[7] = (short)app.keep_msg_game[2];
                             }
                             else
                                 app.kakin_shop_flg = 3;

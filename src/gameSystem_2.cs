@@ -2,15 +2,9 @@ using UnityEngine;
 
 public partial class gameSystem
 {
-	private short[][] skill_data_tbl;
-	private string[] anime_name_tbl;
-	private string[] emy_anime_name_tbl;
-	private int[] tag_idx;
 	private int[] atk_ret_wait;
 	private string[] hako_name_tbl;
 	private string[] e_hako_name_tbl;
-	private int[][] item_dat_tbl;
-	private int[][] item_effect_no_tbl;
 
 	/**************************************/
 	private string emy_name_get_sub(GameLib app, int idx, int mode)

@@ -1,11 +1,8 @@
 public partial class gameSystem
 {
-    public float[] layer_zoom;
 
-    gameSystem.SHARED_DATA shared_data;
 
     short[][] map_zoom_limit_tbl;
-    short[][] skill_data_tbl;
     int[][] top_half_area_tbl;
     int[,] top_obj_make_tbl;
     int[] kumo2_col_tbl;

@@ -1,9 +1,7 @@
 using UnityEngine;
 
 public partial class gameSystem {
-	private SHARED_DATA shared_data;
 
-	private short[][] skill_data_tbl;
 
 	private int[][] b_key_tbl;
 
@@ -11,7 +9,6 @@ public partial class gameSystem {
 
 	private int[] b_chk_area2;
 
-	private int[][] item_effect_no_tbl;
 
 	/// <summary>
 	/// Puts the request in the first free slot of ten, marked by -1 in entry 0. When all ten are in

@@ -3,12 +3,6 @@ using UnityEngine;
 
 public partial class gameSystem
 {
-	SHARED_DATA shared_data;
-	byte touch_mode = 0;
-	short[] sys03_ptn;
-	int[] ply_next_lv;
-	int[] ply_next_lv2;
-	short[][] skill_data_tbl;
 	string[] retry_str;
 	string[] e_retry_str;
 

@@ -1,6 +1,5 @@
 public partial class gameSystem
 {
-    private gameSystem.SHARED_DATA shared_data;
 
     /// <summary>
     /// Name colours by speaker index. Entry 10 is the fallback for any index of 10 or more.

@@ -1,0 +1,39 @@
+// The host's part: what Unity does for this game. It makes the scene (the main camera carrying the
+// gameSystem component, the directional light), calls Start once and then one Update a frame, and
+// resumes the coroutines after each Update.
+using System.Reflection;
+using UnityEngine;
+
+public static class Host
+{
+	public static gameSystem game;
+
+	// Unity calls the component's messages by name, private or not.
+	public static object Call(string name, params object[] args)
+	{
+		MethodInfo m = typeof(gameSystem).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+		return m.Invoke(game, args);
+	}
+
+	public static gameSystem Boot()
+	{
+		GameObject cam = new GameObject("Main Camera");
+		cam.AddComponent<Camera>();
+		Camera.main = cam.camera;
+		if (GameObject.Find("Directional light") == null) new GameObject("Directional light").AddComponent<Light>();
+		game = cam.AddComponent<gameSystem>();
+		Call("Start");
+		return game;
+	}
+
+	public static void Frame()
+	{
+		Font.requested.Clear();
+		Texture.used.Clear();
+		Time.frameCount++;
+		Time.time += Time.deltaTime;
+		Call("Update");
+		game.step_coroutines();
+		Input.host_frame_end();
+	}
+}

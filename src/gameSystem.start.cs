@@ -1,0 +1,49 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+// The start: what the engine calls on this component (Start once, Update each frame, OnApplicationPause).
+public partial class gameSystem
+{
+	void Start()
+	{
+		// State that nothing else creates.
+		gameLibWork = new GameLib();
+		gameWork = new GameWork();
+		menu_func_tbl = new gameSystem.Delegate[8][];		// menu stack depth (add_menu refuses past it)
+		uni = new Hashtable();						// sjis_tbl_set fills it
+		layer_zoom = new float[6];					// g2d_init sets layers 1-5
+		draw_mem_init();
+
+		Glb.Wk.game_system = this;
+		Glb.Wk.main_camear = camera;
+
+		set_screen_size();
+		game_sys_init();
+	}
+
+	void Update()
+	{
+		not_flip_cnt_ctrl();
+		req_init();
+		g2d_req_init(layer_zoom[cam_layer]);
+		game_exec();
+		req_flush(0);
+		req_end();
+
+		// The map loader runs beside the frames; flag 2 (a warp on the same map) skips the graphics.
+		if (coroutine_make_flg != 0) {
+			coroutine_pha = coroutine_make_flg;
+			coroutine_make_flg = 0;
+			StartCoroutine(coroutine_map_res_read(gameLibWork));
+		}
+	}
+
+	void OnApplicationPause(bool pause)
+	{
+		if (pause) {
+			gameLibWork.suspendTime = currentTimeMillis();
+			gameLibWork.Pause_flg = 1;
+		}
+	}
+}

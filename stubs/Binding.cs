@@ -1,0 +1,93 @@
+// Stand-in for the Binding native plug-in bridge (the phone's Java/Objective-C side): paths and
+// names, the licence check, the xplay game pad, the network check, the priritec purchase plug-in,
+// analytics, news, the inquiry form and the web-page jump.
+// Here: the paths come from a setting (GAMESYSTEM_SAVE_DIR, default a "save" folder beside the
+// program); the licence check reports the build as NOT genuine; there is no xplay pad and no
+// network; the purchase plug-in answers unpaid unless a test sets points with
+// priritec_test_point_set; analytics, news, the inquiry and the web-page jump are accepted and
+// dropped (no URL is ever called).
+using System;
+using System.IO;
+
+public static class Binding
+{
+	//-------------------------------------------------
+	//	setting
+	//-------------------------------------------------
+	public const string SAVE_DIR_ENV = "GAMESYSTEM_SAVE_DIR";
+
+	// the save folder, ending with a separator (the game appends file names to it)
+	static string save_dir()
+	{
+		string dir = Environment.GetEnvironmentVariable(SAVE_DIR_ENV);
+		if (string.IsNullOrEmpty(dir)) {
+			dir = Path.Combine(AppContext.BaseDirectory, "save");
+		}
+		if (!dir.EndsWith(Path.DirectorySeparatorChar.ToString()) && !dir.EndsWith("/")) {
+			dir += Path.DirectorySeparatorChar;
+		}
+		return dir;
+	}
+
+	public static string mem_path { get { return save_dir(); } }		// internal storage
+	public static string sdcard_path { get { return save_dir(); } }	// external storage: the same folder
+	public static string package_name { get { return "gameSystem"; } }
+
+	public static void exe_plugin_init() { }
+	public static void exe_plugin_end() { }
+
+	public static string model_name_get() { return "stand-in"; }
+	public static string ver_str_get() { return "1.0.0"; }
+
+	// licence check: nonzero = not genuine (the purchase menu stays shut)
+	public static int crack_chk() { return 1; }
+
+	// xplay game pad: none
+	public static int xplay_chk() { return 0; }
+	public static int xplay_key_chk() { return 0; }
+
+	public static bool netWorkCheck() { return false; }
+
+	//-------------------------------------------------
+	//	priritec purchase plug-in
+	//-------------------------------------------------
+	// The plug-in runs between init/reset and end. buy/chk open its dialog; here there is no
+	// store, so the dialog is over at once (priritec_point_dialog answers -1) and the points it
+	// added (user_priritec_point_add_get) are 0 unless a test set some.
+	public static bool plugin_on;
+	public static int dialog_req;		// 0 none, 1 buy, 2 check (last asked)
+	static int test_point;				// points the next buy/check adds (tests only)
+	static int add_point;				// points added by the last dialog
+
+	public static void priritec_plugin_init() { plugin_on = true; }
+	public static void priritec_plugin_reset() { plugin_on = true; dialog_req = 0; add_point = 0; }
+	public static void priritec_plugin_end() { plugin_on = false; }
+
+	public static void priritec_point_buy() { dialog_req = 1; add_point = test_point; test_point = 0; }
+	public static void priritec_point_chk() { dialog_req = 2; add_point = test_point; test_point = 0; }
+
+	// -1: the dialog is closed
+	public static int priritec_point_dialog() { return -1; }
+
+	// the points the dialog added; read once
+	public static int user_priritec_point_add_get()
+	{
+		int pt = add_point;
+		add_point = 0;
+		return pt;
+	}
+
+	// test hook: the next buy/check adds pt points
+	public static void priritec_test_point_set(int pt) { test_point = pt; }
+
+	//-------------------------------------------------
+	//	accepted and dropped
+	//-------------------------------------------------
+	public static void analytics_create() { }
+	public static void analytics_destroy() { }
+	public static void analytics_send(string category, string action, string label, long value) { }
+	public static void news_req(int x, int y) { }
+	public static void news_release() { }
+	public static void otoiawase_req(string app_id) { }
+	public static int jump_web_page2(string url, string err_url) { return 0; }
+}

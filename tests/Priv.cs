@@ -1,0 +1,23 @@
+using System;
+using System.Reflection;
+
+// Reaches the game's private members, as the engine does for its messages.
+static class Priv
+{
+	const BindingFlags ALL = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+
+	public static object Call(object o, string name, params object[] args)
+	{
+		foreach (MethodInfo m in o.GetType().GetMethods(ALL))
+			if (m.Name == name && m.GetParameters().Length == args.Length) return m.Invoke(o, args);
+		throw new MissingMethodException(name);
+	}
+
+	public static object Get(object o, string name)
+	{
+		FieldInfo f = o.GetType().GetField(name, ALL);
+		return f != null ? f.GetValue(o) : o.GetType().GetProperty(name, ALL).GetValue(o);
+	}
+
+	public static void Set(object o, string name, object v) { o.GetType().GetField(name, ALL).SetValue(o, v); }
+}
