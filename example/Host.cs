@@ -1,5 +1,5 @@
 // The host's part: what Unity does for this game. It makes the scene (the main camera carrying the
-// gameSystem component, the directional light), calls Start once and then one Update a frame, and
+// gameSystem component, the directional light, the particle object), calls Start once and then one Update a frame, and
 // resumes the coroutines after each Update.
 using System.Reflection;
 using UnityEngine;
@@ -21,6 +21,7 @@ public static class Host
 		cam.AddComponent<Camera>();
 		Camera.main = cam.camera;
 		if (GameObject.Find("Directional light") == null) new GameObject("Directional light").AddComponent<Light>();
+		if (GameObject.Find("Particle2") == null) new GameObject("Particle2").AddComponent<ParticleScript2>();
 		game = cam.AddComponent<gameSystem>();
 		Call("Start");
 		return game;

@@ -14,9 +14,17 @@ public partial class gameSystem
 		uni = new Hashtable();						// sjis_tbl_set fills it
 		layer_zoom = new float[6];					// g2d_init sets layers 1-5
 		draw_mem_init();
+		check_key_dim_tbl = new int[10][];			// dim_key_work_init makes the rows
+		spc_key_buff = new long[8][];				// gctrl_mem_init makes the rows
+		party_data_init();
+		field_data_init();
+		battle_data_init();
+		menu_data_init();
+		sys_data_init();
 
 		Glb.Wk.game_system = this;
 		Glb.Wk.main_camear = camera;
+		Glb.Wk.touch_particle = GameObject.Find("Particle2").GetComponent<ParticleScript2>();
 
 		set_screen_size();
 		game_sys_init();

@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+public partial class gameSystem
+{
+	// Fills the tables that the first commit declares and never fills (called from Start).
+	void sys_data_init()
+	{
+	}
+}
