@@ -3,7 +3,7 @@
 // tap-to-walk route search of the field, and the calls into the sign-in/achievement and web-view
 // services (stubs/Services.cs).
 // There is one: gameSystem's static field GSYS (gameSystem.GSYS); GSYS reaches the game through
-// Glb.Wk.game_system. The host calls Update once a frame and OnApplicationPause as the engine would.
+// Glb.Wk.game_system. gameSystem's Update and OnApplicationPause call its own.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -32,6 +32,7 @@ public partial class gameSystem
 
 	void Update()
 	{
+		GSYS.Update();
 		not_flip_cnt_ctrl();
 		req_init();
 		g2d_req_init(layer_zoom[cam_layer]);
@@ -49,6 +50,7 @@ public partial class gameSystem
 
 	void OnApplicationPause(bool pause)
 	{
+		GSYS.OnApplicationPause(pause);
 		if (pause) {
 			gameLibWork.suspendTime = currentTimeMillis();
 			gameLibWork.Pause_flg = 1;

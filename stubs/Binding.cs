@@ -1,7 +1,7 @@
 // Stand-in for the Binding native plug-in bridge (the phone's Java/Objective-C side): paths and
 // names, the licence check, the xplay game pad, the network check, the priritec purchase plug-in,
 // analytics, news, the inquiry form and the web-page jump.
-// Here: the paths come from a setting (GAMESYSTEM_SAVE_DIR, default a "save" folder beside the
+// Here: the paths come from a setting (GAME_SAVE_DIR, default a "save" folder beside the
 // program); the licence check reports the build as NOT genuine; there is no xplay pad and no
 // network; the purchase plug-in answers unpaid unless a test sets points with
 // priritec_test_point_set; analytics, news, the inquiry and the web-page jump are accepted and
@@ -14,7 +14,7 @@ public static class Binding
 	//-------------------------------------------------
 	//	setting
 	//-------------------------------------------------
-	public const string SAVE_DIR_ENV = "GAMESYSTEM_SAVE_DIR";
+	public const string SAVE_DIR_ENV = "GAME_SAVE_DIR";
 
 	// the save folder, ending with a separator (the game appends file names to it)
 	static string save_dir()

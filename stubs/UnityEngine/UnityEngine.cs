@@ -205,11 +205,17 @@ namespace UnityEngine
 	{
 		public string name = "";
 		public bool destroyed;
+		internal Object copy() { return (Object)MemberwiseClone(); }
 		public static void Destroy(Object o) { if (o != null) o.destroyed = true; }
 		public static void Destroy(Object o, float t) { Destroy(o); }
 		public static void DestroyImmediate(Object o) { Destroy(o); }
-		public static T Instantiate<T>(T o) where T : Object { return (T)o.MemberwiseClone(); }
-		public static Object Instantiate(Object o) { return (Object)o.MemberwiseClone(); }
+		public static T Instantiate<T>(T o) where T : Object { return (T)Instantiate((Object)o); }
+		// a game object is copied whole: its components and its children
+		public static Object Instantiate(Object o)
+		{
+			GameObject g = o as GameObject;
+			return g != null ? g.clone(null) : o.copy();
+		}
 		public static bool operator ==(Object a, Object b)
 		{
 			bool an = ReferenceEquals(a, null) || a.destroyed, bn = ReferenceEquals(b, null) || b.destroyed;
@@ -225,6 +231,7 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		public GameObject gameObject;
+		internal virtual void on_copy() { }
 		public Transform transform { get { return gameObject.transform; } }
 		public Camera camera { get { return gameObject.camera; } }
 		public Renderer renderer { get { return gameObject.renderer; } }
@@ -273,6 +280,23 @@ namespace UnityEngine
 			comps.Add(c);
 			return c;
 		}
+		internal GameObject clone(Transform parent)
+		{
+			GameObject g = new GameObject(name);
+			g.comps.Clear();
+			g.layer = layer; g.tag = tag; g.activeSelf = activeSelf;
+			foreach (Component c in comps) {
+				Component k = (Component)c.copy();
+				k.gameObject = g;
+				k.on_copy();
+				g.comps.Add(k);
+				if (k is Transform) g.transform = (Transform)k;
+			}
+			g.transform.reset_children();
+			g.transform.parent = parent;
+			foreach (Transform t in transform) t.gameObject.clone(g.transform);
+			return g;
+		}
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
@@ -304,7 +328,8 @@ namespace UnityEngine
 		public Vector3 position, localPosition, localScale = Vector3.one, eulerAngles, localEulerAngles;
 		public Quaternion rotation = Quaternion.identity, localRotation = Quaternion.identity;
 		Transform _parent;
-		readonly List<Transform> children = new List<Transform>();
+		List<Transform> children = new List<Transform>();
+		internal void reset_children() { children = new List<Transform>(); _parent = null; }
 		public Transform parent
 		{
 			get { return _parent; }
@@ -493,6 +518,7 @@ namespace UnityEngine
 
 	public class AnimationState
 	{
+		internal AnimationState copy() { return (AnimationState)MemberwiseClone(); }
 		public string name;
 		public float speed = 1, time, length = 1, weight = 1, normalizedTime;
 		public int layer;
@@ -507,7 +533,14 @@ namespace UnityEngine
 	// Animation: keeps which clip plays; a clip plays for its length in game time and then stops.
 	public class Animation : Behaviour, IEnumerable
 	{
-		readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+		Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+		internal override void on_copy()
+		{
+			Dictionary<string, AnimationState> st = new Dictionary<string, AnimationState>();
+			foreach (KeyValuePair<string, AnimationState> kv in states) st[kv.Key] = (AnimationState)kv.Value.copy();
+			states = st;
+			started = new Dictionary<string, float>(started);
+		}
 		public AnimationClip clip;
 		public WrapMode wrapMode;
 		public AnimationCullingType cullingType;
@@ -528,13 +561,14 @@ namespace UnityEngine
 		public void CrossFade(string n, float t) { Play(n); }
 		public void Stop() { foreach (AnimationState s in states.Values) s.enabled = false; }
 		public void Stop(string n) { this[n].enabled = false; }
-		readonly Dictionary<string, float> started = new Dictionary<string, float>();
+		Dictionary<string, float> started = new Dictionary<string, float>();
 		public bool IsPlaying(string n)
 		{
 			AnimationState s = this[n];
 			if (!s.enabled) return false;
 			if (s.wrapMode == WrapMode.Loop || wrapMode == WrapMode.Loop) return true;
-			return Time.time - started[n] < s.length / (s.speed == 0 ? 1 : Math.Abs(s.speed));
+			float t0;
+			return !started.TryGetValue(n, out t0) || Time.time - t0 < s.length / (s.speed == 0 ? 1 : Math.Abs(s.speed));
 		}
 		public bool isPlaying { get { foreach (AnimationState s in states.Values) if (IsPlaying(s.name)) return true; return false; } }
 		public void AddClip(AnimationClip c, string n) { this[n].length = c.length; }
@@ -586,7 +620,15 @@ namespace UnityEngine
 				if (Path.GetFileNameWithoutExtension(p) != file) continue;
 				if (ext == ".png") { Texture2D t = new Texture2D(4, 4); t.LoadImage(File.ReadAllBytes(p)); o = t; }
 				else if (ext == ".ttf" || ext == ".otf" || ext == ".fontsettings") o = new Font();
-				else if (ext == ".prefab" || ext == ".fbx") o = new GameObject(file);
+				else if (ext == ".prefab" || ext == ".fbx") {
+					// a model: as imported, with its renderer and its animation (one clip of its name)
+					GameObject g = new GameObject(file);
+					g.AddComponent<SkinnedMeshRenderer>();
+					Animation an = g.AddComponent<Animation>();
+					an.clip = new AnimationClip();
+					an.clip.name = file;
+					o = g;
+				}
 				else { TextAsset a = new TextAsset(); a.bytes = File.ReadAllBytes(p); o = a; }
 				o.name = file;
 				cache[name] = o;
