@@ -176,7 +176,11 @@ public partial class gameSystem
 		new int[] { 25, 0, 1, 0, 1 },	new int[] { 25, 1, 1, 1, 1 },	// 右
 		new int[] { 26, 0, 2, 0, 1 },	new int[] { 26, 1, 2, 1, 1 },	// 下
 		new int[] { 27, 0, 3, 0, 1 },	new int[] { 27, 1, 3, 1, 1 },	// 左
-		new int[] { 34, 0, 0x1000 | 102, 0, 1 },	new int[] { 34, 1, 0x1000 | 102, 1, 1 },	// Return = select (sys_save[102])
+		// Return is OK: slot 104 is the button of row 6 = _KEY_DIR_SELECT (icade_joy_data_work_set).
+		// Slot 102 is the cursor select of button grids (icade_setState), which outside a grid
+		// gives row 4 = _KEY_DIR_SOFT1, the back key; the keyboard has it on right Shift.
+		new int[] { 34, 0, 0x1000 | 104, 0, 1 },	new int[] { 34, 1, 0x1000 | 104, 1, 1 },	// Return = OK (sys_save[104])
+		new int[] { 33, 0, 0x1000 | 102, 0, 1 },	new int[] { 33, 1, 0x1000 | 102, 1, 1 },	// right Shift = grid select (sys_save[102])
 		new int[] { 28, 0, 0x1000 | 102, 0, 2 },	new int[] { 28, 1, 0x1000 | 102, 1, 2 },	// pad 0
 		new int[] { 31, 0, 0x1000 | 103, 0, 2 },	new int[] { 31, 1, 0x1000 | 103, 1, 2 },	// pad 1
 		new int[] { 29, 0, 0x1000 | 104, 0, 2 },	new int[] { 29, 1, 0x1000 | 104, 1, 2 },	// pad 2 (xplay_btn_act_req 29)

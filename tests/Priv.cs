@@ -20,4 +20,11 @@ static class Priv
 	}
 
 	public static void Set(object o, string name, object v) { o.GetType().GetField(name, ALL).SetValue(o, v); }
+
+	// boots a game on a fresh save folder, as on a first run
+	public static gameSystem Boot()
+	{
+		Environment.SetEnvironmentVariable("GAME_SAVE_DIR", System.IO.Directory.CreateTempSubdirectory().FullName);
+		return Host.Boot();
+	}
 }
