@@ -17,11 +17,12 @@ public static class Host
 
 	public static gameSystem Boot()
 	{
+		Application.host_start();
 		GameObject cam = new GameObject("Main Camera");
 		cam.AddComponent<Camera>();
 		Camera.main = cam.camera;
-		if (GameObject.Find("Directional light") == null) new GameObject("Directional light").AddComponent<Light>();
-		if (GameObject.Find("Particle2") == null) new GameObject("Particle2").AddComponent<ParticleScript2>();
+		new GameObject("Directional light").AddComponent<Light>();
+		new GameObject("Particle2").AddComponent<ParticleScript2>();
 		game = cam.AddComponent<gameSystem>();
 		Call("Start");
 		return game;

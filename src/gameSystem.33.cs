@@ -47,6 +47,8 @@ public partial class gameSystem
            new int[]{-1,     (-1),               (-1)},
            new int[]{-1,     (-1),               (-1)},
            new int[]{-1,     (-1),               (-1)},
+           new int[]{-1,     (-1),               (-1)},
+           new int[]{-1,     (-1),               (-1)},    /*35: right soft key 5 (cock_waku_draw)*/
       };
     /* 0:戦闘開始 1:アイテム枠 */
       

@@ -95,7 +95,7 @@ public partial class gameSystem
 	// { level (0 = Lv 1), 3 values for 872 + chr*3, weapon, armour, accessory (-1 none),
 	//   7 skills learned at the start (skill no., -1 none) }
 	int[][] ini_ply_data = new int[][] {
-		new int[] { 0, 0, 0, 0, -1, -1, -1, 0, -1, -1, -1, -1, -1, -1 },
+		new int[] { 0, 0, 0, 0, -1, -1, -1, 0, 1, -1, -1, -1, -1, -1 },
 		new int[] { 0, 0, 0, 0, -1, -1, -1, 1, -1, -1, -1, -1, -1, -1 },
 		new int[] { 0, 0, 0, 0, -1, -1, -1, 2, -1, -1, -1, -1, -1, -1 },
 		new int[] { 0, 0, 0, 0, -1, -1, -1, 3, -1, -1, -1, -1, -1, -1 },

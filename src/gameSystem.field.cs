@@ -28,8 +28,8 @@ public partial class gameSystem
 	};
 
 	// ワールドマップの地点名 (world_point_tbl の行ごと)
-	public static string[] mini_map_str = { "町", "洞窟" };
-	public static string[] e_mini_map_str = { "Town", "Cave" };
+	public static string[] mini_map_str = { "町" };
+	public static string[] e_mini_map_str = { "Town" };
 
 	//-------------------------------------------------
 	//	キャラ名 (0-5 パーティ、6以降 会話の名前窓)
@@ -62,13 +62,12 @@ public partial class gameSystem
 	// {map, x tile, y tile, place name (-1 keeps scr_hensu[260])}; the index table holds the
 	// scr_hensu[268] value - 1 that selects each row.
 	short[][] map_escape_ex_tbl = {
-		new short[] { 0, 10, 10, 0 },
+		new short[] { 0, 18, 13, 0 },		// the world, below the town's entrance
 	};
 	short[] map_escape_ex_idx_tbl = { 0 };
 
-	// ダメージ床のパターン範囲 {min, max}; -1 = その絵のマップにダメージ床なし
+	// ダメージ床のパターン範囲 {min, max} (map_png_name_tbl の組ごと); -1 = その絵のマップにダメージ床なし
 	short[,] map_dmg_ptn_tbl = {
-		{ -1, -1 },
 		{ -1, -1 },
 	};
 

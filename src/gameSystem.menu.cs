@@ -93,23 +93,28 @@ public partial class gameSystem
 		return tbl;
 	}
 
-	// items 0-311: 0 tools, 70 weapons, 150 armour, 202 accessories, 272 summons (SYOUKAN_MAX)
-	static int[] item_txt_ofs = new int[] { 0, 70, 150, 202, 272 };
+	// items 0-311: 0 tools, 44 weapon growth and 54 weapon effect materials, 70 weapons, 150
+	// armour, 202 accessories, 272 summons (SYOUKAN_MAX)
+	static int[] item_txt_ofs = new int[] { 0, 44, 54, 70, 150, 202, 272 };
 	static string[][] item_nam_txt = new string[][] {
 		new string[] { "Herb", "Tonic", "Antidote", "Revive Seed", "Exit Charm" },
+		new string[] { "Whetstone" },
+		new string[] { "Power Gem" },
 		new string[] { "Short Sword", "Long Sword", "Oak Staff", "Hand Axe" },
-		new string[] { "Leather Vest", "Chain Mail", "Robe" },
+		new string[] { "Plain Clothes", "Travel Coat", "Leather Vest" },
 		new string[] { "Copper Ring", "Amulet" },
 		new string[] { "Fire Spirit", "Ice Spirit" },
 	};
 	// two lines per item: item*2, item*2+1
-	static int[] item_setumei_ofs = new int[] { 0, 140, 300, 404, 544 };
+	static int[] item_setumei_ofs = new int[] { 0, 88, 108, 140, 300, 404, 544 };
 	static string[][] item_setumei_txt = new string[][] {
-		new string[] { "Restores some HP.", "", "Restores more HP.", "", "Cures poison.", "",
-			"Revives a fallen ally.", "", "Leads out of a dungeon.", "" },
+		new string[] { "Restores some HP.", "", "Restores more HP.", "", "Cures an ailment.", "",
+			"Revives a fallen ally in battle.", "", "Returns to a place you have been.", "" },
+		new string[] { "Makes a weapon stronger.", "" },
+		new string[] { "Gives a weapon the STR effect.", "" },
 		new string[] { "A light blade.", "", "A sturdy blade.", "", "A staff for casters.", "",
 			"A heavy axe.", "" },
-		new string[] { "Light armour.", "", "Metal armour.", "", "A cloth robe.", "" },
+		new string[] { "Everyday clothes.", "", "A thick coat.", "", "Light leather armour.", "" },
 		new string[] { "Raises defence a little.", "", "Wards off status effects.", "" },
 		new string[] { "Calls a fire spirit.", "", "Calls an ice spirit.", "" },
 	};

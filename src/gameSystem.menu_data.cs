@@ -1,10 +1,187 @@
 using System;
 using UnityEngine;
 
+// Menu data: the item tables (kind, price, shop stock, heal amounts, battle effect), the
+// equipment and custom tables, and the menu texts that the first commit declares and never fills.
+// Items used by the data (names in gameSystem.menu.cs):
+//   0 Herb, 1 Tonic, 2 Antidote, 3 Revive Seed, 4 Exit Charm (tools), 44 Whetstone (weapon
+//   growth), 54 Power Gem (weapon effect), 70-73 weapons, 150-152 armour, 202-203 accessories,
+//   272-273 summons.
 public partial class gameSystem
 {
 	// Fills the tables that the first commit declares and never fills (called from Start).
 	void menu_data_init()
 	{
+		int i;
+
+		//-------------------------------------------------
+		//	items
+		//-------------------------------------------------
+		// item_dat_tbl [item] { type, kind, effect, who may equip }: type bits 1 weapon, 2 armour,
+		// 4 accessory, 0x10 usable on the field, 0x20 battle use, 0x40 not discarded, 0x80
+		// material; kind is the weapon class or, for a material, the effect it adds (1-based);
+		// effect is the use (1-8 HP, 9-13 SP, 14-17 HP and SP, 19 cure, 25 revive, 41 warp) or a
+		// material's growth; the last is a bit per character. The first commit's 106 rows stay
+		// where the data defines no item; the table runs to item 311 (SYOUKAN_MAX).
+		item_dat_tbl = tbl_extend(item_dat_tbl, 312, 4);
+		item_dat_set(0, 0x10, 0, 1, 0);		// Herb: HP 50
+		item_dat_set(1, 0x10, 0, 2, 0);		// Tonic: HP 150
+		item_dat_set(2, 0x10, 0, KEY_DIR_7, 0);	// Antidote: cures status 0x200
+		item_dat_set(3, 0x20, 0, 25, 0);		// Revive Seed: battle only
+		item_dat_set(4, 0x10, 0, 41, 0);		// Exit Charm: the warp picker
+		item_dat_set(44, 0x80, 0, 60, 0);		// Whetstone: 60 growth
+		item_dat_set(54, 0x80, 1, 0, 0);		// Power Gem: adds STR
+		item_dat_set(70, 1, 0, 0, 0xff);		// Short Sword
+		item_dat_set(71, 1, 0, 0, 0xff);		// Long Sword
+		item_dat_set(72, 1, 0, 0, 0xff);		// Oak Staff
+		item_dat_set(73, 1, 0, 0, 0xff);		// Hand Axe
+		item_dat_set(150, 2, 0, 0, 0xff);
+		item_dat_set(151, 2, 0, 0, 0xff);
+		item_dat_set(152, 2, 0, 0, 0xff);
+		item_dat_set(202, 4, 0, 0, 0xff);
+		item_dat_set(203, 4, 0, 0, 0xff);
+		item_dat_set(272, 0x20, 0, 0, 0);
+		item_dat_set(273, 0x20, 0, 0, 0);
+
+		// Prices: the first commit's 97 stay; the rest are -1 (no trade) but for the equipment.
+		item_price_tbl = price_extend(item_price_tbl, 312);
+		item_price_tbl[150] = 120;
+		item_price_tbl[151] = 300;
+		item_price_tbl[152] = 500;
+		item_price_tbl[202] = 200;
+		item_price_tbl[203] = 800;
+
+		// Shop stock: bit n = sold by shop n (shop_menu_make's shop_no). Shop 0: the first tools,
+		// the whetstone, a sword and the first armour and ring.
+		item_shop_tbl = new int[272];
+		item_shop_tbl[0] = 1;
+		item_shop_tbl[1] = 1;
+		item_shop_tbl[2] = 1;
+		item_shop_tbl[44] = 1;
+		item_shop_tbl[70] = 1;
+		item_shop_tbl[150] = 1;
+		item_shop_tbl[202] = 1;
+
+		// Heal amounts by effect: HP 1-8 (6-8 the whole party), SP 9-13, HP and SP 14-17.
+		item_heal_hp_add_tbl = new short[] { 50, 150, 300, 600, 9999, 50, 150, 9999 };
+		item_heal_mp_add_tbl = new short[] { 20, 50, 100, 200, 999 };
+		item_heal_hmp_add_tbl = new short[][] {
+			new short[] { 100, 300, 600, 9999 },
+			new short[] { 20, 50, 100, 999 },
+		};
+
+		// Battle use [item] { effect picture, target, effect bits, value, area, turns }:
+		// bit 1 heals HP, 2 SP (both: the HP and SP table), 512 revives with value % HP, 2048
+		// cures the status of value.
+		item_effect_no_tbl = new int[312][];
+		for (i = 0; i < item_effect_no_tbl.Length; i++) {
+			item_effect_no_tbl[i] = new int[6];
+		}
+		item_effect_no_tbl[0][2] = 1;
+		item_effect_no_tbl[1][2] = 1;
+		item_effect_no_tbl[2][2] = 2048;
+		item_effect_no_tbl[3][2] = 512;
+		item_effect_no_tbl[3][3] = 50;
+
+		//-------------------------------------------------
+		//	equipment and custom
+		//-------------------------------------------------
+		// Attack of weapons 70-149.
+		wep_str_tbl = new short[80];
+		wep_str_tbl[0] = 10;
+		wep_str_tbl[1] = 25;
+		wep_str_tbl[2] = 8;
+		wep_str_tbl[3] = 18;
+
+		// Best gear: list mode i equips through item_soubi mode soubi_type_tbl2[i].
+		soubi_type_tbl2 = new int[] { 0, 1, 2 };
+
+		// Added effects (a material's kind - 1) { largest bonus, step }: a bonus is a whole
+		// number of steps, up to largest / step of them (at least 2).
+		wep_custom_per_tbl = new short[16, 2];
+		for (i = 0; i < 16; i++) {
+			wep_custom_per_tbl[i, 0] = 10;
+			wep_custom_per_tbl[i, 1] = 1;
+		}
+
+		//-------------------------------------------------
+		//	texts
+		//-------------------------------------------------
+		// Weapon effects 1-16 (the custom screen): the name, and the line shown for it.
+		e_add_para_name = new string[] {
+			"STR", "VIT", "INT", "SPD", "Effect 5", "Effect 6", "Effect 7", "Effect 8",
+			"Effect 9", "Effect 10", "Effect 11", "Steal", "Effect 13", "Effect 14", "HP", "SP",
+		};
+		add_para_name = e_add_para_name;
+		e_add_para_str = new string[16];
+		for (i = 0; i < 16; i++) {
+			e_add_para_str[i] = "Raises " + e_add_para_name[i] + ".";
+		}
+		add_para_str = e_add_para_str;
+
+		// Digits in the large font (get_str_large_num, kill counts, effect levels).
+		e_num_str_large = new string[] { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9" };
+		num_str_large = e_num_str_large;
+
+		// Enemies 130-134: the chests until they show themselves.
+		e_hako_name_tbl = new string[] { "Chest", "Chest", "Chest", "Chest", "Chest" };
+		hako_name_tbl = e_hako_name_tbl;
+
+		// Game over: revive (100 RSP), retry, title.
+		e_retry_str = new string[] { "Revive (100 RSP)", "Retry", "Title" };
+		retry_str = e_retry_str;
+
+		// Quests: quest_narabi_tbl lists quest numbers in order, the first 76 the story
+		// (set_quest_list), the rest the sub-quests; quest n is open while scr_flg[400 + n] != 0.
+		quest_narabi_tbl = new short[78];
+		for (i = 0; i < quest_narabi_tbl.Length; i++) {
+			quest_narabi_tbl[i] = (short)i;
+		}
+		e_quest_name_tbl = new string[78];
+		e_quest_setumei_tbl = new string[78][];
+		for (i = 0; i < 78; i++) {
+			e_quest_name_tbl[i] = "";
+			// a story entry is any number of lines; a sub-quest has six: client, place, three
+			// lines, reward
+			e_quest_setumei_tbl[i] = i < 76 ? new string[] { "" } : new string[] { "", "", "", "", "", "" };
+		}
+		e_quest_name_tbl[0] = "The Journey";
+		e_quest_setumei_tbl[0] = new string[] { "Leave home and see the world.", "Visit the town to the north." };
+		e_quest_name_tbl[76] = "Errand";
+		e_quest_setumei_tbl[76] = new string[] { "Shopkeeper", "Town", "Bring me three herbs.", "", "", "100 G" };
+		quest_name_tbl = e_quest_name_tbl;
+		quest_setumei_tbl = e_quest_setumei_tbl;
+		// { quest, flag that starts the count, kills needed, flag that counts, enemy }: none
+		sub_quest_mon_cnt = new short[0, 5];
+	}
+
+	// Sets one row of item_dat_tbl.
+	void item_dat_set(int no, int type, int kind, int effect, int chr_bit)
+	{
+		item_dat_tbl[no] = new int[] { type, kind, effect, chr_bit };
+	}
+
+	// tbl lengthened to n rows; the new rows are w zeros.
+	static int[][] tbl_extend(int[][] tbl, int n, int w)
+	{
+		int[][] ret = new int[n][];
+		int i;
+
+		for (i = 0; i < n; i++) {
+			ret[i] = i < tbl.Length ? tbl[i] : new int[w];
+		}
+		return ret;
+	}
+
+	// tbl lengthened to n entries; the new ones are -1 (cannot be traded).
+	static int[] price_extend(int[] tbl, int n)
+	{
+		int[] ret = new int[n];
+		int i;
+
+		for (i = 0; i < n; i++) {
+			ret[i] = i < tbl.Length ? tbl[i] : -1;
+		}
+		return ret;
 	}
 }

@@ -115,6 +115,16 @@ namespace UnityEngine
 		public static bool quit_req;
 		public static void OpenURL(string url) { opened_url = url; }
 		public static void Quit() { quit_req = true; }
+		// host call: a fresh start of the program (empty scene, nothing loaded, no input)
+		public static void host_start()
+		{
+			quit_req = false; opened_url = null;
+			GameObject.scene.Clear();
+			Resources.cache.Clear();
+			Input.host_clear();
+			Font.requested.Clear();
+			Texture.used.Clear();
+		}
 	}
 
 	public static class SystemInfo
@@ -190,6 +200,7 @@ namespace UnityEngine
 			touch_list.Add(t);
 		}
 		public static void host_mouse(float x, float y, bool on) { mousePosition = new Vector3(x, y, 0); mouse = on; }
+		internal static void host_clear() { held.Clear(); held_old.Clear(); touch_list.Clear(); mouse = mouse_old = false; }
 		public static void host_frame_end()
 		{
 			held_old.Clear(); held_old.UnionWith(held);
@@ -249,7 +260,7 @@ namespace UnityEngine
 
 	public class GameObject : Object
 	{
-		static readonly List<GameObject> scene = new List<GameObject>();
+		internal static readonly List<GameObject> scene = new List<GameObject>();
 		readonly List<Component> comps = new List<Component>();
 		public Transform transform;
 		public int layer;
@@ -606,7 +617,7 @@ namespace UnityEngine
 	public static class Resources
 	{
 		public static string root = Path.Combine(AppContext.BaseDirectory, "Resources");
-		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+		internal static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
 		public static Object Load(string name)
 		{
