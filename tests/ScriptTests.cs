@@ -50,7 +50,7 @@ public class ScriptTests
 	void PastOpening() { NewGame(); Page(); Page(); Until(() => H[0] == 0 && F[36] == 0 && (int)Priv.Get(App, "scr_msg_idx") == -1); }
 
 	[Fact]
-	public void Opening_message_shows_on_the_first_map_once()
+	public void Opening_message_shows_on_the_first_map()
 	{
 		NewGame();
 		Assert.Equal("Welcome, traveler.", Line0);
@@ -58,7 +58,7 @@ public class ScriptTests
 		Assert.Equal("The town lies north.", Line0);
 		Page();
 		Assert.Contains("talk to people with OK./The town lies north.", Log);
-		Assert.Equal(1, F[100]);
+		Assert.Equal(1, F[100]);		// shown once: the map entry skips it from now on
 	}
 
 	[Fact]
@@ -121,5 +121,21 @@ public class ScriptTests
 		Page();
 		Until(() => Pha == 32 || Pha == 49);
 		Assert.Equal(60, H[317]);
+	}
+
+	[Fact]
+	public void Engine_events_outside_the_scripts_kinds_just_end()
+	{
+		PastOpening();
+		H[3] = 25; H[0] = 1; F[36] = 1;		// e.g. the shop's own requests (31.cs:368)
+		Host.Frame();
+		Assert.Equal(new[] { 0, 0, 0 }, new int[] { H[0], H[3], F[36] });
+	}
+
+	[Fact]
+	public void Text_bytes_map_through_the_sjis_table_and_unlisted_codes_drop()
+	{
+		sbyte[] b = { (sbyte)'H', (sbyte)'i', (sbyte)'!', 0x7f, (sbyte)'Z' };
+		Assert.Equal("Hi!", Priv.Call(g, "sjis_to_unicode", b, 0, b.Length));
 	}
 }
