@@ -13,7 +13,7 @@ public partial class gameSystem
     // colorTbl
 
     // item pouce
-    private short[] item_base_tbl = new short[] { 70, 150, 202, 240, 272 };
+    private short[] item_base_tbl = new short[] { 0, 70, 150, 202, 240, 272 };
 
     // event field
     private short[][][] eve_field_map_tbl;

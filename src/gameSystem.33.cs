@@ -699,10 +699,10 @@ public partial class gameSystem
 
         if( app.ply_next_pos_x == -1 )
         {
-            // Positions are snapped to the 18-pixel grid with a +3 bias. Example: x 33 gives
-            // 36/18*18 = 36, and x 32 gives 35/18*18 = 18.
-            app.ply_next_hosei_x = (short)(((app.gchr_x[app.plyIdx]+3)/18) * 18 );
-            app.ply_next_hosei_y = (short)(((app.gchr_y[app.plyIdx]+3)/18) * 18 );
+            // Positions are snapped to the 15-pixel step grid with a +3 bias. Example: x 33 gives
+            // 36/15*15 = 30, and x 27 gives 30/15*15 = 30.
+            app.ply_next_hosei_x = (short)(((app.gchr_x[app.plyIdx]+3)/15) * 15 );
+            app.ply_next_hosei_y = (short)(((app.gchr_y[app.plyIdx]+3)/15) * 15 );
             app.ply_next_pos_start_x = (short)(x - ((app.gchr_x[app.plyIdx]+3)/18) * 18);
             app.ply_next_pos_start_y = (short)(y - ((app.gchr_y[app.plyIdx]+3)/18) * 18);
 

@@ -344,8 +344,7 @@ public partial class gameSystem {
         // with nonzero mode and the same type does not move the camera.
         if (app.now_def_cam_type != cam_type && mode != 0)
         {
-            def_cam_pos = new Vector3(btl_cam_dat[cam_type, 0], btl_cam_dat[cam_type, 1], btl_cam_dat[cam_type, 2]);
-            def_cam_rot = Quaternion.Euler(new Vector3(btl_cam_dat[cam_type, 3], btl_cam_dat[cam_type, 4], btl_cam_dat[cam_type, 5]));
+            set_3d_camera(app, cam_type, 0, 0, 0);
         }
         app.now_def_cam_type = cam_type;
         return (cam_type);
@@ -614,7 +613,7 @@ public partial class gameSystem {
                         GSYS.cobj_data_obj[0 + chr].animation.playAutomatically = false;
                         GSYS.cobj_data_obj[0 + chr].animation.Stop(anime_name_tbl[0]);
 
-                        for (i = 0; i < KEY_DIR_ANA_ALL; i++)
+                        for (i = 0; i < anime_name_tbl.Length; i++)
                         {
                             // Each animation has a row of four layer numbers in anime_layer_tbl
                             // and chr picks the column, so one clip can sit on a different layer
@@ -741,7 +740,7 @@ public partial class gameSystem {
                         GSYS.cobj_data_obj[0 + chr].animation.playAutomatically = false;
                         GSYS.cobj_data_obj[0 + chr].animation.Stop(anime_name_tbl[0]);
 
-                        for (i = 0; i < KEY_DIR_ANA_ALL; i++)
+                        for (i = 0; i < anime_name_tbl.Length; i++)
                         {
                             GSYS.cobj_data_obj[0 + chr].animation[anime_name_tbl[i]].layer = (int)anime_layer_tbl[(i * 4) + chr];
                         }

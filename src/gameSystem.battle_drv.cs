@@ -33,14 +33,6 @@ public partial class gameSystem
 	float req_efe_delay;			//					   遅れ(秒)
 	float req_efe_size = 1.0f;		//					   大きさ
 
-	// モンスター名 (モンスター番号ごと)
-	public static string[] monster_name_tbl = {
-		"スライム", "コウモリ", "オオカミ", "ゴーレム", "まじゅつし", "ドラゴン",
-	};
-	public static string[] e_monster_name_tbl = {
-		"Slime", "Bat", "Wolf", "Golem", "Sorcerer", "Dragon",
-	};
-
 	// マップごとの戦闘背景番号 (scr_hensu[299]-1; ワールドマップは足元のマスで決める)
 	short[] btl_map_num_tbl = { 5, 6 };
 
@@ -77,6 +69,8 @@ public partial class gameSystem
 		app.mnuFlg = 0;
 		app.btl_jump = 0;
 		app.act_chr_flg = false;
+		// 経験値・お金の倍率 (普通の戦闘は 1)
+		app.get_exp_late = app.get_exp_late2 = app.get_gold_late = app.get_gold_late2 = 1;
 
 		/* カメラ */
 		btl_default_cam_type_get(app, 0);

@@ -64,7 +64,7 @@ public partial class gameSystem
 	public const int SYS_KEY_BUTTON_MOVE = 768;		// slide; reads set_move[..,2]
 	public const int SYS_KEY_BUTTON_MOVE_END = 1024;	// single bit beside OFF in the status flags (33.cs:211)
 
-	// 方向キー (bit 0 上, 3 下, 6 左, 7 右: 78.cs:901-924)
+	// 方向キー: bit 0 上, 3 下, 6 右, 7 左 as the field and menus read them (47.cs:1346-1378, 8.cs:971)
 	public const long DEF_KEY_MOVE = 201;	// 128|64|8|1 (79.cs:441)
 
 	// アナログキーの方向幅 (4096 = 1周, 4*4DIR + 4*8DIR = 4096: 79.cs:166-209); inferred equal 45° sectors

@@ -162,6 +162,7 @@ public partial class gameSystem
 	// キーコード表: {key code, 0 press/1 release, button (0x1000|n = sys_save[n]), 0 key down/1 key up, key type}
 	// codes are those of key_code_event_*_chk. Buttons 0..3 are up/right/down/left (icade_setState),
 	// 4..11 the eight iCade buttons whose letters press on codes 4..11 and release on codes 16..23.
+	// A button's joy bit is icade_joy_tbl[button][0] (81.cs): 0x01 up, 0x40 right, 0x08 down, 0x80 left.
 	// Types: 0 iCade letters, 1 keys, 2 pad. Ends with -1.
 	int[][] icade_key_code_tbl = new int[][] {
 		new int[] { 4, 0, 4, 0, 0 },	new int[] { 16, 1, 4, 0, 0 },	// Y / T

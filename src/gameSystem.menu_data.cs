@@ -84,6 +84,29 @@ public partial class gameSystem
 		item_effect_no_tbl[3][3] = 50;
 
 		//-------------------------------------------------
+		//	warp (Exit Charm, warp skills): the towns to pick
+		//-------------------------------------------------
+		// Town n is listed once one of its two visit bits (scr_hensu 312.., bit value + 1) is set;
+		// -1 = no bit. Town 0 is the town of the world map (bit 1, set by game_data_init).
+		map_bit_tbl = new short[][] {
+			new short[] { 0, -1 },
+		};
+		// Its world_point_tbl point, and the world map tile (field 0) the warp lands on: the
+		// tile below the town entrance (17,11).
+		mini_map_town_point = new int[] { 0 };
+		map_jump_pos_tbl = new short[][] {
+			new short[] { 17, 12 },
+		};
+		// The ship's and airship's spot for each town (only with a ship or airship in use); the
+		// ship takes row 3 while scr_hensu[22] <= 100.
+		ship_jump_pos_tbl = new short[][] {
+			new short[] { 17, 12 }, new short[] { 17, 12 }, new short[] { 17, 12 }, new short[] { 17, 12 },
+		};
+		air_ship_jump_pos_tbl = new short[][] {
+			new short[] { 17, 12 },
+		};
+
+		//-------------------------------------------------
 		//	equipment and custom
 		//-------------------------------------------------
 		// Attack of weapons 70-149.
@@ -92,6 +115,9 @@ public partial class gameSystem
 		wep_str_tbl[1] = 25;
 		wep_str_tbl[2] = 8;
 		wep_str_tbl[3] = 18;
+
+		// A weapon's name colour (col_tbl) by its number of effect slots 0-4.
+		col_idx_tbl = new int[] { 0, 1, 4, 3, 2 };
 
 		// Best gear: list mode i equips through item_soubi mode soubi_type_tbl2[i].
 		soubi_type_tbl2 = new int[] { 0, 1, 2 };
@@ -103,6 +129,10 @@ public partial class gameSystem
 			wep_custom_per_tbl[i, 0] = 10;
 			wep_custom_per_tbl[i, 1] = 1;
 		}
+
+		// The slash between a value and its maximum, per number colour (ptn_top_tbl): the
+		// pattern after the ten digits of that colour.
+		num_col_slash_tbl = new int[] { 10, 23, 36, 49, 62 };
 
 		//-------------------------------------------------
 		//	texts
