@@ -5,8 +5,8 @@ public partial class gameSystem {
 
 	private short[] quest_narabi_tbl;
 	private int[] soubi_idx_tbl = {514, 522, 530, 466};
-	private int[] soubi_type_tbl = {0, 3, 7};
-	private int[] item_type_tbl = {1, 0, 0, 2, 3, 0, 0};
+	private int[] soubi_type_tbl = {0, 3, 7, 8};
+	private int[] item_type_tbl = {1, 0, 0, 2, 3, 0, 0, 4, 256};
 
 	private sbyte[][]	map_item_max_tbl = new sbyte[][]{
 			new sbyte[]{3, 0, 0, 0,  0, 0, 0, 0,  0, 0},

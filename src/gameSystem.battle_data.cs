@@ -15,6 +15,9 @@ public partial class gameSystem
 		"Slime", "Bat", "Wolf", "Golem", "Sorcerer", "Dragon",
 	};
 
+	// マップごとの戦闘背景番号 (scr_hensu[299]-1; ワールドマップは足元のマスで決める)
+	short[] btl_map_num_tbl = { 5, 6 };
+
 	// Fills the tables that the first commit declares and never fills (called from Start).
 	void battle_data_init()
 	{

@@ -33,8 +33,6 @@ public partial class gameSystem
 	float req_efe_delay;			//					   遅れ(秒)
 	float req_efe_size = 1.0f;		//					   大きさ
 
-	// マップごとの戦闘背景番号 (scr_hensu[299]-1; ワールドマップは足元のマスで決める)
-	short[] btl_map_num_tbl = { 5, 6 };
 
 	// 状態異常とそのカウンタ番号 {カウンタ, btl_chr_stat のビット}
 	int[,] btl_stat_cnt_tbl = {
@@ -1090,8 +1088,9 @@ public partial class gameSystem
 		use_skill_list_set(app, -1, app.scr_hensu[269 + idx], 5);
 		if (app.have_item_list_max == 0 || app.bcombo_num_max <= 0)
 		{
+			// バースト技が無い: 当てたスキルの結果をそのまま反映して終わる
 			app.bcombo_ply_flg = false;
-			app.btl_pha = 5;
+			btl_act_end(app, 0);
 			return;
 		}
 		s = app.have_item_list[app.bcombo_num_idx % app.have_item_list_max];

@@ -92,18 +92,18 @@ public partial class gameSystem
 			new short[] { 0, -1 },
 		};
 		// Its world_point_tbl point, and the world map tile (field 0) the warp lands on: the
-		// tile below the town entrance (17,11).
+		// tile below the town entrance (18,12).
 		mini_map_town_point = new int[] { 0 };
 		map_jump_pos_tbl = new short[][] {
-			new short[] { 17, 12 },
+			new short[] { 18, 13 },
 		};
 		// The ship's and airship's spot for each town (only with a ship or airship in use); the
 		// ship takes row 3 while scr_hensu[22] <= 100.
 		ship_jump_pos_tbl = new short[][] {
-			new short[] { 17, 12 }, new short[] { 17, 12 }, new short[] { 17, 12 }, new short[] { 17, 12 },
+			new short[] { 18, 13 }, new short[] { 18, 13 }, new short[] { 18, 13 }, new short[] { 18, 13 },
 		};
 		air_ship_jump_pos_tbl = new short[][] {
-			new short[] { 17, 12 },
+			new short[] { 18, 13 },
 		};
 
 		//-------------------------------------------------
@@ -137,6 +137,13 @@ public partial class gameSystem
 		//-------------------------------------------------
 		//	texts
 		//-------------------------------------------------
+		// Option id -> its row of opt_dat_str (gameSystem.menu.cs): the rows follow the option
+		// ids, so row 14 is the difficulty the save slots show (save_item_draw).
+		opt_dat_idx = new sbyte[15];
+		for (i = 0; i < 15; i++) {
+			opt_dat_idx[i] = (sbyte)i;
+		}
+
 		// Weapon effects 1-16 (the custom screen): the name, and the line shown for it.
 		e_add_para_name = new string[] {
 			"STR", "VIT", "INT", "SPD", "Effect 5", "Effect 6", "Effect 7", "Effect 8",
@@ -145,7 +152,7 @@ public partial class gameSystem
 		add_para_name = e_add_para_name;
 		e_add_para_str = new string[16];
 		for (i = 0; i < 16; i++) {
-			e_add_para_str[i] = "Raises " + e_add_para_name[i] + ".";
+			e_add_para_str[i] = "Adds the " + e_add_para_name[i] + " effect.";
 		}
 		add_para_str = e_add_para_str;
 
@@ -177,8 +184,6 @@ public partial class gameSystem
 		}
 		e_quest_name_tbl[0] = "The Journey";
 		e_quest_setumei_tbl[0] = new string[] { "Leave home and see the world.", "Visit the town to the north." };
-		e_quest_name_tbl[76] = "Errand";
-		e_quest_setumei_tbl[76] = new string[] { "Shopkeeper", "Town", "Bring me three herbs.", "", "", "100 G" };
 		quest_name_tbl = e_quest_name_tbl;
 		quest_setumei_tbl = e_quest_setumei_tbl;
 		// { quest, flag that starts the count, kills needed, flag that counts, enemy }: none
