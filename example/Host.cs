@@ -1,5 +1,5 @@
 // The host's part: what Unity does for this game. It makes the scene (the main camera carrying the
-// gameSystem component, the directional light, the particle object), calls Start once and then one Update a frame, and
+// gameSystem component, the directional light, the particle object), calls Start once and then each component's Update once a frame, and
 // resumes the coroutines after each Update.
 using System.Reflection;
 using UnityEngine;
@@ -7,6 +7,7 @@ using UnityEngine;
 public static class Host
 {
 	public static gameSystem game;
+	static ParticleScript2 particle;
 
 	// Unity calls the component's messages by name, private or not.
 	public static object Call(string name, params object[] args)
@@ -22,7 +23,7 @@ public static class Host
 		cam.AddComponent<Camera>();
 		Camera.main = cam.camera;
 		new GameObject("Directional light").AddComponent<Light>();
-		new GameObject("Particle2").AddComponent<ParticleScript2>();
+		particle = new GameObject("Particle2").AddComponent<ParticleScript2>();
 		game = cam.AddComponent<gameSystem>();
 		Call("Start");
 		return game;
@@ -35,6 +36,7 @@ public static class Host
 		Time.frameCount++;
 		Time.time += Time.deltaTime;
 		Call("Update");
+		particle.GetType().GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(particle, null);
 		game.step_coroutines();
 		Input.host_frame_end();
 	}

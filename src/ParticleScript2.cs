@@ -1,6 +1,6 @@
-// ParticleScript2: the particle component. The host puts one on the scene object "Particle2"
-// (battle effects, gameSystem.efe_particle_set_sub) and sets Glb.Wk.touch_particle (the touch
-// sparkle). A particle is an object loaded by name from Resources (an empty object when there is
+// ParticleScript2: the particle component on the scene object "Particle2" (battle effects,
+// gameSystem.efe_particle_set_sub; the game's Start also keeps it as Glb.Wk.touch_particle, the
+// touch sparkle). A particle is an object loaded by name from Resources (an empty object when there is
 // none) placed where asked. A named one stays until the game destroys it (it finds it again by
 // name); an unnamed one goes when its time is up.
 using System.Collections.Generic;
@@ -21,6 +21,7 @@ public class ParticleScript2 : MonoBehaviour
 		public int mode;			// 対象キャラ (1～, 0:なし)
 		public bool se_flg;			// 効果音を鳴らす
 		public float se_vol;		// 効果音の音量 0～1
+		public bool efe_flg;		// 戦闘エフェクト (終わるとゲームの req_efe_idx を減らす)
 	}
 	public List<par_wk> par_list = new List<par_wk>();
 
@@ -48,6 +49,13 @@ public class ParticleScript2 : MonoBehaviour
 		p.mode = mode;
 		p.se_flg = mo_flg;
 		p.se_vol = vol;
+		p.efe_flg = true;
+	}
+
+	// 毎フレーム: 終わったパーティクルを外す
+	void Update()
+	{
+		par_sweep();
 	}
 
 	par_wk par_make(string name, string par_name)
@@ -75,10 +83,14 @@ public class ParticleScript2 : MonoBehaviour
 	{
 		for (int i = par_list.Count - 1; i >= 0; i--) {
 			par_wk p = par_list[i];
-			if (p.obj == null) {
-				par_list.RemoveAt(i);
-			} else if (p.end_time >= 0 && Time.time >= p.end_time) {
+			if (p.obj != null && p.end_time >= 0 && Time.time >= p.end_time) {
 				Object.Destroy(p.obj);
+			}
+			if (p.obj == null) {
+				// a battle effect that ends tells the game, whose effect slots wait for it
+				if (p.efe_flg) {
+					Glb.Wk.game_system.req_efe_idx--;
+				}
 				par_list.RemoveAt(i);
 			}
 		}

@@ -197,7 +197,7 @@ public partial class gameSystem
 	int xplay_chk_cnt;
 	int kakin_ans_flg;
 	int kakin_cancel_flg;
-	int req_efe_idx;
+	public int req_efe_idx;		// live battle effects (efe_req counts them, the particle component ends them)
 	bool cam_shake_flg;
 	int cam_shake_time;
 	int cam_shake_set_id;

@@ -2,7 +2,8 @@
 // names, the licence check, the xplay game pad, the network check, the priritec purchase plug-in,
 // analytics, news, the inquiry form and the web-page jump.
 // Here: the paths come from a setting (GAME_SAVE_DIR, default a "save" folder beside the
-// program); the licence check reports the build as NOT genuine; there is no xplay pad and no
+// program, made on first use); the licence check reports the build as NOT genuine (only a
+// test's own call changes that); there is no xplay pad and no
 // network; the purchase plug-in answers unpaid unless a test sets points with
 // priritec_test_point_set; analytics, news, the inquiry and the web-page jump are accepted and
 // dropped (no URL is ever called).
@@ -26,6 +27,8 @@ public static class Binding
 		if (!dir.EndsWith(Path.DirectorySeparatorChar.ToString()) && !dir.EndsWith("/")) {
 			dir += Path.DirectorySeparatorChar;
 		}
+		// the phone's storage folder always exists; here it is made on first use
+		Directory.CreateDirectory(dir);
 		return dir;
 	}
 
@@ -40,7 +43,12 @@ public static class Binding
 	public static string ver_str_get() { return "1.0.0"; }
 
 	// licence check: nonzero = not genuine (the purchase menu stays shut)
-	public static int crack_chk() { return 1; }
+	static int crack_state = 1;
+	public static int crack_chk() { return crack_state; }
+
+	// test hook: a test's own call may report the build genuine (0) to reach the purchase
+	// screens behind the check, and must set it back (1)
+	public static void crack_test_set(int st) { crack_state = st; }
 
 	// xplay game pad: none
 	public static int xplay_chk() { return 0; }
@@ -81,13 +89,17 @@ public static class Binding
 	public static void priritec_test_point_set(int pt) { test_point = pt; }
 
 	//-------------------------------------------------
-	//	accepted and dropped
+	//	accepted and dropped (what was asked is kept; nothing is called)
 	//-------------------------------------------------
+	public static bool news_open;		// the title's news banner is up
+	public static int otoiawase_cnt;	// inquiry forms asked for
+	public static string web_page;		// the last page asked of jump_web_page2
+
 	public static void analytics_create() { }
 	public static void analytics_destroy() { }
 	public static void analytics_send(string category, string action, string label, long value) { }
-	public static void news_req(int x, int y) { }
-	public static void news_release() { }
-	public static void otoiawase_req(string app_id) { }
-	public static int jump_web_page2(string url, string err_url) { return 0; }
+	public static void news_req(int x, int y) { news_open = true; }
+	public static void news_release() { news_open = false; }
+	public static void otoiawase_req(string app_id) { otoiawase_cnt++; }
+	public static int jump_web_page2(string url, string err_url) { web_page = url; return 0; }
 }

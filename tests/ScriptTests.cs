@@ -120,7 +120,7 @@ public class ScriptTests
 		Assert.Equal("Grr! A monster attacks!", Line0);
 		Page();
 		Until(() => Pha == 32 || Pha == 49);
-		Assert.Equal(60, H[317]);
+		Assert.Equal(61, H[317]);
 	}
 
 	[Fact]
