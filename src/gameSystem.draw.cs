@@ -173,9 +173,6 @@ public partial class gameSystem
 		if (r.tex >= tex_tbl.Length || tex_tbl[r.tex] == null) return;
 		Texture2D tex = tex_tbl[r.tex];
 
-		// このフレームで使ったテクスチャとして残す
-		Texture.used.Add(tex.name);
-
 		int sx = r.sx, sy = r.sy, sw = r.sw, sh = r.sh;
 		if (sx == -1) {
 			sx = 0;
@@ -221,10 +218,7 @@ public partial class gameSystem
 	// マップチップ書き込みに使う画像の指定 (bit15 はマップチップの印)
 	private void spr_req_font_set(int no)
 	{
-		int tno = no & 0x7fff;
-		if (tno < tex_tbl.Length && tex_tbl[tno] != null) {
-			Texture.used.Add(tex_tbl[tno].name);
-		}
+		shared_data.map_write_texture = no & 0x7fff;
 	}
 
 	// テクスチャ切り出しの内側ずらし (マップチップの継ぎ目対策に 0.5)
@@ -310,7 +304,6 @@ public partial class gameSystem
 		x += shared_data.sys_2d_ofs_x;
 		y += shared_data.sys_2d_ofs_y;
 		if (no != -1 && tex_tbl[no] != null) {
-			Texture.used.Add(tex_tbl[no].name);
 			Color dR = new Color(1.0f, 1.0f, 1.0f, 1.0f);
 			drawImage(no, x, y, sx, sy, sw, sh, 1.0f, 1.0f, 0.0f, 0, 0, dR, dR, dR, dR, 0, shared_data.sprite_hanten_flg);
 		}
