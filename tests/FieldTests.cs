@@ -104,4 +104,28 @@ public class FieldTests
 		Assert.Equal(0, Hensu[299]);
 		Assert.Equal(new[] { 18 * 60, 13 * 60 }, new[] { PlyX, PlyY });
 	}
+
+	// the tap-to-walk route (GSYS route search): round a character to the tile behind it; a wall
+	// tile has no path, so the party goes only as near as it can, with no target mark
+	[Fact]
+	public void Tap_walks_round_a_character_and_not_into_a_wall()
+	{
+		NewGame();
+		TapTile(13, 14);				// below the talker at (13,12)
+		Frames(60);
+		Assert.Equal(new[] { 13 * 60, 14 * 60 }, new[] { PlyX, PlyY });
+		TapTile(13, 11);				// behind the talker
+		bool round = false;
+		for (int i = 0; i < 120 && (PlyX != 13 * 60 || PlyY != 11 * 60); i++) {
+			Host.Frame();
+			round |= PlyX != 13 * 60;
+		}
+		Assert.Equal(new[] { 13 * 60, 11 * 60 }, new[] { PlyX, PlyY });
+		Assert.True(round);
+
+		TapTile(13, 8);					// in the wall above the top row
+		Frames(90);
+		Assert.Equal(new[] { 13 * 60, 10 * 60 }, new[] { PlyX, PlyY });
+		Assert.Equal(-1, (short)Priv.Get(App, "ply_next_pos_disp_x"));
+	}
 }

@@ -9,8 +9,16 @@ static class Priv
 	public static object Call(object o, string name, params object[] args)
 	{
 		foreach (MethodInfo m in o.GetType().GetMethods(ALL))
-			if (m.Name == name && m.GetParameters().Length == args.Length) return m.Invoke(o, args);
+			if (m.Name == name && Fits(m.GetParameters(), args)) return m.Invoke(o, args);
 		throw new MissingMethodException(name);
+	}
+
+	static bool Fits(ParameterInfo[] p, object[] args)
+	{
+		if (p.Length != args.Length) return false;
+		for (int i = 0; i < p.Length; i++)
+			if (args[i] != null && !p[i].ParameterType.IsInstanceOfType(args[i])) return false;
+		return true;
 	}
 
 	public static object Get(object o, string name)
