@@ -24,8 +24,8 @@ public partial class gameSystem {
 		public short air_ship_obj_y;
 		public int air_ship_ofy;
 		public int all_damage_point;
-		public short[] all_idx = new short[1000];	// image slot per pattern; pattern sets start up to 794 (+21 bust-ups)
-		public int[] all_ptn = new int[1000 * 4];	// x,y,w,h per pattern
+		public short[] all_idx = new short[1024];	// image slot per pattern; the help picture is registered at 1010-1013
+		public int[] all_ptn = new int[1024 * 4];	// x,y,w,h per pattern
 		public int ambient_light_chg_tim;
 		public sbyte[] any_buff = new sbyte[524288];	// file/record buffer, 512 KiB (file_cash_set)
 		public string[] any_str = strs(4);	// four text lines

@@ -156,7 +156,7 @@ public partial class gameSystem
 		new string[] { "" },
 		new string[] { "" },
 		new string[] { "Reset" },
-		new string[] { "Normal", "Fast", "Instant" },
+		new string[] { "Slow", "Normal", "Instant" },
 		new string[] { "Off", "On" },
 		new string[] { "Off", "On", "Large" },
 		new string[] { "Set" },

@@ -92,17 +92,16 @@ public partial class gameSystem
 	// 0-7 set by the scripts (codes 2996/2997), 8 when flags 510-529 are all 2, and from 9 three
 	// ranks for each counter of the record list (tropy_data_achivement_exec: base 9 + 3 per
 	// counter, in that list's order).
-	public const int TROPHY_MAX = 48;
-	static string[] trophy_cnt_txt = {
-		"Gold Earned", "Times Fallen", "Foes Defeated", "Damage Dealt", "Gold in a Battle",
-		"EXP in a Battle", "Best Combo", "Overkills", "Gold Spent", "Weapon Level",
-		"Hidden Record", "Experience", "Treasures Found",
-	};
+	const int TROPHY_MAX = 48;
 
-	// the record list (menu_rireki_draw), in para_idx_tbl's order
+	// the counters of the record list (menu_rireki_draw's para_idx_tbl, the same order as the
+	// trophy ranks): 1097 steps (encounter_chk), 1099 enemies defeated, 1101 field skills used,
+	// 1085 damage, 1103 best hit, 1010 most damage taken, 1012 best combo, 1009 overkills,
+	// 1005 gold spent, 1078 best weapon level, 1079 (shown once flag 134 is set), 1003 (once
+	// flag 133 is set), 1105 treasures found
 	static string[] rireki_txt = {
-		"Gold earned", "Times fallen", "Foes defeated", "Damage dealt", "Most gold in a battle",
-		"Most EXP in a battle", "Best combo", "Most overkills", "Gold spent", "Best weapon level",
+		"Steps walked", "Enemies defeated", "Field skills used", "Damage dealt", "Best hit",
+		"Most damage taken", "Best combo", "Most overkills", "Gold spent", "Best weapon level",
 		"Hidden record", "Experience", "Treasures found",
 	};
 
@@ -121,7 +120,7 @@ public partial class gameSystem
 			} else if (i == 8) {
 				msg[i] = new string[] { "Completist", "Every side task is done." };
 			} else {
-				msg[i] = new string[] { trophy_cnt_txt[(i - 9) / 3], "Rank " + ((i - 9) % 3 + 1) + " reached." };
+				msg[i] = new string[] { rireki_txt[(i - 9) / 3], "Rank " + ((i - 9) % 3 + 1) + " reached." };
 			}
 		}
 		trophy_tbl[TROPHY_MAX] = new int[] { -1, -1 };
