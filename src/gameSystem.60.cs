@@ -30,7 +30,7 @@ public partial class gameSystem {
 	    "c_cin_17","c_cin_18","c_cin_19","c_cin_20","c_cin_21","c_cin_6vic"};
     /// <summary>
     /// Four entries per anime_name_tbl entry, one per party model index 0-3, read as
-    /// anime_layer_tbl[i * 4 + chr]. There must be at least KEY_DIR_ANA_ALL rows.
+    /// anime_layer_tbl[i * 4 + chr]. There must be a row for each anime_name_tbl entry.
     /// </summary>
     private short[] anime_layer_tbl = new short[] {
 	0,2,1,3,
