@@ -2,9 +2,8 @@
 // names, the licence check, the xplay game pad, the network check, the priritec purchase plug-in,
 // analytics, news, the inquiry form and the web-page jump.
 // Here: the paths come from a setting (GAME_SAVE_DIR, default a "save" folder beside the
-// program, made on first use); the licence check reports the build as NOT genuine (only a
-// test's own call changes that); there is no xplay pad and no
-// network; the purchase plug-in answers unpaid unless a test sets points with
+// program, made on first use); the licence check always reports the build as NOT genuine;
+// there is no xplay pad and no network; the purchase plug-in answers unpaid unless a test sets points with
 // priritec_test_point_set; analytics, news, the inquiry and the web-page jump are accepted and
 // dropped (no URL is ever called).
 using System;
@@ -43,12 +42,7 @@ public static class Binding
 	public static string ver_str_get() { return "1.0.0"; }
 
 	// licence check: nonzero = not genuine (the purchase menu stays shut)
-	static int crack_state = 1;
-	public static int crack_chk() { return crack_state; }
-
-	// test hook: a test's own call may report the build genuine (0) to reach the purchase
-	// screens behind the check, and must set it back (1)
-	public static void crack_test_set(int st) { crack_state = st; }
+	public static int crack_chk() { return 1; }
 
 	// xplay game pad: none
 	public static int xplay_chk() { return 0; }

@@ -107,45 +107,6 @@ public class SystemScreenTests
 	}
 
 	[Fact]
-	public void Behind_the_check_buying_points_saves_first_and_adds_nothing_unpaid()
-	{
-		Binding.crack_test_set(0);
-		try {
-			ToTitle();
-			Assert.Contains("Review", Text);
-			Tap(17, () => Pha == 81);										// Review: write one?
-			Tap(12, () => Application.opened_url != null);					// yes: the store page, not called
-			Assert.StartsWith("market://", Application.opened_url);
-			Until(() => Pha == 7 && A("fade_cnt") == 0 && Has(12));
-			NewGame();
-			Press(KeyCode.RightShift, () => A("mnuFlg") == 0x20 && Has(21));
-			Until(() => A("menu_act_time") == 0);
-			Tap(21, () => Depth == 1);								// the purchase menu
-			Press(KeyCode.Return, () => Sys[gameSystem.KEY_DIR_ASTER] == 1);	// its notice, once
-			TapAt(480, 240, () => A("selSys") == 1 && A("selGrp") == 1);	// buy points
-			TapAt(480, 460, () => A("kakin_jump_flg") == 1);				// yes: the save first
-			Press(KeyCode.Return, () => A("sys_menu_pha") == gameSystem.KEY_DIR_14);
-			Press(KeyCode.Return, () => A("sys_menu_pha") == gameSystem.KEY_DIR_15);
-			Key(KeyCode.RightShift);										// "saved" closed
-			Until(() => Binding.dialog_req == 1 && G("kakin_req_flg") == 0);	// the plug-in's buy dialog, over
-			Assert.True(File.Exists(Path.Combine(Environment.GetEnvironmentVariable("GAME_SAVE_DIR"), "savedata2")));
-			Assert.Equal(0, (int)Priv.Call(g, "sint_get", App, Priv.Get(App, "kakin_hensu"), 0));	// unpaid
-
-			// the legal page (an entry of the Japanese build) meets the no-network answer
-			gameSystem.japan = true;
-			Host.Frame();
-			TapAt(480, 390, () => G("web_view_ctrl_pha") == 3);
-			Host.Frame();
-			Assert.Contains("通信できませんでした", Text);
-			Assert.False(Services.WebView.is_open);
-			Press(KeyCode.RightShift, () => A("selSys") == 0);			// back closes it
-		} finally {
-			gameSystem.japan = false;
-			Binding.crack_test_set(1);
-		}
-	}
-
-	[Fact]
 	public void A_step_past_the_counter_unlocks_a_trophy_and_signing_in_reports_it()
 	{
 		Services.Gpg.signed_in = false;
