@@ -5,59 +5,16 @@ using Xunit;
 // stops at a wall; a warp takes the party to the town (field 1) with its name banner and back.
 // Map layout (src/Resources/map000_*, map001_*): the world's walkable square is x 10..25, y 10..19
 // (60 px tiles), the start is (15,15), the town's entrance (18,12); the town's door is (9,14).
-public class FieldTests
+public class FieldTests : Play
 {
-	readonly gameSystem g = Priv.Boot();
-
-	object App { get { return Priv.Get(g, "gameLibWork"); } }
-	int Pha { get { return (int)Priv.Get(App, "gamPha"); } }
-	short[] Hensu { get { return (short[])Priv.Get(App, "scr_hensu"); } }
-	int PlyX { get { return ((short[])Priv.Get(App, "gchr_x"))[(int)Priv.Get(App, "plyIdx")]; } }
-	int PlyY { get { return ((short[])Priv.Get(App, "gchr_y"))[(int)Priv.Get(App, "plyIdx")]; } }
-	int ScrX { get { return (int)Priv.Get(App, "scr_x"); } }
-	int ScrY { get { return (int)Priv.Get(App, "scr_y"); } }
-
-	static void Frames(int n) { for (int i = 0; i < n; i++) Host.Frame(); }
-	static void Tap(int x, int y)
-	{
-		Input.host_touch(0, x, Screen.height - y, TouchPhase.Began); Host.Frame();
-		Input.host_touch(0, x, Screen.height - y, TouchPhase.Ended); Host.Frame();
-	}
-	static void Press(KeyCode k) { Input.host_key(k, true); Host.Frame(); Input.host_key(k, false); Host.Frame(); }
-	// taps the map tile (tx,ty) on the screen
-	void TapTile(int tx, int ty) { Tap(tx * 60 + 30 - ScrX, ty * 60 + 30 - ScrY); }
-	// until the map is loaded and its script has placed the party
-	void WaitField()
-	{
-		for (int i = 0; i < 300 && (Pha != 13 || (int)Priv.Get(g, "coroutine_pha") != 0); i++) Host.Frame();
-		Frames(5);
-	}
-
-	// Title -> New Game -> Normal -> loading (11, 12) -> field (13), then the opening pages closed.
-	void NewGame()
-	{
-		Frames(120);
-		Tap(480, 320);					// the first-run notice
-		Frames(20);
-		Press(KeyCode.UpArrow);			// the analytics question
-		Press(KeyCode.Return);
-		for (int i = 0; i < 600 && !Font.requested.ToString().Contains("New Game"); i++) Host.Frame();
-		Tap(331, 434);					// New Game
-		Frames(20);
-		Assert.Equal(57, Pha);
-		Tap(480, 434);					// Normal
-		WaitField();
-		Frames(60);						// the opening message types out
-		for (int i = 0; i < 20 && (int)Priv.Get(App, "scr_msg_wait") != 0; i++) {
-			Press(KeyCode.Return);
-			Frames(60);
-		}
-	}
+	int PlyX { get { return Pos[0]; } }
+	int PlyY { get { return Pos[1]; } }
+	short[] Hensu { get { return H; } }
 
 	[Fact]
 	public void New_game_reaches_the_world_map()
 	{
-		NewGame();
+		NewGame(1);
 		Assert.Equal(13, Pha);
 		Assert.Equal(0, Hensu[299]);		// field 0, place 0
 		Assert.Equal(36, (short)Priv.Get(App, "map_size_x"));
@@ -70,7 +27,7 @@ public class FieldTests
 	[Fact]
 	public void Walking_up_stops_at_the_wall()
 	{
-		NewGame();
+		NewGame(1);
 		// the chip above the top row is a wall, the one in it floor (hit < atrWlk[1] walks)
 		short wall = ((short[])Priv.Get(App, "atrWlk"))[1];
 		Assert.True((int)Priv.Call(g, "map_hit_get", App, 0, 15, 9) >= wall);
@@ -86,7 +43,7 @@ public class FieldTests
 	[Fact]
 	public void Warp_goes_to_the_town_and_back()
 	{
-		NewGame();
+		NewGame(1);
 		TapTile(18, 12);				// the town's entrance
 		for (int i = 0; i < 200 && Hensu[299] != 1; i++) Host.Frame();
 		WaitField();
@@ -110,7 +67,7 @@ public class FieldTests
 	[Fact]
 	public void Tap_walks_round_a_character_and_not_into_a_wall()
 	{
-		NewGame();
+		NewGame(1);
 		TapTile(13, 14);				// below the talker at (13,12)
 		Frames(60);
 		Assert.Equal(new[] { 13 * 60, 14 * 60 }, new[] { PlyX, PlyY });
