@@ -14,9 +14,6 @@ public partial class gameSystem
     /// </summary>
     private short[] wep_str_tbl;
     /// <summary>
-    /// Indexed by armor id - 150.
-    /// </summary>
-    /// <summary>
     /// Starts or stops an ice slide for character cidx, keeping its step in slot midx. On the map's
     /// ice tile the step is one 60-unit tile in the facing direction, shortened on each blocked
     /// try. A diagonal that stays blocked falls back to a single axis. The stored step is then

@@ -11,6 +11,73 @@ public partial class gameSystem
     private gameSystem.SHARED_DATA shared_data = new gameSystem.SHARED_DATA();
 
     // colorTbl
+    private int[] efe_col_tbl = new int[] {
+		0x000000,	// 0 black
+		0x00a050,	// 1 heal
+		0xff0000,	// 2 red
+		0x50ff50,
+		0x161616,
+		0xd8d8d8,
+		0xf8f8f8,
+		0xa89868,	// 7 brown
+		0x606060,
+		0xb98b07,
+		0xbbbbbb,
+		0xb5b576,
+		0xffa61d,	// 12 orange
+		0xfff000,	// 13 yellow
+		0xfffab4,
+		0x3c2814,
+		0xe00000,
+		0x00ffff,	// 17 cyan
+		0xffffff,	// 18 white
+		0x0000ff,	// 19 blue
+		0x000000,
+		0x000000,
+		0x00ff00,
+		0xff00ff,	// 23 magenta
+		0x0000ff,
+		0xebebeb,
+		0xe1e8ed,
+		0xffef9a,
+		0xfff7d8, 
+		0xfffafc,
+		0x949eb1,
+		0xe6d50c,
+		0x2f4b7c,
+		0xc0c0c0,
+		0x00f0ff,	// 34 cyan
+		0x000000,
+		0x000000,
+		0xc0c0c0,
+		0xe8e8e8,
+		0x989898,
+		0xd0d0d0,
+		0xe0e0e0,
+		0xa0a0a0,
+		0x808080,
+		0x000000,
+		0xff0080,	// 45 pink
+		0x0094ff,
+		0x0036ff,
+		0x000000,
+		0x000000,
+		0x000000,
+		0x000000,
+		0x000000,
+		0xd0d0d0,
+		0x484848,
+		0x686868,
+		0x404040,
+		0x00ffff,
+		0x6aff42,
+		0xff80ff,	// 59 magenta
+		0xffffff,
+		0x7f7f7f,
+		0x606060,
+		0x5d9c22,
+		0x92bb35
+	};
 
     // item pouce
     private short[] item_base_tbl = new short[] { 0, 70, 150, 202, 240, 272 };
@@ -142,8 +209,8 @@ public partial class gameSystem
 
             // a ends at the first band whose base is above e. scr_hensu[288] packs band-1 in the
             // high byte and the offset within that band in the low byte. For example, e=160 gives
-            // a=2 and (1<<8)|10 = 0x10A.
-            for (a = 0; a < 5; a++)
+            // a=3 and (2<<8)|10 = 0x20A.
+            for (a = 0; a < item_base_tbl.Length; a++)
             {
                 if (e < item_base_tbl[a])
                     break;
@@ -376,7 +443,7 @@ public partial class gameSystem
                     // 2*spd is below 2: with spd 3 it is drawn 2 of every 6. spd must not be 0.
                     if (((app.efe_draw_time >> 1) % (app.efe_draw_spd << 1)) < 2)
                     {
-                        __setColor(app, col_tbl[app.efe_draw_next_bg]);
+                        __setColor(app, efe_col_tbl[app.efe_draw_next_bg]);
                         _fillRect(x, y, w, h);
                     }
                 }
@@ -387,7 +454,7 @@ public partial class gameSystem
                     h = screen_height;
                     if (((app.efe_draw_time >> 1) % (app.efe_draw_spd << 1)) < 2)
                     {
-                        __setColor(app, col_tbl[app.efe_draw_next_bg]);
+                        __setColor(app, efe_col_tbl[app.efe_draw_next_bg]);
                         _fillRect(x, y, w, h);
                     }
                 }

@@ -33,11 +33,6 @@ public partial class gameSystem
 	};
 
     /// <summary>
-    /// First item number of each equipment category, indexed by the slot argument of equ_set. For
-    /// example, slot 2 with index 5 gives item 1951 + 5 = 1956.
-    /// </summary>
-
-    /// <summary>
     /// Sets a flag or variable to a random value below rmax that differs from rnot.
     /// </summary>
     /// <param name="typ">0 for a flag, otherwise a variable.</param>

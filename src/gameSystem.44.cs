@@ -1,12 +1,5 @@
 public partial class gameSystem
 {
-	/// <summary>
-	/// Indexed by direction; each pair names the two corners tested while moving that way. Corner
-	/// codes: 0 is the object origin, 1 adds width-1, 2 adds height-1 and 3 adds both. This matches
-	/// the corner order in chr_height_set, so gchr_height[oya][code] compares the same corner.
-	/// </summary>
-
-
 	short [][][] mag_bom_tbl =	{
 		new short[][]{ // 磁気(丸)爆弾
 			new short[]{0,-20,7,4,2,-1},

@@ -528,9 +528,9 @@ public partial class gameSystem
 
     long[][] icade_joy_tbl = new long[][]{
         new long[]{(1 << 0), (1 << 3)}, // UP
-        new long[]{(1 << 6), (1 << 7)}, // LEFT
+        new long[]{(1 << 6), (1 << 7)}, // RIGHT
         new long[]{(1 << 3), (1 << 2)}, // DOWN
-        new long[]{(1 << 7), (1 << 5)}, // RIGHT
+        new long[]{(1 << 7), (1 << 5)}, // LEFT
         new long[]{(1 << 8)}, // Button 1
         new long[]{(1 << 9)}, // 2
         new long[]{(1 << 10)}, // 3

@@ -1,49 +1,19 @@
-using System;
-using System.IO;
+using UnityEngine;
 
 //*******************************************************************************
 //* ファイル読込
 //*   ゲームが名前で読むデータ (sjis、スクリプト、マップ、画像など) を
-//*   Resources フォルダ (UnityEngine.Resources.root) から読む
+//*   Resources から TextAsset として読む
 //*******************************************************************************
 public class sysFile
 {
 	// name のファイルを丸ごと読む。size に長さ、無ければ size 0 で null
-	// 名前は拡張子なし (Resources と同じ)。同じ名前のファイルがそのままあればそれを読む
+	// 名前は拡張子なし (Resources と同じ)
 	public static byte[] fread_buff(string name, out int size)
 	{
-		byte[] buff = null;
-		string path = fread_path(name);
+		TextAsset a = string.IsNullOrEmpty(name) ? null : Resources.Load(name, typeof(TextAsset)) as TextAsset;
 
-		size = 0;
-		if (path != null) {
-			try {
-				buff = File.ReadAllBytes(path);
-				size = buff.Length;
-			} catch (Exception e) {
-				buff = null;
-				size = 0;
-			}
-		}
-		return buff;
-	}
-
-	private static string fread_path(string name)
-	{
-		if (string.IsNullOrEmpty(name)) return null;
-
-		string path = Path.Combine(UnityEngine.Resources.root, name);
-		if (File.Exists(path)) return path;
-
-		string dir = Path.GetDirectoryName(path);
-		string file = Path.GetFileName(path);
-		if (!Directory.Exists(dir)) return null;
-
-		string[] list = Directory.GetFiles(dir, file + ".*");
-		Array.Sort(list, StringComparer.Ordinal);
-		foreach (string p in list) {
-			if (Path.GetFileNameWithoutExtension(p) == file) return p;
-		}
-		return null;
+		size = a != null ? a.bytes.Length : 0;
+		return a != null ? a.bytes : null;
 	}
 }

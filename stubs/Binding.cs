@@ -3,8 +3,7 @@
 // analytics, news, the inquiry form and the web-page jump.
 // Here: the paths come from a setting (GAME_SAVE_DIR, default a "save" folder beside the
 // program, made on first use); the licence check always reports the build as NOT genuine;
-// there is no xplay pad and no network; the purchase plug-in answers unpaid unless a test sets points with
-// priritec_test_point_set; analytics, news, the inquiry and the web-page jump are accepted and
+// there is no xplay pad and no network; the purchase plug-in answers unpaid; analytics, news, the inquiry and the web-page jump are accepted and
 // dropped (no URL is ever called).
 using System;
 using System.IO;
@@ -53,34 +52,17 @@ public static class Binding
 	//-------------------------------------------------
 	//	priritec purchase plug-in
 	//-------------------------------------------------
-	// The plug-in runs between init/reset and end. buy/chk open its dialog; here there is no
-	// store, so the dialog is over at once (priritec_point_dialog answers -1) and the points it
-	// added (user_priritec_point_add_get) are 0 unless a test set some.
-	public static bool plugin_on;
-	public static int dialog_req;		// 0 none, 1 buy, 2 check (last asked)
-	static int test_point;				// points the next buy/check adds (tests only)
-	static int add_point;				// points added by the last dialog
+	// There is no store: buy/chk open no dialog (priritec_point_dialog answers -1, closed) and
+	// no points are added (user_priritec_point_add_get answers 0).
+	public static void priritec_plugin_init() { }
+	public static void priritec_plugin_reset() { }
+	public static void priritec_plugin_end() { }
 
-	public static void priritec_plugin_init() { plugin_on = true; }
-	public static void priritec_plugin_reset() { plugin_on = true; dialog_req = 0; add_point = 0; }
-	public static void priritec_plugin_end() { plugin_on = false; }
+	public static void priritec_point_buy() { }
+	public static void priritec_point_chk() { }
 
-	public static void priritec_point_buy() { dialog_req = 1; add_point = test_point; test_point = 0; }
-	public static void priritec_point_chk() { dialog_req = 2; add_point = test_point; test_point = 0; }
-
-	// -1: the dialog is closed
 	public static int priritec_point_dialog() { return -1; }
-
-	// the points the dialog added; read once
-	public static int user_priritec_point_add_get()
-	{
-		int pt = add_point;
-		add_point = 0;
-		return pt;
-	}
-
-	// test hook: the next buy/check adds pt points
-	public static void priritec_test_point_set(int pt) { test_point = pt; }
+	public static int user_priritec_point_add_get() { return 0; }
 
 	//-------------------------------------------------
 	//	accepted and dropped (what was asked is kept; nothing is called)

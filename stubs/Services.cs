@@ -1,7 +1,6 @@
 // Stand-in for the outside services behind GSYS: the game-services sign-in and achievements
-// (gpg_*) and the in-game web view (webView*). Both keep their state here, locally: signing in
-// always succeeds on this machine, achievements are kept in a table, and the web view records
-// the page it was asked for and its scrolling but never calls the URL.
+// (gpg_*) and the in-game web view (webView*). Signing in always succeeds on this machine and
+// achievements are kept in a table, locally; the web view never calls the URL.
 using System.Collections.Generic;
 
 public static class Services
@@ -35,38 +34,12 @@ public static class Services
 		}
 	}
 
+	// the web view: asked for a page, it never loads it
 	public static class WebView
 	{
-		public static bool is_open;
-		public static string url;				// asked for, never fetched
-		public static int ml, mt, mr, md;		// margins from the screen edges, device pixels
-		public static int page;					// pages scrolled down from the top
-
-		public static void open(string u, int l, int t, int r, int d)
-		{
-			is_open = true;
-			url = u;
-			ml = l; mt = t; mr = r; md = d;
-			page = 0;
-		}
-
-		public static void close()
-		{
-			is_open = false;
-		}
-
-		public static void page_up()
-		{
-			if (is_open && page > 0) {
-				page--;
-			}
-		}
-
-		public static void page_down()
-		{
-			if (is_open) {
-				page++;
-			}
-		}
+		public static void open(string u, int l, int t, int r, int d) { }
+		public static void close() { }
+		public static void page_up() { }
+		public static void page_down() { }
 	}
 }

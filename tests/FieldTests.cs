@@ -24,19 +24,25 @@ public class FieldTests : Play
 		Assert.Equal(1, (int)Priv.Get(App, "map_emy_flg"));	// the world has an encounter layer
 	}
 
+	// a wall stops the party going up and going left (move_point_tbl's row for -x names the left
+	// corners), and it walks on the other way
 	[Fact]
-	public void Walking_up_stops_at_the_wall()
+	public void Walls_stop_the_party_up_and_left_and_it_walks_on()
 	{
 		NewGame(1);
 		// the chip above the top row is a wall, the one in it floor (hit < atrWlk[1] walks)
 		short wall = ((short[])Priv.Get(App, "atrWlk"))[1];
 		Assert.True((int)Priv.Call(g, "map_hit_get", App, 0, 15, 9) >= wall);
 		Assert.True((int)Priv.Call(g, "map_hit_get", App, 0, 15, 10) < wall);
-		Input.host_key(KeyCode.UpArrow, true);
-		Frames(90);
-		Input.host_key(KeyCode.UpArrow, false);
+		Hold(KeyCode.UpArrow, 90);
 		Frames(5);
-		Assert.Equal(new[] { 15 * 60, 10 * 60 }, new[] { PlyX, PlyY });
+		Assert.Equal(new[] { 15 * 60, 10 * 60 }, Pos);
+		Hold(KeyCode.LeftArrow, 120);
+		Frames(5);
+		Assert.Equal(new[] { 10 * 60, 10 * 60 }, Pos);
+		Assert.Equal(0, H[299]);
+		Hold(KeyCode.RightArrow, 20);
+		Assert.True(PlyX > 10 * 60);
 		Assert.Equal(13, Pha);
 	}
 
@@ -55,6 +61,8 @@ public class FieldTests : Play
 		Assert.Equal(1, (int)Priv.Get(App, "map_name_idx"));
 		Assert.NotEqual(0, (int)Priv.Get(App, "map_name_pha"));
 		Frames(30);						// the arrival's key wait
+		Hold(KeyCode.LeftArrow, 120);
+		Assert.Equal(new[] { 1 * 60, 12 * 60 }, Pos);	// the wall at x 0
 		TapTile(9, 14);					// the door
 		for (int i = 0; i < 200 && Hensu[299] != 0; i++) Host.Frame();
 		WaitField();

@@ -31,12 +31,6 @@ namespace UnityEngine
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 	}
 
-	public struct Vector4
-	{
-		public float x, y, z, w;
-		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-	}
-
 	public struct Quaternion
 	{
 		public float x, y, z, w;
@@ -54,12 +48,6 @@ namespace UnityEngine
 		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 		public static Color black { get { return new Color(0, 0, 0, 1); } }
 		public static Color white { get { return new Color(1, 1, 1, 1); } }
-	}
-
-	public struct Color32
-	{
-		public byte r, g, b, a;
-		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 	}
 
 	public struct Rect
@@ -82,17 +70,11 @@ namespace UnityEngine
 	{
 		public const float PI = (float)Math.PI;
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
-		public static float Atan(float f) { return (float)Math.Atan(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 	}
 
-	public static class Random
-	{
-		static System.Random rnd = new System.Random();
-		public static int Range(int min, int max) { return min >= max ? min : rnd.Next(min, max); }
-		public static float Range(float min, float max) { return min + (float)rnd.NextDouble() * (max - min); }
-		public static float value { get { return (float)rnd.NextDouble(); } }
-	}
+	// named by a using alias (53.cs); no member is called
+	public static class Random { }
 
 	public static class Time
 	{
@@ -165,9 +147,7 @@ namespace UnityEngine
 	{
 		public int fingerId;
 		public Vector2 position;
-		public Vector2 deltaPosition;
 		public TouchPhase phase;
-		public int tapCount;
 	}
 
 	// Input: the host sets what is held and touched before each frame and calls host_frame_end after it.
@@ -195,7 +175,7 @@ namespace UnityEngine
 		public static void host_touch(int id, float x, float y, TouchPhase ph)
 		{
 			Touch t = new Touch();
-			t.fingerId = id; t.position = new Vector2(x, y); t.phase = ph; t.tapCount = 1;
+			t.fingerId = id; t.position = new Vector2(x, y); t.phase = ph;
 			touch_list.RemoveAll(o => o.fingerId == id);
 			touch_list.Add(t);
 		}
@@ -207,7 +187,7 @@ namespace UnityEngine
 			mouse_old = mouse;
 			touch_list.RemoveAll(o => o.phase == TouchPhase.Ended || o.phase == TouchPhase.Canceled);
 			for (int i = 0; i < touch_list.Count; i++) {
-				Touch t = touch_list[i]; t.phase = TouchPhase.Stationary; t.deltaPosition = new Vector2(0, 0); touch_list[i] = t;
+				Touch t = touch_list[i]; t.phase = TouchPhase.Stationary; touch_list[i] = t;
 			}
 		}
 	}
@@ -219,7 +199,6 @@ namespace UnityEngine
 		internal Object copy() { return (Object)MemberwiseClone(); }
 		public static void Destroy(Object o) { if (o != null) o.destroyed = true; }
 		public static void Destroy(Object o, float t) { Destroy(o); }
-		public static void DestroyImmediate(Object o) { Destroy(o); }
 		public static T Instantiate<T>(T o) where T : Object { return (T)Instantiate((Object)o); }
 		// a game object is copied whole: its components and its children
 		public static Object Instantiate(Object o)
@@ -265,7 +244,7 @@ namespace UnityEngine
 		public Transform transform;
 		public int layer;
 		public string tag = "Untagged";
-		public bool activeSelf = true;
+		public bool active = true;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
@@ -295,7 +274,7 @@ namespace UnityEngine
 		{
 			GameObject g = new GameObject(name);
 			g.comps.Clear();
-			g.layer = layer; g.tag = tag; g.activeSelf = activeSelf;
+			g.layer = layer; g.tag = tag; g.active = active;
 			foreach (Component c in comps) {
 				Component k = (Component)c.copy();
 				k.gameObject = g;
@@ -311,11 +290,9 @@ namespace UnityEngine
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public bool active { get { return activeSelf; } set { activeSelf = value; } }
-		public void SetActive(bool b) { activeSelf = b; }
 		public void SetActiveRecursively(bool b)
 		{
-			activeSelf = b;
+			active = b;
 			foreach (Transform t in transform) t.gameObject.SetActiveRecursively(b);
 		}
 		public T[] GetComponentsInChildren<T>() where T : Component
@@ -332,8 +309,6 @@ namespace UnityEngine
 		}
 	}
 
-	public enum Space { World, Self }
-
 	public class Transform : Component, IEnumerable
 	{
 		public Vector3 position, localPosition, localScale = Vector3.one, eulerAngles, localEulerAngles;
@@ -346,8 +321,6 @@ namespace UnityEngine
 			get { return _parent; }
 			set { if (_parent != null) _parent.children.Remove(this); _parent = value; if (value != null) value.children.Add(this); }
 		}
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int i) { return children[i]; }
 		public Transform Find(string n)
 		{
 			foreach (Transform t in children) if (t.gameObject.name == n) return t;
@@ -357,7 +330,6 @@ namespace UnityEngine
 		public void Rotate(float x, float y, float z) { eulerAngles = eulerAngles + new Vector3(x, y, z); }
 		public void Rotate(Vector3 e) { Rotate(e.x, e.y, e.z); }
 		public Vector3 up = new Vector3(0, 1, 0);
-		public void Translate(Vector3 v) { position = position + v; }
 		public void LookAt(Vector3 v) { }
 	}
 
@@ -383,13 +355,10 @@ namespace UnityEngine
 	}
 
 	public enum LightShadows { None, Hard, Soft }
-	public enum LightType { Spot, Directional, Point }
 
 	public class Light : Behaviour
 	{
 		public Color color = Color.white;
-		public float intensity = 1;
-		public LightType type = LightType.Directional;
 		public LightShadows shadows = LightShadows.Hard;
 		public float shadowStrength = 1;
 	}
@@ -405,7 +374,6 @@ namespace UnityEngine
 			set { mats = value; foreach (Material m in value) if (m != null && m.mainTexture != null) Texture.used.Add(m.mainTexture.name); }
 		}
 		public Material material { get { if (mats[0] == null) mats[0] = new Material("Diffuse"); return mats[0]; } set { mats[0] = value; } }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public Bounds bounds;
 	}
 
@@ -422,14 +390,10 @@ namespace UnityEngine
 		public Vector3[] vertices = new Vector3[0];
 		public Vector2[] uv = new Vector2[0];
 		public Color[] colors = new Color[0];
-		public Color32[] colors32 = new Color32[0];
 		public int subMeshCount = 1;
 		readonly Dictionary<int, int[]> tris = new Dictionary<int, int[]>();
 		public void SetTriangles(int[] t, int sub) { tris[sub] = t; }
-		public int[] GetTriangles(int sub) { int[] t; return tris.TryGetValue(sub, out t) ? t : new int[0]; }
 		public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; tris.Clear(); }
-		public void RecalculateBounds() { }
-		public void MarkDynamic() { }
 	}
 
 	public class Shader : Object
@@ -446,13 +410,9 @@ namespace UnityEngine
 		public Material(string contents) { shader = Shader.Find(contents); }
 		public Material(Shader s) { shader = s; }
 		public Material(Material m) { shader = m.shader; mainTexture = m.mainTexture; color = m.color; }
-		public void SetTexture(string n, Texture t) { if (n == "_MainTex") mainTexture = t; }
-		public void SetColor(string n, Color c) { if (n == "_Color") color = c; }
-		public void SetFloat(string n, float f) { }
 	}
 
 	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
 	public class Texture : Object
@@ -461,7 +421,6 @@ namespace UnityEngine
 		public static readonly HashSet<string> used = new HashSet<string>();
 		public int width, height;
 		public FilterMode filterMode = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode;
 	}
 
 	public class Texture2D : Texture
@@ -478,7 +437,6 @@ namespace UnityEngine
 		}
 		public void Apply() { }
 		public void ReadPixels(Rect r, int x, int y) { }
-		public byte[] EncodeToPNG() { return new byte[0]; }
 	}
 
 	public class TextAsset : Object
@@ -534,12 +492,9 @@ namespace UnityEngine
 		public float speed = 1, time, length = 1, weight = 1, normalizedTime;
 		public int layer;
 		public bool enabled;
-		public WrapMode wrapMode;
 	}
 
 	public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers }
-	public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
 	// Animation: keeps which clip plays; a clip plays for its length in game time and then stops.
 	public class Animation : Behaviour, IEnumerable
@@ -553,7 +508,6 @@ namespace UnityEngine
 			started = new Dictionary<string, float>(started);
 		}
 		public AnimationClip clip;
-		public WrapMode wrapMode;
 		public AnimationCullingType cullingType;
 		public bool playAutomatically = true;
 		public AnimationState this[string n]
@@ -567,7 +521,6 @@ namespace UnityEngine
 		}
 		public bool Play() { return clip != null && Play(clip.name); }
 		public bool Play(string n) { foreach (AnimationState s in states.Values) s.enabled = false; AnimationState a = this[n]; a.enabled = true; a.time = 0; started[n] = Time.time; return true; }
-		public bool Play(string n, PlayMode m) { return Play(n); }
 		public void CrossFade(string n) { Play(n); }
 		public void CrossFade(string n, float t) { Play(n); }
 		public void Stop() { foreach (AnimationState s in states.Values) s.enabled = false; }
@@ -577,12 +530,9 @@ namespace UnityEngine
 		{
 			AnimationState s = this[n];
 			if (!s.enabled) return false;
-			if (s.wrapMode == WrapMode.Loop || wrapMode == WrapMode.Loop) return true;
 			float t0;
 			return !started.TryGetValue(n, out t0) || Time.time - t0 < s.length / (s.speed == 0 ? 1 : Math.Abs(s.speed));
 		}
-		public bool isPlaying { get { foreach (AnimationState s in states.Values) if (IsPlaying(s.name)) return true; return false; } }
-		public void AddClip(AnimationClip c, string n) { this[n].length = c.length; }
 		public IEnumerator GetEnumerator() { return states.Values.GetEnumerator(); }
 	}
 
@@ -619,17 +569,23 @@ namespace UnityEngine
 		public static string root = Path.Combine(AppContext.BaseDirectory, "Resources");
 		internal static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
-		public static Object Load(string name)
+		public static Object Load(string name) { return Load(name, null); }
+		// as TextAsset: the file's bytes, whatever its kind
+		public static Object Load(string name, Type t)
 		{
 			Object o;
-			if (cache.TryGetValue(name, out o)) return o;
+			string key = t == typeof(TextAsset) ? name + "\0bytes" : name;
+			if (cache.TryGetValue(key, out o)) return o;
 			string dir = Path.GetDirectoryName(Path.Combine(root, name));
 			string file = Path.GetFileName(name);
 			if (!Directory.Exists(dir)) return null;
-			foreach (string p in Directory.GetFiles(dir, file + ".*")) {
+			string[] list = Directory.GetFiles(dir, file + "*");
+			Array.Sort(list, StringComparer.Ordinal);
+			foreach (string p in list) {
 				string ext = Path.GetExtension(p).ToLowerInvariant();
 				if (Path.GetFileNameWithoutExtension(p) != file) continue;
-				if (ext == ".png") { Texture2D t = new Texture2D(4, 4); t.LoadImage(File.ReadAllBytes(p)); o = t; }
+				if (t == typeof(TextAsset)) { TextAsset a = new TextAsset(); a.bytes = File.ReadAllBytes(p); o = a; }
+				else if (ext == ".png") { Texture2D tx = new Texture2D(4, 4); tx.LoadImage(File.ReadAllBytes(p)); o = tx; }
 				else if (ext == ".ttf" || ext == ".otf" || ext == ".fontsettings") o = new Font();
 				else if (ext == ".prefab" || ext == ".fbx") {
 					// a model: as imported, with its renderer and its animation (one clip of its name)
@@ -642,20 +598,18 @@ namespace UnityEngine
 				}
 				else { TextAsset a = new TextAsset(); a.bytes = File.ReadAllBytes(p); o = a; }
 				o.name = file;
-				cache[name] = o;
+				cache[key] = o;
 				return o;
 			}
 			return null;
 		}
-		public static Object Load(string name, Type t) { return Load(name); }
 		public static void UnloadAsset(Object o) { }
 		public static void UnloadUnusedAssets() { }
 	}
 
-	public class YieldInstruction { }
-	public class WaitForSeconds : YieldInstruction { public float seconds; public WaitForSeconds(float s) { seconds = s; } }
-	public class WaitForEndOfFrame : YieldInstruction { }
-	public class Coroutine : YieldInstruction { public IEnumerator routine; }
+	public class WaitForSeconds { public float seconds; public WaitForSeconds(float s) { seconds = s; } }
+	public class WaitForEndOfFrame { }
+	public class Coroutine { public IEnumerator routine; }
 
 	public class MonoBehaviour : Behaviour
 	{
@@ -667,7 +621,6 @@ namespace UnityEngine
 			if (r.MoveNext()) routines.Add(r);
 			return c;
 		}
-		public void StopAllCoroutines() { routines.Clear(); }
 		// host call: resumes each started coroutine once, as Unity does after Update
 		public void step_coroutines()
 		{
@@ -675,14 +628,6 @@ namespace UnityEngine
 				if (!routines[i].MoveNext()) { routines.RemoveAt(i); i--; }
 			}
 		}
-		public int coroutine_count { get { return routines.Count; } }
-	}
-
-	public class Debug
-	{
-		public static void Log(object o) { }
-		public static void LogError(object o) { }
-		public static void LogWarning(object o) { }
 	}
 }
 
