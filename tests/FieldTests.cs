@@ -25,7 +25,7 @@ public class FieldTests : Play
 	}
 
 	// a wall stops the party going up and going left (move_point_tbl's row for -x names the left
-	// corners), and it walks on the other way
+	// corners), and it walks on by key and by tap
 	[Fact]
 	public void Walls_stop_the_party_up_and_left_and_it_walks_on()
 	{
@@ -43,6 +43,10 @@ public class FieldTests : Play
 		Assert.Equal(0, H[299]);
 		Hold(KeyCode.RightArrow, 20);
 		Assert.True(PlyX > 10 * 60);
+		// a tap walks to a tile from off the 18-px grid (33.cs snaps its point to the 15-px step)
+		TapTile(12, 12);
+		Frames(60);
+		Assert.Equal(new[] { 12 * 60, 12 * 60 }, Pos);
 		Assert.Equal(13, Pha);
 	}
 
