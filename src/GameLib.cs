@@ -395,7 +395,7 @@ public partial class gameSystem {
 		public int dialog_disp_flg;
 		public int dialogFlg;
 		public string diaStr;
-		public string diaSubStr;
+		public string diaSubStr = "";
 		public int diaTim;
 		public int dice_set_num;
 		public int dmg_yuka_chk;
