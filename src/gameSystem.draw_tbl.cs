@@ -307,7 +307,7 @@ public partial class gameSystem
 			}
 		}
 		// キャラの画像番号ごとの { chr_ptn_tbl の行, 画像番号 (0:set_002) }
-		chr_ptn_idx_tbl = new short[32][];
+		chr_ptn_idx_tbl = new short[58][];		// 宝箱の画像 54〜57 まで
 		for (i = 0; i < chr_ptn_idx_tbl.Length; i++) {
 			chr_ptn_idx_tbl[i] = new short[] { 0, 0 };
 		}

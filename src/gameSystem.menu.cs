@@ -94,8 +94,8 @@ public partial class gameSystem
 	}
 
 	// items 0-311: 0 tools, 44 weapon growth and 54 weapon effect materials, 70 weapons, 150
-	// armour, 202 accessories, 272 summons (SYOUKAN_MAX)
-	static int[] item_txt_ofs = new int[] { 0, 44, 54, 70, 150, 202, 272 };
+	// armour, 202 accessories, 245 gear of the fourth slot, 272 summons (SYOUKAN_MAX)
+	static int[] item_txt_ofs = new int[] { 0, 44, 54, 70, 150, 202, 245, 272 };
 	static string[][] item_nam_txt = new string[][] {
 		new string[] { "Herb", "Tonic", "Antidote", "Revive Seed", "Exit Charm" },
 		new string[] { "Whetstone" },
@@ -103,10 +103,11 @@ public partial class gameSystem
 		new string[] { "Short Sword", "Long Sword", "Oak Staff", "Hand Axe" },
 		new string[] { "Plain Clothes", "Travel Coat", "Leather Vest" },
 		new string[] { "Copper Ring", "Amulet" },
+		new string[] { "Talisman" },
 		new string[] { "Fire Spirit", "Ice Spirit" },
 	};
 	// two lines per item: item*2, item*2+1
-	static int[] item_setumei_ofs = new int[] { 0, 88, 108, 140, 300, 404, 544 };
+	static int[] item_setumei_ofs = new int[] { 0, 88, 108, 140, 300, 404, 490, 544 };
 	static string[][] item_setumei_txt = new string[][] {
 		new string[] { "Restores some HP.", "", "Restores more HP.", "", "Cures an ailment.", "",
 			"Revives a fallen ally in battle.", "", "Returns to a place you have been.", "" },
@@ -116,6 +117,7 @@ public partial class gameSystem
 			"A heavy axe.", "" },
 		new string[] { "Everyday clothes.", "", "A thick coat.", "", "Light leather armour.", "" },
 		new string[] { "Raises defence a little.", "", "Wards off status effects.", "" },
+		new string[] { "Worn in the fourth slot.", "" },
 		new string[] { "Calls a fire spirit.", "", "Calls an ice spirit.", "" },
 	};
 	public static string[] item_nam_tbl = text_tbl(312, item_txt_ofs, item_nam_txt);
@@ -172,7 +174,7 @@ public partial class gameSystem
 	static string[][] opt_dat_str = e_opt_dat_str;
 
 	//-------------------------------------------------
-	//	help: 8 topics, a heading and at least 15 lines each (the page scrolls past 15)
+	//	help: 8 topics, a heading and more than 15 lines each (the page scrolls past 15)
 	//-------------------------------------------------
 	// line markup (menu_help_draw): #NNN picture, $n$ indent, @d colour, * centred
 	string[] e_help_head = new string[] {
@@ -186,24 +188,49 @@ public partial class gameSystem
 
 	static string[][] help_tbl()
 	{
+		// "#000 " draws the topic's picture (help_ptn_tbl 0, pattern 1010) from its line down; the
+		// tag needs a character after it
 		string[][] page = new string[][] {
-			new string[] { "Tap a place to walk there,", "or use the pad." },
-			new string[] { "Face a person and tap them", "to talk." },
-			new string[] { "Open the menu with the menu button.", "Back closes it." },
-			new string[] { "Pick a command for each ally.", "Defeat every enemy to win." },
-			new string[] { "Items heal and cure allies.", "Some can only be used in battle." },
-			new string[] { "Skills use SP.", "Allies learn new skills as they grow." },
-			new string[] { "Save from the system menu.", "The game also keeps a quick save." },
-			new string[] { "Change volume, text speed", "and the pad in the options." },
+			new string[] { "Tap a place to walk there,", "or use the pad or the arrow keys.", "", "#000 ",
+				"The party walks round people", "and stops at walls.", "Step on a town's gate or a door",
+				"to go in or out.", "Enemies may appear as you walk", "on the world map." },
+			new string[] { "Face a person and tap them", "to talk.", "", "#000 ",
+				"Tap or press OK to turn a page.", "When choices show, tap one", "or pick it and press OK.",
+				"Face a chest and press OK", "to open it." },
+			new string[] { "Open the menu with the menu button.", "Back closes it.", "", "#000 ",
+				"Memo lists the story so far.", "Equip changes weapons, armour", "and accessories.",
+				"Custom makes a weapon stronger", "with materials." },
+			new string[] { "Pick a command for each ally.", "Defeat every enemy to win.", "", "#000 ",
+				"Attack hits one enemy.", "Skills cost SP.", "Items can heal in battle.",
+				"If the party falls, revive,", "retry or go back to the title." },
+			new string[] { "Items heal and cure allies.", "Some can only be used in battle.", "", "#000 ",
+				"Buy items at a shop and sell", "what you do not need.", "The Exit Charm takes you",
+				"to a town you have been to." },
+			new string[] { "Skills use SP.", "Allies learn new skills as they grow.", "", "#000 ",
+				"Heal can be used on the field", "from the Skills menu.", "Pick who it is for", "and press OK." },
+			new string[] { "Save from the system menu.", "The game also keeps a quick save.", "", "#000 ",
+				"There are three save slots.", "Load picks the slot to play.", "Continue on the title",
+				"starts from the quick save." },
+			new string[] { "Change volume, text speed", "and the pad in the options.", "", "#000 ",
+				"Options are kept when you", "leave the game.", "Reset puts a setting back",
+				"as it was at first." },
 		};
 		string[][] tbl = new string[page.Length][];
 		int i, j;
 
 		for (i = 0; i < page.Length; i++) {
-			tbl[i] = new string[15];
-			for (j = 0; j < 15; j++) {
-				tbl[i][j] = j < page[i].Length ? page[i][j] : "";
+			System.Collections.Generic.List<string> l = new System.Collections.Generic.List<string>();
+			foreach (string s in page[i]) {
+				l.Add(s);
+				// the 256-px picture covers the 8 lines below its own
+				for (j = 0; j < 8 && s.StartsWith("#"); j++) {
+					l.Add("");
+				}
 			}
+			while (l.Count < 15) {
+				l.Add("");
+			}
+			tbl[i] = l.ToArray();
 		}
 		return tbl;
 	}

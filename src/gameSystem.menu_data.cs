@@ -6,7 +6,7 @@ using UnityEngine;
 // Items used by the data (names in gameSystem.menu.cs):
 //   0 Herb, 1 Tonic, 2 Antidote, 3 Revive Seed, 4 Exit Charm (tools), 44 Whetstone (weapon
 //   growth), 54 Power Gem (weapon effect), 70-73 weapons, 150-152 armour, 202-203 accessories,
-//   272-273 summons.
+//   245 Talisman (the fourth slot), 272-273 summons.
 public partial class gameSystem
 {
 	// Fills the tables that the first commit declares and never fills (called from Start).
@@ -18,11 +18,12 @@ public partial class gameSystem
 		//	items
 		//-------------------------------------------------
 		// item_dat_tbl [item] { type, kind, effect, who may equip }: type bits 1 weapon, 2 armour,
-		// 4 accessory, 0x10 usable on the field, 0x20 battle use, 0x40 not discarded, 0x80
-		// material; kind is the weapon class or, for a material, the effect it adds (1-based);
-		// effect is the use (1-8 HP, 9-13 SP, 14-17 HP and SP, 19 cure, 25 revive, 41 warp) or a
-		// material's growth; the last is a bit per character. The first commit's 106 rows stay
-		// where the data defines no item; the table runs to item 311 (SYOUKAN_MAX).
+		// 4 accessory, 0x100 gear of the fourth slot (items 245-271: item_type_tbl[8]), 0x10 usable
+		// on the field, 0x20 battle use, 0x40 not discarded, 0x80 material; kind is the weapon class
+		// or, for a material, the effect it adds (1-based); effect is the use (1-8 HP, 9-13 SP, 14-17
+		// HP and SP, 19 cure, 25 revive, 41 warp) or a material's growth; the last is a bit per
+		// character. The first commit's 106 rows stay where the data defines no item; the table
+		// runs to item 311 (SYOUKAN_MAX).
 		item_dat_tbl = tbl_extend(item_dat_tbl, 312, 4);
 		item_dat_set(0, 0x10, 0, 1, 0);		// Herb: HP 50
 		item_dat_set(1, 0x10, 0, 2, 0);		// Tonic: HP 150
@@ -40,23 +41,28 @@ public partial class gameSystem
 		item_dat_set(152, 2, 0, 0, 0xff);
 		item_dat_set(202, 4, 0, 0, 0xff);
 		item_dat_set(203, 4, 0, 0, 0xff);
+		item_dat_set(245, 0x100, 0, 0, 0xff);	// Talisman: only from the world map's chest
 		item_dat_set(272, 0x20, 0, 0, 0);
 		item_dat_set(273, 0x20, 0, 0, 0);
 
-		// Prices: the first commit's 97 stay; the rest are -1 (no trade) but for the equipment.
+		// Prices: the first commit's 97 stay but for the Short Sword (its row asks 1000000, past
+		// any purse); the rest are -1 (no trade) but for the equipment.
 		item_price_tbl = price_extend(item_price_tbl, 312);
+		item_price_tbl[70] = 100;
 		item_price_tbl[150] = 120;
 		item_price_tbl[151] = 300;
 		item_price_tbl[152] = 500;
 		item_price_tbl[202] = 200;
 		item_price_tbl[203] = 800;
+		item_price_tbl[245] = 400;
 
 		// Shop stock: bit n = sold by shop n (shop_menu_make's shop_no). Shop 0: the first tools,
-		// the whetstone, a sword and the first armour and ring.
+		// the Exit Charm, the whetstone, a sword and the first armour and ring.
 		item_shop_tbl = new int[272];
 		item_shop_tbl[0] = 1;
 		item_shop_tbl[1] = 1;
 		item_shop_tbl[2] = 1;
+		item_shop_tbl[4] = 1;
 		item_shop_tbl[44] = 1;
 		item_shop_tbl[70] = 1;
 		item_shop_tbl[150] = 1;
@@ -183,7 +189,8 @@ public partial class gameSystem
 			e_quest_setumei_tbl[i] = i < 76 ? new string[] { "" } : new string[] { "", "", "", "", "", "" };
 		}
 		e_quest_name_tbl[0] = "The Journey";
-		e_quest_setumei_tbl[0] = new string[] { "Leave home and see the world.", "Visit the town to the north." };
+		// opened by the world map's talker (flag 1), done when he hears of the stone (2)
+		e_quest_setumei_tbl[0] = new string[] { "A man by the road spoke of an old stone.", "Find it south of where he stands." };
 		quest_name_tbl = e_quest_name_tbl;
 		quest_setumei_tbl = e_quest_setumei_tbl;
 		// { quest, flag that starts the count, kills needed, flag that counts, enemy }: none
