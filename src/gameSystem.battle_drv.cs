@@ -375,6 +375,7 @@ public partial class gameSystem
 				app.tag_set_flg = false;
 				fast_tag_set_sub(app, 1, 0, 0);
 				app.btl_pha = 7;
+				app.sftKeyChg = 3;		// 「戻る」: 戻るキーで一つ前へ
 				break;
 			case 1:		/* システムメニュー */
 				snd_req_sub(app, 14, 1);
@@ -513,6 +514,7 @@ public partial class gameSystem
 		app.show_item_sel = 0;
 		drag_button_init(0, 1, 376, cell_ht, app.have_item_list_max, 3, 2, app.itemIdxSta);
 		app.not_flip_cnt = 1;
+		app.sftKeyChg = 3;
 		app.btl_pha = 3;
 	}
 
@@ -607,6 +609,7 @@ public partial class gameSystem
 			btl_chr_icade_reset(app);
 			btl_target_reset(app);
 			app.btl_pha = (sbyte)((app.btl_com_dat == 2 || app.btl_com_dat == 3) ? 3 : 2);
+			if (app.btl_pha == 2) { app.sftKeyChg = 0; }
 			return;
 		}
 		if (app.btl_pha == 7)
@@ -687,6 +690,7 @@ public partial class gameSystem
 
 		snd_req_sub(app, 14, 1);
 		btl_chr_icade_reset(app);
+		app.sftKeyChg = 0;
 		switch (app.btl_com_dat)
 		{
 		case 1:		/* 攻撃 */

@@ -4,7 +4,7 @@ using Xunit;
 
 // Battles, from a new game: an encounter on the world map (walking in the encounter area x 20..25,
 // y 16..19) or the script's event battle (talking to the monster at (21,12)); the commands (attack,
-// skill, item, escape, auto), the result back on the field, game over with retry and
+// skill, item, escape, auto, the back key), the result back on the field, game over with retry and
 // title; and the damage and hit rules they rest on.
 // Command buttons (btl_cock_draw): attack (700,420), other (850,270) -> skill (850,400),
 // item (720,400), guard (764,270); auto (30,370); escape (850,20). OK (Return) picks the
@@ -156,6 +156,33 @@ public class BattleTests : Play
 		Assert.True(Hp[1] < hp1);
 		if (Command()) Tap(30, 370);					// auto
 		Until(() => Pha == 37, 2000);					// won without further input
+	}
+
+	// Escape steps back one level: target -> skill list -> the other commands -> the main commands
+	[Fact]
+	public void Back_key_leaves_the_target_choice_and_the_lists_one_level_at_a_time()
+	{
+		NewGame();
+		Encounter();
+		Tap(850, 270); Frames(3); Tap(850, 400); Frames(3);
+		Key(KeyCode.Return);							// Fire: the enemy target
+		Assert.Equal(7, BtlPha);
+		Key(KeyCode.Escape); Frames(2);
+		Assert.Equal(3, BtlPha);						// the skill list
+		Key(KeyCode.Escape); Frames(2);
+		Assert.Equal(new[] { 2, 1 }, new[] { BtlPha, A("btl_com_pha") });
+		Tap(720, 400); Frames(3);						// the item list
+		Assert.Equal(3, BtlPha);
+		Key(KeyCode.Escape); Frames(2);
+		Assert.Equal(new[] { 2, 1 }, new[] { BtlPha, A("btl_com_pha") });
+		Key(KeyCode.Escape); Frames(2);
+		Assert.Equal(new[] { 2, 0 }, new[] { BtlPha, A("btl_com_pha") });
+		Tap(700, 420); Frames(3);						// attack: the enemy target
+		Assert.Equal(7, BtlPha);
+		Key(KeyCode.Escape); Frames(2);
+		Assert.Equal(new[] { 2, 0 }, new[] { BtlPha, A("btl_com_pha") });
+		Assert.Equal(0, A("dialogFlg"));				// no "Return to title?"
+		Assert.Equal(34, Pha);
 	}
 
 	// ---- the rules the battle rests on (66.cs): the party (index 0) and the first enemy (1) ----
