@@ -568,10 +568,10 @@ public partial class gameSystem {
 		public int get_bskill_num;
 		public string get_cmd;
 		public int get_dat;
-		public int get_exp_late;
-		public int get_exp_late2;
-		public int get_gold_late;
-		public int get_gold_late2;
+		public int get_exp_late = 1;	// exp and gold rates: late + late2 - 1 times (1 and 1: as won)
+		public int get_exp_late2 = 1;
+		public int get_gold_late = 1;
+		public int get_gold_late2 = 1;
 		public sbyte get_item_cnt;
 		public int get_item_wait;
 		public int get_lidx;

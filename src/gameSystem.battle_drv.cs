@@ -22,16 +22,12 @@ public partial class gameSystem
 	Quaternion def_cam_rot = Quaternion.Euler(5, 180, 0);	// 基本カメラ角度
 	float field_of_view = 20f;								// 戦闘カメラの画角
 
-	GameObject now_act_ply_obj;		// 行動中のキャラのモデル
-	GameObject now_tag_obj;			// エフェクトの対象のモデル
-	Vector3 now_act_ply_pos;
-	Vector3 now_tag_pos;
-	string now_ply_motion_name = "";	// 行動中のキャラのモーション
-	string del_motion_name = "";		// 止めるモーション
+	// 戦闘のコードが書くだけの値: 行動中のキャラと対象のモデル・位置・モーション
+	GameObject now_act_ply_obj, now_tag_obj;
+	Vector3 now_act_ply_pos, now_tag_pos;
+	string now_ply_motion_name, del_motion_name;
 
-	float req_efe_speed = 1.0f;		// 次に出すパーティクルの速さ
-	float req_efe_delay;			//					   遅れ(秒)
-	float req_efe_size = 1.0f;		//					   大きさ
+	float req_efe_speed, req_efe_delay, req_efe_size;	// 次に出すパーティクルの速さ・遅れ(秒)・大きさ
 
 
 	// 状態異常とそのカウンタ番号 {カウンタ, btl_chr_stat のビット}
@@ -55,32 +51,10 @@ public partial class gameSystem
 	//=================================================
 	void pha_btl_ini3(GameLib app)
 	{
-		int i;
-
+		// 戦闘の値は btl_init (52)、パーティの表示は btl_chr_fbx_road と pha_btl_ini2 が済ませている
 		GSYS.game_btl_flg = true;
-		app.battle_flg = true;
-		app.btl_end_flg = false;
-		app.battle_end_flg = false;
-		app.btl_result_flg = false;
-		app.btl_ranaway_flg = false;
 		app.btl_eve_jmp_label = -1;
-		app.mnuFlg = 0;
-		app.btl_jump = 0;
-		app.act_chr_flg = false;
-		// 経験値・お金の倍率 (普通の戦闘は 1)
-		app.get_exp_late = app.get_exp_late2 = app.get_gold_late = app.get_gold_late2 = 1;
-
-		/* カメラ */
-		btl_default_cam_type_get(app, 0);
-		set_3d_camera(app, app.now_def_cam_type, 0, 0, 0);
-
-		/* パーティの表示 */
-		for (i = 0; i < app.btl_ply_max; i++)
-		{
-			app.btl_chr_alpha_now[i] = 1;
-			g3d_col_set_chr(app, i, app.btl_chr_col[i, 0], app.btl_chr_col[i, 1], app.btl_chr_col[i, 2], 1, 0);
-		}
-		btl_cam_alpha_tra_reset(app, 0);
+		set_3d_camera(app, btl_default_cam_type_get(app, 0), 0, 0, 0);
 
 		/* 開始の演出 (行動ゲージが下から入る) */
 		if (app.btl_pha == 0)
@@ -246,8 +220,6 @@ public partial class gameSystem
 		int i;
 
 		btl_data_ini(app);
-		app.btl_act_chr_idx = idx;
-		app.btl_com_pha = 0;
 		app.command_ini_wait_time = 3;
 
 		// イベント戦の条件 (番が来た)
@@ -271,16 +243,7 @@ public partial class gameSystem
 		if ((app.btl_chr_flg[idx] & 4) != 0 && (app.btl_chr_flg2[idx] & BTL_CHARGE_FLG2) != 0)
 		{
 			/* 溜め終わり: 溜めた相手にスキルを出す */
-			app.skillIdxSta = (short)app.btl_chr_skill[idx];
-			app.k_skl_idx = app.btl_chr_skill[idx];
-			app.btl_com_dat = 2;
-			app.btl_effect = 24;
-			btl_target_reset(app);
-			skl_target_set(app, app.btl_chr_skill_tag[idx], skill_data_tbl[app.skillIdxSta][3]);
-			tag_req_wait_set(app, app.btl_chr_skill_tag[idx]);
-			app.Attack_Target = app.btl_chr_skill_tag[idx];
-			app.btlaniTime = 12;
-			app.btl_pha = 4;
+			btl_skl_set(app, app.btl_chr_skill[idx], 2, app.btl_chr_skill_tag[idx], 12);
 		}
 		else if ((app.btl_chr_stat[idx] & BTL_STAT_NON_ACT) != 0)
 		{
@@ -302,8 +265,6 @@ public partial class gameSystem
 			else
 			{
 				app.btl_pha = 2;
-				app.b_menu_act_time_now = 0;
-				app.ply_stat_draw_flg = 1;
 				app.not_flip_cnt = 1;
 			}
 		}
@@ -372,7 +333,6 @@ public partial class gameSystem
 				snd_req_sub(app, 14, 1);
 				app.btl_com_dat = 1;
 				app.skillIdxSta = 0;
-				app.tag_set_flg = false;
 				fast_tag_set_sub(app, 1, 0, 0);
 				app.btl_pha = 7;
 				app.sftKeyChg = 3;		// 「戻る」: 戻るキーで一つ前へ
@@ -511,7 +471,6 @@ public partial class gameSystem
 		app.itemIdx = app.itemIdxSta = 0;
 		app.selSys = 1;
 		app.selGrp = 0;
-		app.show_item_sel = 0;
 		drag_button_init(0, 1, 376, cell_ht, app.have_item_list_max, 3, 2, app.itemIdxSta);
 		app.not_flip_cnt = 1;
 		app.sftKeyChg = 3;
@@ -543,7 +502,6 @@ public partial class gameSystem
 			return;
 		}
 
-		app.tag_set_flg = false;
 		app.area_check = 0;
 		if (app.btl_com_dat == 2)
 		{
@@ -699,12 +657,8 @@ public partial class gameSystem
 			semi_auto_dat_set(app, idx, 0, tag);
 			break;
 		case 2:		/* スキル */
-			btl_target_reset(app);
 			btl_skill_use_dat_set(app, i_idx, tag);
-			btl_target_reset(app);
-			skl_target_set(app, tag, skill_data_tbl[app.skillIdxSta][3]);
-			tag_req_wait_set(app, tag);
-			app.Attack_Target = (short)tag;
+			btl_skl_set(app, app.skillIdxSta, 2, tag, 12);
 			semi_auto_dat_set(app, idx, 1, app.skillIdxSta);
 			break;
 		case 3:		/* アイテム */
@@ -726,45 +680,8 @@ public partial class gameSystem
 		int[] skl = new int[5];
 
 		// 狙うキャラ: btl_mst_tag_thk % で一番弱っている味方、それ以外は生きている誰か
-		tag = -1;
-		if (app.btl_mst_tag_thk[e] > 0 && srnd(app) % 100 < app.btl_mst_tag_thk[e])
-		{
-			k = 0x7fffffff;
-			for (i = 0; i < app.btl_ply_max; i++)
-			{
-				if (app.btl_chr_hp[i] > 0 && app.btl_chr_hp[i] < k)
-				{
-					k = app.btl_chr_hp[i];
-					tag = i;
-				}
-			}
-		}
-		if (tag == -1)
-		{
-			cnt = living_chr_get(app, 0);
-			if (cnt > 0)
-			{
-				k = srnd(app) % cnt;
-				for (i = 0; i < app.btl_ply_max; i++)
-				{
-					if (app.btl_chr_hp[i] > 0)
-					{
-						if (k == 0) { tag = i; break; }
-						k--;
-					}
-				}
-			}
-		}
-		if (tag == -1)
-		{
-			app.btl_pha = 5;
-			return;
-		}
-		// 混乱していたら味方(敵側)を殴る
-		if ((app.btl_chr_stat[idx] & 0x2000) != 0 && srnd(app) % 2 == 0)
-		{
-			tag = target_reset(app, app.btl_ply_max + srnd(app) % app.btl_emy_max, 1);
-		}
+		k = hp_down_chr_get(app, 100, -1);
+		tag = (k != -1 && srnd(app) % 100 < app.btl_mst_tag_thk[e]) ? k : target_reset(app, srnd(app) % app.btl_ply_max, 1);
 
 		// スキル: 最初の番は覚えている先頭の技、あとは 3回に1回
 		cnt = 0;
@@ -785,10 +702,6 @@ public partial class gameSystem
 
 		if (s >= 0)
 		{
-			app.skillIdxSta = (short)s;
-			app.k_skl_idx = s;
-			app.btl_com_dat = 2;
-			app.btl_effect = 24;
 			app.btl_chr_skill[idx] = (short)s;
 			// 回復・補助は自分の側へ
 			if (skill_data_tbl[s][2] == 9 || skill_data_tbl[s][2] == 10)
@@ -806,16 +719,11 @@ public partial class gameSystem
 				tag = j;
 			}
 			app.btl_chr_skill_tag[idx] = (sbyte)tag;
-			btl_target_reset(app);
-			skl_target_set(app, tag, skill_data_tbl[s][3]);
-			tag_req_wait_set(app, tag);
-			app.Attack_Target = (short)tag;
-			app.btlaniTime = 12;
+			btl_skl_set(app, s, 2, tag, 12);
 			app.btl_moji_flg |= 2048;
 			btl_emy_animation_req(e, 4, 0.1f, 1);
 			btl_msg_log_set(app, emy_name_get(app, idx), japan ? "の" + skill_name_tbl[s] : ": " + e_skill_name_tbl[s], KEY_DIR_8);
 			app.btl_skl_msg_flg = true;
-			app.btl_pha = 4;
 		}
 		else
 		{
@@ -823,9 +731,9 @@ public partial class gameSystem
 			app.btl_com_dat = 1;
 			app.btl_effect = 20;
 			app.skillIdxSta = 0;
-			app.startbtlaniTime = 8;
 			app.btlaniTime = 8;
 			app.atk_btl_wait = 5;
+			if ((app.btl_chr_stat[idx] & 0x2000) != 0) { tag = konran_skl_tag_chk(app, idx, tag, 0); }	// 混乱
 			app.Attack_Target = (short)nor_atk_tag_set(app, idx, tag);
 			app.btl_pha = 4;
 		}
@@ -934,7 +842,6 @@ public partial class gameSystem
 		{
 			if (idx < app.btl_ply_max) { sp = ace_shouhi_sp_get(app, idx, skill_data_tbl[s][0], s); }
 			else { sp = skill_data_tbl[s][0]; }
-			app.btl_shouhi_ep = sp;
 			app.btl_chr_sp[idx] -= sp;
 			if (app.btl_chr_sp[idx] < 0) { app.btl_chr_sp[idx] = 0; }
 			app.btl_chr_sp_write[idx] = app.btl_chr_sp[idx];
@@ -959,12 +866,10 @@ public partial class gameSystem
 				app.btl_efe_obj_id[obj] = null;
 				GSYS.res_unload_req_flg = 1;
 			}
-			now_act_ply_obj = GSYS.cobj_data_obj[obj];
 			btl_animation_req(obj, (kind == 9 || kind == 10) ? 8 : 7, 0.05f, 1);
 		}
 		else
 		{
-			now_act_ply_obj = GSYS.cobj_data_obj[8 + idx - app.btl_ply_max];
 			btl_emy_animation_req(idx - app.btl_ply_max, 3, 0.05f, 1);
 		}
 		if (app.btl_chr_hp[app.Attack_Target] <= 0 && skill_data_tbl[s][8] != 20 && kind != 9)
@@ -1103,18 +1008,24 @@ public partial class gameSystem
 		{
 			tag = target_reset(app, app.btl_ply_max, 0);
 		}
-		app.skillIdxSta = (short)s;
+		btl_skl_set(app, s, 9, tag, 6);
+		if (japan) { btl_msg_log_set(app, "バースト！", skill_name_tbl[s], KEY_DIR_8); }
+		else { btl_msg_log_set(app, "Burst! ", e_skill_name_tbl[s], KEY_DIR_8); }
+		app.btl_skl_msg_flg = true;
+	}
+
+	// スキル s を com (2 スキル, 9 バースト) で tag へ: 対象の表と数字の待ちを決め、wait フレーム後に出す (btl_pha 4)
+	void btl_skl_set(GameLib app, int s, int com, int tag, int wait)
+	{
+		app.skillIdxSta = s;
 		app.k_skl_idx = s;
-		app.btl_com_dat = 9;
+		app.btl_com_dat = (sbyte)com;
 		app.btl_effect = 24;
 		btl_target_reset(app);
 		skl_target_set(app, tag, skill_data_tbl[s][3]);
 		tag_req_wait_set(app, tag);
 		app.Attack_Target = (short)tag;
-		app.btlaniTime = 6;
-		if (japan) { btl_msg_log_set(app, "バースト！", skill_name_tbl[s], KEY_DIR_8); }
-		else { btl_msg_log_set(app, "Burst! ", e_skill_name_tbl[s], KEY_DIR_8); }
-		app.btl_skl_msg_flg = true;
+		app.btlaniTime = (sbyte)wait;
 		app.btl_pha = 4;
 	}
 
@@ -1227,7 +1138,6 @@ public partial class gameSystem
 		if (app.btl_ply_death >= app.btl_ply_max)
 		{
 			/* 全滅 */
-			app.zenmetu_flg = true;
 			app.battle_flg = false;
 			app.btl_auto_flg = app.btl_auto_flg_keep = false;
 			btl_msg_log_clear(app);
@@ -1382,9 +1292,7 @@ public partial class gameSystem
 		app.result_start_flg = false;
 		app.btl_pha = 0;
 		app.btl_jump = 0;
-		app.mnuFlg = 0;
 		app.cptDrw = 0;
-		app.result_phase = 0;
 		app.btl_retry_flg = 0;
 
 		// スクリプト戦: 条件のラベルがあればそこへ、なければ続きから
@@ -1445,7 +1353,6 @@ public partial class gameSystem
 			}
 		}
 		efe_control();
-		shared_data.draw_3d_flg = 0;
 		draw_req_effect(0, 500);
 		draw_req_effect(3, 500);
 		i3d_flush(app);
@@ -1532,7 +1439,7 @@ public partial class gameSystem
 		for (i = 0; i < 50; i++)
 		{
 			req = app.btl_obj_ani_req[i];
-			if (req == null || req.obj_idx == -1) { continue; }
+			if (req.obj_idx == -1) { continue; }
 			obj = req.obj_idx;
 			if (req.wait > 0)
 			{
@@ -1546,7 +1453,7 @@ public partial class gameSystem
 				hold = false;
 				for (j = 0; j < i; j++)
 				{
-					if (app.btl_obj_ani_req[j] != null && app.btl_obj_ani_req[j].obj_idx == obj) { hold = true; break; }
+					if (app.btl_obj_ani_req[j].obj_idx == obj) { hold = true; break; }
 				}
 				if (!hold && GSYS.cobj_ply_motion_name[obj] != null && GSYS.cobj_ply_motion_name[obj].Length > 0 &&
 					gobj.animation.IsPlaying(GSYS.cobj_ply_motion_name[obj]))
@@ -1562,33 +1469,14 @@ public partial class gameSystem
 			}
 			if (gobj != null)
 			{
-				switch (req.mode)
-				{
-				case 0:
-					gobj.animation.Play(req.ani_name);
-					GSYS.cobj_ply_motion_name[obj] = req.ani_name;
-					break;
-				case 1:
-					gobj.animation.CrossFade(req.ani_name, req.fade_time);
-					GSYS.cobj_ply_motion_name[obj] = req.ani_name;
-					break;
-				case 2:
-					gobj.animation.CrossFade(req.ani_name, req.fade_time);
-					GSYS.cobj_ply_motion_name[obj] = string.Empty;
-					break;
-				default:
-					gobj.animation.Play(req.ani_name);
-					GSYS.cobj_ply_motion_name[obj] = string.Empty;
-					break;
-				}
+				if (req.mode == 1 || req.mode == 2) { gobj.animation.CrossFade(req.ani_name, req.fade_time); }
+				else { gobj.animation.Play(req.ani_name); }
+				// 一回きりの動き (0, 1) は名前を覚えて、終わるまで次の待機を待たせる
+				GSYS.cobj_ply_motion_name[obj] = (req.mode <= 1) ? req.ani_name : string.Empty;
 			}
 			if (app.chr_ani_end_req[i, 0] != -1)
 			{
 				cobj_ani_type[obj] = (byte)app.chr_ani_end_req[i, 0];
-			}
-			if (obj < 8 && app.btl_act_que_tbl[0] < app.btl_ply_max && obj == app.scr_hensu[269 + app.btl_act_que_tbl[0]])
-			{
-				now_ply_motion_name = req.ani_name;
 			}
 			req.obj_idx = -1;
 			app.chr_ani_end_req[i, 0] = -1;
@@ -1612,7 +1500,6 @@ public partial class gameSystem
 					app.obj_ani_end_req_dat[i, 1]--;
 					continue;
 				}
-				del_motion_name = app.obj_ani_end_req_name[i];
 				gobj.animation.Stop(app.obj_ani_end_req_name[i]);
 			}
 			app.obj_ani_end_req_dat[i, 0] = -1;
@@ -1624,20 +1511,8 @@ public partial class gameSystem
 	// 待機の動き: mode 1 いつもの構え, 2 時々混ぜる別の構え (トランス中は戦う構え)
 	int motion_chg_chk(GameLib app, int idx, int mode)
 	{
-		int ani;
-		if (idx < app.btl_ply_max && (app.btl_chr_flg3[idx] & 0x10000) != 0)
-		{
-			ani = 6;
-		}
-		else if (mode == 2)
-		{
-			ani = 1;
-		}
-		else
-		{
-			ani = 2;
-		}
-		return ani;
+		if (idx < app.btl_ply_max && (app.btl_chr_flg3[idx] & 0x10000) != 0) { return 6; }
+		return (mode == 2) ? 1 : 2;
 	}
 
 	// パーティのモデルの動きを全部止める (mode -1) / mode の動きだけ止める
@@ -1674,100 +1549,56 @@ public partial class gameSystem
 		return 8 + idx - app.btl_ply_max;
 	}
 
+	// 要求の表 req の空きの行 (0 列が -1) に dat を入れ、その行を返す (空きが無ければ -1)
+	int btl_req_add(int[,] req, params int[] dat)
+	{
+		int i, j;
+		for (i = 0; i < req.GetLength(0); i++)
+		{
+			if (req[i, 0] != -1) { continue; }
+			for (j = 0; j < dat.Length; j++) { req[i, j] = dat[j]; }
+			return i;
+		}
+		return -1;
+	}
+
+	// 要求 i が空きか、待ち (列 w) を一つ減らしたなら true
+	bool btl_req_wait(int[,] req, int i, int w)
+	{
+		if (req[i, 0] == -1) { return true; }
+		if (req[i, w] <= 0) { return false; }
+		req[i, w]--;
+		return true;
+	}
+
 	// 移動: wait フレーム待ってから、その時の位置から pos へ time フレームで
 	void btl_chr_trans_req_set(GameLib app, int idx, Vector3 pos, float spd, int time, int wait)
 	{
-		int i;
-		for (i = 0; i < KEY_DIR_18; i++)
-		{
-			if (app.btl_chr_trans_req[i, 0] == -1)
-			{
-				if (app.btl_auto_flg) { wait /= 4; }
-				app.btl_chr_trans_req[i, 0] = idx;
-				app.btl_chr_trans_req[i, 1] = (time < 1) ? 1 : time;
-				app.btl_chr_trans_req[i, 2] = wait;
-				app.btl_chr_trans_req[i, 3] = 0;
-				app.btl_chr_trans_req[i, 4] = 0;
-				app.btl_chr_trans_req[i, 5] = (int)spd;
-				app.btl_chr_trans_reqf[i, 1] = pos;
-				break;
-			}
-		}
+		int i = btl_req_add(app.btl_chr_trans_req, idx, Math.Max(time, 1), app.btl_auto_flg ? wait / 4 : wait, 0, 0, (int)spd);
+		if (i != -1) { app.btl_chr_trans_reqf[i, 1] = pos; }
 	}
 
 	// 回転: 同じく rot へ
 	void btl_chr_rotate_req_set2(GameLib app, int idx, Quaternion rot, int time, int wait)
 	{
-		int i;
-		for (i = 0; i < KEY_DIR_18; i++)
-		{
-			if (app.btl_chr_rotate_req[i, 0] == -1)
-			{
-				if (app.btl_auto_flg) { wait /= 4; }
-				app.btl_chr_rotate_req[i, 0] = idx;
-				app.btl_chr_rotate_req[i, 1] = (time < 1) ? 1 : time;
-				app.btl_chr_rotate_req[i, 2] = wait;
-				app.btl_chr_rotate_req[i, 3] = 0;
-				app.btl_chr_rotate_reqf[i, 1] = rot;
-				break;
-			}
-		}
+		int i = btl_req_add(app.btl_chr_rotate_req, idx, Math.Max(time, 1), app.btl_auto_flg ? wait / 4 : wait, 0);
+		if (i != -1) { app.btl_chr_rotate_reqf[i, 1] = rot; }
 	}
 
-	// 色 (0-255) へ time フレームで
+	// 色 (0-255)、大きさ (%)、透明度 (0-100) へ time フレームで
 	void btl_chr_color_req_set(GameLib app, int idx, int r, int g, int b, int time, int wait)
 	{
-		int i;
-		for (i = 0; i < 30; i++)
-		{
-			if (app.btl_chr_color_req[i, 0] == -1)
-			{
-				app.btl_chr_color_req[i, 0] = idx;
-				app.btl_chr_color_req[i, 1] = r;
-				app.btl_chr_color_req[i, 2] = g;
-				app.btl_chr_color_req[i, 3] = b;
-				app.btl_chr_color_req[i, 4] = (time < 1) ? 1 : time;
-				app.btl_chr_color_req[i, 5] = wait;
-				app.btl_chr_color_req[i, 6] = 0;
-				break;
-			}
-		}
+		btl_req_add(app.btl_chr_color_req, idx, r, g, b, Math.Max(time, 1), wait, 0);
 	}
 
-	// 大きさ (% ) へ
 	void btl_chr_scale_req_set(GameLib app, int idx, int scale, int time, int wait)
 	{
-		int i;
-		for (i = 0; i < 30; i++)
-		{
-			if (app.btl_chr_scale_req[i, 0] == -1)
-			{
-				app.btl_chr_scale_req[i, 0] = idx;
-				app.btl_chr_scale_req[i, 1] = scale;
-				app.btl_chr_scale_req[i, 2] = (time < 1) ? 1 : time;
-				app.btl_chr_scale_req[i, 3] = wait;
-				app.btl_chr_scale_req[i, 4] = 0;
-				break;
-			}
-		}
+		btl_req_add(app.btl_chr_scale_req, idx, scale, Math.Max(time, 1), wait, 0);
 	}
 
-	// 透明度 (0-100) へ
 	void btl_chr_alpha_req_set(GameLib app, int idx, int alpha, int time, int wait)
 	{
-		int i;
-		for (i = 0; i < 30; i++)
-		{
-			if (app.btl_chr_alpha_req[i, 0] == -1)
-			{
-				app.btl_chr_alpha_req[i, 0] = idx;
-				app.btl_chr_alpha_req[i, 1] = alpha;
-				app.btl_chr_alpha_req[i, 2] = (time < 1) ? 1 : time;
-				app.btl_chr_alpha_req[i, 3] = wait;
-				app.btl_chr_alpha_req[i, 4] = 0;
-				break;
-			}
-		}
+		btl_req_add(app.btl_chr_alpha_req, idx, alpha, Math.Max(time, 1), wait, 0);
 	}
 
 	void btl_chr_req_ctrl(GameLib app)
@@ -1780,53 +1611,21 @@ public partial class gameSystem
 		/* 移動 */
 		for (i = 0; i < KEY_DIR_18; i++)
 		{
-			idx = app.btl_chr_trans_req[i, 0];
-			if (idx == -1) { continue; }
-			if (app.btl_chr_trans_req[i, 2] > 0)
-			{
-				app.btl_chr_trans_req[i, 2]--;
-				continue;
-			}
-			gobj = GSYS.cobj_data_obj[btl_chr_obj_idx_get(app, idx)];
-			if (gobj == null)
-			{
-				app.btl_chr_trans_req[i, 0] = -1;
-				continue;
-			}
-			if (app.btl_chr_trans_req[i, 4] == 0)
-			{
-				app.btl_chr_trans_reqf[i, 0] = gobj.transform.position;
-				app.btl_chr_trans_req[i, 4] = 1;
-			}
-			app.btl_chr_trans_req[i, 3]++;
-			t = (float)app.btl_chr_trans_req[i, 3] / app.btl_chr_trans_req[i, 1];
+			if (btl_req_wait(app.btl_chr_trans_req, i, 2)) { continue; }
+			gobj = GSYS.cobj_data_obj[btl_chr_obj_idx_get(app, app.btl_chr_trans_req[i, 0])];
+			if (gobj == null) { app.btl_chr_trans_req[i, 0] = -1; continue; }
+			if (app.btl_chr_trans_req[i, 3] == 0) { app.btl_chr_trans_reqf[i, 0] = gobj.transform.position; }
+			t = (float)++app.btl_chr_trans_req[i, 3] / app.btl_chr_trans_req[i, 1];
 			gobj.transform.position = app.btl_chr_trans_reqf[i, 0] + (app.btl_chr_trans_reqf[i, 1] - app.btl_chr_trans_reqf[i, 0]) * t;
-			if (idx == app.btl_act_que_tbl[0]) { now_act_ply_pos = gobj.transform.position; }
-			if (app.btl_chr_trans_req[i, 3] >= app.btl_chr_trans_req[i, 1])
-			{
-				app.btl_chr_trans_req[i, 0] = -1;
-			}
+			if (t >= 1) { app.btl_chr_trans_req[i, 0] = -1; }
 		}
 		/* 回転 */
 		for (i = 0; i < KEY_DIR_18; i++)
 		{
-			idx = app.btl_chr_rotate_req[i, 0];
-			if (idx == -1) { continue; }
-			if (app.btl_chr_rotate_req[i, 2] > 0)
-			{
-				app.btl_chr_rotate_req[i, 2]--;
-				continue;
-			}
-			gobj = GSYS.cobj_data_obj[btl_chr_obj_idx_get(app, idx)];
-			if (gobj == null)
-			{
-				app.btl_chr_rotate_req[i, 0] = -1;
-				continue;
-			}
-			if (app.btl_chr_rotate_req[i, 3] == 0)
-			{
-				app.btl_chr_rotate_reqf[i, 0] = gobj.transform.rotation;
-			}
+			if (btl_req_wait(app.btl_chr_rotate_req, i, 2)) { continue; }
+			gobj = GSYS.cobj_data_obj[btl_chr_obj_idx_get(app, app.btl_chr_rotate_req[i, 0])];
+			if (gobj == null) { app.btl_chr_rotate_req[i, 0] = -1; continue; }
+			if (app.btl_chr_rotate_req[i, 3] == 0) { app.btl_chr_rotate_reqf[i, 0] = gobj.transform.rotation; }
 			app.btl_chr_rotate_req[i, 3]++;
 			t = (float)app.btl_chr_rotate_req[i, 3] / app.btl_chr_rotate_req[i, 1];
 			e0 = app.btl_chr_rotate_reqf[i, 0].eulerAngles;
@@ -1841,66 +1640,38 @@ public partial class gameSystem
 		/* 色 */
 		for (i = 0; i < 30; i++)
 		{
+			if (btl_req_wait(app.btl_chr_color_req, i, 5)) { continue; }
 			idx = app.btl_chr_color_req[i, 0];
-			if (idx == -1) { continue; }
-			if (app.btl_chr_color_req[i, 5] > 0)
-			{
-				app.btl_chr_color_req[i, 5]--;
-				continue;
-			}
 			rest = app.btl_chr_color_req[i, 4] - app.btl_chr_color_req[i, 6];
 			app.btl_chr_col[idx, 0] += (app.btl_chr_color_req[i, 1] / 255f - app.btl_chr_col[idx, 0]) / rest;
 			app.btl_chr_col[idx, 1] += (app.btl_chr_color_req[i, 2] / 255f - app.btl_chr_col[idx, 1]) / rest;
 			app.btl_chr_col[idx, 2] += (app.btl_chr_color_req[i, 3] / 255f - app.btl_chr_col[idx, 2]) / rest;
 			g3d_col_set_chr(app, idx, app.btl_chr_col[idx, 0], app.btl_chr_col[idx, 1], app.btl_chr_col[idx, 2], app.btl_chr_alpha_now[idx], 0);
-			app.btl_chr_color_req[i, 6]++;
-			if (app.btl_chr_color_req[i, 6] >= app.btl_chr_color_req[i, 4])
-			{
-				app.btl_chr_color_req[i, 0] = -1;
-			}
+			if (++app.btl_chr_color_req[i, 6] >= app.btl_chr_color_req[i, 4]) { app.btl_chr_color_req[i, 0] = -1; }
 		}
 		/* 大きさ */
 		for (i = 0; i < 30; i++)
 		{
+			if (btl_req_wait(app.btl_chr_scale_req, i, 3)) { continue; }
 			idx = app.btl_chr_scale_req[i, 0];
-			if (idx == -1) { continue; }
-			if (app.btl_chr_scale_req[i, 3] > 0)
-			{
-				app.btl_chr_scale_req[i, 3]--;
-				continue;
-			}
 			rest = app.btl_chr_scale_req[i, 2] - app.btl_chr_scale_req[i, 4];
 			for (obj = 0; obj < 3; obj++)
 			{
 				app.btl_chr_scale[idx, obj] += (app.btl_chr_scale_req[i, 1] / 100f - app.btl_chr_scale[idx, obj]) / rest;
 			}
 			M_postScale(btl_chr_obj_idx_get(app, idx), app.btl_chr_scale[idx, 0], app.btl_chr_scale[idx, 1], app.btl_chr_scale[idx, 2]);
-			app.btl_chr_scale_req[i, 4]++;
-			if (app.btl_chr_scale_req[i, 4] >= app.btl_chr_scale_req[i, 2])
-			{
-				app.btl_chr_scale_req[i, 0] = -1;
-			}
+			if (++app.btl_chr_scale_req[i, 4] >= app.btl_chr_scale_req[i, 2]) { app.btl_chr_scale_req[i, 0] = -1; }
 		}
 		/* 透明度 */
 		for (i = 0; i < 30; i++)
 		{
+			if (btl_req_wait(app.btl_chr_alpha_req, i, 3)) { continue; }
 			idx = app.btl_chr_alpha_req[i, 0];
-			if (idx == -1) { continue; }
-			if (app.btl_chr_alpha_req[i, 3] > 0)
-			{
-				app.btl_chr_alpha_req[i, 3]--;
-				continue;
-			}
 			rest = app.btl_chr_alpha_req[i, 2] - app.btl_chr_alpha_req[i, 4];
 			t = app.btl_chr_alpha_now[idx] + (app.btl_chr_alpha_req[i, 1] / 100f - app.btl_chr_alpha_now[idx]) / rest;
 			g3d_col_set_chr(app, idx, app.btl_chr_col[idx, 0], app.btl_chr_col[idx, 1], app.btl_chr_col[idx, 2], t, 0);
 			app.btl_chr_alpha_now[idx] = t;
-			app.btl_chr_alpha[idx] = (sbyte)(t * 100);
-			app.btl_chr_alpha_req[i, 4]++;
-			if (app.btl_chr_alpha_req[i, 4] >= app.btl_chr_alpha_req[i, 2])
-			{
-				app.btl_chr_alpha_req[i, 0] = -1;
-			}
+			if (++app.btl_chr_alpha_req[i, 4] >= app.btl_chr_alpha_req[i, 2]) { app.btl_chr_alpha_req[i, 0] = -1; }
 		}
 	}
 
@@ -2093,11 +1864,7 @@ public partial class gameSystem
 		else if (mode == 2) { ed = app.btl_ply_max; }
 		for (i = st; i < ed; i++)
 		{
-			if (app.btl_chr_hp[i] > 0)
-			{
-				app.btl_chr_alpha[i] = 100;
-				g3d_col_set_chr(app, i, app.btl_chr_col[i, 0], app.btl_chr_col[i, 1], app.btl_chr_col[i, 2], 1f, 0);
-			}
+			if (app.btl_chr_hp[i] > 0) { g3d_col_set_chr(app, i, app.btl_chr_col[i, 0], app.btl_chr_col[i, 1], app.btl_chr_col[i, 2], 1f, 0); }
 		}
 	}
 
