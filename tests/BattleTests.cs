@@ -104,7 +104,7 @@ public class BattleTests : Play
 	}
 
 	[Fact]
-	public void Item_bought_in_the_town_heals_in_battle_and_leaves_the_stock()
+	public void Item_bought_in_the_town_heals_in_battle_and_is_taken_from_the_stock()
 	{
 		NewGame();
 		TapTile(18, 12);								// the town
@@ -181,7 +181,7 @@ public class BattleTests : Play
 		Assert.Equal(7, BtlPha);
 		Key(KeyCode.Escape); Frames(2);
 		Assert.Equal(new[] { 2, 0 }, new[] { BtlPha, A("btl_com_pha") });
-		Assert.Equal(0, A("dialogFlg"));				// no "Return to title?"
+		Assert.Equal(0, A("game_end_flg"));			// no "Return to title?"
 		Assert.Equal(34, Pha);
 	}
 
