@@ -26,6 +26,34 @@ public partial class gameSystem {
 	private int[] chk_flg_tbl;
 	private short[][] item_heal_hmp_add_tbl;
 
+	// 防御 (job = scr_hensu[269+chr_idx]): 構えのモーション、ゲージ、装備 239 の能力アップ
+	private void btl_guard_act_set( GameLib app, int chr_idx, int job )
+	{
+		app.btl_chr_flg[chr_idx] |= 1;
+		btl_animation_req(job , 5, 0.05f, 1);
+		btl_animation_req(job , 6, 0.0f, 2);
+		// Any status bit in mask 7936, or HP below a fifth of max (under 50 of 250),
+		// selects guard motion 15.
+		if((app.btl_chr_stat[chr_idx] & 7936) != 0 ||
+			app.btl_chr_hp[chr_idx] < (app.btl_chr_hp_max[chr_idx] / 5)){
+			obj_ani_end_set(app , 15 , job, 5);
+		}else{
+			obj_ani_end_set(app , motion_chg_chk(app,chr_idx , 1)  , job, 5);
+		}
+
+		if(app.scr_hensu[20] >= 95){
+			if((app.btl_chr_flg3[chr_idx]&65536)==0){
+				chr_trans_gauge_add(app,job , -8 );
+			}
+		}
+		if(chr_soubi_chk(app,chr_idx , 239) != 0){
+			para_all_up_set(app,chr_idx,25,0);
+			item_kouka_msg_set(app,239,1);
+		}
+
+		app.btl_pha = 5;
+	}
+
 	/// <summary>
 	/// Picks koudou for chr_idx and sets the target and use data: 0 attack, 1 and 3 skills, 2
 	/// healing skills, 5 items, 6 guard. In combos only 1 to 3 are allowed and no use data is
@@ -138,29 +166,7 @@ public partial class gameSystem {
 					app.Attack_Target=(short)nor_atk_tag_set(app,app.btl_act_que_tbl[0],app.Attack_Target);
 					break;
 				case 6:
-					app.btl_chr_flg[chr_idx] |= 1;
-					btl_animation_req(job , 5, 0.05f, 1);
-					btl_animation_req(job , 6, 0.0f, 2);
-					// Any status bit in mask 7936, or HP below a fifth of max (under 50 of 250),
-					// selects guard motion 15.
-					if((app.btl_chr_stat[chr_idx] & 7936) != 0 ||
-						app.btl_chr_hp[chr_idx] < (app.btl_chr_hp_max[chr_idx] / 5)){
-						obj_ani_end_set(app , 15 , job, 5);
-					}else{
-						obj_ani_end_set(app , motion_chg_chk(app,chr_idx , 1)  , job, 5);
-					}
-
-					if(app.scr_hensu[20] >= 95){
-						if((app.btl_chr_flg3[chr_idx]&65536)==0){
-							chr_trans_gauge_add(app,job , -8 );
-						}
-					}
-					if(chr_soubi_chk(app,chr_idx , 239) != 0){
-						para_all_up_set(app,chr_idx,25,0);
-						item_kouka_msg_set(app,239,1);
-					}
-
-					app.btl_pha = 5;
+					btl_guard_act_set(app, chr_idx, job);
 					break;
 
 				case 2:

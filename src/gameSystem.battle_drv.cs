@@ -444,25 +444,10 @@ public partial class gameSystem
 	{
 		int chr = app.scr_hensu[269 + idx];
 
-		app.btl_chr_flg[idx] |= 1;
-		btl_animation_req(chr, 5, 0.05f, 1);
-		btl_animation_req(chr, 6, 0.0f, 2);
-		if ((app.btl_chr_stat[idx] & 7936) != 0 || app.btl_chr_hp[idx] < app.btl_chr_hp_max[idx] / 5)
-		{
-			obj_ani_end_set(app, 15, chr, 5);
-		}
-		else
-		{
-			obj_ani_end_set(app, motion_chg_chk(app, idx, 1), chr, 5);
-		}
-		if (app.scr_hensu[20] >= 95 && (app.btl_chr_flg3[idx] & 65536) == 0)
-		{
-			chr_trans_gauge_add(app, chr, -8);
-		}
+		btl_guard_act_set(app, idx, chr);
 		if (japan) { btl_msg_log_set(app, get_chr_name(app, chr), "は身を守っている", KEY_DIR_8); }
 		else { btl_msg_log_set(app, get_chr_name(app, chr), " is guarding.", KEY_DIR_8); }
 		semi_auto_dat_set(app, idx, 6, 0);
-		app.btl_pha = 5;
 	}
 
 	// 一覧を開く: 2列 3行のドラッグ一覧 (描くのは btl_skill_item_menu)、カーソルは一覧の中

@@ -120,15 +120,21 @@ public class MenuTests : Play
 		Assert.Equal(0, Weps);
 	}
 
+	// at full HP the Herb is refused in a dialog that OK closes, and nothing is spent
 	[Fact]
 	public void A_herb_heals_a_member_from_the_item_screen()
 	{
 		NewGame();
 		Keeper(0);
 		Buy(0, 2);
-		Priv.Call(g, "sint_set2", App, H, 394, 1115, 5);
 		Entry(0);
 		Ok(() => A("item_use_mode") == 1);		// the tab, the Herb, "use on who?"
+		Ok(() => A("dialogFlg") != 0);
+		Host.Frame();
+		Assert.Contains("Already at max!", Text);
+		Ok(() => A("dialogFlg") == 0);
+		Assert.Equal(2, F[660]);
+		Priv.Call(g, "sint_set2", App, H, 394, 1115, 5);
 		Ok(() => Hp > 5);
 		Assert.Equal(33, Hp);		// 5 + 50, capped at the maximum
 		Assert.Equal(1, F[660]);
