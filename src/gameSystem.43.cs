@@ -27,7 +27,7 @@ public partial class gameSystem
 	{
 	new sbyte[] {  3, 1, 2, 0 },
 	new sbyte[] {  1, 0, 0, 0 },
-	new sbyte[] {  0, 2, 0, 0 },
+	new sbyte[] {  1, 3, 0, 0 },
 	new sbyte[] {  1, 2, 2, 3 }
 	};
 

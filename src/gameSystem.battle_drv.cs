@@ -1764,7 +1764,7 @@ public partial class gameSystem
 	void area_emy_idx_set(GameLib app, int area, int idx, int size)
 	{
 		if (area >= 10) { area = 4; }
-		if (area < 4 || area >= 10) { return; }
+		if (area < 4) { return; }
 		area_data_del(app, idx);
 		app.area_emy_idx_tbl[area - 4] = idx;
 		if ((size == 2 || size == 4 || size == 6) && area + 3 < 10)

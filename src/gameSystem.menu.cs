@@ -93,21 +93,22 @@ public partial class gameSystem
 		return tbl;
 	}
 
-	// items 0-311: 0 tools, 44 weapon growth and 54 weapon effect materials, 70 weapons, 150
-	// armour, 202 accessories, 245 gear of the fourth slot, 272 summons (SYOUKAN_MAX)
-	static int[] item_txt_ofs = new int[] { 0, 44, 54, 70, 150, 202, 245, 272 };
+	// items 0-311: 0 tools, 44 weapon growth and 54 weapon effect materials, 70 and 82 weapons,
+	// 150 armour, 202 accessories, 245 gear of the fourth slot, 272 summons (SYOUKAN_MAX)
+	static int[] item_txt_ofs = new int[] { 0, 44, 54, 70, 82, 150, 202, 245, 272 };
 	static string[][] item_nam_txt = new string[][] {
 		new string[] { "Herb", "Tonic", "Antidote", "Revive Seed", "Exit Charm" },
 		new string[] { "Whetstone" },
 		new string[] { "Power Gem" },
 		new string[] { "Short Sword", "Long Sword", "Oak Staff", "Hand Axe" },
+		new string[] { "Broad Sword" },
 		new string[] { "Plain Clothes", "Travel Coat", "Leather Vest" },
 		new string[] { "Copper Ring", "Amulet" },
 		new string[] { "Talisman" },
 		new string[] { "Fire Spirit", "Ice Spirit" },
 	};
 	// two lines per item: item*2, item*2+1
-	static int[] item_setumei_ofs = new int[] { 0, 88, 108, 140, 300, 404, 490, 544 };
+	static int[] item_setumei_ofs = new int[] { 0, 88, 108, 140, 164, 300, 404, 490, 544 };
 	static string[][] item_setumei_txt = new string[][] {
 		new string[] { "Restores some HP.", "", "Restores more HP.", "", "Cures an ailment.", "",
 			"Revives a fallen ally in battle.", "", "Returns to a place you have been.", "" },
@@ -115,6 +116,7 @@ public partial class gameSystem
 		new string[] { "Gives a weapon the STR effect.", "" },
 		new string[] { "A light blade.", "", "A sturdy blade.", "", "A staff for casters.", "",
 			"A heavy axe.", "" },
+		new string[] { "A wide blade.", "" },
 		new string[] { "Everyday clothes.", "", "A thick coat.", "", "Light leather armour.", "" },
 		new string[] { "Raises defence a little.", "", "Wards off status effects.", "" },
 		new string[] { "Worn in the fourth slot.", "" },

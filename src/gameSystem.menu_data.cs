@@ -5,7 +5,7 @@ using UnityEngine;
 // equipment and custom tables, and the menu texts that the first commit declares and never fills.
 // Items used by the data (names in gameSystem.menu.cs):
 //   0 Herb, 1 Tonic, 2 Antidote, 3 Revive Seed, 4 Exit Charm (tools), 44 Whetstone (weapon
-//   growth), 54 Power Gem (weapon effect), 70-73 weapons, 150-152 armour, 202-203 accessories,
+//   growth), 54 Power Gem (weapon effect), 70-73 and 82 weapons, 150-152 armour, 202-203 accessories,
 //   245 Talisman (the fourth slot), 272-273 summons.
 public partial class gameSystem
 {
@@ -36,6 +36,7 @@ public partial class gameSystem
 		item_dat_set(71, 1, 0, 0, 0xff);		// Long Sword
 		item_dat_set(72, 1, 0, 0, 0xff);		// Oak Staff
 		item_dat_set(73, 1, 0, 0, 0xff);		// Hand Axe
+		item_dat_set(82, 1, 0, 0, 0xff);		// Broad Sword
 		item_dat_set(150, 2, 0, 0, 0xff);
 		item_dat_set(151, 2, 0, 0, 0xff);
 		item_dat_set(152, 2, 0, 0, 0xff);
@@ -45,10 +46,8 @@ public partial class gameSystem
 		item_dat_set(272, 0x20, 0, 0, 0);
 		item_dat_set(273, 0x20, 0, 0, 0);
 
-		// Prices: the first commit's 97 stay but for the Short Sword (its row asks 1000000, past
-		// any purse); the rest are -1 (no trade) but for the equipment.
+		// Prices: the first commit's 97 stay; the rest are -1 (no trade) but for the equipment.
 		item_price_tbl = price_extend(item_price_tbl, 312);
-		item_price_tbl[70] = 100;
 		item_price_tbl[150] = 120;
 		item_price_tbl[151] = 300;
 		item_price_tbl[152] = 500;
@@ -57,14 +56,14 @@ public partial class gameSystem
 		item_price_tbl[245] = 400;
 
 		// Shop stock: bit n = sold by shop n (shop_menu_make's shop_no). Shop 0: the first tools,
-		// the Exit Charm, the whetstone, a sword and the first armour and ring.
+		// the Exit Charm, the whetstone, a sword (400 G) and the first armour and ring.
 		item_shop_tbl = new int[272];
 		item_shop_tbl[0] = 1;
 		item_shop_tbl[1] = 1;
 		item_shop_tbl[2] = 1;
 		item_shop_tbl[4] = 1;
 		item_shop_tbl[44] = 1;
-		item_shop_tbl[70] = 1;
+		item_shop_tbl[82] = 1;
 		item_shop_tbl[150] = 1;
 		item_shop_tbl[202] = 1;
 
@@ -121,6 +120,7 @@ public partial class gameSystem
 		wep_str_tbl[1] = 25;
 		wep_str_tbl[2] = 8;
 		wep_str_tbl[3] = 18;
+		wep_str_tbl[12] = 10;
 
 		// A weapon's name colour (col_tbl) by its number of effect slots 0-4.
 		col_idx_tbl = new int[] { 0, 1, 4, 3, 2 };

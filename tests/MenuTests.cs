@@ -5,8 +5,8 @@ using Xunit;
 
 // The town's shop keeper (the \G shop of emstr_002, select_shop_item 31.cs) and the main menu
 // (SOFT1 on the field, menu_ctrl 16.cs) on the shipped data (gameSystem.menu_data.cs): tools 0 Herb
-// (1 G, HP 50), 2 Antidote (80 G), 4 Exit Charm (1 G, warp), 44 Whetstone (1 G); equipment 70 Short
-// Sword (100 G, attack 10), 150 clothes, 202 ring; 300 G at the start. The items are bought, or
+// (1 G, HP 50), 2 Antidote (80 G), 4 Exit Charm (1 G, warp), 44 Whetstone (1 G); equipment 82 Broad
+// Sword (400 G, attack 10), 150 clothes, 202 ring; 500 G once the opening message has shown. The items are bought, or
 // found in the world map's chest (245 Talisman); only the hit points are set by hand.
 public class MenuTests : Play
 {
@@ -81,13 +81,13 @@ public class MenuTests : Play
 		Assert.Equal(new short[] { 0, 1, 2, 4, 44 }, List);
 		Cursor(2);									// the Antidote, 80 G
 		Ok(() => A("shop_sel_flg") == 1);
-		for (int i = 0; i < 3; i++) Key(KeyCode.UpArrow);		// one more each; a fourth is past 300 G
-		Assert.Equal(240, A("shop_all_price"));
+		for (int i = 0; i < 6; i++) Key(KeyCode.UpArrow);		// one more each; a seventh is past 500 G
+		Assert.Equal(480, A("shop_all_price"));
 		Ok(() => A("shop_sel_flg") == 11);
-		Assert.Equal(60, Gold);
-		Assert.Equal(3, F[660 + 2]);
+		Assert.Equal(20, Gold);
+		Assert.Equal(6, F[660 + 2]);
 		Ok(() => A("shop_sel_flg") == 0);
-		Key(KeyCode.Return); Key(KeyCode.Return);		// 80 G with 60: no purchase prompt
+		Key(KeyCode.Return); Key(KeyCode.Return);		// 80 G with 20: no purchase prompt
 		Assert.Equal(0, A("shop_sel_flg"));
 		Leave();
 
@@ -97,8 +97,8 @@ public class MenuTests : Play
 		Ok(() => A("shop_sel_flg") == 2);			// the Antidote, one to sell
 		Key(KeyCode.UpArrow);
 		Ok(() => A("shop_sel_flg") != 2);
-		Assert.Equal(140, Gold);
-		Assert.Equal(1, F[660 + 2]);
+		Assert.Equal(100, Gold);
+		Assert.Equal(4, F[660 + 2]);
 	}
 
 	[Fact]
@@ -106,17 +106,17 @@ public class MenuTests : Play
 	{
 		NewGame();
 		Keeper(1);
-		Assert.Equal(new short[] { 70, 150, 202 }, List);
+		Assert.Equal(new short[] { 82, 150, 202 }, List);
 		Buy(0, 1);
-		Assert.Equal(200, Gold);
+		Assert.Equal(100, Gold);
 		Assert.Equal(1, Weps);
 
 		Keeper(2, 0);								// sell, weapons: a mark, then Sell (key 23)
-		Assert.Equal(new short[] { 70 }, List);
+		Assert.Equal(new short[] { 82 }, List);
 		Ok(() => ((sbyte[])Priv.Get(App, "shop_buy_num_list"))[0] == 1);
 		TapKey(23, () => A("shop_sel_flg") == 2);
 		Ok(() => A("shop_sel_flg") == 0);
-		Assert.Equal(250, Gold);
+		Assert.Equal(300, Gold);
 		Assert.Equal(0, Weps);
 	}
 
@@ -190,7 +190,7 @@ public class MenuTests : Play
 		int atk = Atk;
 		Entry(5);
 		Ok(() => Depth == 1);						// member chosen: the equipment screen
-		Ok(() => H[514] == 70);						// the weapon slot, the sword
+		Ok(() => H[514] == 82);						// the weapon slot, the sword
 		Assert.Equal(atk + 10, Atk);
 		Ok(() => H[514] == -1);						// the list now starts with "unequip"
 		Assert.Equal(atk, Atk);
