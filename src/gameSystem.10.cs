@@ -11,7 +11,6 @@ public partial class gameSystem{
 	  ================*/
 	public float[] layer_zoom;					// ズームレイヤー表示
 
-	/* gameSystemで使用する共有データ */
 
 	private short[] chr_ptn;					// キャラ用ポインタ
 	private short[][] chr_ptn_tbl;				// ポインタのポインタ

@@ -6,7 +6,6 @@ using UnityEngine;
 public partial class gameSystem
 {
 
-    // layer zoom
 
     private gameSystem.SHARED_DATA shared_data = new gameSystem.SHARED_DATA();
 

@@ -2,10 +2,12 @@ using UnityEngine;
 using System;
 
 public partial class gameSystem {
-	// レイヤーの拡大率
 
 	// private変数----------------------------------------------------------------
 
+	/// <summary>
+	/// Indexed [group][layer][entry], and each entry is laid out as {pattern, wait, frames...}.
+	/// </summary>
 	private Int16	[][][][] map_ani_ofs_tbl;
 	private sbyte [][] shake_pos_tbl;
 	private Int16 [][] map_over_ptn_tbl;

@@ -3,7 +3,6 @@ using UnityEngine;
 public partial class gameSystem{
 
 
-//共有データ
 private int[] mark_alpha_tbl;
 
 

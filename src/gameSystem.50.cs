@@ -7,9 +7,6 @@ public partial class gameSystem
 
     private gameSystem.Delegate[][] menu_func_tbl;
 
-    /// <summary>
-    /// Indexed [group][layer][entry], and each entry is laid out as {pattern, wait, frames...}.
-    /// </summary>
 
 
     /// <summary>

@@ -10,6 +10,10 @@ public partial class gameSystem
 	
 	private short[] help03_ptn;
 	private int[][] help_ptn_tbl;
+	/// <summary>
+	/// A row is picked by the item id in have_item_list[itemIdx]. Column 2 holds effect bits,
+	/// column 3 the effect value, and column 5 the duration passed to btl_status_set.
+	/// </summary>
 	private int[][] item_effect_no_tbl;
 	
 	private void menu_setting_draw(GameLib app)

@@ -6,11 +6,8 @@ public partial class gameSystem {
     //      Variable
     //////////////////////////////////////////////////////////////////
 
-    //texture図の登録領域
 
-    //３Dリソース
 
-    //グローバル変数
 
     /// <summary>
     /// Three floats per enemy image number (x, y, z); an x of 0 makes obj_size_set measure the
@@ -323,7 +320,8 @@ public partial class gameSystem {
     int btl_default_cam_type_get(GameLib app,int mode)
     {
         int cam_type;
-        // The boss camera takes priority. cam_type must be a row, 0-2, of btl_cam_dat.
+        // The boss camera takes priority. cam_type is 0, KEY_DIR_14, KEY_DIR_15 or KEY_DIR_0, and
+        // set_3d_camera picks its row of btl_cam_dat (1 for KEY_DIR_14, 2 for KEY_DIR_15, else 0).
         if (app.boss_cam_flg)
         {
             cam_type = gameSystem.KEY_DIR_14; //btl_cam_datのインデックス

@@ -7,7 +7,6 @@ using Object = UnityEngine.Object;
 /// </summary>
 public partial class gameSystem {
 
-	//スキルデータ
 
 	//ダメージ段階テーブル
 	private int[] dam_dankai_tbl;

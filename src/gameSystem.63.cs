@@ -5,10 +5,6 @@ public partial class gameSystem
 
 
 
-    /// <summary>
-    /// A row is picked by the item id in have_item_list[itemIdx]. Column 2 holds effect bits,
-    /// column 3 the effect value, and column 5 the duration passed to btl_status_set.
-    /// </summary>
 
 
     /// <summary>

@@ -4,7 +4,6 @@ using System;
 public partial class gameSystem
 {
 
-	// ボスクエストで逃げられない時のモンスターのフラグ
 
 
 	// ReferenceDamage処理をしたか(STの演出をした人、選択した技ではないとき)

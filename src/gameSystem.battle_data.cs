@@ -18,7 +18,7 @@ public partial class gameSystem
 	// マップごとの戦闘背景番号 (scr_hensu[299]-1; ワールドマップは足元のマスで決める)
 	short[] btl_map_num_tbl = { 5, 6 };
 
-	// Fills the tables that the first commit declares and never fills (called from Start).
+	// Fills the battle tables declared in the other files (called from Start).
 	void battle_data_init()
 	{
 		int i;

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 // The battle driver: the phase methods 77 (pha_btl_ini3), 34 (pha_btl), 47 (pha_btl_end_ini) and
-// 37 (pha_btl_end), and the helpers the battle code calls but the first commit lacks: the model
+// 37 (pha_btl_end), and the helpers the battle code calls: the model
 // animation and move requests, the enemy areas, the battle map and camera, and the skill and item
 // list of the command menu.
 //

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// Constants of gameSystem that the first commit uses but never declares.
+// The constants that gameSystem's code uses.
 // Values are read from their uses; each carries the use that fixes it.
 public partial class gameSystem
 {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-// Field names the first commit uses but never declares: the map, mini-map and character name
+// Field names that the field code uses: the map, mini-map and character name
 // tables, the message colour and random-order tables, the escape-warp extras, the damage-floor
 // ranges, the field's own work variables, and the thin entry points onto the gctrl_ scroll code.
 // The texts are short neutral ones of this port; the tables are sized to what the code indexes.

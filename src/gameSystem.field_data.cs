@@ -5,7 +5,7 @@ using UnityEngine;
 // in Resources (mapNNN_<type>, the attribute file and the chip atlases), and the per-field tables.
 public partial class gameSystem
 {
-	// Fills the tables that the first commit declares and never fills (called from Start).
+	// Fills the field tables declared in the other files (called from Start).
 	void field_data_init()
 	{
 		// マップごとのファイル (種類 0 チップ, 1 上乗せ, 2 スクロール停止, 3 ワープ, 4 敵出現, 5 高さ; "" = なし)

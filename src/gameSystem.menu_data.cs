@@ -2,14 +2,14 @@ using System;
 using UnityEngine;
 
 // Menu data: the item tables (kind, price, shop stock, heal amounts, battle effect), the
-// equipment and custom tables, and the menu texts that the first commit declares and never fills.
+// equipment and custom tables, and the menu texts that the menu code reads.
 // Items used by the data (names in gameSystem.menu.cs):
 //   0 Herb, 1 Tonic, 2 Antidote, 3 Revive Seed, 4 Exit Charm (tools), 44 Whetstone (weapon
 //   growth), 54 Power Gem (weapon effect), 70-73 and 82 weapons, 150-152 armour, 202-203 accessories,
 //   245 Talisman (the fourth slot), 272-273 summons.
 public partial class gameSystem
 {
-	// Fills the tables that the first commit declares and never fills (called from Start).
+	// Fills the menu tables declared in the other files (called from Start).
 	void menu_data_init()
 	{
 		int i;
@@ -22,7 +22,7 @@ public partial class gameSystem
 		// on the field, 0x20 battle use, 0x40 not discarded, 0x80 material; kind is the weapon class
 		// or, for a material, the effect it adds (1-based); effect is the use (1-8 HP, 9-13 SP, 14-17
 		// HP and SP, 19 cure, 25 revive, 41 warp) or a material's growth; the last is a bit per
-		// character. The first commit's 106 rows stay where the data defines no item; the table
+		// character. The 106 rows of gameSystem.31.cs stay where the data defines no item; the table
 		// runs to item 311 (SYOUKAN_MAX).
 		item_dat_tbl = tbl_extend(item_dat_tbl, 312, 4);
 		item_dat_set(0, 0x10, 0, 1, 0);		// Herb: HP 50
@@ -46,7 +46,7 @@ public partial class gameSystem
 		item_dat_set(272, 0x20, 0, 0, 0);
 		item_dat_set(273, 0x20, 0, 0, 0);
 
-		// Prices: the first commit's 97 stay; the rest are -1 (no trade) but for the equipment.
+		// Prices: the 97 of gameSystem.31.cs stay; the rest are -1 (no trade) but for the equipment.
 		item_price_tbl = price_extend(item_price_tbl, 312);
 		item_price_tbl[150] = 120;
 		item_price_tbl[151] = 300;

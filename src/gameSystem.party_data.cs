@@ -5,7 +5,7 @@ using UnityEngine;
 // and offsets, the equipment percentage bonuses and the experience needed for each level.
 public partial class gameSystem
 {
-	// Fills the tables that the first commit declares and never fills (called from Start).
+	// Fills the party tables declared in the other files (called from Start).
 	void party_data_init()
 	{
 		int lv, i, j;

@@ -6,7 +6,7 @@ using UnityEngine;
 // short neutral ones of this port (the build reads the e_ tables).
 public partial class gameSystem
 {
-	// Fills the tables that the first commit declares and never fills (called from Start).
+	// Fills the system screens' tables declared in the other files (called from Start).
 	void sys_data_init()
 	{
 		opt_data_init();

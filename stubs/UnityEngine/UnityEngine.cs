@@ -56,10 +56,7 @@ namespace UnityEngine
 		public Rect(float x, float y, float w, float h) { this.x = x; this.y = y; width = w; height = h; }
 	}
 
-	public struct Matrix4x4
-	{
-		public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
-	}
+	public struct Matrix4x4 { }
 
 	public struct Bounds
 	{
@@ -131,14 +128,11 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+		None = 0, Return = 13, Escape = 27,
 		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
 		UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-		PageUp = 280, PageDown = 281, F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, RightShift = 303, LeftShift = 304, Menu = 319,
-		JoystickButton0 = 330, JoystickButton1, JoystickButton2, JoystickButton3, JoystickButton4, JoystickButton5,
-		JoystickButton6, JoystickButton7, JoystickButton8, JoystickButton9, JoystickButton10, JoystickButton11,
-		JoystickButton12, JoystickButton13, JoystickButton14, JoystickButton15, JoystickButton16, JoystickButton17,
-		JoystickButton18, JoystickButton19,
+		PageUp = 280, PageDown = 281, F1 = 282, F2, F3, F4, F5, F6, RightShift = 303, LeftShift = 304, Menu = 319,
+		JoystickButton0 = 330, JoystickButton1, JoystickButton2, JoystickButton3,
 	}
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -382,7 +376,7 @@ namespace UnityEngine
 
 	public class MeshFilter : Component
 	{
-		public Mesh mesh, sharedMesh;
+		public Mesh mesh;
 	}
 
 	public class Mesh : Object
@@ -412,7 +406,7 @@ namespace UnityEngine
 		public Material(Material m) { shader = m.shader; mainTexture = m.mainTexture; color = m.color; }
 	}
 
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum FilterMode { Point, Bilinear }
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
 	public class Texture : Object
@@ -442,7 +436,6 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		public byte[] bytes;
-		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
 	}
 
 	public struct CharacterInfo
@@ -456,7 +449,6 @@ namespace UnityEngine
 		public int maxX { get { return (int)(vert.x + vert.width); } }
 		public int minY { get { return (int)(vert.y + vert.height); } }
 		public int maxY { get { return (int)vert.y; } }
-		public int advance { get { return (int)width; } }
 	}
 
 	// A font keeps no glyphs: each character asked for gets a square cell of the font's size.
@@ -489,7 +481,7 @@ namespace UnityEngine
 	{
 		internal AnimationState copy() { return (AnimationState)MemberwiseClone(); }
 		public string name;
-		public float speed = 1, time, length = 1, weight = 1, normalizedTime;
+		public float speed = 1, time, length = 1, weight = 1;
 		public int layer;
 		public bool enabled;
 	}
@@ -559,7 +551,6 @@ namespace UnityEngine
 		public float progress { get { return 1f; } }
 		public string error { get { return "no network"; } }
 		public byte[] bytes { get { return new byte[0]; } }
-		public string text { get { return ""; } }
 		public void Dispose() { }
 	}
 
@@ -607,19 +598,15 @@ namespace UnityEngine
 		public static void UnloadUnusedAssets() { }
 	}
 
-	public class WaitForSeconds { public float seconds; public WaitForSeconds(float s) { seconds = s; } }
-	public class WaitForEndOfFrame { }
-	public class Coroutine { public IEnumerator routine; }
+	public class Coroutine { }
 
 	public class MonoBehaviour : Behaviour
 	{
 		readonly List<IEnumerator> routines = new List<IEnumerator>();
 		public Coroutine StartCoroutine(IEnumerator r)
 		{
-			Coroutine c = new Coroutine();
-			c.routine = r;
 			if (r.MoveNext()) routines.Add(r);
-			return c;
+			return new Coroutine();
 		}
 		// host call: resumes each started coroutine once, as Unity does after Update
 		public void step_coroutines()
