@@ -11,18 +11,8 @@ using Xunit;
 // selected skill, item or target.
 public class BattleTests : Play
 {
-	int BtlPha { get { return Convert.ToInt32(Priv.Get(App, "btl_pha")); } }
 	int[] Hp { get { return (int[])Priv.Get(App, "btl_chr_hp"); } }
 
-	// walks to and fro in the encounter area until a group meets the party
-	void Encounter()
-	{
-		for (int i = 0; i < 80 && Pha == 13; i++) {
-			TapTile(21 + i % 2 * 3, 17);
-			for (int j = 0; j < 90 && Pha == 13; j++) Host.Frame();
-		}
-		Assert.True(Command());
-	}
 	// talks to the world's monster: its script starts the event battle (\G, group 61, the Dragon)
 	void EventBattle()
 	{
@@ -32,14 +22,7 @@ public class BattleTests : Play
 		Ok(() => Pha != 13);
 		Assert.True(Command());
 	}
-	// until the party's command input (true) or the battle is over
-	bool Command()
-	{
-		Until(() => (Pha == 34 && BtlPha == 2 && A("command_ini_wait_time") == 0) || Pha == 37 || Pha == 39 || Pha == 13, 3000);
-		return Pha == 34;
-	}
 	void Attack() { Tap(700, 420); Frames(3); Key(KeyCode.Return); }
-	void Guard() { Tap(850, 270); Frames(3); Tap(764, 270); }
 	// guards until the Dragon has won: game over
 	void Lose() { while (Command()) Guard(); Until(() => Pha == 39); Frames(30); }
 

@@ -11,11 +11,18 @@ public class FieldTests : Play
 	int PlyY { get { return Pos[1]; } }
 	short[] Hensu { get { return H; } }
 
+	// ... and the opening message shows there, once, with the purse of a new game
 	[Fact]
 	public void New_game_reaches_the_world_map()
 	{
-		NewGame(1);
-		Assert.Equal(13, Pha);
+		Opening(1);
+		Assert.Equal("Welcome, traveler.", Line0);
+		Page();
+		Assert.Equal("The town lies north.", Line0);
+		Page();
+		Assert.Contains("talk to people with OK./The town lies north.", Log);
+		Assert.Equal(1, F[100]);		// shown once: the map entry skips it from now on
+		Assert.Equal(500, Gold);
 		Assert.Equal(0, Hensu[299]);		// field 0, place 0
 		Assert.Equal(36, (short)Priv.Get(App, "map_size_x"));
 		Assert.Equal(30, (short)Priv.Get(App, "map_size_y"));

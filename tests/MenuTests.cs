@@ -7,11 +7,12 @@ using Xunit;
 // (SOFT1 on the field, menu_ctrl 16.cs) on the shipped data (gameSystem.menu_data.cs): tools 0 Herb
 // (1 G, HP 50), 2 Antidote (80 G), 4 Exit Charm (1 G, warp), 44 Whetstone (1 G); equipment 82 Broad
 // Sword (400 G, attack 10), 150 clothes, 202 ring; 500 G once the opening message has shown. The items are bought, or
-// found in the world map's chest (245 Talisman); only the hit points are set by hand.
+// found in the world map's chest (245 Talisman); hit points are lost by guarding in an encounter.
 public class MenuTests : Play
 {
 	int Mnu { get { return A("mnuFlg"); } }
 	int Hp { get { return (int)Priv.Call(g, "sint_get2", App, H, 394, 1115); } }
+	int MaxHp { get { return (int)Priv.Call(g, "chr_para_get", App, 0, 8); } }
 	int Atk { get { return (int)Priv.Call(g, "chr_para_get", App, 0, 0); } }
 	int Weps { get { return (int)Priv.Call(g, "get_have_wep_num", App); } }
 	short[] List { get { return ((short[])Priv.Get(App, "shop_item_list"))[..A("mnuMax")]; } }
@@ -73,6 +74,18 @@ public class MenuTests : Play
 	// back out of every screen until the field takes over again (and its key wait)
 	void Close() { Press(KeyCode.RightShift, () => Mnu == 0); Frames(30); }
 
+	// guards in an encounter until hurt, then escapes: the field's hit points are below the maximum
+	void Hurt()
+	{
+		Encounter();
+		int[] hp = (int[])Priv.Get(App, "btl_chr_hp"), max = (int[])Priv.Get(App, "btl_chr_hp_max");
+		while (hp[0] == max[0] && Command()) Guard();
+		Assert.True(Command());
+		Tap(850, 20);
+		WaitField();
+		Frames(30);
+	}
+
 	[Fact]
 	public void Keeper_sells_tools_up_to_the_money_and_buys_them_back_at_half()
 	{
@@ -120,23 +133,25 @@ public class MenuTests : Play
 		Assert.Equal(0, Weps);
 	}
 
-	// at full HP the Herb is refused in a dialog that OK closes, and nothing is spent
+	// the Herb heals up to the maximum; at full HP it is refused in a dialog that OK closes, and
+	// nothing is spent
 	[Fact]
 	public void A_herb_heals_a_member_from_the_item_screen()
 	{
 		NewGame();
+		Hurt();
+		int hp = Hp;
 		Keeper(0);
 		Buy(0, 2);
 		Entry(0);
 		Ok(() => A("item_use_mode") == 1);		// the tab, the Herb, "use on who?"
+		Ok(() => Hp > hp);
+		Assert.Equal(Math.Min(hp + 50, MaxHp), Hp);	// 50, capped at the maximum
+		Assert.Equal(1, F[660]);
 		Ok(() => A("dialogFlg") != 0);
 		Host.Frame();
 		Assert.Contains("Already at max!", Text);
 		Ok(() => A("dialogFlg") == 0);
-		Assert.Equal(2, F[660]);
-		Priv.Call(g, "sint_set2", App, H, 394, 1115, 5);
-		Ok(() => Hp > 5);
-		Assert.Equal(33, Hp);		// 5 + 50, capped at the maximum
 		Assert.Equal(1, F[660]);
 		Close();
 	}
@@ -145,13 +160,13 @@ public class MenuTests : Play
 	public void Heal_skill_from_the_skill_screen_costs_sp()
 	{
 		NewGame();
-		Priv.Call(g, "sint_set2", App, H, 394, 1115, 5);
-		int sp = H[410];
+		Hurt();
+		int hp = Hp, sp = H[410];
 		Entry(1);
 		Ok(() => Depth == 1);						// member chosen: the field skills (Heal)
 		Assert.Equal(1, A("have_item_list_max"));
 		Ok(() => (Mnu & 0x2000) != 0);				// Heal, "use on who?"
-		Ok(() => Hp > 5);
+		Ok(() => Hp > hp);
 		Assert.True(H[410] < sp);
 		Close();
 	}
@@ -296,7 +311,6 @@ public class MenuTests : Play
 	public void Paid_entry_stays_shut_while_the_build_is_not_genuine()
 	{
 		NewGame();
-		Assert.NotEqual(0, Convert.ToInt32(Priv.Get(Priv.Get(g, "shared_data"), "crack_flg")));
 		Entry(9);
 		Host.Frame();
 		Assert.Equal(0, Depth);

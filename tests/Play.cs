@@ -19,6 +19,8 @@ public abstract class Play
 	protected int Depth { get { return G("delegate_idx"); } }
 	protected int[] Pos { get { int i = A("plyIdx"); return new int[] { ((short[])Priv.Get(App, "gchr_x"))[i], ((short[])Priv.Get(App, "gchr_y"))[i] }; } }
 	protected int Gold { get { return (int)Priv.Call(g, "sint_get", App, H, 308); } }
+	protected string Log { get { return string.Join("/", (string[])Priv.Get(App, "scr_keep_msg")); } }
+	protected int BtlPha { get { return Convert.ToInt32(Priv.Get(App, "btl_pha")); } }
 
 	protected static void Frames(int n) { for (int i = 0; i < n; i++) Host.Frame(); }
 	protected void Until(Func<bool> c, int n = 2000) { for (int i = 0; i < n && !c(); i++) Host.Frame(); Assert.True(c(), "pha " + Pha); }
@@ -71,6 +73,24 @@ public abstract class Play
 		TapKey(12 + level, () => Pha != 57);
 		Until(() => Pha == 13 && Line0 != "");
 	}
+
+	// walks to and fro in the world's encounter area (x 20..25, y 16..19) until a group meets the party
+	protected void Encounter()
+	{
+		for (int i = 0; i < 80 && Pha == 13; i++) {
+			TapTile(21 + i % 2 * 3, 17);
+			for (int j = 0; j < 90 && Pha == 13; j++) Host.Frame();
+		}
+		Assert.True(Command());
+	}
+	// until the party's command input (true) or the battle is over
+	protected bool Command()
+	{
+		Until(() => (Pha == 34 && BtlPha == 2 && A("command_ini_wait_time") == 0) || Pha == 37 || Pha == 39 || Pha == 13, 3000);
+		return Pha == 34;
+	}
+	// the other commands (850,270), then guard (764,270)
+	protected void Guard() { Tap(850, 270); Frames(3); Tap(764, 270); }
 
 	// ... and its two pages closed: the party stands at the world's start (15,15)
 	protected void NewGame(int level = 0)

@@ -7,8 +7,6 @@ using Xunit;
 // the chest (15,18) below the start (15,15).
 public class ScriptTests : Play
 {
-	string Log { get { return string.Join("/", (string[])Priv.Get(App, "scr_keep_msg")); } }
-
 	// from the start to the tile below the talker, and a tap on him
 	void TalkToTalker()
 	{
@@ -16,18 +14,6 @@ public class ScriptTests : Play
 		Until(() => Pos[0] == 13 * 60 && Pos[1] == 13 * 60);
 		TapTile(13, 12);
 		Until(() => Line0 != "");
-	}
-
-	[Fact]
-	public void Opening_message_shows_on_the_first_map()
-	{
-		Opening();
-		Assert.Equal("Welcome, traveler.", Line0);
-		Page();
-		Assert.Equal("The town lies north.", Line0);
-		Page();
-		Assert.Contains("talk to people with OK./The town lies north.", Log);
-		Assert.Equal(1, F[100]);		// shown once: the map entry skips it from now on
 	}
 
 	// the talk opens quest 0 (scr_flg[400] 1) and frees the player at its end
