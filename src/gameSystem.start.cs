@@ -37,6 +37,8 @@ public partial class gameSystem
 		req_init();
 		g2d_req_init(layer_zoom[cam_layer]);
 		game_exec();
+		// The sign-in choice kept in the system save (read at boot) signs in again, once a start.
+		if (gameLibWork.sys_save[KEY_DIR_ANA_ALL] == 1) gc_resign_in_chk(gameLibWork);
 		req_flush(0);
 		req_end();
 

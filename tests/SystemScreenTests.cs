@@ -66,7 +66,25 @@ public class SystemScreenTests : Play
 		Assert.Null(Application.opened_url);
 	}
 
-	// the stone's message sets trophy 0 through the script's trophy codes (2996/2997)
+	void Trophies()
+	{
+		Press(KeyCode.RightShift, () => A("mnuFlg") == 0x20 && Has(20));	// menu, system, trophies
+		Until(() => A("menu_act_time") == 0);
+		TapKey(20, () => Depth == 1);
+		TapKey(15, () => Depth == 2);
+	}
+
+	// a restart on the same save folder: the new process starts signed out, with no report yet
+	void Restart()
+	{
+		Services.Gpg.signed_in = false;
+		Services.Gpg.achievement.Clear();
+		g = Host.Boot();
+		Until(() => Pha == 7 && A("fade_cnt") == 0 && Has(12));
+	}
+
+	// the stone's message sets trophy 0 through the script's trophy codes (2996/2997); the sign-in
+	// is kept in the system save, so the next start signs in again by itself until a sign-out
 	[Fact]
 	public void The_stone_unlocks_a_trophy_and_signing_in_reports_it()
 	{
@@ -81,15 +99,25 @@ public class SystemScreenTests : Play
 		Until(() => F[36] == 0);
 		Frames(30);
 
-		Press(KeyCode.RightShift, () => A("mnuFlg") == 0x20 && Has(20));	// menu, system, trophies
-		Until(() => A("menu_act_time") == 0);
-		TapKey(20, () => Depth == 1);
-		TapKey(15, () => Depth == 2);
+		Trophies();
 		Assert.Contains("Steps walked", Text);						// the record list
 		TapKey(gameSystem.KEY_DIR_30, () => Services.Gpg.signed_in);	// sign in
 		TapKey(gameSystem.KEY_DIR_29, () => Services.Gpg.show_cnt > 0);	// the achievements
 		Assert.Equal(100f, Services.Gpg.achievement["trophy_00"]);
 		Assert.Single(Services.Gpg.achievement);
+
+		Restart();
+		Assert.True(Services.Gpg.signed_in);
+		TapKey(24, () => Pha != 7);								// Continue
+		WaitField();
+		Trophies();
+		TapKey(gameSystem.KEY_DIR_29, () => Services.Gpg.achievement.Count > 0);
+		Assert.Equal(100f, Services.Gpg.achievement["trophy_00"]);
+		TapKey(gameSystem.KEY_DIR_30, () => !Services.Gpg.signed_in);	// sign out
+
+		Restart();
+		Frames(30);
+		Assert.False(Services.Gpg.signed_in);
 	}
 
 	[Fact]
