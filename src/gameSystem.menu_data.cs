@@ -56,7 +56,8 @@ public partial class gameSystem
 		item_price_tbl[245] = 400;
 
 		// Shop stock: bit n = sold by shop n (shop_menu_make's shop_no). Shop 0: the first tools,
-		// the Exit Charm, the whetstone, a sword (400 G) and the first armour and ring.
+		// the Exit Charm, the whetstone, a sword (400 G: the world map's opening sets a new game's
+		// purse to 500 G) and the first armour and ring.
 		item_shop_tbl = new int[272];
 		item_shop_tbl[0] = 1;
 		item_shop_tbl[1] = 1;
