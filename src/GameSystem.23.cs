@@ -549,6 +549,10 @@ public partial class gameSystem
     /// </summary>
     private void map_item_max_add(gameSystem.GameLib app, int tbox_pla_no, int tbox_idx)
     {
+        if (tbox_pla_no == -1)
+        {
+            tbox_pla_no = app.scr_hensu[260];
+        }
         for (int slot = 0; slot < 4; slot++)
         {
             if (app.map_item_max_keep_tbl[slot][0] == 0 || app.map_item_max_keep_tbl[slot][0] == tbox_pla_no || tbox_pla_no == -1)
