@@ -858,7 +858,7 @@ public partial class gameSystem
 		// The sine of the angle, scaled by 65535, is matched against sin90_tbl, which is read at
 		// indexes 0 to 90.
 		int num2 = (int)(((long)y2 - (long)y1) * 65535L / num);
-		int num3 = num2;
+		int num3 = Mathf.Abs(num2);
 		int num4;
 		for (num4 = 0; num4 < 90; num4++)
 		{

@@ -67,6 +67,7 @@ namespace UnityEngine
 	{
 		public const float PI = (float)Math.PI;
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
+		public static int Abs(int value) { return Math.Abs(value); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 	}
 
