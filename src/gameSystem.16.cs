@@ -365,7 +365,7 @@ public partial class gameSystem {
 									}
 								} else if(useItem == KEY_DIR_6) {
 									if((app.scr_hensu[864 + chr] & 0x1E00) != 0) {
-										app.scr_hensu[864 + chr] &= unchecked((sbyte)0x8000);
+										app.scr_hensu[864 + chr] &= unchecked((short)0x8000);
 										app.cptDrw |= 2;
 										snd_req_sub(app, KEY_DIR_13, 1);
 										isValidUse = 1;
