@@ -103,6 +103,7 @@ public partial class gameSystem
         if (flg == 1 && num == 0)
         {
             num = app.scr_hensu[302];
+            e = num;
             app.scr_hensu[302] = 0;
         }
 
