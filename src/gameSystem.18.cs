@@ -768,7 +768,7 @@ public partial class gameSystem {
 		if(num > 0 && w <= 1) {
 			w = 2;
 		} else if(num_max == num) {
-			w = 100;
+			w = wep_ptn[mode, 2];
 		}
 
 
