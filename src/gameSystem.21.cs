@@ -138,13 +138,13 @@ public partial class gameSystem
         }
     }
     private void have_item_list_reset(gameSystem.GameLib app) {
-        short[] list = new short[248];
+        short[] list = new short[450];
         int list_num1, wk, idx;
         list_num1 = 0;
         int i;
         for (i = 0; i < app.scr_hensu[1157]; i++) {
             // アイテムチェック
-            if (app.scr_hensu[1158 + i] < (short)(70)) {
+            if (app.scr_hensu[1158 + i] < (short)(272)) {
                 idx = (int)(app.scr_hensu[1158 + i]);
                 wk = (int)app.scr_flg[660 + idx];
             } else {
