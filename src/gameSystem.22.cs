@@ -928,7 +928,7 @@ public partial class gameSystem {
 				continue;
 			}
 
-			if( i == app.plyIdx && all_chr_soubi_chk( app, 238, 0 ) != 0 )
+			if( temp == app.plyIdx && all_chr_soubi_chk( app, 238, 0 ) != 0 )
 				continue;	//氷の靴
 
 			if( (app.gchr_object_x[temp] != app.gchr_x[temp])
@@ -1077,7 +1077,7 @@ public partial class gameSystem {
 				continue;
 			}
 
-			if( i == app.plyIdx && ( app.scr_hensu[ 304 ] != 0 || app.scr_hensu[ 1109 ] != 0 ) ){
+			if( temp == app.plyIdx && ( app.scr_hensu[ 304 ] != 0 || app.scr_hensu[ 1109 ] != 0 ) ){
 				continue;
 			}
 
