@@ -395,6 +395,7 @@ public partial class gameSystem {
 			if(start >= 0){
 				ii      = 1;
 				bReturn = 0;
+				num_str.Length = 0;
 				
 				do{
 					cod          = get_scr_code(app,start + ii,0);
