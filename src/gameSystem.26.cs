@@ -402,7 +402,7 @@ public partial class gameSystem
                   }
                 }
                 app.old_scr_msg_wait = 0;
-                // Text is added only outside top-message mode and within the four lines. cnt_max
+                // Text is added only outside top-message mode and within the three lines. cnt_max
                 // grows by KEY_DIR_8 per character, which sets how long typing takes.
                 if (app.top_msg_flg != 2 && topMode != 2 && app.scr_msg_line < 3)
                 {
@@ -971,7 +971,10 @@ public partial class gameSystem
                   value = 0;
                 }
               }
-              app.scr_hensu[target] = (short)value;
+              if (target >= 0)
+              {
+                app.scr_hensu[target] = (short)value;
+              }
               if (target == 278)
               {
                 if (value == 0)
