@@ -122,7 +122,7 @@ public partial class gameSystem
 					break;
 				case '~':
 					// %~ takes two more characters, which are skipped.
-					a += 2;
+					a++;
 					break;
 				case 'D':
 				case 'F':
@@ -926,7 +926,7 @@ public partial class gameSystem
 											{
 												sint_set2( app, app.scr_hensu, 394 + work, 1115 + work, chr_para_get( app, work, 8 ) );
 												app.scr_hensu[410 + work] = (short)( app.scr_hensu[418 + work] + app.scr_hensu[554 + work] + app.scr_hensu[730 + work] );
-												app.scr_hensu[864 + work] &= unchecked((sbyte)0x8000);
+												app.scr_hensu[864 + work] &= unchecked((short)0x8000);
 											}
 										}
 									}
@@ -941,7 +941,7 @@ public partial class gameSystem
 												{
 													sint_set2( app, app.scr_hensu, 394 + work, 1115 + work, chr_para_get( app, work, 8 ) );
 													app.scr_hensu[410 + work] = (short)( app.scr_hensu[418 + work] + app.scr_hensu[554 + work] + app.scr_hensu[730 + work] );
-													app.scr_hensu[864 + work] &= unchecked((sbyte)0x8000);
+													app.scr_hensu[864 + work] &= unchecked((short)0x8000);
 												}
 											}
 										}
@@ -1194,7 +1194,7 @@ public partial class gameSystem
 										// becomes the sum of 418, 554 and 730.
 										sint_set2( app, app.mem_hensu, 394 + a, 1115 + a, sint_get2( app, app.mem_hensu, 402 + a, 1123 + a ) + sint_get2( app, app.mem_hensu, 546 + a, 1131 + a ) + sint_get2( app, app.mem_hensu, 722 + a, 1139 + a ) );
 										app.mem_hensu[410 + a] = (short)( app.mem_hensu[418 + a] + app.mem_hensu[554 + a] + app.mem_hensu[730 + a] );
-										app.mem_hensu[864 + a] &= unchecked((sbyte)0x8000);
+										app.mem_hensu[864 + a] &= unchecked((short)0x8000);
 									}
 									app.mem_hensu[3] = 0;
 									app.mem_hensu[0] = 0;
