@@ -732,6 +732,8 @@ public partial class gameSystem
                 mtl_tbl[i] = null;
             }
         }
+        mtl_dict.Clear();
+        mtl_idx = 0;
     }
 
     public void req_flush(int mode)
