@@ -386,10 +386,11 @@ public partial class gameSystem {
 		try {
 			local_data = File.ReadAllBytes(path);
 			int idx;
-			for (idx = 0; idx < local_data.Length; idx++) {
-				// The 9999 sentinel marks a mismatch: a differing byte, or a local file longer
-				// than KEY_DIR_4 bytes. Only then is the local hash file rewritten.
-				if (idx >= KEY_DIR_4 || local_data[idx] != data[idx]) {
+			for (idx = 0; idx < local_data.Length || idx < data.Length; idx++) {
+				// The 9999 sentinel marks a mismatch: a differing byte, a local file shorter than
+				// the downloaded hash, or a local file longer than KEY_DIR_4 bytes. Only then is
+				// the local hash file rewritten.
+				if (idx >= KEY_DIR_4 || idx >= local_data.Length || local_data[idx] != data[idx]) {
 					idx = 9999;
 					break;
 				}
