@@ -858,7 +858,7 @@ public partial class gameSystem {
 						if( xwork < 0 ) {
 							k *= -1;
 						}
-						app.scr_x += k + app.add_scr_y_work;
+						app.scr_x += k + app.add_scr_x_work;
 					}
 					if( l + app.add_scr_y_work <= span ) {
 						app.scr_y = app.scr_now_y + app.add_scr_y;
