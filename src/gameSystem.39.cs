@@ -79,7 +79,7 @@ public partial class gameSystem
 			
 			//車用処理
 			c = ply_act_go(app,num);
-		} else if((app.ply_efe_num >= 3 || app.ply_efe_num <= 5) && app.ply_efe_cnt >= 0) {
+		} else if((app.ply_efe_num >= 3 && app.ply_efe_num <= 5) && app.ply_efe_cnt >= 0) {
 			if(num != app.plyIdx)
 				return(1);
 		} else {
