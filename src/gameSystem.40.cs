@@ -67,6 +67,7 @@ public partial class gameSystem
 			// A negative code repeats the last stored move. -2 also zeroes size and speed, so the
 			// character turns but does not advance.
 			code = app.gchr_old_move[num];
+			move = code;
 		}
 		app.gchr_spd[num] = (short)speed;
 		// Only the low 4 bits are the direction. With bit 16 set, the position switch and the
