@@ -531,7 +531,7 @@ public partial class gameSystem
 			{
 				// Cleared so a warp set by the search can be recognised below.
 				app.worp_ret = -1;
-				if (mode == 0 || (app.map_data[map_x][map_y] & 0xFFF & 0x2000) != 0)
+				if (mode == 0 || (app.map_data[map_x][map_y] & 0x2000) != 0)
 				{
 					serche_idx = gctrl_chr_idx_search(app, num, (short)cpx_t2, (short)cpy_t2, 0x80 | key_pusch | mode);
 					if (serche_idx != -1)
