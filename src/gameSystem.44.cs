@@ -755,7 +755,7 @@ public partial class gameSystem
 			if( tgt != -1 ){
 				int s, p, j, cnt, dx, dy;
 				int sa = 0;
-				for( p = 0, j = 0; mag_bom_tbl[p][j][0] != -1; j++ ){
+				for( p = 0, j = 0; mag_bom_tbl[p][j][0] != -127; j++ ){
 					// Columns: x and y offset from the bomb centre, the value passed to
 					// time_tama_make, direction, speed factor. A speed factor of 0 becomes speed
 					// 1; any other value is multiplied by KEY_DIR_20.
