@@ -108,6 +108,8 @@ public partial class gameSystem
 		if (num > 0) {
 			if (soubi_status_chk(app, app.plyIdx, 53248) == 0) {
 				num = 0;
+				app.spike_time = num;
+				bval = false;
 			}
 			else {
 				num--;
