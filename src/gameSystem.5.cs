@@ -402,12 +402,12 @@ public partial class gameSystem
 							}
 						}
 						if(key_newidx[i] != -1) {
-							key_flgp [key_newidx[i]] = 1;
+							key_flgp [i] = 1;
 						}
 						for(j2 = 0;j2 < 3;j2 ++) {
                             if (key_flgp[j2] != 0 && key_newidx[j2] != -1 && old_mv_x[key_newidx[j2]] != -1)
                             {
-								onTouchEventSub(key_newidx[j2], old_mv_x [j2], old_mv_y [j2], 1);	// EVENT TOUCH UP
+								onTouchEventSub(key_newidx[j2], old_mv_x [key_newidx[j2]], old_mv_y [key_newidx[j2]], 1);	// EVENT TOUCH UP
 								--touch_num;
 							}
 						}
@@ -415,7 +415,7 @@ public partial class gameSystem
 						idx = key_newidx[i];
 						if(idx != -1) {
 							if(old_mv_x [idx] != -1) {
-								onTouchEventSub(idx, old_mv_x [i], old_mv_y [i], 1);	// EVENT TOUCH UP
+								onTouchEventSub(idx, old_mv_x [idx], old_mv_y [idx], 1);	// EVENT TOUCH UP
 							}
 						}
 					}

@@ -46,4 +46,20 @@ public class InputTests : Play
 		Assert.Equal(0x1000, J("joyTrg"));
 		Assert.Equal(5, A("genCnt"));
 	}
+
+	// old_mv_x holds the x of each pointer slot that is down, -1 for one that is up
+	[Fact]
+	public void Lifting_one_finger_releases_its_slot_alone()
+	{
+		Until(() => Has(12));
+		Touch(100, 100, TouchPhase.Began);
+		Input.host_touch(1, 480, Screen.height - 320, TouchPhase.Began);
+		Host.Frame();
+		Assert.Equal(new[] { 100, 480, -1 }, (int[])Priv.Get(g, "old_mv_x"));
+		Touch(100, 100, TouchPhase.Ended);
+		Assert.Equal(new[] { -1, 480, -1 }, (int[])Priv.Get(g, "old_mv_x"));
+		Input.host_touch(1, 480, Screen.height - 320, TouchPhase.Ended);
+		Host.Frame();
+		Assert.Equal(new[] { -1, -1, -1 }, (int[])Priv.Get(g, "old_mv_x"));
+	}
 }
