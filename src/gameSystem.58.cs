@@ -276,8 +276,7 @@ private void menu_soubi_draw( GameLib app ) {
 		j =
 			app.scr_hensu[ 490 + req_chr ] +
 			app.scr_hensu[ 570 + req_chr ] +
-			app.scr_hensu[ 936 + req_chr ] +
-			app.scr_hensu[ 976 + req_chr ];
+			app.scr_hensu[ 936 + req_chr ];
 
 		if ( app.scr_hensu[ 522 + req_chr ] >= 150 ) {
 			j = j + amr_def_tbl[app.scr_hensu[ 522 + req_chr ] - 150];
