@@ -590,12 +590,12 @@ public partial class gameSystem {
         if (d < 1) {
             d = 1;
         }
-        for(int i = 0; (y1 < y2 - d); y1 += d, i += d){
+        for(int i = 0; (y1 < y2); y1 += d, i += d){
             int col_r2 = col_r + (col2_r - col_r) * i / (sy - 1);
             int col_g2 = col_g + (col2_g - col_g) * i / (sy - 1);
             int col_b2 = col_b + (col2_b - col_b) * i / (sy - 1);
             __setColor(app, (col_r2 << KEY_DIR_4) + (col_g2 << 8) + col_b2);
-            _fillRect(x1, y1, sx, d);
+            _fillRect(x1, y1, sx, Math.Min(d, y2 - y1));
         }
     }
 
