@@ -264,7 +264,7 @@ public partial class gameSystem {
             app.kepp_btl_pha = app.btl_pha;
             app.btl_pha = gameSystem.KEY_DIR_26;
             app.btl_chart_draw_cnt = 5;
-            app.scr_flg[chart_chk_tbl[chk_no][0]] = 1;
+            app.scr_flg[chart_chk_tbl[chk_no][0]] = 2;
 	image_ptn_set_name_pngE(app,"set",gameSystem.KEY_DIR_18,null,-1,chart_chk_tbl[chk_no][2],gameSystem.KEY_ALL_WORK_IDX);
             ret = 1;
         }
