@@ -726,12 +726,14 @@ public partial class gameSystem {
 			for(i=0;i<app.btl_ply_max;i++){
 				if((app.btl_chr_flg2[i]&33554432)!=0){
 					app.Attack_Target=(short)i;
+					work=1;
+					app.itemIdx=idx_work;
 					break;
 				}
 			}
 		}
 
-		if(app.Attack_Target!=-1){
+		if(app.Attack_Target==-1){
 			for(j=0;j<idx_max;j++){
 				if(mode==0){
 					idx_work=have_item_list_idx_get(app,heel_item_tbl[j],1);
