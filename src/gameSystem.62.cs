@@ -24,6 +24,7 @@ public partial class gameSystem {
     }
     for (var i = 0; i < 2; i++) {
       var c = 8 + i;
+      if (skill_data_tbl[skl_idx][c] >= 4 && skill_data_tbl[skl_idx][c] <= KEY_DIR_1) a = 0;
       // Values 4 to 7 index the down tables at offset 4; values 8 to KEY_DIR_1 index the ijyou
       // tables at offset 8.
       if (skill_data_tbl[skl_idx][c] >= 4 && skill_data_tbl[skl_idx][c] <= 7) {
