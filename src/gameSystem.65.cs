@@ -29,7 +29,7 @@ public partial class gameSystem
                     // 0以下にはならないように(前提 hpは回復しないものとする)
                     if ((app.btl_chr_hp_write[app.btl_act_que_tbl[0]] - 1) < RefDam)
                     {
-                        RefDam = (int)app.btl_chr_hp_write[app.btl_act_que_tbl[0]];
+                        RefDam = (int)app.btl_chr_hp_write[app.btl_act_que_tbl[0]] - 1;
                     }
 					dam_draw_req(app,app.btl_act_que_tbl[0],RefDam * -1, 8, 14, (0x00000004 | 0x00000001)); // hp
 				}
