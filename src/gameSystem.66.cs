@@ -172,7 +172,7 @@ public partial class gameSystem
 		
 		// Effect 38 with [11] == 2 brings HP down to a percentage of max. With max 200, 25% and
 		// current 120, this gives 120 - 50 = 70.
-		if (skill_data_tbl [app.skillIdxSta] [8] == 38) {
+		if (skill_data_tbl [app.skillIdxSta] [8] == 38 || skill_data_tbl [app.skillIdxSta] [8] == 186) {
 			int per_max = 0;
 			
 			per_max = skill_data_tbl [app.skillIdxSta] [7];
