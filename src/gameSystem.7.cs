@@ -1349,11 +1349,11 @@ public partial class gameSystem
 					if ( japan ) {
 						// Column 0 of each line holds a decimal index into col_tbl. int.Parse
 						// throws on anything else.
-						d0 = int.Parse( prologue2_str[i + app.pro_str_idx][0] );
+						d1 = int.Parse( prologue2_str[i + app.pro_str_idx][0] );
 					} else {
-						d0 = int.Parse( e_prologue2_str[i + app.pro_str_idx][0] );
+						d1 = int.Parse( e_prologue2_str[i + app.pro_str_idx][0] );
 					}
-					__setColor( app, col_tbl[d0] );
+					__setColor( app, col_tbl[d1] );
 					if ( japan ) {
 						drawString_sub( app, prologue2_str[i + app.pro_str_idx][1], ConstN.SW / 2, ( USER_KEY_BUTTON_MAX + i*KEY_DIR_14 - ( ( app.genCnt )%KEY_DIR_14 ) )*2, 0x01 );
 					} else {
