@@ -358,7 +358,7 @@ public partial class gameSystem {
 	  int endIdx;
 	  if (chr_idx < 0) {
 	    startIdx = 0;
-	    endIdx = (int) app.btl_ply_max;
+	    endIdx = (int) app.btl_chr_max;
 	  } else {
 	    startIdx = chr_idx;
 	    endIdx = startIdx + 1;
