@@ -219,6 +219,7 @@ public partial class gameSystem
         new float[] { 53, 236, 0 },
         new float[] { 53, 236, 0 },
         new float[] { 53, 236, 0 },
+        new float[] { 53, 236, 0 },
         new float[] { 23, 20, 0 },
         new float[] { 53, 236, 0 },
         new float[] { 53, 236, 0 },
