@@ -262,7 +262,7 @@ public partial class gameSystem
                         if (icade_not_flip_flg == 0)
                         {
                             // Column 11 holds the joypad bit number.
-                            joydat = (1 << (int)sys_button_key[item, 11]);
+                            joydat = (1L << (int)sys_button_key[item, 11]);
                             // Joypad bits are raised only while icade_btn_on_cnt is positive.
                             // icade_joy_mem is updated either way, and cnt counts only the hits
                             // that raised bits.
@@ -339,7 +339,7 @@ public partial class gameSystem
                 int joyTyp = (int)sys_button_key[no, 11];
                 if (joyTyp != 0)
                 {
-                    joyDat = 1 << joyTyp;
+                    joyDat = 1L << joyTyp;
                 }
             }
         }
@@ -410,6 +410,10 @@ public partial class gameSystem
                 while (check_dim_key_csr_x < 0)
                 {
                     check_dim_key_csr_x += 10;
+                }
+                while (check_dim_key_csr_x >= 10)
+                {
+                    check_dim_key_csr_x -= 10;
                 }
 
                 rptx = rpty = 0;
