@@ -883,9 +883,9 @@ public partial class gameSystem
 			long	ret;
 
 			ret = (long)( sdat[ idx + 0 ] & 0xffff );
-			ret |= (long)( ( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 );
-			ret |= (long)( ( sdat[ idx3 + 0 ] & 0xffff ) );
-			ret |= (long)( ( sdat[ idx4 + 0 ] & 0xffff ) << KEY_DIR_4 );
+			ret |= ( (long)( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 );
+			ret |= ( (long)( sdat[ idx3 + 0 ] & 0xffff ) << KEY_DIR_20 );
+			ret |= ( (long)( sdat[ idx4 + 0 ] & 0xffff ) << KEY_DIR_SHARP );
 
 			return ret;
 		}
@@ -893,8 +893,8 @@ public partial class gameSystem
 			long ret;
 
 			ret = (long)( sdat[ idx + 0 ] & 0xffff );
-			ret |= (long)( ( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 );
-			ret |= (long)( ( sdat[ idx3 + 0 ] & 0xffff ) );
+			ret |= ( (long)( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 );
+			ret |= ( (long)( sdat[ idx3 + 0 ] & 0xffff ) << KEY_DIR_20 );
 
 			return ret;
 		}
@@ -935,10 +935,10 @@ public partial class gameSystem
 			long ret;
 
 			ret = (long)( sdat[ idx + 0 ] & 0xffff );
-			ret |= ( ( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 ) ;
+			ret |= ( (long)( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 ) ;
 
-			ret |= ( sdat[ idx3 + 0 ] & 0xffff ) ;
-			ret |= ( ( sdat[ idx4 + 0 ] & 0xffff ) << KEY_DIR_4 ) ;
+			ret |= ( (long)( sdat[ idx3 + 0 ] & 0xffff ) << KEY_DIR_20 ) ;
+			ret |= ( (long)( sdat[ idx4 + 0 ] & 0xffff ) << KEY_DIR_SHARP ) ;
 
 			ret += add ;
 
@@ -951,9 +951,9 @@ public partial class gameSystem
 			long ret;
 
 			ret = (long)( sdat[ idx + 0 ] & 0xffff );
-			ret |= ( ( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 ) ;
+			ret |= ( (long)( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 ) ;
 
-			ret |= ( sdat[ idx3 + 0 ] & 0xffff ) ;
+			ret |= ( (long)( sdat[ idx3 + 0 ] & 0xffff ) << KEY_DIR_20 ) ;
 
 			ret += add ;
 
@@ -976,9 +976,9 @@ public partial class gameSystem
 		private long sint_cmp2( GameLib app, short [] sdat, int idx, int idx2 , int idx3,int idx4, long chk ) {
 			long ret;
 			ret = ( sdat[ idx + 0 ] & 0xffff );
-			ret |= ( ( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 ) ;
-			ret |= ( sdat[ idx3 + 0 ] & 0xffff ) ;
-			ret |= ( ( sdat[ idx4 + 0 ] & 0xffff ) << KEY_DIR_4 ) ;
+			ret |= ( (long)( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 ) ;
+			ret |= ( (long)( sdat[ idx3 + 0 ] & 0xffff ) << KEY_DIR_20 ) ;
+			ret |= ( (long)( sdat[ idx4 + 0 ] & 0xffff ) << KEY_DIR_SHARP ) ;
 
 			ret -= chk ;
 
@@ -987,8 +987,8 @@ public partial class gameSystem
 		private long sint_cmp2( GameLib app, short [] sdat, int idx, int idx2 , int idx3, long chk ) {
 			long ret;
 			ret = ( sdat[ idx + 0 ] & 0xffff );
-			ret |= ( ( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 ) ;
-			ret |= ( sdat[ idx3 + 0 ] & 0xffff ) ;
+			ret |= ( (long)( sdat[ idx2 + 0 ] & 0xffff ) << KEY_DIR_4 ) ;
+			ret |= ( (long)( sdat[ idx3 + 0 ] & 0xffff ) << KEY_DIR_20 ) ;
 
 			ret -= chk ;
 
