@@ -818,7 +818,10 @@ public partial class gameSystem
             for (ptr = 0; ptr < 6; ptr++) {
                 no = app.scr_hensu[269 + ptr];
                 if (no != -1) {
-                    w2 = chr_para_get(app, no, 8) - sint_get2(app, app.scr_hensu, (394 + no), (1115 + no));
+                    w2 = 0;
+                    if (sint_get2(app, app.scr_hensu, (394 + no), (1115 + no)) > 0) {
+                        w2 = chr_para_get(app, no, 8) - sint_get2(app, app.scr_hensu, (394 + no), (1115 + no));
+                    }
                     party_num += w2;
 
                     if (w2 != 0) {
