@@ -292,8 +292,8 @@ public partial class gameSystem {
 												&& app.btl_emy_no[j-app.btl_ply_max] != 163
 												&& app.btl_emy_no[j-app.btl_ply_max] != 164
 												&& app.btl_emy_no[j-app.btl_ply_max] != 165) {
-											if(japan) { n12 = n12 + "Ｌｖ" + get_str_large_num(app,app.btl_toppa_klv+1); }
-											else { n12 = n12 + "Lv" + get_str_large_num(app,app.btl_toppa_klv+1); }
+											if(japan) { n12 = "Ｌｖ" + get_str_large_num(app,app.btl_toppa_klv+1); }
+											else { n12 = "Lv" + get_str_large_num(app,app.btl_toppa_klv+1); }
 											if(app.btl_chr_size[j] == 4) {
 												drawString_sub(app,emy_name_get_sub(app,j,0),
 														n8+514+n8/2-i%2*n8,
@@ -334,8 +334,8 @@ public partial class gameSystem {
 												&& app.btl_emy_no[j-app.btl_ply_max] != 163
 												&& app.btl_emy_no[j-app.btl_ply_max] != 164
 												&& app.btl_emy_no[j-app.btl_ply_max] != 165) {
-											if(japan) { n12 = n12 + "Ｌｖ" + get_str_large_num(app,app.btl_toppa_klv+1); }
-											else { n12 = n12 + "Lv" + get_str_large_num(app,app.btl_toppa_klv+1); }
+											if(japan) { n12 = "Ｌｖ" + get_str_large_num(app,app.btl_toppa_klv+1); }
+											else { n12 = "Lv" + get_str_large_num(app,app.btl_toppa_klv+1); }
 											if(app.btl_chr_size[j] == 4) {
 												drawString_sub(app,emy_name_get_sub(app,j,0),
 														n8+514+n8/2-i%2*n8,
