@@ -821,9 +821,9 @@ public partial class gameSystem
 				sint_bit_get(app, app.scr_hensu, 602 + (chr * KEY_DIR_3), KEY_DIR_3, (i + 1)) == 0){
 				sint_bit_set(app, app.scr_hensu, 602 + (chr * KEY_DIR_3), KEY_DIR_3, (i + 1), 1);
 				if(mode == 0){
-					j = now_get_skill_max(app, idx);
-					if(j < KEY_DIR_18){
-						app.btl_get_skill[idx][j] = (short)(i + 1);
+					int k = now_get_skill_max(app, idx);
+					if(k < KEY_DIR_18){
+						app.btl_get_skill[idx][k] = (short)(i + 1);
 					}				
 				}
 			}
