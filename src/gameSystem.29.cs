@@ -139,7 +139,7 @@ public partial class gameSystem
                         {
                             sint_set2(app, app.scr_hensu, 394 + j, 1115 + j, chr_para_get(app, j, 8));
                             app.scr_hensu[410 + j] = (short)(app.scr_hensu[418 + j] + app.scr_hensu[554 + j] + app.scr_hensu[730 + j]);
-                            app.scr_hensu[864 + j] &= 0;
+                            app.scr_hensu[864 + j] &= unchecked((short)0x8000);
                         }
                     }
                 }
@@ -157,7 +157,7 @@ public partial class gameSystem
                                 {
                                     sint_set2(app, app.scr_hensu, 394 + k, 1115 + k, chr_para_get(app, k, 8));
                                     app.scr_hensu[410 + k] = (short)(app.scr_hensu[418 + k] + app.scr_hensu[554 + k] + app.scr_hensu[730 + k]);
-                                    app.scr_hensu[864 + k] &= 0;
+                                    app.scr_hensu[864 + k] &= unchecked((short)0x8000);
                                 }
                             }
                         }
@@ -436,7 +436,7 @@ public partial class gameSystem
                     sint_set2(app, app.mem_hensu, 394 + i, 1115 + i, sint_get2(app, app.mem_hensu, 402 + i, 1123 + i) 
                                 + sint_get2(app, app.mem_hensu, 546 + i, 1131 + i) + sint_get2(app, app.mem_hensu, 722 + i, 1139 + i));
                     app.mem_hensu[410 + i] = (short)(app.mem_hensu[418 + i] + app.mem_hensu[554 + i] + app.mem_hensu[730 + i]);
-                    app.mem_hensu[864 + i] &= 0;
+                    app.mem_hensu[864 + i] &= unchecked((short)0x8000);
                 }
                 app.mem_hensu[3] = 0;
                 app.mem_hensu[0] = 0;
