@@ -1,4 +1,4 @@
-// GSW, GScript, GData: the game's data numbers that gameSystem.60.cs sizes and fills its battle
+// GSW, GScript, GData: the game's data numbers that gameSystem.btl_model.cs sizes and fills its battle
 // tables with.
 
 // GSW: script flags (scr_flg indices) of the event talks that open the battle chart pop-up

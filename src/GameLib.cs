@@ -719,7 +719,7 @@ public partial class gameSystem {
 		public int magTrg;
 		public bool mahi_sleep_flg;
 		public int makFlgCnt;
-		public int[] makFlgIdx = new int[150];	// makFlgCnt < 150 (24.cs)
+		public int[] makFlgIdx = new int[150];	// makFlgCnt < 150 (gameSystem.script_read.cs)
 		public int makMedalCnt;
 		public int[] makMedalIdx = new int[150];	// script-made characters go to gchr_* slots (150)
 		public int makMstCnt;

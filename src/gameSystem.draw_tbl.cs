@@ -299,7 +299,7 @@ public partial class gameSystem
 			chr_ptn[i * 6 + 5] = 20;
 		}
 		// 行 (image_ptn) ごとの 向き*4+コマ → chr_ptn の番号
-		chr_ptn_tbl = new short[66][];		// 主人公 48+キャラ、止まっている時 +10 (get_ply_ptn, 11.cs:219)
+		chr_ptn_tbl = new short[66][];		// 主人公 48+キャラ、止まっている時 +10 (get_ply_ptn, gameSystem.chr_disp_balloon.cs:219)
 		for (i = 0; i < chr_ptn_tbl.Length; i++) {
 			chr_ptn_tbl[i] = new short[16];
 			for (j = 0; j < 16; j++) {

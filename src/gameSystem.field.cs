@@ -11,7 +11,7 @@ public partial class gameSystem
 	//	地名 (scr_hensu[260] / セーブ見出し / 階層表示)
 	//-------------------------------------------------
 	// Index 0 is the world map, 1-2 the two maps, KEY_DIR_10 (22) the name written by clear_save
-	// and KEY_DIR_26 (38) the name of an empty save slot (19.cs:406).
+	// and KEY_DIR_26 (38) the name of an empty save slot (gameSystem.status_equip_list.cs:406).
 	public static string[] map_str = {
 		"ワールド", "町", "洞窟", "エリア3", "エリア4", "エリア5", "エリア6", "エリア7",
 		"エリア8", "エリア9", "エリア10", "エリア11", "エリア12", "エリア13", "エリア14", "エリア15",

@@ -55,8 +55,8 @@ public partial class gameSystem
 			new sbyte[] { -6, 0 }, new sbyte[] { 3, -3 }, new sbyte[] { -3, 3 },
 		};
 
-		// 壁に当たった時の回り込み (chr_nuru_move_chk, 41.cs) は普通の速さ (15 以下) なら各向きの行 2 から
-		// {x, y, 向き} を調べ、{-1, -1} で終わる。この表 (40.cs) は行 0, 1 (速い時) しかないので、
+		// 壁に当たった時の回り込み (chr_nuru_move_chk, gameSystem.chr_move_hit.cs) は普通の速さ (15 以下) なら各向きの行 2 から
+		// {x, y, 向き} を調べ、{-1, -1} で終わる。この表 (gameSystem.chr_move.cs) は行 0, 1 (速い時) しかないので、
 		// 行 2 = その場から正面を 1 歩調べるだけ、行 3 = 終わり (回り込みなし) を足す
 		for (int i = 0; i < nuru_chk_tbl.Length; i++) {
 			nuru_chk_tbl[i] = new short[][] {

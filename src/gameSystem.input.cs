@@ -1,13 +1,13 @@
 using UnityEngine;
 
-// Input work of gameSystem that the input files (5.cs, 77..82.cs) use but never declare,
-// the key tables, and key_make. Fields that 79.cs reaches as gameSystem.X are static.
+// Input work of gameSystem that the input files (gameSystem.draw_3d_touch.cs, gameSystem.btl_result_pad.cs to gameSystem.icade_key.cs) use but never declare,
+// the key tables, and key_make. Fields that gameSystem.touch_drag.cs reaches as gameSystem.X are static.
 public partial class gameSystem
 {
 	//-------------------------------------------------
-	// タッチ (onTouchEvent / onTouchEventSub, 5.cs)
+	// タッチ (onTouchEvent / onTouchEventSub, gameSystem.draw_3d_touch.cs)
 	//-------------------------------------------------
-	int[] key_newidx = new int[3];		// pointer slot of each touch (3 touches at most, 5.cs:288)
+	int[] key_newidx = new int[3];		// pointer slot of each touch (3 touches at most, gameSystem.draw_3d_touch.cs:288)
 	int[] key_newx = new int[3];
 	int[] key_newy = new int[3];
 	int[] key_flgp = new int[3];
@@ -34,14 +34,14 @@ public partial class gameSystem
 	float touch_screen_height = 640f;
 	float sys_width = 960f;
 	float sys_height = 640f;
-	float calac_key_x = -9999f;			// -9999 = not computed yet (5.cs:668)
+	float calac_key_x = -9999f;			// -9999 = not computed yet (gameSystem.draw_3d_touch.cs:668)
 	float calac_key_y = -9999f;
 
 	float pinch_dist;
-	float pinch_old_dist = 9999.0f;		// 9999 = no previous distance (5.cs:469)
+	float pinch_old_dist = 9999.0f;		// 9999 = no previous distance (gameSystem.draw_3d_touch.cs:469)
 
 	int flick_end_flg;
-	int[] flick_start_x = new int[4];	// one per pad KEY_DIR_ANA_ALL..ANA_ALL4 (80.cs:480)
+	int[] flick_start_x = new int[4];	// one per pad KEY_DIR_ANA_ALL..ANA_ALL4 (gameSystem.drag_button.cs:480)
 	int[] flick_start_y = new int[4];
 	int[] flick_time = new int[4];
 
@@ -51,24 +51,24 @@ public partial class gameSystem
 	int touch_time;
 	int[,] touch_posi_work = new int[TOUCH_CTRL_MAX, 5];
 
-	// バック・メニューキー (onKeyEventBack / onKeyEventMenu / _key_make, 79.cs)
+	// バック・メニューキー (onKeyEventBack / onKeyEventMenu / _key_make, gameSystem.touch_drag.cs)
 	static long backKeyTrg;
 	static long backKeyChk;
 	static int backKeyPadFlg;
 	static long menuKeyTrg;
 
 	//-------------------------------------------------
-	// sys_key_req のボタン (77/78.cs)
+	// sys_key_req のボタン (gameSystem.btl_result_pad.cs, gameSystem.sys_key_tilt.cs)
 	//-------------------------------------------------
 	// columns: 0..3 hit rect, 4..7 rect as requested, 8..9 clipped part, 11 key id,
-	// 12 (KEY_DIR_0) num, 13 (KEY_DIR_1) tag, 14 life (78.cs:131-149)
+	// 12 (KEY_DIR_0) num, 13 (KEY_DIR_1) tag, 14 life (gameSystem.sys_key_tilt.cs:131-149)
 	static long[,] sys_button_key = new long[KEY_ALL_WORK_IDX, 15];
 	static int[,,] sys_button_set_move = new int[KEY_ALL_WORK_IDX, 3, 2];	// {press, release, now} x/y
 	int[] sys_button_set_idx = new int[KEY_ALL_WORK_IDX];	// -1 or SYS_KEY_BUTTON_ON/MOVE
 	int[,] sys_key_ana = new int[KEY_ALL_WORK_IDX, 2];
 	int[] sys_key_proc = new int[KEY_ALL_WORK_IDX];
 	int[] sys_key_draw_proc = new int[KEY_ALL_WORK_IDX];
-	int[] sys_req_release_req = new int[KEY_DIR_MAX];		// -2/-3 walk 0..KEY_DIR_MAX-1 (78.cs:26)
+	int[] sys_req_release_req = new int[KEY_DIR_MAX];		// -2/-3 walk 0..KEY_DIR_MAX-1 (gameSystem.sys_key_tilt.cs:26)
 	int sys_key_req_num;
 	int sys_key_req_tag;
 
@@ -83,7 +83,7 @@ public partial class gameSystem
 		return tbl;
 	}
 
-	// on/off buffers, two banks switched by sys_key_buff_idx (77.cs:529)
+	// on/off buffers, two banks switched by sys_key_buff_idx (gameSystem.btl_result_pad.cs:529)
 	static long[] sys_on_key_buff = new long[2];
 	long[] sys_off_key_buff = new long[2];
 	long sys_key_buff_idx;
@@ -115,7 +115,7 @@ public partial class gameSystem
 	string ama_key_str_back;
 
 	//-------------------------------------------------
-	// ダイアモンドキー・iCade (80/81/82.cs)
+	// ダイアモンドキー・iCade (gameSystem.drag_button.cs, gameSystem.sys_key_icade.cs, gameSystem.icade_key.cs)
 	//-------------------------------------------------
 	int check_key_dim_sx, check_key_dim_sy;
 	int check_key_dim_min_x, check_key_dim_min_y;
@@ -162,7 +162,7 @@ public partial class gameSystem
 	// キーコード表: {key code, 0 press/1 release, button (0x1000|n = sys_save[n]), 0 key down/1 key up, key type}
 	// codes are those of key_code_event_*_chk. Buttons 0..3 are up/right/down/left (icade_setState),
 	// 4..11 the eight iCade buttons whose letters press on codes 4..11 and release on codes 16..23.
-	// A button's joy bit is icade_joy_tbl[button][0] (81.cs): 0x01 up, 0x40 right, 0x08 down, 0x80 left.
+	// A button's joy bit is icade_joy_tbl[button][0] (gameSystem.sys_key_icade.cs): 0x01 up, 0x40 right, 0x08 down, 0x80 left.
 	// Types: 0 iCade letters, 1 keys, 2 pad. Ends with -1.
 	int[][] icade_key_code_tbl = new int[][] {
 		new int[] { 4, 0, 4, 0, 0 },	new int[] { 16, 1, 4, 0, 0 },	// Y / T
@@ -190,7 +190,7 @@ public partial class gameSystem
 	};
 
 	//-------------------------------------------------
-	// その他 game_exec まわり (5.cs)
+	// その他 game_exec まわり (gameSystem.draw_3d_touch.cs)
 	//-------------------------------------------------
 	string model_name = "";
 	int xplay_flg;
@@ -202,7 +202,7 @@ public partial class gameSystem
 	int cam_shake_time;
 	int cam_shake_set_id;
 	bool[] cam_flush_flg = new bool[3];
-	// 3D object animation (M_animate2); object ids run past 44 (shadows, 60.cs:507)
+	// 3D object animation (M_animate2); object ids run past 44 (shadows, gameSystem.btl_model.cs:507)
 	int[] cobj_ani_st = new int[64];
 	int[] cobj_ani_ed = new int[64];
 	int[] cobj_ani_tim = new int[64];

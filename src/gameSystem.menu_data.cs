@@ -22,7 +22,7 @@ public partial class gameSystem
 		// on the field, 0x20 battle use, 0x40 not discarded, 0x80 material; kind is the weapon class
 		// or, for a material, the effect it adds (1-based); effect is the use (1-8 HP, 9-13 SP, 14-17
 		// HP and SP, 19 cure, 25 revive, 41 warp) or a material's growth; the last is a bit per
-		// character. The 106 rows of gameSystem.31.cs stay where the data defines no item; the table
+		// character. The 106 rows of gameSystem.shop_menu.cs stay where the data defines no item; the table
 		// runs to item 311 (SYOUKAN_MAX).
 		item_dat_tbl = tbl_extend(item_dat_tbl, 312, 4);
 		item_dat_set(0, 0x10, 0, 1, 0);		// Herb: HP 50
@@ -46,7 +46,7 @@ public partial class gameSystem
 		item_dat_set(272, 0x20, 0, 0, 0);
 		item_dat_set(273, 0x20, 0, 0, 0);
 
-		// Prices: the 97 of gameSystem.31.cs stay; the rest are -1 (no trade) but for the equipment.
+		// Prices: the 97 of gameSystem.shop_menu.cs stay; the rest are -1 (no trade) but for the equipment.
 		item_price_tbl = price_extend(item_price_tbl, 312);
 		item_price_tbl[150] = 120;
 		item_price_tbl[151] = 300;

@@ -1,7 +1,7 @@
 using System;
 
 // Save and load: the record store the game keeps under mem_path.
-// Record idx is the file mem_path + "savedata" + idx (quick_save_chk, gameSystem_6.cs):
+// Record idx is the file mem_path + "savedata" + idx (quick_save_chk, gameSystem.map_top_save.cs):
 //   0      sys_save, the 256 option bytes
 //   2..4   the three save slots, 5 the quick save: 2000 flag bytes, then 3000 shorts (8000 bytes)
 //   6      kakin_hensu, the paid points (its shorts)
@@ -14,7 +14,7 @@ public partial class gameSystem
 	//-------------------------------------------------
 	//	record store
 	//-------------------------------------------------
-	// Boot (gamMod 20) opens the record store: the same as initRecordStore (GameSystem.8.cs),
+	// Boot (gamMod 20) opens the record store: the same as initRecordStore (gameSystem.game_data.cs),
 	// which looks for record 0. The files need no opening here.
 	private int _initRecordStore(GameLib app)
 	{

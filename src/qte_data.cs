@@ -1,4 +1,4 @@
-// qte_data and fld_efect_list: the battle QTE and special-skill effect types. gameSystem.69.cs
+// qte_data and fld_efect_list: the battle QTE and special-skill effect types. gameSystem.btl_target.cs
 // names them (using aliases) and uses nothing of them, so they hold no members.
 public class qte_data
 {

@@ -168,7 +168,7 @@ public class BattleTests : Play
 		Assert.Equal(34, Pha);
 	}
 
-	// ---- the rules the battle rests on (66.cs): the party (index 0) and the first enemy (1) ----
+	// ---- the rules the battle rests on (gameSystem.btl_damage.cs): the party (index 0) and the first enemy (1) ----
 
 	void Fighters()
 	{

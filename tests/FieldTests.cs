@@ -50,7 +50,7 @@ public class FieldTests : Play
 		Assert.Equal(0, H[299]);
 		Hold(KeyCode.RightArrow, 20);
 		Assert.True(PlyX > 10 * 60);
-		// a tap walks to a tile from off the 18-px grid (33.cs snaps its point to the 15-px step)
+		// a tap walks to a tile from off the 18-px grid (gameSystem.menu_parts_touch.cs snaps its point to the 15-px step)
 		TapTile(12, 12);
 		Frames(60);
 		Assert.Equal(new[] { 12 * 60, 12 * 60 }, Pos);

@@ -3,8 +3,8 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// The town's shop keeper (the \G shop of emstr_002, select_shop_item 31.cs) and the main menu
-// (SOFT1 on the field, menu_ctrl 16.cs) on the shipped data (gameSystem.menu_data.cs): tools 0 Herb
+// The town's shop keeper (the \G shop of emstr_002, select_shop_item gameSystem.shop_menu.cs) and the main menu
+// (SOFT1 on the field, menu_ctrl gameSystem.menu_ctrl.cs) on the shipped data (gameSystem.menu_data.cs): tools 0 Herb
 // (1 G, HP 50), 2 Antidote (80 G), 4 Exit Charm (1 G, warp), 44 Whetstone (1 G); equipment 82 Broad
 // Sword (400 G, attack 10), 150 clothes, 202 ring; 500 G once the opening message has shown. The items are bought, or
 // found in the world map's chest (245 Talisman); hit points are lost by guarding in an encounter.
@@ -296,7 +296,7 @@ public class MenuTests : Play
 		Until(() => Pha == 13 && G("coroutine_pha") == 0);
 		Assert.Equal(5, F[660]);
 
-		// the quick save is still the one the end of the last talk wrote (24.cs:903), with 6
+		// the quick save is still the one the end of the last talk wrote (gameSystem.script_read.cs:903), with 6
 		WaitField();
 		Entry(8);
 		TapKey(16); TapKey(16);						// back to title

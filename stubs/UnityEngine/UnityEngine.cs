@@ -71,7 +71,7 @@ namespace UnityEngine
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 	}
 
-	// named by a using alias (53.cs); no member is called
+	// named by a using alias (gameSystem.menu_help_item.cs); no member is called
 	public static class Random { }
 
 	public static class Time
