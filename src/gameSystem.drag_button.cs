@@ -8,7 +8,7 @@ public partial class gameSystem {
 	int drag_button_ctrl( int drag_id, ref int list_start, ref int list_idx, bool flick_on )
 	  {
 	    int xx, yy, tap;
-	    int inertia = (int)0;
+	    int inertia = 0;
 	    int type_x, add_x, add_y;
 	    // Stays -1 unless the bottom row was tapped, in which case the tapped slot from drag_ctrl
 	    // is returned.
@@ -40,7 +40,7 @@ public partial class gameSystem {
 	    drag_btn_stat[drag_id] = type_x;
 
 	    tap = 0;
-	    if( (drag_btn_spdx[drag_id]!=(int)0)||(drag_btn_spdy[drag_id]!=(int)0) ){ 
+	    if( (drag_btn_spdx[drag_id]!=0)||(drag_btn_spdy[drag_id]!=0) ){ 
 	      // 慣性座標処理 ドラッグ中以外で動作
 	      if( drag_start_x[drag_id]!=(int)-1 || drag_start_y[drag_id]!=(int)-1 ){   // ドラッグ開始時の操作は終了させる
 		tap = 1;
@@ -51,7 +51,7 @@ public partial class gameSystem {
 		drag_btn_spdy[drag_id]  = 0;
 		drag_btn_addx[drag_id]=0;
 		drag_btn_addy[drag_id]=0;
-	      } else if( drag_btn_spdx[drag_id]!=(int)0 ) {
+	      } else if( drag_btn_spdx[drag_id]!=0 ) {
 		// Speed is stored scaled by 65535 and decays to 85% each call. A speed of 30*65535 moves
 		// 30 pixels, then about 25. Inertia ends once it falls below 5 pixels per call.
 		drag_btn_addx[drag_id] += ( drag_btn_spdx[drag_id]/65535 );
@@ -63,7 +63,7 @@ public partial class gameSystem {
 		    drag_btn_spdx[drag_id]  = 0;
 		    add_x = xx;
 		    xx = 0;
-		    if( add_x<(int)0 && drag_btn_idx[drag_id]<sss-ggy ) {
+		    if( add_x<0 && drag_btn_idx[drag_id]<sss-ggy ) {
 		      drag_btn_idx[drag_id] = drag_btn_idx[drag_id]+((add_x*(int)-1)/ww);
 		      if( drag_btn_idx[drag_id]>sss-ggy ){ 
 			drag_btn_idx[drag_id] = sss-ggy; 
@@ -77,34 +77,34 @@ public partial class gameSystem {
 			  add_x = ww+add_x%ww;
 			  drag_btn_hosei_addx[drag_id]=(int)-10;
 			} else {
-			  drag_btn_hosei_addx[drag_id]=(int)10;
+			  drag_btn_hosei_addx[drag_id]=10;
 			}
 			drag_btn_hoseix[drag_id] = add_x%ww;
 			xx = drag_btn_hoseix[drag_id];
-			tap = (int)1;}
-		    } else if( add_x>(int)0 && drag_btn_idx[drag_id]>(int)0 ) {
+			tap = 1;}
+		    } else if( add_x>0 && drag_btn_idx[drag_id]>0 ) {
 		      // Dragging right moves one extra button back and turns the leftover negative. For
 		      // example, add_x=70 and ww=50 move idx by -2 with add_x=-30; the snap check below
 		      // then adds one back, for a net -1 with a 20-pixel slide.
 		      drag_btn_idx[drag_id] = drag_btn_idx[drag_id]+((add_x*(int)-1)/ww)-1;
 		      add_x = add_x%ww-ww;
-		      if( drag_btn_idx[drag_id]<(int)0 ){ 
-			drag_btn_idx[drag_id] = (int)0; 
+		      if( drag_btn_idx[drag_id]<0 ){ 
+			drag_btn_idx[drag_id] = 0; 
 		      } else {  // チェック処理 補正追加
 			if( (add_x*(int)-1)%ww>ww/2 ) {
 			  drag_btn_idx[drag_id]++;
 			  add_x = ww+add_x%ww;
 			  drag_btn_hosei_addx[drag_id]=(int)-10;
 			} else {
-			  drag_btn_hosei_addx[drag_id]=(int)10;
+			  drag_btn_hosei_addx[drag_id]=10;
 			}
 			drag_btn_hoseix[drag_id] = add_x%ww;
 			xx = drag_btn_hoseix[drag_id];
-			tap = (int)1;}
+			tap = 1;}
 		    }
 		  }
 		else
-		  { tap = (int)1; }
+		  { tap = 1; }
 	      } else {
 		drag_btn_addy[drag_id] += ( drag_btn_spdy[drag_id]/65535 );
 		drag_btn_spdy[drag_id]  = drag_btn_spdy[drag_id]*85/100;
@@ -113,16 +113,16 @@ public partial class gameSystem {
 		  // The speed left when inertia ends becomes the vertical snap step, at least 1, so the
 		  // row settles at roughly the speed it was moving.
 		  ayy = drag_btn_spdy[drag_id]/65535;
-		  if( ayy<(int)0 ) {
+		  if( ayy<0 ) {
 		    ayy*=(int)-1;
-		  } else if( ayy==(int)0 ) {
-		    ayy = (int)1;
+		  } else if( ayy==0 ) {
+		    ayy = 1;
 		  }
 		  drag_btn_addy[drag_id] = 0;
 		  drag_btn_spdy[drag_id]  = 0;
 		  add_y = yy;
 		  yy = 0;
-		  if( add_y<(int)0 && drag_btn_idx[drag_id]<sss-ggy*ggx ) {
+		  if( add_y<0 && drag_btn_idx[drag_id]<sss-ggy*ggx ) {
 		    drag_btn_idx[drag_id] = drag_btn_idx[drag_id]+((add_y*(int)-1)/hh)*ggx;
 		    if( drag_btn_idx[drag_id]>sss-ggy*ggx ){ 
 		      drag_btn_idx[drag_id] = sss-ggy*ggx; 
@@ -136,25 +136,25 @@ public partial class gameSystem {
 		      drag_btn_hoseiy[drag_id] = add_y%hh;
 		      yy = drag_btn_hoseiy[drag_id];
 		    }
-		    tap = (int)1;
-		  } else if( add_y>(int)0 && drag_btn_idx[drag_id]>(int)0 ) {
+		    tap = 1;
+		  } else if( add_y>0 && drag_btn_idx[drag_id]>0 ) {
 		    drag_btn_idx[drag_id] = drag_btn_idx[drag_id]+((add_y*(int)-1)/hh)*ggx-ggx;
 		    add_y = add_y%hh-hh;
-		    if( drag_btn_idx[drag_id]<(int)0 ){ 
-		      drag_btn_idx[drag_id] = (int)0; 
+		    if( drag_btn_idx[drag_id]<0 ){ 
+		      drag_btn_idx[drag_id] = 0; 
 		    } 
 		    else {  // チェック処理
 		      drag_btn_hosei_addy[drag_id]=ayy;
 		      drag_btn_hoseiy[drag_id] = add_y%hh;
 		      yy = drag_btn_hoseiy[drag_id];
 		    }
-		    tap = (int)1;
+		    tap = 1;
 		  }
 		} else {
-		  tap = (int)1;
+		  tap = 1;
 		}
 	      }
-	    } else if( drag_btn_hoseix[drag_id]!=(int)0 || drag_btn_hoseiy[drag_id]!=(int)0 ) {  // リスト座標調整判定
+	    } else if( drag_btn_hoseix[drag_id]!=0 || drag_btn_hoseiy[drag_id]!=0 ) {  // リスト座標調整判定
 	      // Same as during inertia: a new touch cancels the snap slide and keeps its offset for
 	      // folding below.
 	      if( drag_start_x[drag_id]!=(int)-1 || drag_start_y[drag_id]!=(int)-1 ){   // ドラッグ開始時の操作は終了させる
@@ -162,54 +162,54 @@ public partial class gameSystem {
 		z1 = 2;
 		z2 = drag_btn_hoseix[drag_id];	// タップ時の縦方向位置を保持
 		z3 = drag_btn_hoseiy[drag_id];
-		drag_btn_hoseix[drag_id] = (int)0;
-		drag_btn_hoseiy[drag_id] = (int)0;
-		drag_btn_hosei_addx[drag_id]=(int)0;
-		drag_btn_hosei_addy[drag_id]=(int)0;
+		drag_btn_hoseix[drag_id] = 0;
+		drag_btn_hoseiy[drag_id] = 0;
+		drag_btn_hosei_addx[drag_id]=0;
+		drag_btn_hosei_addy[drag_id]=0;
 	      } else {
-		if( drag_btn_hoseix[drag_id]!=(int)0 ) {
+		if( drag_btn_hoseix[drag_id]!=0 ) {
 		  drag_btn_hoseix[drag_id] += drag_btn_hosei_addx[drag_id];
 		  axx = drag_btn_hoseix[drag_id];
-		  if( axx<(int)0 ){ 
+		  if( axx<0 ){ 
 		    axx*=(int)-1;
 		  } 
 		  // The snap ends once less than 10 pixels are left, since the step is 10, or if it has
 		  // run past a full button.
-		  if( axx<(int)10||axx>=ww ){
-		    drag_btn_hoseix[drag_id] = (int)0;
-		    drag_btn_hosei_addx[drag_id] = (int)0;
+		  if( axx<10||axx>=ww ){
+		    drag_btn_hoseix[drag_id] = 0;
+		    drag_btn_hosei_addx[drag_id] = 0;
 		  }
 		  xx = drag_btn_hoseix[drag_id];
-		  tap = (int)1;
+		  tap = 1;
 		}
-		if( drag_btn_hoseiy[drag_id]!=(int)0 ) {
+		if( drag_btn_hoseiy[drag_id]!=0 ) {
 		  drag_btn_hoseiy[drag_id] += drag_btn_hosei_addy[drag_id];
 		  axx = drag_btn_hoseiy[drag_id];
-		  if( axx<(int)0 ){ 
+		  if( axx<0 ){ 
 		    axx*=(int)-1;
 		  } 
 		  ayy = drag_btn_hosei_addy[drag_id];
-		  if( ayy<(int)0 ){ 
+		  if( ayy<0 ){ 
 		    ayy*=(int)-1;
 		  } 
 		  // The slide ends when less than one step is left, or when it has run past a full row.
 		  if( axx<ayy||axx>=hh ){
-		    drag_btn_hoseiy[drag_id] = (int)0;
-		    drag_btn_hosei_addy[drag_id] = (int)0;
+		    drag_btn_hoseiy[drag_id] = 0;
+		    drag_btn_hosei_addy[drag_id] = 0;
 		  }
 		  yy = drag_btn_hoseiy[drag_id];
-		  tap = (int)1;
+		  tap = 1;
 		}
 	      }
-	    } else if( type_x==(int)0 ) {
-	      if( xx!=(int)0||yy!=(int)0 ) {
+	    } else if( type_x==0 ) {
+	      if( xx!=0||yy!=0 ) {
 		add_x=xx;
 		add_y=yy;
 		xx=0;
 		yy=0;	     
-		if( drag_btn_mode[drag_id]==(int)0 )
+		if( drag_btn_mode[drag_id]==0 )
 		  {   
-		    if( add_x<(int)0 && drag_btn_idx[drag_id]<sss-ggy ) {  // 先頭位置で移動しない
+		    if( add_x<0 && drag_btn_idx[drag_id]<sss-ggy ) {  // 先頭位置で移動しない
 		      drag_btn_idx[drag_id] = drag_btn_idx[drag_id]+((add_x*(int)-1)/ww);
 		      if( drag_btn_idx[drag_id]>sss-ggy ){ 
 			drag_btn_idx[drag_id] = sss-ggy; 
@@ -219,31 +219,31 @@ public partial class gameSystem {
 			  add_x = ww+add_x%ww;
 			  drag_btn_hosei_addx[drag_id]=(int)-10;
 			} else {
-			  drag_btn_hosei_addx[drag_id]=(int)10;
+			  drag_btn_hosei_addx[drag_id]=10;
 			}
 			drag_btn_hoseix[drag_id] = add_x%ww;
 			xx = drag_btn_hoseix[drag_id];
-			tap = (int)1;}
-		    } else if( add_x>(int)0 && drag_btn_idx[drag_id]>(int)0 ) {
+			tap = 1;}
+		    } else if( add_x>0 && drag_btn_idx[drag_id]>0 ) {
 		      drag_btn_idx[drag_id] = drag_btn_idx[drag_id]+((add_x*(int)-1)/ww)-1;
 		      add_x = add_x%ww-ww;
-		      if( drag_btn_idx[drag_id]<(int)0 ){ 
-			drag_btn_idx[drag_id] = (int)0; 
+		      if( drag_btn_idx[drag_id]<0 ){ 
+			drag_btn_idx[drag_id] = 0; 
 		      } else {  // チェック処理 補正追加
 			if( (add_x*(int)-1)%ww>ww/2 ) {
 			  drag_btn_idx[drag_id]++;
 			  add_x = ww+add_x%ww;
 			  drag_btn_hosei_addx[drag_id]=(int)-10;
 			} else {
-			  drag_btn_hosei_addx[drag_id]=(int)10;}
+			  drag_btn_hosei_addx[drag_id]=10;}
 			drag_btn_hoseix[drag_id] = add_x%ww;
 			xx = drag_btn_hoseix[drag_id];
-			tap = (int)1;}
+			tap = 1;}
 		    }
 		  }
 		else
 		  {   
-		    if( add_y<(int)0 && drag_btn_idx[drag_id]<sss-ggy*ggx ) {
+		    if( add_y<0 && drag_btn_idx[drag_id]<sss-ggy*ggx ) {
 		      drag_btn_idx[drag_id] = drag_btn_idx[drag_id]+((add_y*(int)-1)/hh)*ggx;
 		      if( drag_btn_idx[drag_id]>sss-ggy*ggx ){ 
 			drag_btn_idx[drag_id] = sss-ggy*ggx; 
@@ -253,25 +253,25 @@ public partial class gameSystem {
 			drag_btn_hosei_addy[drag_id]=(int)-10;
 			drag_btn_hoseiy[drag_id] = add_y%hh;
 			yy = drag_btn_hoseiy[drag_id];
-			tap = (int)1;}
-		    } else if( add_y>(int)0 && drag_btn_idx[drag_id]>(int)0 ) {
+			tap = 1;}
+		    } else if( add_y>0 && drag_btn_idx[drag_id]>0 ) {
 		      drag_btn_idx[drag_id] = drag_btn_idx[drag_id]+((add_y*(int)-1)/hh)*ggx-ggx;
 		      add_y = add_y%hh-hh;
-		      if( drag_btn_idx[drag_id]<(int)0 ){ 
-			drag_btn_idx[drag_id] = (int)0; 
+		      if( drag_btn_idx[drag_id]<0 ){ 
+			drag_btn_idx[drag_id] = 0; 
 		      } else {  // チェック処理 補正追加
-			drag_btn_hosei_addy[drag_id]=(int)10;
+			drag_btn_hosei_addy[drag_id]=10;
 			drag_btn_hoseiy[drag_id] = add_y%hh;
 			yy = drag_btn_hoseiy[drag_id];
-			tap = (int)1;
+			tap = 1;
 		      }
 		    }
 		  }
 	      }
-	    } else if( type_x>=(int)2 && type_x<=(int)KEY_DIR_5 ) {
-	      tap = (int)3;
-	    } else if( type_x==(int)1) {
-	      tap =(int)2;
+	    } else if( type_x>=2 && type_x<=(int)KEY_DIR_5 ) {
+	      tap = 3;
+	    } else if( type_x==1) {
+	      tap =2;
 	    } else if( type_x==KEY_DIR_6) {  // 最下行操作
 	      flick_tap_num = toumen_x1;
 	    }
@@ -279,11 +279,11 @@ public partial class gameSystem {
 	    // Converts the kept pixel offset into whole indexes plus a remainder. The remainder is
 	    // passed negated to drag_ctrl_start_pos_set, so the new drag continues from where the list
 	    // visibly was.
-	    if( z1!=(int)0 ) {
+	    if( z1!=0 ) {
 	      add_x=z2;
 	      add_y=z3;
 	      tap = 1;
-	      if( drag_btn_mode[drag_id]==(int)0 )
+	      if( drag_btn_mode[drag_id]==0 )
 		{   
 		  drag_btn_idx[drag_id] = drag_btn_idx[drag_id]+((add_x*(int)-1)/ww);
 		  xx = add_x%ww;
@@ -300,90 +300,90 @@ public partial class gameSystem {
 	    }
 	    
 
-	    if( tap!=(int)0 ) {
+	    if( tap!=0 ) {
 	      add_x=xx;
 	      add_y=yy;
 
-	      if( drag_btn_mode[drag_id]==(int)0 )
+	      if( drag_btn_mode[drag_id]==0 )
 		{   
-		  if( xx<(int)0 ) {
+		  if( xx<0 ) {
 		    // Multiplication and division run left to right, so this is (-xx)/ww: the whole
 		    // buttons scrolled. For example, xx=-130 and ww=50 give inertia 2, and xx becomes -30.
 		    inertia = xx*(int)-1/ww;
 		    xx = xx%ww;
 		    if( drag_btn_idx[drag_id]+inertia>=sss-ggy ){
-		      xx = (int)0;
+		      xx = 0;
 		      drag_btn_idx[drag_id] = sss-ggy;
-		      inertia = (int)0;
-		      drag_btn_addx[drag_id] = (int)0;
-		      drag_btn_spdx[drag_id]  = (int)0;
+		      inertia = 0;
+		      drag_btn_addx[drag_id] = 0;
+		      drag_btn_spdx[drag_id]  = 0;
 		      // Shifts the drag start by the offset just discarded at the end of the list.
-		      if( tap==(int)2 ) { drag_start_x[drag_id]=add_x+drag_start_x[drag_id]; drag_start_y[drag_id]=add_y+drag_start_y[drag_id]; }
+		      if( tap==2 ) { drag_start_x[drag_id]=add_x+drag_start_x[drag_id]; drag_start_y[drag_id]=add_y+drag_start_y[drag_id]; }
 		    }
-		  } else if( xx>(int)0 ) {
+		  } else if( xx>0 ) {
 		    // Positive offsets round one button further back, so the pixel offset stays within
 		    // (-ww, 0]. For example, xx=70 and ww=50 give inertia -2 and xx=20-50=-30.
 		    inertia = xx*(int)-1/ww-1;
 		    xx = xx%ww-ww;
-		    if( drag_btn_idx[drag_id]+inertia<(int)0 ){
-		      xx = (int)0;
-		      drag_btn_idx[drag_id] = (int)0;
-		      inertia = (int)0;
-		      drag_btn_addx[drag_id] = (int)0;
-		      drag_btn_spdx[drag_id]  = (int)0;
-		      if( tap==(int)2 ){ drag_start_x[drag_id]=add_x+drag_start_x[drag_id]; drag_start_y[drag_id]=add_y+drag_start_y[drag_id]; }
+		    if( drag_btn_idx[drag_id]+inertia<0 ){
+		      xx = 0;
+		      drag_btn_idx[drag_id] = 0;
+		      inertia = 0;
+		      drag_btn_addx[drag_id] = 0;
+		      drag_btn_spdx[drag_id]  = 0;
+		      if( tap==2 ){ drag_start_x[drag_id]=add_x+drag_start_x[drag_id]; drag_start_y[drag_id]=add_y+drag_start_y[drag_id]; }
 		    }
 		  }
 		  if( type_x>=10 && type_x<=(int)KEY_DIR_1 ) {
 		    // Each higher flick code adds 10 pixels per call to the starting speed. The sign
 		    // selects the direction, opposite for codes 10 and up versus 2 to 5.
-		    drag_btn_spdx[drag_id]  = (KEY_DIR_8+(type_x-10)*(int)10)*(int)-65535;
+		    drag_btn_spdx[drag_id]  = (KEY_DIR_8+(type_x-10)*10)*(int)-65535;
 		    drag_btn_addx[drag_id]= add_x;
-		  } else if( type_x>=(int)2 && type_x<=(int)5 ) {
-		    drag_btn_spdx[drag_id]  = (KEY_DIR_8+(type_x-(int)2)*(int)10)*(int)65535;
+		  } else if( type_x>=2 && type_x<=5 ) {
+		    drag_btn_spdx[drag_id]  = (KEY_DIR_8+(type_x-2)*10)*65535;
 		    drag_btn_addx[drag_id]= add_x;
 		  }
 		}
 	      else
 		{   
-		  if( yy<(int)0 ) {
+		  if( yy<0 ) {
 		    inertia = yy*(int)-1/hh*ggx;
 		    yy = yy%hh;
 		    // Rounds the count up to whole rows. For example, sss=10 and ggx=3 give 12, so a
 		    // partial last row can still be scrolled to.
 		    axx = (sss+(ggx-1))/ggx*ggx;// ggxの整数倍にする
 		    if( drag_btn_idx[drag_id]+inertia>=axx-ggy*ggx ){  // 最下行超えチェック
-		      yy = (int)0;
+		      yy = 0;
 		      drag_btn_idx[drag_id] = axx-ggy*ggx;
-		      inertia = (int)0;
-		      drag_btn_addy[drag_id] = (int)0;
-		      drag_btn_spdy[drag_id]  = (int)0;
-		      if( tap==(int)2 ) { drag_start_x[drag_id]=add_x+drag_start_x[drag_id]; drag_start_y[drag_id]=add_y+drag_start_y[drag_id]; }
+		      inertia = 0;
+		      drag_btn_addy[drag_id] = 0;
+		      drag_btn_spdy[drag_id]  = 0;
+		      if( tap==2 ) { drag_start_x[drag_id]=add_x+drag_start_x[drag_id]; drag_start_y[drag_id]=add_y+drag_start_y[drag_id]; }
 		    }
-		  } else if( yy>(int)0 ) {
+		  } else if( yy>0 ) {
 		    inertia = yy*(int)-1/hh*ggx-ggx;
 		    yy = yy%hh-hh;
-		    if( drag_btn_idx[drag_id]+inertia<(int)0 ){ 
-		      yy = (int)0;
-		      drag_btn_idx[drag_id] = (int)0;
-		      inertia = (int)0;
-		      drag_btn_addy[drag_id] = (int)0;
-		      drag_btn_spdy[drag_id]  = (int)0;
-		      if( tap==(int)2 ) { drag_start_x[drag_id]=add_x+drag_start_x[drag_id]; drag_start_y[drag_id]=add_y+drag_start_y[drag_id]; }
+		    if( drag_btn_idx[drag_id]+inertia<0 ){ 
+		      yy = 0;
+		      drag_btn_idx[drag_id] = 0;
+		      inertia = 0;
+		      drag_btn_addy[drag_id] = 0;
+		      drag_btn_spdy[drag_id]  = 0;
+		      if( tap==2 ) { drag_start_x[drag_id]=add_x+drag_start_x[drag_id]; drag_start_y[drag_id]=add_y+drag_start_y[drag_id]; }
 		    }
 		  }
-		  if( type_x>=(int)6 && type_x<=9  ) {
-		    drag_btn_spdy[drag_id]  = (KEY_DIR_8+(type_x-(int)6)*(int)10)*(int)-65535;
+		  if( type_x>=6 && type_x<=9  ) {
+		    drag_btn_spdy[drag_id]  = (KEY_DIR_8+(type_x-6)*10)*(int)-65535;
 		    drag_btn_addy[drag_id]= add_y;
 		  } else if( type_x>=14 && type_x<=(int)KEY_DIR_5 ) {
-		    drag_btn_spdy[drag_id]  = (KEY_DIR_8+(type_x-14)*(int)10)*(int)65535;
+		    drag_btn_spdy[drag_id]  = (KEY_DIR_8+(type_x-14)*10)*65535;
 		    drag_btn_addy[drag_id]= add_y;
 		  }
 		}
 	    }
 
 	    list_start = drag_btn_idx[drag_id];
-	    if( xx==(int)0 && yy==(int)0 ){ 
+	    if( xx==0 && yy==0 ){ 
 	      // Keeps the selected item inside the visible window. Above the window it moves to the
 	      // first row but keeps its column (list_idx%ggx).
 	      if( list_idx<list_start+inertia ) {
@@ -423,7 +423,7 @@ public partial class gameSystem {
 	    up+=drag_btn_add_idx[drag_id];
 
 	    // 表示位置をリスト数変動時の表示整合性に合わせて再設定
-	    if( drag_btn_mode[drag_id]==(int)0 ) 
+	    if( drag_btn_mode[drag_id]==0 ) 
 	      {
 		add_x=gyo;
 		if( drag_btn_add_posx[drag_id]!=0 || drag_btn_add_posy[drag_id]!=0 || drag_btn_hoseix[drag_id]!=0 || drag_btn_hoseiy[drag_id]!=0 || 
@@ -445,11 +445,11 @@ public partial class gameSystem {
 	      }
 
 	    add_x=add_y=0;
-	    if( drag_btn_stat[drag_id]==(int)1 || drag_btn_spdx[drag_id]!=(int)0 || drag_btn_spdy[drag_id]!=(int)0 ||
+	    if( drag_btn_stat[drag_id]==1 || drag_btn_spdx[drag_id]!=0 || drag_btn_spdy[drag_id]!=0 ||
 		drag_btn_hoseix[drag_id] != 0 || drag_btn_hoseiy[drag_id] != 0  // 補正中
 		)
 	      {
-		if( drag_btn_mode[drag_id]==(int)0 )
+		if( drag_btn_mode[drag_id]==0 )
 		  {   // 相対移動量
 		    add_x = drag_btn_add_posx[drag_id];
 		  }
@@ -461,7 +461,7 @@ public partial class gameSystem {
 	      }
 	    // Returns 1 while a drag, inertia or snap needs an offset drawing. list_start then
 	    // includes the temporary index offset.
-	    if( ret!=(int)0 || drag_btn_stat[drag_id]==1 )
+	    if( ret!=0 || drag_btn_stat[drag_id]==1 )
 	      {
 		x =  x+add_x;
 		y = y+add_y;
@@ -483,7 +483,7 @@ public partial class gameSystem {
 
 	    flick_end_flg = 0;
 	    // Holding any pad move key cancels flick tracking, so pad and flick input do not mix.
-	    if( (gameLibWork.joy & DEF_KEY_MOVE)!=(int)0 ) 
+	    if( (gameLibWork.joy & DEF_KEY_MOVE)!=0 ) 
 	      {
 		flick_start_x[paramA] = (int)-1;
 		flick_start_y[paramA] = (int)-1;
@@ -499,7 +499,7 @@ public partial class gameSystem {
 		  {
 		    // The start point is taken only on the first touch frame inside the box. While the
 		    // finger stays inside, the timer is held at 1.
-		    if( flick_time[paramA]==(int)0 )
+		    if( flick_time[paramA]==0 )
 		      {
 			flick_start_x[paramA] = xx;
 			flick_start_y[paramA] = yy;
@@ -513,13 +513,13 @@ public partial class gameSystem {
 	      }
 	    else
 	      {
-		if( flick_start_x[paramA]>=(int)0 && flick_time[paramA]<10 && last_touch_pos_x[0]!=-1 )
+		if( flick_start_x[paramA]>=0 && flick_time[paramA]<10 && last_touch_pos_x[0]!=-1 )
 		  {
 		    // 計算処理、起動と終了座標が移動している場合
 		    add_x=flick_start_x[paramA]-last_touch_pos_x[0];
-		    if( add_x<(int)0 ) { add_x*=(int)-1; }
+		    if( add_x<0 ) { add_x*=(int)-1; }
 		    add_y=flick_start_y[paramA]-last_touch_pos_y[0];
-		    if( add_y<(int)0 ) { add_y*=(int)-1; }
+		    if( add_y<0 ) { add_y*=(int)-1; }
 		    // Neither axis moved more than KEY_DIR_8 pixels, so this returns -1, but flick_end_flg
 		    // is still set. On a tie the horizontal axis wins.
 		    if( add_x>KEY_DIR_8 || add_y>KEY_DIR_8 )
@@ -575,8 +575,8 @@ public partial class gameSystem {
 		    // -1 marks an unassigned button slot.
 		    sys_button_key[q,q2] = (long)-1;
 		  }
-		sys_key_ana[q,0] = (int)0;
-		sys_key_ana[q,1] = (int)0;
+		sys_key_ana[q,0] = 0;
+		sys_key_ana[q,1] = 0;
 		for( int q2=0;q2<3;q2++ )
 		  {
 		    for( int q3=0;q3<2;q3++ )
@@ -843,7 +843,7 @@ public partial class gameSystem {
 		sys_key_clr_time=2;
 		sys_key_flg = 0;
 		sys_menu_csr_select = 2;
-		if( intwk!=(int)0 )
+		if( intwk!=0 )
 		  {
 		    sys_menu_csr_select_idx = intwk = check_key_dim_tbl[check_dim_key_csr_x][check_dim_key_csr_y];
 		    sys_key_chk( (int)sys_button_key[intwk,0], (int)sys_button_key[intwk,1], 1 );
@@ -851,7 +851,7 @@ public partial class gameSystem {
 		else
 		  {
 		    joywk = icade_joy_data_get( icade_btn_num );
-		    if( icade_btn_on_cnt>(int)0 )
+		    if( icade_btn_on_cnt>0 )
 		      {
 			gameLibWork.joyTrg|=joywk;
 			gameLibWork.joyNowTrg|=joywk;
@@ -864,7 +864,7 @@ public partial class gameSystem {
 	      {
 		sys_key_flg = 0;
 		sys_menu_csr_select = 0;
-		if( intwk!=(int)0 )
+		if( intwk!=0 )
 		  {
 		    sys_key_chk( (int)sys_button_key[sys_menu_csr_select_idx,0], (int)sys_button_key[sys_menu_csr_select_idx,1], 2 );
 		  }
@@ -984,7 +984,7 @@ public partial class gameSystem {
 	    // other values.
 	    if( icade_joy_mem!=(long)0 ) { 
 	      icade_btn_on_cnt = 99999;
-	    } else if( icade_btn_on_cnt>(int)0 && icade_btn_on_cnt!=99999 ) { 
+	    } else if( icade_btn_on_cnt>0 && icade_btn_on_cnt!=99999 ) { 
 	      icade_btn_on_cnt--; 
 	    }
 

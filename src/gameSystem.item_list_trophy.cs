@@ -12,24 +12,24 @@ public partial class gameSystem
         // Clears all six placements and all three image slots so nothing from the previous map is
         // kept.
         for (mon_wk = 0; mon_wk < 6; mon_wk++) {
-            app.map_mon_put_dat[mon_wk][0] = (int)9999;
+            app.map_mon_put_dat[mon_wk][0] = 9999;
         }
         
         // マップキャラ画像使用初期化
         mon_wk = 0;
         for (; mon_wk < 3; mon_wk++) {
-            app.map_mon_use_img[mon_wk] = (int)9999;
+            app.map_mon_use_img[mon_wk] = 9999;
         }
         
         // マップキャラ画像配置取得
         mon_wk = 0;
         // Each map row is read as triples: image number, placement value, palette. Reading stops
         // at a -1 image or after six triples (mon_wk 0, 3, ..., 15).
-        while (mon_wk / 3 < 6 && map_mon_png_tbl[map_num][mon_wk] != (int)(-1)) {
+        while (mon_wk / 3 < 6 && map_mon_png_tbl[map_num][mon_wk] != -1) {
             int pal_num_wk; // パレット番号
             int paln_num;
 
-            int img_no = (int)9999 + map_mon_png_tbl[map_num][mon_wk]; // 画像番号
+            int img_no = 9999 + map_mon_png_tbl[map_num][mon_wk]; // 画像番号
             pal_num_wk = map_mon_png_tbl[map_num][mon_wk + 2];
 
             // No palette maps to 0 and palette p maps to p + 1, so palette 0 still gets a key
@@ -42,7 +42,7 @@ public partial class gameSystem
 
             int wk;
             for (wk = 0; wk < 3; wk++) {
-                if (app.map_mon_use_img[wk] == (int)9999 ||
+                if (app.map_mon_use_img[wk] == 9999 ||
                     app.map_mon_use_img[wk] == (map_mon_png_tbl[map_num][mon_wk] | (paln_num << 8))) {
                     break;
                 }
@@ -55,7 +55,7 @@ public partial class gameSystem
                     // The palette is converted only after the slot search, so the sharing key
                     // always uses the raw palette value from the table.
                     if (map_mon_png_tbl[map_num][mon_wk] < KEY_DIR_9) {
-                        pal_num_wk = (int)(0 + (img_no - (int)9999) + pal_num_wk * KEY_DIR_4); // パレット番号取得
+                        pal_num_wk = (int)(0 + (img_no - 9999) + pal_num_wk * KEY_DIR_4); // パレット番号取得
                     } else if (map_mon_png_tbl[map_num][mon_wk] < KEY_DIR_17) {
                         pal_num_wk = bos_pal_num_get(app, map_mon_png_tbl[map_num][mon_wk] - KEY_DIR_9, pal_num_wk); // パレット番号取得
                         // A -1 from bos_pal_num_get falls back to the no-palette value.
@@ -68,7 +68,7 @@ public partial class gameSystem
                 }
                 // The image is loaded only into a free slot. A shared slot reuses the image
                 // already loaded there.
-                if (app.map_mon_use_img[wk] == (int)9999) {
+                if (app.map_mon_use_img[wk] == 9999) {
                     image_ptn_set_name(app, "set", 14 + wk, null, -1, img_no, pal_num_wk);
                     app.map_mon_use_img[wk] = (short)(map_mon_png_tbl[map_num][mon_wk] | (paln_num << 8));
                 }
@@ -77,12 +77,12 @@ public partial class gameSystem
 
                 // The pattern entry is rewritten even when the slot is shared. Width and height
                 // come from the raw image number.
-                app.map_mon_pat_tbl[wk][0] = (short)(0);
-                app.map_mon_pat_tbl[wk][1] = (short)(0);
-                app.map_mon_pat_tbl[wk][2] = (short)(get_mon_image_size(img_no - (int)9999, 0));
-                app.map_mon_pat_tbl[wk][3] = (short)(get_mon_image_size(img_no - (int)9999, 1));
-                app.map_mon_pat_tbl[wk][4] = (short)(0);
-                app.map_mon_pat_tbl[wk][5] = (short)(0);
+                app.map_mon_pat_tbl[wk][0] = 0;
+                app.map_mon_pat_tbl[wk][1] = 0;
+                app.map_mon_pat_tbl[wk][2] = (short)(get_mon_image_size(img_no - 9999, 0));
+                app.map_mon_pat_tbl[wk][3] = (short)(get_mon_image_size(img_no - 9999, 1));
+                app.map_mon_pat_tbl[wk][4] = 0;
+                app.map_mon_pat_tbl[wk][5] = 0;
 
                 mon_wk += 3;
             } else {
@@ -99,17 +99,17 @@ public partial class gameSystem
         // index + 272.
         app.scr_hensu[1157] = (short)((list_num = 0));
         for (int item_idx = 0; item_idx < 272; item_idx++) {
-            if (app.scr_flg[660 + item_idx] != (int)(0) &&
-                (item_dat_tbl[item_idx][0] & (int)0xb0) != 0) {
+            if (app.scr_flg[660 + item_idx] != 0 &&
+                (item_dat_tbl[item_idx][0] & 0xb0) != 0) {
                 app.scr_hensu[1158 + list_num] = (short)(item_idx);
-                app.scr_hensu[1157] += (short)(1);
+                app.scr_hensu[1157] += 1;
                 list_num++;
             }
         }
         for (int imi_idx = 0; imi_idx < KEY_DIR_28; imi_idx++) {
-            if (app.scr_flg[600 + imi_idx] != (int)(0)) {
+            if (app.scr_flg[600 + imi_idx] != 0) {
                 app.scr_hensu[1158 + list_num] = (short)(imi_idx + 272);
-                app.scr_hensu[1157] += (short)(1);
+                app.scr_hensu[1157] += 1;
                 list_num++;
             }
         }
@@ -119,19 +119,19 @@ public partial class gameSystem
     /// </summary>
     private int have_item_list_chk(gameSystem.GameLib app, int item_no) {
         int wk;
-        int ret = (int)(0);
+        int ret = 0;
         for (wk = 0; wk < app.scr_hensu[1157]; wk++) {
-            if (app.scr_hensu[1158 + wk] == (int)(item_no)) {
-                ret = (int)(1);
+            if (app.scr_hensu[1158 + wk] == item_no) {
+                ret = 1;
                 break;
             }
         }
-        return (int)(ret);
+        return ret;
     }
     private void have_item_list_add(gameSystem.GameLib app, int item_no) {
         // The list holds at most 450 entries, and further adds are dropped without notice.
         // Duplicates are not checked.
-        if (app.scr_hensu[1157] < (int)(450)) {
+        if (app.scr_hensu[1157] < 450) {
             int list_num = (int)app.scr_hensu[1157];
             app.scr_hensu[1158 + list_num] = (short)(item_no);
             app.scr_hensu[1157]++;
@@ -144,7 +144,7 @@ public partial class gameSystem
         int i;
         for (i = 0; i < app.scr_hensu[1157]; i++) {
             // アイテムチェック
-            if (app.scr_hensu[1158 + i] < (short)(272)) {
+            if (app.scr_hensu[1158 + i] < 272) {
                 idx = (int)(app.scr_hensu[1158 + i]);
                 wk = (int)app.scr_flg[660 + idx];
             } else {
@@ -176,7 +176,7 @@ public partial class gameSystem
             }
         } else if (item_grp == 4) { // イミダス
             for (item_idx = 0; item_idx < KEY_DIR_28; item_idx++) {
-                if (app.scr_flg[600 + item_idx] != (int)(0)) {
+                if (app.scr_flg[600 + item_idx] != 0) {
                     app.have_item_list[list_num = app.have_item_list_max] = (short)(item_idx + 272);
                     app.have_item_list_max++;
                 }
@@ -190,7 +190,7 @@ public partial class gameSystem
             }
         } else if (item_grp == 1) { // 武器
             for (item_idx = 0; item_idx < 100; item_idx++) {
-                if (app.scr_hensu[1699 + item_idx] >= (short)(0)) {
+                if (app.scr_hensu[1699 + item_idx] >= 0) {
                     app.shop_item_list[list_num = app.have_item_list_max] = (short)(item_idx);
                     app.have_item_list_max++;
                 }
@@ -208,7 +208,7 @@ public partial class gameSystem
             int j = item_base_tbl[item_grp];
             int job_e = item_base_tbl[item_grp + 1];
             for (item_idx = j; item_idx < job_e; item_idx++) {
-                if (app.scr_flg[660 + item_idx] != (int)(0)) {
+                if (app.scr_flg[660 + item_idx] != 0) {
                     app.have_item_list[app.have_item_list_max] = (short)(item_idx);
                     app.have_item_list_max++;
                 }
@@ -218,9 +218,9 @@ public partial class gameSystem
         // The price list runs parallel to have_item_list. An entry is 1 when bit (id + 1) of the
         // flag area read by byte_bit_get is clear, and 0 otherwise.
         for (item_idx = 0; item_idx < app.have_item_list_max; item_idx++) {
-            app.shop_price_list[item_idx] = (int)(0);
+            app.shop_price_list[item_idx] = 0;
             if (byte_bit_get(app, app.scr_flg, 1152, 58, app.have_item_list[item_idx] + 1) == 0) {
-                app.shop_price_list[item_idx] = (int)(1);
+                app.shop_price_list[item_idx] = 1;
             }
         }
     }
@@ -228,50 +228,50 @@ public partial class gameSystem
     private void Update_Counter(gameSystem.GameLib app, int idx, int data) {
         switch (idx)
         {
-            case (int)(1097): //G値
-                sint_add(app, app.scr_hensu, (int)(1097), data);
+            case 1097: //G値
+                sint_add(app, app.scr_hensu, 1097, data);
                 int wk, max;
-                wk = sint_get(app, app.scr_hensu, (int)(1097));
+                wk = sint_get(app, app.scr_hensu, 1097);
                 if (wk >= 99999999)
                 {
-                    sint_set(app, app.scr_hensu, (int)(1097), 99999999);
+                    sint_set(app, app.scr_hensu, 1097, 99999999);
                 }
                 break;
-            case (int)(1099): //被撃破数
-                sint_add(app, app.scr_hensu, (int)(1099), data);
-                wk = sint_get(app, app.scr_hensu, (int)(1099));
+            case 1099: //被撃破数
+                sint_add(app, app.scr_hensu, 1099, data);
+                wk = sint_get(app, app.scr_hensu, 1099);
                 if (wk >= 99999999)
                 {
-                    sint_set(app, app.scr_hensu, (int)(1099), 99999999);
+                    sint_set(app, app.scr_hensu, 1099, 99999999);
                 }
                 break;
-            case (int)(1101): //撃破数
-                sint_add(app, app.scr_hensu, (int)(1101), data);
-                wk = sint_get(app, app.scr_hensu, (int)(1101));
+            case 1101: //撃破数
+                sint_add(app, app.scr_hensu, 1101, data);
+                wk = sint_get(app, app.scr_hensu, 1101);
                 if (wk >= 99999999)
                 {
-                    sint_set(app, app.scr_hensu, (int)(1101), 99999999);
+                    sint_set(app, app.scr_hensu, 1101, 99999999);
                 }
                 break;
-            case (int)(1003): //経験値
+            case 1003: //経験値
                 // Experience is set, not added, so data is the new total. The other large counters
                 // add data and cap at 99999999.
-                sint_set(app, app.scr_hensu, (int)(1003), data);
-                wk = sint_get(app, app.scr_hensu, (int)(1003));
+                sint_set(app, app.scr_hensu, 1003, data);
+                wk = sint_get(app, app.scr_hensu, 1003);
                 if (wk >= 99999999)
                 {
-                    sint_set(app, app.scr_hensu, (int)(1003), 99999999);
+                    sint_set(app, app.scr_hensu, 1003, 99999999);
                 }
                 break;
-            case (int)(1007): //累積経験値
-                sint_add(app, app.scr_hensu, (int)(1007), data);
-                wk = sint_get(app, app.scr_hensu, (int)(1007));
+            case 1007: //累積経験値
+                sint_add(app, app.scr_hensu, 1007, data);
+                wk = sint_get(app, app.scr_hensu, 1007);
                 if (wk >= 99999999)
                 {
-                    sint_set(app, app.scr_hensu, (int)(1007), 99999999);
+                    sint_set(app, app.scr_hensu, 1007, 99999999);
                 }
                 break;
-            case (int)(1012): //連続戦闘ヘンスウ
+            case 1012: //連続戦闘ヘンスウ
                 // These two keep only the highest value seen, capped at 9999. A lower data leaves
                 // them unchanged.
                 if (data > (int)app.scr_hensu[1012])
@@ -279,58 +279,58 @@ public partial class gameSystem
                     app.scr_hensu[1012] = (short)(data);
                     if (app.scr_hensu[1012] >= 9999)
                     {
-                        app.scr_hensu[1012] = (short)(9999);
+                        app.scr_hensu[1012] = 9999;
                     }
                 }
                 break;
-            case (int)(1009): //一戦闘の累積獲得eta
+            case 1009: //一戦闘の累積獲得eta
                 if (data > (int)app.scr_hensu[1009])
                 {
                     app.scr_hensu[1009] = (short)(data);
                     if (app.scr_hensu[1009] >= 9999)
                     {
-                        app.scr_hensu[1009] = (short)(9999);
+                        app.scr_hensu[1009] = 9999;
                     }
                 }
                 break;
-            case (int)(1085): //l回の戦闘ダメージ累計
-                sint_add(app, app.scr_hensu, (int)(1085), data);
-                wk = sint_get(app, app.scr_hensu, (int)(1085));
+            case 1085: //l回の戦闘ダメージ累計
+                sint_add(app, app.scr_hensu, 1085, data);
+                wk = sint_get(app, app.scr_hensu, 1085);
                 if (wk >= 99999999)
                 {
-                    sint_set(app, app.scr_hensu, (int)(1085), 99999999);
+                    sint_set(app, app.scr_hensu, 1085, 99999999);
                 }
                 break;
-            case (int)(1103): //l回の戦闘Gｃｏｕｎｔ
+            case 1103: //l回の戦闘Gｃｏｕｎｔ
                 // Data is clamped to 999999 before the comparison, so the stored best never goes
                 // above it.
                 if (data > 999999)
                 {
-                    data = (int)(999999);
+                    data = 999999;
                 }
-                wk = sint_get(app, app.scr_hensu, (int)(1103));
+                wk = sint_get(app, app.scr_hensu, 1103);
                 if (data > (int)wk)
                 {
-                    sint_set(app, app.scr_hensu, (int)(1103), data);
+                    sint_set(app, app.scr_hensu, 1103, data);
                 }
                 break;
-            case (int)(1010): //一戦闘の獲得ETAｃｏｕｎｔ
+            case 1010: //一戦闘の獲得ETAｃｏｕｎｔ
                 if (data > 999999)
                 {
-                    data = (int)(999999);
+                    data = 999999;
                 }
-                if (data > (int)sint_get(app, app.scr_hensu, (int)(1010)))
+                if (data > (int)sint_get(app, app.scr_hensu, 1010))
                 {
-                    sint_set(app, app.scr_hensu, (int)(1010), data);
+                    sint_set(app, app.scr_hensu, 1010, data);
                 }
                 break;
-            case (int)(1105): //山分けしてる
+            case 1105: //山分けしてる
                 // This is added in a short and capped only from above, so a negative data lowers
                 // it.
                 app.scr_hensu[1105] += (short)(data);
                 if (app.scr_hensu[1105] >= 9999)
                 {
-                    app.scr_hensu[1105] = (short)(9999);
+                    app.scr_hensu[1105] = 9999;
                 }
                 break;
         }
@@ -344,8 +344,8 @@ public partial class gameSystem
         int rechk, list_cnt;
         int nen, moji, tame;
 
-        list_cnt = (int)(1);
-        rechk = (int)(0);
+        list_cnt = 1;
+        rechk = 0;
         int[] item_list = new int[]{
             1097, // G値
             1099, //被撃破数
@@ -366,7 +366,7 @@ public partial class gameSystem
         if (idx == -1)
         {
             list_cnt = (int)(item_list.Length);
-            rechk = (int)(1);
+            rechk = 1;
         }
 
         for (wk = 0; wk < list_cnt; wk++)
@@ -382,156 +382,156 @@ public partial class gameSystem
             tropy_data_analytics_achivement_init(app);
             switch (itmp)
             {
-                case (int)(1097): //G値
-                    ltmp = (long)sint_get(app, app.scr_hensu, (int)(1097));
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(160));
+                case 1097: //G値
+                    ltmp = (long)sint_get(app, app.scr_hensu, 1097);
+                    tropy_data_analytics_achivement_req(app, itmp, 160);
                     // Below the lowest threshold the flag keeps its old value. Above it the flag
                     // is assigned outright, not raised by max, and the same holds for every
                     // counter below.
                     if (ltmp >= (long)(250000))
 	                {
-		                app.scr_flg[160] = (int)(3);
+		                app.scr_flg[160] = 3;
 	                }
 	                else if (ltmp >= (long)(100000))
 	                {
-		                app.scr_flg[160] = (int)(2);
+		                app.scr_flg[160] = 2;
 	                }
 	                else if (ltmp >= (long)(10000))
 	                {
-		                app.scr_flg[160] = (int)(1);
+		                app.scr_flg[160] = 1;
 	                }
 	                break;
-                case (int)(1099): //被撃破数
-                    ltmp = (long)sint_get(app, app.scr_hensu, (int)(1099));
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(161));
+                case 1099: //被撃破数
+                    ltmp = (long)sint_get(app, app.scr_hensu, 1099);
+                    tropy_data_analytics_achivement_req(app, itmp, 161);
                     if (ltmp >= (long)(3000))
 	                {
-		                app.scr_flg[161] = (int)(3);
+		                app.scr_flg[161] = 3;
 	                }
 	                else if (ltmp >= (long)(1500))
 	                {
-		                app.scr_flg[161] = (int)(2);
+		                app.scr_flg[161] = 2;
 	                }
 	                else if (ltmp >= (long)(100))
 	                {
-		                app.scr_flg[161] = (int)(1);
+		                app.scr_flg[161] = 1;
 	                }
 	                break;
-                case (int)(1101): //撃破数
-                    ltmp = (long)sint_get(app, app.scr_hensu, (int)(1101));
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(162));
+                case 1101: //撃破数
+                    ltmp = (long)sint_get(app, app.scr_hensu, 1101);
+                    tropy_data_analytics_achivement_req(app, itmp, 162);
                     if (ltmp >= (long)(2000))
 	                {
-		                app.scr_flg[162] = (int)(3);
+		                app.scr_flg[162] = 3;
 	                }
 	                else if (ltmp >= (long)(1000))
 	                {
-		                app.scr_flg[162] = (int)(2);
+		                app.scr_flg[162] = 2;
 	                }
 	                else if (ltmp >= (long)(100))
 	                {
-		                app.scr_flg[162] = (int)(1);
+		                app.scr_flg[162] = 1;
 	                }
 	                break;
-                case (int)(1003): //経験値
-                    ltmp = (long)sint_get(app, app.scr_hensu, (int)(1003));
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(171));
+                case 1003: //経験値
+                    ltmp = (long)sint_get(app, app.scr_hensu, 1003);
+                    tropy_data_analytics_achivement_req(app, itmp, 171);
                     if (ltmp >= (long)(200))
                     {
-                        app.scr_flg[171] = (int)(3);
+                        app.scr_flg[171] = 3;
                     }
                     else if (ltmp >= (long)(100))
                     {
-                        app.scr_flg[171] = (int)(2);
+                        app.scr_flg[171] = 2;
                     }
                     else if (ltmp >= (long)(30))
                     {
-                        app.scr_flg[171] = (int)(1);
+                        app.scr_flg[171] = 1;
                     }
                     break;
-                case (int)(1012): //連続戦闘ヘンスウ
+                case 1012: //連続戦闘ヘンスウ
                     ltmp = (long)(app.scr_hensu[1012]);
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(166));
+                    tropy_data_analytics_achivement_req(app, itmp, 166);
                     if (ltmp >= (long)(200))
 	                {
-		                app.scr_flg[166] = (int)(3);
+		                app.scr_flg[166] = 3;
 	                }
 	                else if (ltmp >= (long)(50))
 	                {
-		                app.scr_flg[166] = (int)(2);
+		                app.scr_flg[166] = 2;
 	                }
 	                else if (ltmp >= (long)(10))
 	                {
-		                app.scr_flg[166] = (int)(1);
+		                app.scr_flg[166] = 1;
 	                }
 	                break;
-                case (int)(1009): //一戦闘の累積獲得eta
+                case 1009: //一戦闘の累積獲得eta
                     ltmp = (long)(app.scr_hensu[1009]);
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(167));
+                    tropy_data_analytics_achivement_req(app, itmp, 167);
                     if (ltmp >= (long)(30))
 	                {
-		                app.scr_flg[167] = (int)(3);
+		                app.scr_flg[167] = 3;
 	                }
 	                else if (ltmp >= (long)(15))
 	                {
-		                app.scr_flg[167] = (int)(2);
+		                app.scr_flg[167] = 2;
 	                }
 	                else if (ltmp >= (long)(5))
 	                {
-		                app.scr_flg[167] = (int)(1);
+		                app.scr_flg[167] = 1;
 	                }
 	                break;
-                case (int)(1085): //l回の戦闘ダメージ累計
-                    ltmp = (long)sint_get(app, app.scr_hensu, (int)(1085));
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(163));
+                case 1085: //l回の戦闘ダメージ累計
+                    ltmp = (long)sint_get(app, app.scr_hensu, 1085);
+                    tropy_data_analytics_achivement_req(app, itmp, 163);
                     if (ltmp >= (long)(200))
 	                {
-		                app.scr_flg[163] = (int)(3);
+		                app.scr_flg[163] = 3;
 	                }
 	                else if (ltmp >= (long)(100))
 	                {
-		                app.scr_flg[163] = (int)(2);
+		                app.scr_flg[163] = 2;
 	                }
 	                else if (ltmp >= (long)(50))
 	                {
-		                app.scr_flg[163] = (int)(1);
+		                app.scr_flg[163] = 1;
 	                }
 	                break;
-                case (int)(1103): //l回の戦闘Gｃｏｕｎｔ
-                    ltmp = (long)sint_get(app, app.scr_hensu, (int)(1103));
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(164));
+                case 1103: //l回の戦闘Gｃｏｕｎｔ
+                    ltmp = (long)sint_get(app, app.scr_hensu, 1103);
+                    tropy_data_analytics_achivement_req(app, itmp, 164);
                     if (ltmp >= (long)(999999))
                     {
-                        app.scr_flg[164] = (int)(3);
+                        app.scr_flg[164] = 3;
                     }
                     else if (ltmp >= (long)(100000))
                     {
-                        app.scr_flg[164] = (int)(2);
+                        app.scr_flg[164] = 2;
                     }
                     else if (ltmp >= (long)(10000))
                     {
-                        app.scr_flg[164] = (int)(1);
+                        app.scr_flg[164] = 1;
                     }
                     break;
-                case (int)(1010): //一戦闘の獲得ETAｃｏｕｎｔ
-                    ltmp = (long)sint_get(app, app.scr_hensu, (int)(1010));
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(165));
+                case 1010: //一戦闘の獲得ETAｃｏｕｎｔ
+                    ltmp = (long)sint_get(app, app.scr_hensu, 1010);
+                    tropy_data_analytics_achivement_req(app, itmp, 165);
                     if (ltmp >= (long)(100000))
 	                {
-		                app.scr_flg[165] = (int)(3);
+		                app.scr_flg[165] = 3;
 	                }
 	                else if (ltmp >= (long)(20000))
 	                {
-		                app.scr_flg[165] = (int)(2);
+		                app.scr_flg[165] = 2;
 	                }
 	                else if (ltmp >= (long)(5000))
 	                {
-		                app.scr_flg[165] = (int)(1);
+		                app.scr_flg[165] = 1;
 	                }
 	                break;
-                case (int)(1105): //山分けしてる
+                case 1105: //山分けしてる
                     ltmp = (long)(app.scr_hensu[1105]);
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(172));
+                    tropy_data_analytics_achivement_req(app, itmp, 172);
                     // 取得できるアイテムの数を調べる
                     int max = 0;
                     for (int t = 0; t < map_item_max_tbl.Length; t++)
@@ -546,65 +546,65 @@ public partial class gameSystem
                     }
                     if (ltmp >= max)
                     {
-                        app.scr_flg[172] = (int)(3);
+                        app.scr_flg[172] = 3;
                     }
                     else if (ltmp >= 100)
                     {
-                        app.scr_flg[172] = (int)(2);
+                        app.scr_flg[172] = 2;
                     }
                     else if (ltmp >= 50)
                     {
-                        app.scr_flg[172] = (int)(1);
+                        app.scr_flg[172] = 1;
                     }
                     break;
-                case (int)(1079): //GM3の保存所
+                case 1079: //GM3の保存所
                     // This counter spans three slots (1079, 1080, 1081) read together by
                     // sint_get2, so its thresholds can go past what sint_get returns elsewhere.
-                    ltmp = (long)sint_get2(app, app.scr_hensu, (int)(1079), (int)(1080), (int)(1081));
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(170));
+                    ltmp = (long)sint_get2(app, app.scr_hensu, 1079, 1080, 1081);
+                    tropy_data_analytics_achivement_req(app, itmp, 170);
                     if (ltmp >= (long)(300000000))
                     {
-                        app.scr_flg[170] = (int)(3);
+                        app.scr_flg[170] = 3;
                     }
                     else if (ltmp >= (long)(100000000))
                     {
-                        app.scr_flg[170] = (int)(2);
+                        app.scr_flg[170] = 2;
                     }
                     else if (ltmp >= (long)(50000000))
                     {
-                        app.scr_flg[170] = (int)(1);
+                        app.scr_flg[170] = 1;
                     }
                     break;
-                case (int)(1005): //累積連続乗り換えべた
-                    ltmp = (long)sint_get(app, app.scr_hensu, (int)(1005));
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(168));
+                case 1005: //累積連続乗り換えべた
+                    ltmp = (long)sint_get(app, app.scr_hensu, 1005);
+                    tropy_data_analytics_achivement_req(app, itmp, 168);
                     if (ltmp >= (long)(20000000))
                     {
-                        app.scr_flg[168] = (int)(3);
+                        app.scr_flg[168] = 3;
                     }
                     else if (ltmp >= (long)(5000000))
                     {
-                        app.scr_flg[168] = (int)(2);
+                        app.scr_flg[168] = 2;
                     }
                     else if (ltmp >= (long)(500000))
                     {
-                        app.scr_flg[168] = (int)(1);
+                        app.scr_flg[168] = 1;
                     }
                     break;
-                case (int)(1078): //最大隊員数
+                case 1078: //最大隊員数
                     ltmp = (long)(app.scr_hensu[1078]);
-                    tropy_data_analytics_achivement_req(app, itmp, (int)(169));
+                    tropy_data_analytics_achivement_req(app, itmp, 169);
                     if (ltmp >= (long)(999))
                     {
-                        app.scr_flg[169] = (int)(3);
+                        app.scr_flg[169] = 3;
                     }
                     else if (ltmp >= (long)(100))
                     {
-                        app.scr_flg[169] = (int)(2);
+                        app.scr_flg[169] = 2;
                     }
                     else if (ltmp >= (long)(10))
                     {
-                        app.scr_flg[169] = (int)(1);
+                        app.scr_flg[169] = 1;
                     }
                     break;
             }
@@ -697,7 +697,7 @@ public partial class gameSystem
                             // bit in game_center_save is still clear. Example: level 3 with base 9
                             // checks 9 and 10.
                             for (int j = 0; j < lvl - 1; j++) {
-                                if (bit_data_get(game_center_save, list[i, 1] + j, KEY_DIR_SHARP) == (int)0) {
+                                if (bit_data_get(game_center_save, list[i, 1] + j, KEY_DIR_SHARP) == 0) {
                                     scr_trophy_set(app, 0, list[i, 1] + j);
                                 }
                             }
@@ -800,7 +800,7 @@ public partial class gameSystem
                         case 'P':
                             i++;
                             wk = int.Parse(name.Substring(i, 1));
-                            if (wk < (int)(4))
+                            if (wk < 4)
                             {
                                 wkstr = app.ply_name_tbl[wk];
                             }
@@ -854,7 +854,7 @@ public partial class gameSystem
         string ret = string.Empty;
         StringBuilder sb = new StringBuilder();
         string wkstr;
-        int wk = (int)(0);
+        int wk = 0;
         
         if (name != string.Empty)
         {
@@ -874,9 +874,9 @@ public partial class gameSystem
                     }
                     // A name is shown only outside a title jump, with d no higher than
                     // scr_hensu[KEY_DIR_19] and below 4. Anything else shows question marks.
-                    if (app.title_jump == (int)(0) && wk <= (int)(app.scr_hensu[KEY_DIR_19]))
+                    if (app.title_jump == 0 && wk <= (int)(app.scr_hensu[KEY_DIR_19]))
                     {
-                        if (wk < (int)(4))
+                        if (wk < 4)
                         {
                             wkstr = app.ply_name_tbl[wk];
                         }
@@ -924,35 +924,35 @@ public partial class gameSystem
         int img_wk = img_tbl[img_no];
         // Draws num copies stepping left by img_size from x. A num of zero or less draws nothing.
         for (i = 0; i < num; i++) {
-            draw_ptn_sub(app, 11 + ptn_top_tbl[col], x - img_size * i, y, scale, scale, (int)0);
+            draw_ptn_sub(app, 11 + ptn_top_tbl[col], x - img_size * i, y, scale, scale, 0);
         }
     }
     private int st_icon_draw_num_get(gameSystem.GameLib app, int stat, int mode) {
-        int ret = (int)0;
+        int ret = 0;
         // In mode 0 each of the four masks adds at most one, however many of its bits are set.
         // Other modes count matching entries of stat_darw_list.
         if (mode == 0) {
-            if ((stat & (int)(KEY_DIR_5)) != (int)0) {
-                ret += (int)1;
+            if ((stat & (int)(KEY_DIR_5)) != 0) {
+                ret += 1;
             }
-            if ((stat & (int)(KEY_DIR_22)) != (int)0) {
-                ret += (int)1;
+            if ((stat & (int)(KEY_DIR_22)) != 0) {
+                ret += 1;
             }
-            if ((stat & (int)(0x44)) != (int)0) {
-                ret += (int)1;
+            if ((stat & 0x44) != 0) {
+                ret += 1;
             }
-            if ((stat & (int)(0x88)) != (int)0) {
-                ret += (int)1;
+            if ((stat & 0x88) != 0) {
+                ret += 1;
             }
         } else {
             int i;
             for (i = 0; i < stat_darw_list.Length; i++) {
-                if ((stat & stat_darw_list[i]) != (int)0) {
-                    ret += (int)1;
+                if ((stat & stat_darw_list[i]) != 0) {
+                    ret += 1;
                 }
             }
         }
-        return (int)(ret);
+        return ret;
     }
     private void stat_icon_draw(gameSystem.GameLib app, int idx, int stat, int x, int y) {
 
@@ -967,13 +967,13 @@ public partial class gameSystem
                 break;
             }
         }
-        return (int)(ret);
+        return ret;
     }
 
     private int all_chr_soubi_chk(gameSystem.GameLib app, int item_no, int mode) {
         int idx;
         int chr_max;
-        int ret = (int)0;
+        int ret = 0;
         // Mode 0 counts over the party size from player_num_get, and any other mode over the
         // battle party.
         if (mode == 0) {
@@ -984,51 +984,51 @@ public partial class gameSystem
         for (idx = 0; idx < chr_max; idx++) {
             ret += (int)chr_soubi_chk(app, idx, item_no);
         }
-        return (int)(ret);
+        return ret;
     }
     private int ace_soubi_chk(gameSystem.GameLib app, int idx, int item_no) {
-        int ret = (int)0;
+        int ret = 0;
         // Outside battle any index is checked. In battle only the first btl_ply_max are. The
         // result counts matches in two equipment slots, so it is 0 to 2.
         if (!app.battle_flg || idx < (int)(app.btl_ply_max)) {
             if (app.scr_hensu[530 + app.scr_hensu[269 + idx]] == item_no) {
-                ret += (int)1;
+                ret += 1;
             }
             
             if (app.scr_hensu[466 + app.scr_hensu[269 + idx]] == item_no) {
-                ret += (int)1;
+                ret += 1;
             }
         }
-        return (int)(ret);
+        return ret;
     }
 private void top_msg_draw(gameSystem.GameLib app) {
-        app.not_key_zero_cnt_time = (int)3;
-        app.key_zero_cnt_time = (int)0;
+        app.not_key_zero_cnt_time = 3;
+        app.key_zero_cnt_time = 0;
 
         app.scr_msg_draw_cnt_old = app.scr_msg_draw_cnt = 0;
 
         for (int draw_cnt1 = 0; draw_cnt1 < KEY_DIR_18; draw_cnt1++) {
-            if (app.top_msg_tbl[(int)draw_cnt1][0] != (int)9999) {
+            if (app.top_msg_tbl[(int)draw_cnt1][0] != 9999) {
                 // 待ち時間をチェック
-                if (app.top_msg_tbl[(int)draw_cnt1][5] > (int)0) {
+                if (app.top_msg_tbl[(int)draw_cnt1][5] > 0) {
                     // ある場合は、減算して待つ
                     if (app.rireki_disp_flg == 0) {
                         app.top_msg_tbl[(int)draw_cnt1][5]--;
                     }
                 } else {
-                    if (app.top_msg_tbl[(int)draw_cnt1][6] > (int)0) {
+                    if (app.top_msg_tbl[(int)draw_cnt1][6] > 0) {
 
-                        int item_data = (int)4;
-                        setHutiColor(app, (int)0);
+                        int item_data = 4;
+                        setHutiColor(app, 0);
 
                         // Bit 1 of [4] clears the default draw mode 4, and bit 0 adds 1 on top.
-                        if ((app.top_msg_tbl[(int)draw_cnt1][4] & 2) != (int)0) {
-                            item_data = (int)0;
+                        if ((app.top_msg_tbl[(int)draw_cnt1][4] & 2) != 0) {
+                            item_data = 0;
                         }
 
                         if ((app.top_msg_tbl[(int)draw_cnt1][4] & 1) == 1) {
                             item_data |= 1;
-                            setHutiColor(app, (int)0);
+                            setHutiColor(app, 0);
                         }
 
 	                    int bg = 96;
@@ -1038,7 +1038,7 @@ private void top_msg_draw(gameSystem.GameLib app) {
                         // three and last six use 66 percent, and the rest use full colour.
                         // Example: [7] = 60 and [6] = 5 gives 66 percent.
                         if ((app.top_msg_tbl[(int)draw_cnt1][7] - app.top_msg_tbl[(int)draw_cnt1][6]) / 3 == (0)
-		                    || app.top_msg_tbl[(int)draw_cnt1][6] <= (int)3) {
+		                    || app.top_msg_tbl[(int)draw_cnt1][6] <= 3) {
                                 int cr = (top_msg_col_tbl[app.top_msg_tbl[(int)draw_cnt1][3]] >> KEY_DIR_4 & 0xff) * KEY_DIR_21 / 100;
                                 int cg = (top_msg_col_tbl[app.top_msg_tbl[(int)draw_cnt1][3]] >> 8 & 0xff) * KEY_DIR_21 / 100;
                                 int cb = (top_msg_col_tbl[app.top_msg_tbl[(int)draw_cnt1][3]] & 0xff) * KEY_DIR_21 / 100;
@@ -1046,7 +1046,7 @@ private void top_msg_draw(gameSystem.GameLib app) {
                                 bg = KEY_DIR_19;
 	                    }
 	                    else if ((app.top_msg_tbl[(int)draw_cnt1][7] - app.top_msg_tbl[(int)draw_cnt1][6]) / 3 == (1)
-		                    || app.top_msg_tbl[(int)draw_cnt1][6] <= (int)6) {
+		                    || app.top_msg_tbl[(int)draw_cnt1][6] <= 6) {
                                 int cr = (top_msg_col_tbl[app.top_msg_tbl[(int)draw_cnt1][3]] >> KEY_DIR_4 & 0xff) * 66 / 100;
                                 int cg = (top_msg_col_tbl[app.top_msg_tbl[(int)draw_cnt1][3]] >> 8 & 0xff) * 66 / 100;
                                 int cb = (top_msg_col_tbl[app.top_msg_tbl[(int)draw_cnt1][3]] & 0xff) * 66 / 100;
@@ -1069,7 +1069,7 @@ private void top_msg_draw(gameSystem.GameLib app) {
 					            ex = screen_width;
 				            }
 					            fillRectRGB(sx, app.top_msg_tbl[draw_cnt1][1] - 4,
-						            ex, KEY_DIR_SC_UP, (int)(0 | (bg & 0xff) << KEY_DIR_12), (int)0, (int)1);
+						            ex, KEY_DIR_SC_UP, (int)(0 | (bg & 0xff) << KEY_DIR_12), 0, 1);
 			            }
 
                         if (japan) {
@@ -1093,7 +1093,7 @@ private void top_msg_draw(gameSystem.GameLib app) {
                     // This runs in the same frame as the last decrement. A message leaves the
                     // screen as soon as [6] reaches 0, and a slot whose delay expired with [6]
                     // already 0 is retired without drawing.
-                    if (app.top_msg_tbl[(int)draw_cnt1][6] == (int)(0)) {
+                    if (app.top_msg_tbl[(int)draw_cnt1][6] == 0) {
 
                         app.keep_scr_name = string.Empty;
                         app.save_now_scr_msg[0] = string.Empty;
@@ -1104,12 +1104,12 @@ private void top_msg_draw(gameSystem.GameLib app) {
                         msg_rireki_set(app);
                         // Retiring a message restarts the key idle timers at 300 frames, against
                         // the 3 set on every call.
-                        app.not_key_zero_cnt_time = (int)300;
-                        app.key_zero_cnt_time = (int)0;
+                        app.not_key_zero_cnt_time = 300;
+                        app.key_zero_cnt_time = 0;
                         // 9999 in [0] marks the slot free. This must happen together with the
                         // count decrement so top_msg_tbl_cnt stays equal to the number of used
                         // slots.
-                        app.top_msg_tbl[draw_cnt1][0] = (int)9999;
+                        app.top_msg_tbl[draw_cnt1][0] = 9999;
                         app.top_msg[draw_cnt1] = string.Empty;
                         app.top_msg_tbl_cnt--;
                     }
@@ -1121,7 +1121,7 @@ private void top_msg_draw(gameSystem.GameLib app) {
 
     private int btl_narabi_idx_get(gameSystem.GameLib app, int chr) {
         int idx;
-        int ret = (int)(0);
+        int ret = 0;
         // Finds chr among the four lineup slots at scr_hensu 269 to 272. Not found returns 0, the
         // same as slot 0, while btl_narabi_idx_get2 returns -1.
         for (idx = 0; idx < 4; idx++) {
@@ -1130,17 +1130,17 @@ private void top_msg_draw(gameSystem.GameLib app) {
                 break;
             }
         }
-        return (int)(ret);
+        return ret;
     }
     private int btl_narabi_idx_get2(gameSystem.GameLib app, int chr) {
         int idx;
-        int ret = (int)(-1);
+        int ret = -1;
         for (idx = 0; idx < 4; idx++) {
             if (app.scr_hensu[269 + idx] == (int)(chr)) {
                 ret = (int)(idx);
                 break;
             }
         }
-        return (int)(ret);
+        return ret;
     }
 }

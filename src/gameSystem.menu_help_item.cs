@@ -478,7 +478,7 @@ public partial class gameSystem
 		int sx = 463;
 		int y_ = 134;
 		
-		int[] cc_tbl = new int[] {(int)0x6C00FF,(int)0x815E2D,(int)0x5E4BED,(int)0x1EA2AE,(int)0x4BECFF,(int)0x4BECFF};
+		int[] cc_tbl = new int[] {0x6C00FF,0x815E2D,0x5E4BED,0x1EA2AE,0x4BECFF,0x4BECFF};
 		
 		snd_on_off_chk(app);
 		
@@ -561,7 +561,7 @@ public partial class gameSystem
 				if(tbl2[(n+0)+idx].Length > 0)
 				{
 					// Text defaults to black on every line unless '@' changes it.
-					__setColor(app,(int)0x000000);
+					__setColor(app,0x000000);
 					
 					// Line markup is read in a fixed order: any number of '#NNN' image tags, then
 					// one '$n$' x offset, then one '@d' colour, then '*' for centred text. A line

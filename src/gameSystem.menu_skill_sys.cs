@@ -9,7 +9,7 @@ public partial class gameSystem {
 			app.sftKeyChg2 = (byte)0;
 			app.show_chr_sel = (byte)1;
 			app.mnuFlg &= ~16;
-			sel_ctrl_sub_init(app, 1, app.show_chr, (int)app.player_max, 1, (int)1);
+			sel_ctrl_sub_init(app, 1, app.show_chr, (int)app.player_max, 1, 1);
 		}
 		else if (((chr_para_get(app, app.scr_hensu[269 + app.show_chr], 6) > 0) && ((app.scr_hensu[864 + app.scr_hensu[269 + app.show_chr]] & 0x40400) == 0))) {
 			int idx;
@@ -744,7 +744,7 @@ public partial class gameSystem {
 		kakin_sel_ctrl_init(app, 0);
 		
 		app.kakin_shop_flg = (byte)1;
-		app.cptDrw |= (int)0x4000000;
+		app.cptDrw |= 0x4000000;
 		add_menu(new Delegate(menu_kakin_ctrl), new Delegate(menu_kakin_draw), new Delegate(menu_kakin_ret));
 		
 		analytics_send_idx(app, 54, (long)1);
@@ -761,7 +761,7 @@ public partial class gameSystem {
 	void menu_kakin_draw(GameLib app)
 	{
 		// The bit is set again every frame for as long as the shop is shown.
-		app.cptDrw |= (int)0x4000000;
+		app.cptDrw |= 0x4000000;
 	}
 
 

@@ -34,7 +34,7 @@ public partial class gameSystem
 
 		// The two heroes use target slots 2..3 (num 0) and 4..5 (num 1) of ply_act_mov_pos, x
 		// first, then y. Every other character shares slot 0..1.
-		if( num < (int)2 ){
+		if( num < 2 ){
 			n = ( num + 1 ) << 1;
 			if( num == app.plyIdx && app.gchr_hp[ num ] == 0 ){
 				return( 1 );
@@ -48,7 +48,7 @@ public partial class gameSystem
 		// This counts frames of the running action, and each action is forced to finish once it
 		// passes KEY_DIR_28.
 		app.ply_act_time_out++;
-		if( num > (int)2){
+		if( num > 2){
 			if( (app.scr_hensu[1434] & KEY_DIR_4) != 0 ) {
 				return( 1 );
 			}
@@ -86,7 +86,7 @@ public partial class gameSystem
 				app.gchr_y[ num ] = ( app.gchr_object_y[ num ] =
 						(short)( app.ply_act_mov_pos[ n + 1 ]
 								- ( app.gchr_atr_size_y[ num ] - 1 ) ) );
-				if( num < (int)2 ){
+				if( num < 2 ){
 					// ply_fmov_* mirror the hero position in 16.16 fixed point (x 100 becomes
 					// 6553600), so they are rewritten after every hero move.
 					app.ply_fmov_x[ num ] = app.gchr_x[ num ] * 65536;
@@ -102,7 +102,7 @@ public partial class gameSystem
 					// to the target instead.
 					if(app.gchr_spd_x[num]/KEY_DIR_20 == 0)
 						app.gchr_x[ num ] = (short)(app.ply_act_mov_pos[ n ] - ( app.gchr_atr_size_x[num] / 2 ));
-					if( num < (int)2 ){
+					if( num < 2 ){
 						app.ply_fmov_x[ num ] = app.gchr_x[ num ] * 65536;
 					}
 				}
@@ -111,14 +111,14 @@ public partial class gameSystem
 					app.gchr_y[ num ] = ( app.gchr_object_y[ num ] += (short)(app.gchr_spd_y[ num ]/KEY_DIR_20) );
 					if(app.gchr_spd_y[num]/KEY_DIR_20 == 0)
 						app.gchr_y[ num ] = (short)(app.ply_act_mov_pos[ n+1 ] - ( app.gchr_atr_size_y[num] - 1 ));
-					if( num < (int)2 ){
+					if( num < 2 ){
 						app.ply_fmov_y[ num ] = app.gchr_y[ num ] * 65536;
 					}
 				}
 			}
 		} else if( app.ply_act_flg == 6 ){
 			if( num == (int)app.ply_sub_num){
-				if( ( app.scr_hensu[1434] & (int)0x4 ) != 0 ) {
+				if( ( app.scr_hensu[1434] & 0x4 ) != 0 ) {
 					return( 1 );
 				}
 			}
@@ -149,7 +149,7 @@ public partial class gameSystem
 					}
 					app.gchr_x[num] -= (short)a;
 					app.gchr_object_x[num] = app.gchr_x[num];
-					if(num < (int)2){
+					if(num < 2){
 						app.ply_fmov_x[num] = app.gchr_x[num] * 65536;
 					}
 				} else if(a > 0) {
@@ -158,7 +158,7 @@ public partial class gameSystem
 					}
 					app.gchr_x[num] += (short)a;
 					app.gchr_object_x[num] = app.gchr_x[num];
-					if(num < (int)2){
+					if(num < 2){
 						app.ply_fmov_x[num] = app.gchr_x[num] * 65536;
 					}		
 				}
@@ -181,7 +181,7 @@ public partial class gameSystem
 					}
 					app.gchr_x[num] -= (short)a;
 					app.gchr_object_x[num] = app.gchr_x[num];
-					if(num < (int)2){
+					if(num < 2){
 						app.ply_fmov_x[num] = app.gchr_x[num] * 65536;
 					}
 				} else if(a > 0) {
@@ -190,7 +190,7 @@ public partial class gameSystem
 					}
 					app.gchr_x[num] += (short)a;
 					app.gchr_object_x[num] = app.gchr_x[num];
-					if(num < (int)2){
+					if(num < 2){
 						app.ply_fmov_x[num] = app.gchr_x[num] * 65536;
 					}		
 				}
@@ -202,7 +202,7 @@ public partial class gameSystem
 					i = (int)app.scr_hensu[1434];
 					app.gchr_x[ num ] = ( app.gchr_object_x[ num ] = app.ply_act_mov_pos[ n ] );
 					app.gchr_y[ num ] = ( app.gchr_object_y[ num ] = app.ply_act_mov_pos[ n+1 ] );
-					if( num < (int)2 ){
+					if( num < 2 ){
 						app.ply_fmov_x[ num ] = app.gchr_x[ num ] * 65536;
 						app.ply_fmov_y[ num ] = app.gchr_y[ num ] * 65536;
 					}
@@ -234,7 +234,7 @@ public partial class gameSystem
 			}
 		} else if( app.ply_act_flg == 7 ){
 			if( num == (int)app.ply_sub_num){
-				if( ( app.scr_hensu[1434] & (int)0x4 ) != 0 ) {
+				if( ( app.scr_hensu[1434] & 0x4 ) != 0 ) {
 					return( 1 );
 				}
 			}
@@ -369,7 +369,7 @@ public partial class gameSystem
 					// chr_eve_fal_siz. It grows by 1 per frame and ends at 10 px below the target.
 					app.gchr_x[ num ] = ( app.gchr_object_x[ num ] = app.ply_act_mov_pos[ n ] );
 					app.gchr_y[ num ] = ( app.gchr_object_y[ num ] = app.ply_act_mov_pos[ n+1 ] );
-					if( num < (int)2 ){
+					if( num < 2 ){
 						app.ply_fmov_x[ num ] = app.gchr_x[ num ] * 65536;
 						app.ply_fmov_y[ num ] = app.gchr_y[ num ] * 65536;
 					}
@@ -382,7 +382,7 @@ public partial class gameSystem
 							app.chr_eve_num_sub = (short)g;
 							app.gchr_y[ g ] = ( app.gchr_object_y[ g ] += app.chr_eve_fal_siz );
 						}
-						if( num < (int)2){
+						if( num < 2){
 							app.draw_fall_line_fall[num] = app.draw_fall_line;
 						}
 					}
@@ -400,7 +400,7 @@ public partial class gameSystem
 						// When both bits are set, both heroes return to their stored positions
 						// (1466/1468) and map (1464), and a warp is requested through
 						// scr_hensu[6].
-						if( num < (int)2 && (app.scr_hensu[1434] & 1<<1) != 0 && (app.scr_hensu[1434] & 1<<7) != 0 ) {
+						if( num < 2 && (app.scr_hensu[1434] & 1<<1) != 0 && (app.scr_hensu[1434] & 1<<7) != 0 ) {
 							app.worpPosX = app.scr_hensu[1466 + app.plyIdx];
 							app.worpPosY = app.scr_hensu[1468 + app.plyIdx];
 
@@ -538,7 +538,7 @@ public partial class gameSystem
 				ply_buf_chg(app, app.gchr_object_x[app.plyIdx], app.gchr_object_y[app.plyIdx], 0);
 			}
 
-			if( num > (int)2 ) {
+			if( num > 2 ) {
 				app.scr_hensu[1434] &= (short)~( ( 1<<5 ) );
 			}
 			app.ply_act_num = -1;
@@ -708,7 +708,7 @@ public partial class gameSystem
 		num = ply_npc_get( app );
 		if( num > 0 ) {
 			// While bit 1 is set, the companion acts only when hero 0 leads.
-			if(( app.scr_hensu[1434] & (int)0x2 ) == 0 || app.plyIdx == 0 ) {
+			if(( app.scr_hensu[1434] & 0x2 ) == 0 || app.plyIdx == 0 ) {
 				flg = 1;
 			}
 		}

@@ -521,7 +521,7 @@ public partial class gameSystem {
 				app.btl_act_ring_ico	|= (short)(1 << (int)app.get_dat);
 				// The lowest set ring bit among 0 to 4 becomes the selected entry.
 				for(int i=0; i <= 4; i++) {
-					if((((int)1 << i) & (int)app.btl_act_ring_ico) != 0) {
+					if(((1 << i) & (int)app.btl_act_ring_ico) != 0) {
 						app.selBtl = app.selBtlBk = i;
 						sel_ctrl_sub_init(app, 2, app.selBtl, 5, 2, 1);
 						break;

@@ -261,7 +261,7 @@ public partial class gameSystem
 		clip_enable_flg = false;
 		// The image is drawn at (-88,-64) scaled to 1136x768 with clipping off, overhanging the
 		// 960x640 area by 88 each side horizontally and 64 vertically.
-		SprReqSubF(shared_data.sys_tex_font[14],-88,-(int)768/12,-1,-1, -1,-1,0,0,1136f/Iget_image_width(shared_data.sys_tex_font[14]),768f/Iget_image_height(shared_data.sys_tex_font[14]),0,-1,0,100,100);
+		SprReqSubF(shared_data.sys_tex_font[14],-88,-768/12,-1,-1, -1,-1,0,0,1136f/Iget_image_width(shared_data.sys_tex_font[14]),768f/Iget_image_height(shared_data.sys_tex_font[14]),0,-1,0,100,100);
 		clip_enable_flg = true;
 	}
 	

@@ -182,7 +182,7 @@ public partial class gameSystem
 			up_sys_key_buff[1] = 0;
 
 			// Touch handlers return early while this is nonzero; clearing it lets them run.
-			shared_data.sys_key_req_wait = (int)0;
+			shared_data.sys_key_req_wait = 0;
 		}
 		public void sys_key_release( int key_dir )
 		{
