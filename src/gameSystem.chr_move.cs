@@ -24,27 +24,27 @@ public partial class gameSystem
 	/// </summary>
 	private int gctrl_gchr_move(gameSystem.GameLib app, int num, sbyte code, short movesize, int flg, int speed, int chrSiz)
 	{
-		int num2;
-		int num3;
-		int num4;
-		int num5;
-		int num6;
-		int num8;
-		int num9;
-		short num10;
-		short num11;
-		short num14;
-		short num15;
+		int tgt_chr;
+		int ret;
+		int nuru_ret;
+		int snap_flg;
+		int on_grid;
+		int hit;
+		int talk_chr;
+		short tgt_x;
+		short tgt_y;
+		short add_x;
+		short add_y;
 		sbyte move = code;
-		int num16 = 0;
+		int add_mode = 0;
 		if (num == 0)
 		{
 			this.move_time_cnter_w = this.move_time_cnter;
 		}
-		num5 = 0;
+		snap_flg = 0;
 		if ((app.gchr_flg[num] & 1032) != 0)
 		{
-			num5 = 1;
+			snap_flg = 1;
 		}
 		if (num < 2)
 		{
@@ -55,8 +55,8 @@ public partial class gameSystem
 		{
 			app.chr_ptn_lock_wait[num] = 6;
 		}
-		int num17 = 0;
-		num3 = 0;
+		int trace_flg = 0;
+		ret = 0;
 		if (code < 0)
 		{
 			if (code == -2)
@@ -73,30 +73,30 @@ public partial class gameSystem
 		// Only the low 4 bits are the direction. With bit 16 set, the position switch and the
 		// whole collision and move block below are skipped.
 		app.gchr_move_muki[num] = (sbyte)(code & 15);
-		num10 = app.gchr_x[num];
-		num11 = app.gchr_y[num];
+		tgt_x = app.gchr_x[num];
+		tgt_y = app.gchr_y[num];
 		if (this.touch_mov_cel_chk(app, num, 0) != 0)
 		{
 			movesize = 30;
 			// A touch-move cell forces a 30-unit step from a position snapped down to the 30 grid,
 			// e.g. 47 becomes 30.
-			num10 = (short)(num10 / 30 * 30);
-			num11 = (short)(num11 / 30 * 30);
+			tgt_x = (short)(tgt_x / 30 * 30);
+			tgt_y = (short)(tgt_y / 30 * 30);
 		}
 		// Map cell under the character at 60 units per cell, rounded to the nearest cell: x=89
 		// gives 1, x=90 gives 2.
-		int num18 = this.map_hit_get(app, num, (int)((num10 + 30) / 60), (int)((num11 + 30) / 60));
+		int map_atr = this.map_hit_get(app, num, (int)((tgt_x + 30) / 60), (int)((tgt_y + 30) / 60));
 		app.now_worp_hit = 0;
-		if (num == app.plyIdx && this.gctrl_ex_worp_hit_chk(app, num, num10, num11) == 0)
+		if (num == app.plyIdx && this.gctrl_ex_worp_hit_chk(app, num, tgt_x, tgt_y) == 0)
 		{
 			app.now_worp_hit = 1;
 		}
 		int num19 = 0;
-		num14 = (num15 = (short)num19);
+		add_x = (add_y = (short)num19);
 		// -1 means no slide target. chr_nuru_move_chk is read back through these, so they must be
 		// cleared before each call.
 		app.nuru_yw = (app.nuru_xw = -1);
-		num4 = 0;
+		nuru_ret = 0;
 		if (speed == 0 || movesize == 0)
 		{
 			movesize = 0;
@@ -136,91 +136,91 @@ public partial class gameSystem
 			switch (code)
 			{
 			case 0:
-				num10 = (short)((int)num10 + (int)movesize);
-				num14 = (short)(num14 + (int)movesize);
-				if (num5 != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
+				tgt_x = (short)((int)tgt_x + (int)movesize);
+				add_x = (short)(add_x + (int)movesize);
+				if (snap_flg != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
 				{
 					// Snapping rounds up along a positive axis and down along a negative one, so
 					// it never pulls the target back against the motion. Moving right to 52 snaps
 					// to 60.
-					num10 = (short)(((int)num10 + 15 - 1) / 15 * 15);
-					num11 = (short)(num11 / 15 * 15);
+					tgt_x = (short)(((int)tgt_x + 15 - 1) / 15 * 15);
+					tgt_y = (short)(tgt_y / 15 * 15);
 				}
 				break;
 			case 1:
-				num11 = (short)((int)num11 - (int)movesize);
-				num15 = (short)(num15 - (int)movesize);
-				if (num5 != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
+				tgt_y = (short)((int)tgt_y - (int)movesize);
+				add_y = (short)(add_y - (int)movesize);
+				if (snap_flg != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
 				{
-					num10 = (short)(num10 / 15 * 15);
-					num11 = (short)(num11 / 15 * 15);
+					tgt_x = (short)(tgt_x / 15 * 15);
+					tgt_y = (short)(tgt_y / 15 * 15);
 				}
 				break;
 			case 2:
-				num10 = (short)((int)num10 - (int)movesize);
-				num14 = (short)(num14 - (int)movesize);
-				if (num5 != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
+				tgt_x = (short)((int)tgt_x - (int)movesize);
+				add_x = (short)(add_x - (int)movesize);
+				if (snap_flg != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
 				{
-					num10 = (short)(num10 / 15 * 15);
-					num11 = (short)(num11 / 15 * 15);
+					tgt_x = (short)(tgt_x / 15 * 15);
+					tgt_y = (short)(tgt_y / 15 * 15);
 				}
 				break;
 			case 3:
-				num11 = (short)((int)num11 + (int)movesize);
-				num15 = (short)(num15 + (int)movesize);
-				if (num5 != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
+				tgt_y = (short)((int)tgt_y + (int)movesize);
+				add_y = (short)(add_y + (int)movesize);
+				if (snap_flg != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
 				{
-					num10 = (short)(num10 / 15 * 15);
-					num11 = (short)(((int)num11 + 15 - 1) / 15 * 15);
+					tgt_x = (short)(tgt_x / 15 * 15);
+					tgt_y = (short)(((int)tgt_y + 15 - 1) / 15 * 15);
 				}
 				break;
 			case 4:
-				num10 = (short)((int)num10 + (int)movesize);
-				num11 = (short)((int)num11 - (int)movesize);
-				num14 = (short)(num14 + (int)movesize);
-				num15 = (short)(num15 - (int)movesize);
+				tgt_x = (short)((int)tgt_x + (int)movesize);
+				tgt_y = (short)((int)tgt_y - (int)movesize);
+				add_x = (short)(add_x + (int)movesize);
+				add_y = (short)(add_y - (int)movesize);
 				// Diagonal codes leave code as 0 or 2 so the facing stays horizontal. move keeps
 				// the original diagonal for the hit checks and the table lookup.
 				code = 0;
-				if (num5 != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
+				if (snap_flg != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
 				{
-					num10 = (short)(((int)num10 + 15 - 1) / 15 * 15);
-					num11 = (short)(num11 / 15 * 15);
+					tgt_x = (short)(((int)tgt_x + 15 - 1) / 15 * 15);
+					tgt_y = (short)(tgt_y / 15 * 15);
 				}
 				break;
 			case 5:
-				num10 = (short)((int)num10 - (int)movesize);
-				num11 = (short)((int)num11 - (int)movesize);
-				num14 = (short)(num14 - (int)movesize);
-				num15 = (short)(num15 - (int)movesize);
+				tgt_x = (short)((int)tgt_x - (int)movesize);
+				tgt_y = (short)((int)tgt_y - (int)movesize);
+				add_x = (short)(add_x - (int)movesize);
+				add_y = (short)(add_y - (int)movesize);
 				code = 2;
-				if (num5 != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
+				if (snap_flg != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
 				{
-					num10 = (short)(num10 / 15 * 15);
-					num11 = (short)(num11 / 15 * 15);
+					tgt_x = (short)(tgt_x / 15 * 15);
+					tgt_y = (short)(tgt_y / 15 * 15);
 				}
 				break;
 			case 6:
-				num10 = (short)((int)num10 - (int)movesize);
-				num11 = (short)((int)num11 + (int)movesize);
-				num14 = (short)(num14 - (int)movesize);
-				num15 = (short)(num15 + (int)movesize);
+				tgt_x = (short)((int)tgt_x - (int)movesize);
+				tgt_y = (short)((int)tgt_y + (int)movesize);
+				add_x = (short)(add_x - (int)movesize);
+				add_y = (short)(add_y + (int)movesize);
 				code = 2;
-				if (num5 != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
+				if (snap_flg != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
 				{
-					num10 = (short)(num10 / 15 * 15);
-					num11 = (short)(((int)num11 + 15 - 1) / 15 * 15);
+					tgt_x = (short)(tgt_x / 15 * 15);
+					tgt_y = (short)(((int)tgt_y + 15 - 1) / 15 * 15);
 				}
 				break;
 			case 7:
-				num10 = (short)((int)num10 + (int)movesize);
-				num11 = (short)((int)num11 + (int)movesize);
-				num14 = (short)(num14 + (int)movesize);
-				num15 = (short)(num15 + (int)movesize);
-				if (num5 != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
+				tgt_x = (short)((int)tgt_x + (int)movesize);
+				tgt_y = (short)((int)tgt_y + (int)movesize);
+				add_x = (short)(add_x + (int)movesize);
+				add_y = (short)(add_y + (int)movesize);
+				if (snap_flg != 0 || (app.move_masu_flg == 2 && num < 2) || (boot_mode != 0 && num == app.plyIdx))
 				{
-					num10 = (short)(((int)num10 + 15 - 1) / 15 * 15);
-					num11 = (short)(((int)num11 + 15 - 1) / 15 * 15);
+					tgt_x = (short)(((int)tgt_x + 15 - 1) / 15 * 15);
+					tgt_y = (short)(((int)tgt_y + 15 - 1) / 15 * 15);
 				}
 				code = 0;
 				break;
@@ -228,18 +228,18 @@ public partial class gameSystem
 		}
 		if (num < 2 && app.ply_spd_chg[num] != 0 && (int)speed % 15 != 0)
 		{
-			num10 = (short)(((int)num10 + 15 - 1) / 15 * 15);
-			num11 = (short)(((int)num11 + 15 - 1) / 15 * 15);
+			tgt_x = (short)(((int)tgt_x + 15 - 1) / 15 * 15);
+			tgt_y = (short)(((int)tgt_y + 15 - 1) / 15 * 15);
 		}
 		if ((int)movesize != (int)speed && (int)movesize % 15 != 0)
 		{
 			movesize = (short)((int)movesize / 15 * 15);
 		}
-		num6 = 1;
-		// When the target is off the 15 grid, num6 is 0 and no hit check is run (num8 = 0).
-		if ((int)num10 % 15 != 0 || (int)num11 % 15 != 0)
+		on_grid = 1;
+		// When the target is off the 15 grid, on_grid is 0 and no hit check is run (hit = 0).
+		if ((int)tgt_x % 15 != 0 || (int)tgt_y % 15 != 0)
 		{
-			num6 = 0;
+			on_grid = 0;
 		}
 		if ((app.gchr_flg[num] & 128) == 0)
 		{
@@ -247,28 +247,28 @@ public partial class gameSystem
 		}
 		if ((code & 16) == 0 && speed != 0)
 		{
-			if (num6 == 0)
+			if (on_grid == 0)
 			{
-				num8 = 0;
+				hit = 0;
 			}
 			else
 			{
-				num8 = this.mov_hit_chk(app, num, num10, num11, move, 0);
+				hit = this.mov_hit_chk(app, num, tgt_x, tgt_y, move, 0);
 				// Fast movers (speed above 15) on certain attributes also test the probe point
 				// from nuru_chk_tbl. If that point is blocked, it becomes 8192, which stops the
 				// plain move.
-				if ((int)speed > 15 && num18 > app.atrWlk[22] && num8 < app.atrWlk[1])
+				if ((int)speed > 15 && map_atr > app.atrWlk[22] && hit < app.atrWlk[1])
 				{
-					int num22 = (app.gchr_x[num] + nuru_chk_tbl[move][0][0]) / 15 * 15;
-					int _num22_y = (app.gchr_y[num] + nuru_chk_tbl[move][0][1]) / 15 * 15;
-					num8 = this.mov_hit_chk(app, num, (short)num22, (short)_num22_y, move, 0);
-					if (num8 >= app.atrWlk[1])
+					int prb_x = (app.gchr_x[num] + nuru_chk_tbl[move][0][0]) / 15 * 15;
+					int prb_y = (app.gchr_y[num] + nuru_chk_tbl[move][0][1]) / 15 * 15;
+					hit = this.mov_hit_chk(app, num, (short)prb_x, (short)prb_y, move, 0);
+					if (hit >= app.atrWlk[1])
 					{
-						num8 = 8192;
+						hit = 8192;
 					}
 				}
 			}
-			if (num8 >= app.atrWlk[1] || (num8 & 8192) != 0)
+			if (hit >= app.atrWlk[1] || (hit & 8192) != 0)
 			{
 				// ply_hit_mst absorbs exactly one blocked hit and skips the slide attempt for it.
 				if (num == app.plyIdx && app.ply_hit_mst != 0)
@@ -282,37 +282,37 @@ public partial class gameSystem
 						// A nonzero result replaces the target with nuru_xw/nuru_yw. A result of 2
 						// still ends as 8192, so the slide sets facing but does not move on its
 						// own.
-						if ((num4 = this.chr_nuru_move_chk(app, num, move, speed)) != 0)
+						if ((nuru_ret = this.chr_nuru_move_chk(app, num, move, speed)) != 0)
 						{
-							if (num18 <= app.atrWlk[3] || num18 > app.atrWlk[5])
+							if (map_atr <= app.atrWlk[3] || map_atr > app.atrWlk[5])
 							{
 								if ((app.scr_hensu[1434] & 12) != 0)
 								{
-									num14 = (short)this.ply_mov_add_get(app, (int)(app.nuru_xw - app.gchr_x[num]), speed);
-									num15 = (short)this.ply_mov_add_get(app, (int)(app.nuru_yw - app.gchr_y[num]), speed);
+									add_x = (short)this.ply_mov_add_get(app, (int)(app.nuru_xw - app.gchr_x[num]), speed);
+									add_y = (short)this.ply_mov_add_get(app, (int)(app.nuru_yw - app.gchr_y[num]), speed);
 								}
-								num10 = app.nuru_xw;
-								num11 = app.nuru_yw;
-								if ((int)speed > 15 && num < 2 && num8 >= app.atrWlk[1])
+								tgt_x = app.nuru_xw;
+								tgt_y = app.nuru_yw;
+								if ((int)speed > 15 && num < 2 && hit >= app.atrWlk[1])
 								{
 									// mode 2 makes gctrl_gchr_move_add resync the fixed-point
 									// position on arrival.
-									num16 = 2;
+									add_mode = 2;
 								}
 								app.move_add_muki = (sbyte)app.nuru_vec;
 								if ((app.gchr_flg[num] & 1160) == 0)
 								{
 									app.gchr_muki[num] = (sbyte)(app.nuru_vec & 3);
 								}
-								num8 = 3;
-								if (num4 == 2)
+								hit = 3;
+								if (nuru_ret == 2)
 								{
-									num8 = 8192;
+									hit = 8192;
 								}
 							}
 							else
 							{
-								num8 = 8192;
+								hit = 8192;
 							}
 						}
 					}
@@ -320,18 +320,18 @@ public partial class gameSystem
 			}
 			// Type 1 characters treat a target occupied by the 256 result, or by a type 2 or 9
 			// character, as a wall.
-			if (app.gchr_char_type[num] == 1 && app.gchr_move_type[num] != 14 && (num8 & 8192) == 0)
+			if (app.gchr_char_type[num] == 1 && app.gchr_move_type[num] != 14 && (hit & 8192) == 0)
 			{
-				num2 = this.gctrl_chr_idx_search(app, num, num10, num11, 0);
-				if (num2 == 256 || (num2 != -1 && (app.gchr_char_type[num2] == 2 || app.gchr_char_type[num2] == 9)))
+				tgt_chr = this.gctrl_chr_idx_search(app, num, tgt_x, tgt_y, 0);
+				if (tgt_chr == 256 || (tgt_chr != -1 && (app.gchr_char_type[tgt_chr] == 2 || app.gchr_char_type[tgt_chr] == 9)))
 				{
-					num8 = app.atrWlk[1];
+					hit = app.atrWlk[1];
 				}
 			}
-			if ((num8 & 8192) == 0 || flg == 2 || app.gchr_char_type[num] == 2 || app.gchr_char_type[num] == 9)
+			if ((hit & 8192) == 0 || flg == 2 || app.gchr_char_type[num] == 2 || app.gchr_char_type[num] == 9)
 			{
 				// Flag 262144 or flg 3 moves through walls.
-				if (num8 < app.atrWlk[1] || (app.gchr_flg[num] & 262144) != 0 || flg == 3)
+				if (hit < app.atrWlk[1] || (app.gchr_flg[num] & 262144) != 0 || flg == 3)
 				{
 					if (app.gchr_move_type[num] == 0 && app.plyIdx == num)
 					{
@@ -339,9 +339,9 @@ public partial class gameSystem
 						// method.
 						app.ply_old_x = app.gchr_x[num];
 						app.ply_old_y = app.gchr_y[num];
-						app.ply_now_x = num10;
-						app.ply_now_y = num11;
-						num17 = 1;
+						app.ply_now_x = tgt_x;
+						app.ply_now_y = tgt_y;
+						trace_flg = 1;
 					}
 					if (app.gchr_move_type[num] == 5)
 					{
@@ -350,31 +350,31 @@ public partial class gameSystem
 						this.mov_flor_hit_chk(app, num, app.gchr_x[num], app.gchr_y[num], 0);
 					}
 					app.gchr_old_move[num] = code;
-					app.gchr_object_x[num] = num10;
-					app.gchr_object_y[num] = num11;
+					app.gchr_object_x[num] = tgt_x;
+					app.gchr_object_y[num] = tgt_y;
 					this.chr_height_set(app, num);
 					// The first step is taken in this same call.
-					this.gctrl_gchr_move_add(app, num, num16, -1);
+					this.gctrl_gchr_move_add(app, num, add_mode, -1);
 					if (app.gchr_move_type[num] == 5)
 					{
-						this.mov_flor_think(app, num, num10, num11);
+						this.mov_flor_think(app, num, tgt_x, tgt_y);
 					}
 				}
 				else if (app.gchr_move_type[num] == 10)
 				{
-					sbyte num23 = (sbyte)((int)app.gchr_move_muki[num] + 2 & 3);
-					short num24 = app.gchr_object_x[num];
-					short num25 = app.gchr_object_y[num];
+					sbyte back_muki = (sbyte)((int)app.gchr_move_muki[num] + 2 & 3);
+					short back_x = app.gchr_object_x[num];
+					short back_y = app.gchr_object_y[num];
 					// Walks back in 60-unit steps opposite the move direction ((muki+2)&3, so 1
 					// becomes 3) while hit_chk stays below atrWlk[2].
-					while (this.hit_chk(app, num24, num25, num23, 60) < app.atrWlk[2])
+					while (this.hit_chk(app, back_x, back_y, back_muki, 60) < app.atrWlk[2])
 					{
-						num24 = app.hitX;
-						num25 = app.hitY;
+						back_x = app.hitX;
+						back_y = app.hitY;
 					}
-					app.gchr_object_x[num] = (app.gchr_x[num] = num24);
-					app.gchr_object_y[num] = (app.gchr_y[num] = num25);
-					app.genCnt = this.gctrl_chr_idx_search(app, num, num24, num25, 1);
+					app.gchr_object_x[num] = (app.gchr_x[num] = back_x);
+					app.gchr_object_y[num] = (app.gchr_y[num] = back_y);
+					app.genCnt = this.gctrl_chr_idx_search(app, num, back_x, back_y, 1);
 				}
 				else if (app.gchr_move_type[num] == 11)
 				{
@@ -414,11 +414,11 @@ public partial class gameSystem
 							// attempt runs the jump check and resets it.
 							if (app.ply_jmp_cnt > 1)
 							{
-								int num26 = (int)(app.gchr_muki[num] & 3);
+								int jmp_muki = (int)(app.gchr_muki[num] & 3);
 								app.ply_jmp_cnt = 0;
-								if (this.ply_jump_chk(app, num10, num11, (sbyte)num26) > 0)
+								if (this.ply_jump_chk(app, tgt_x, tgt_y, (sbyte)jmp_muki) > 0)
 								{
-									app.gchr_muki[num] = (sbyte)num26;
+									app.gchr_muki[num] = (sbyte)jmp_muki;
 									// Bit 16 of scr_hensu[1434] marks the jump and keeps this
 									// branch from firing again.
 									app.scr_hensu[1434] |= 16;
@@ -461,44 +461,44 @@ public partial class gameSystem
 				{
 					app.movKey = 0;
 					// A hard block (8192) cancels an active warp walk.
-					if ((num8 & 8192) != 0 && app.worpWalk > 0)
+					if ((hit & 8192) != 0 && app.worpWalk > 0)
 					{
 						app.worpWalkOld = (app.worpWalk = 0);
 					}
-					int num27 = (num4 == 2) ? app.nuru_vec : ((int)app.gchr_move_muki[num]);
-					num9 = this.talk_chk(app, app.plyIdx, app.gchr_x[app.plyIdx], app.gchr_y[app.plyIdx], (sbyte)num27, 1);
-					if (num9 != -1 && (app.gchr_flg[app.plyIdx] & 192) == 0)
+					int chk_muki = (nuru_ret == 2) ? app.nuru_vec : ((int)app.gchr_move_muki[num]);
+					talk_chr = this.talk_chk(app, app.plyIdx, app.gchr_x[app.plyIdx], app.gchr_y[app.plyIdx], (sbyte)chk_muki, 1);
+					if (talk_chr != -1 && (app.gchr_flg[app.plyIdx] & 192) == 0)
 					{
-						if (app.gchr_char_type[num9] == 1 && app.gchr_hp[num9] > 0)
+						if (app.gchr_char_type[talk_chr] == 1 && app.gchr_hp[talk_chr] > 0)
 						{
 							if (num == 0)
 							{
-								if ((app.scr_hensu[1434] & 12) != 0 || !this.char_atr_chk(app, num, num27, num9))
+								if ((app.scr_hensu[1434] & 12) != 0 || !this.char_atr_chk(app, num, chk_muki, talk_chr))
 								{
-									if (app.gchr_stp_cnt[num9] != 0 && app.gchr_out_cnt[num9] == 0 && app.gchr_move_type[num9] != 9)
+									if (app.gchr_stp_cnt[talk_chr] != 0 && app.gchr_out_cnt[talk_chr] == 0 && app.gchr_move_type[talk_chr] != 9)
 									{
 										// The bumped character turns 90 degrees at random: facing
 										// 0 becomes 1 or 3.
-										app.gchr_muki[num9] = (sbyte)((int)app.gchr_muki[app.plyIdx] + (((this.srnd(app) & 1) != 0) ? 1 : -1) & 3);
-										app.gchr_flg[num9] |= 1024;
-										app.gchr_stp_cnt[num9] = 0;
+										app.gchr_muki[talk_chr] = (sbyte)((int)app.gchr_muki[app.plyIdx] + (((this.srnd(app) & 1) != 0) ? 1 : -1) & 3);
+										app.gchr_flg[talk_chr] |= 1024;
+										app.gchr_stp_cnt[talk_chr] = 0;
 									}
 								}
 							}
 						}
-						else if (num == 0 && app.ply_efe_num < 0 && (app.scr_hensu[1434] & 12) == 0 && app.gchr_move_muki[num] < 4 && app.gchr_char_type[num9] == 4 && app.gchr_muki[num9] != 0)
+						else if (num == 0 && app.ply_efe_num < 0 && (app.scr_hensu[1434] & 12) == 0 && app.gchr_move_muki[num] < 4 && app.gchr_char_type[talk_chr] == 4 && app.gchr_muki[talk_chr] != 0)
 						{
-							if (app.pshChr == -1 || app.pshChr == num9)
+							if (app.pshChr == -1 || app.pshChr == talk_chr)
 							{
 								// Pushing never moves faster than 15 per frame.
 								if ((int)speed > 15)
 								{
 									speed = 15;
 								}
-								num10 = (short)this.muki_pos_get(app, 0, app.gchr_x[num9], code, speed);
-								num11 = (short)this.muki_pos_get(app, 1, app.gchr_y[num9], code, speed);
-								num8 = this.mov_hit_chk(app, num9, num10, num11, code, 0);
-								if (num8 >= app.atrWlk[1] || (num8 & 8192) != 0 || !this.psh_chk(app, num9))
+								tgt_x = (short)this.muki_pos_get(app, 0, app.gchr_x[talk_chr], code, speed);
+								tgt_y = (short)this.muki_pos_get(app, 1, app.gchr_y[talk_chr], code, speed);
+								hit = this.mov_hit_chk(app, talk_chr, tgt_x, tgt_y, code, 0);
+								if (hit >= app.atrWlk[1] || (hit & 8192) != 0 || !this.psh_chk(app, talk_chr))
 								{
 									if (app.pshChr >= 0)
 									{
@@ -507,27 +507,27 @@ public partial class gameSystem
 								}
 								else
 								{
-									short num28 = (short)this.muki_pos_get(app, 0, app.gchr_x[num9], code, 60);
-									short num29 = (short)this.muki_pos_get(app, 1, app.gchr_y[num9], code, 60);
-									short num30 = (short)this.muki_pos_get(app, 0, app.gchr_x[num], code, 60);
-									short num31 = (short)this.muki_pos_get(app, 1, app.gchr_y[num], code, 60);
-									short num32 = (short)this.muki_pos_get(app, 0, app.gchr_x[num], code, speed);
-									short num33 = (short)this.muki_pos_get(app, 1, app.gchr_y[num], code, speed);
+									short psh_obj_x = (short)this.muki_pos_get(app, 0, app.gchr_x[talk_chr], code, 60);
+									short psh_obj_y = (short)this.muki_pos_get(app, 1, app.gchr_y[talk_chr], code, 60);
+									short ply_obj_x = (short)this.muki_pos_get(app, 0, app.gchr_x[num], code, 60);
+									short ply_obj_y = (short)this.muki_pos_get(app, 1, app.gchr_y[num], code, 60);
+									short ply_pos_x = (short)this.muki_pos_get(app, 0, app.gchr_x[num], code, speed);
+									short ply_pos_y = (short)this.muki_pos_get(app, 1, app.gchr_y[num], code, speed);
 									// Even codes are horizontal, so every target's y is pinned to
 									// the block's new y. Odd codes pin x.
 									if ((code & 1) == 0)
 									{
-										short _num32 = num11;
-										num33 = _num32;
-										num29 = _num32;
-										num31 = _num32;
+										short pin_pos = tgt_y;
+										ply_pos_y = pin_pos;
+										psh_obj_y = pin_pos;
+										ply_obj_y = pin_pos;
 									}
 									else
 									{
-										short _num32 = num10;
-										num32 = _num32;
-										num28 = _num32;
-										num30 = _num32;
+										short pin_pos = tgt_x;
+										ply_pos_x = pin_pos;
+										psh_obj_x = pin_pos;
+										ply_obj_x = pin_pos;
 									}
 									this.ply_trace(app);
 									if (app.pshChr == -1)
@@ -536,21 +536,21 @@ public partial class gameSystem
 									}
 									app.player_walk_end_flg |= 2;
 									app.gchr_old_move[num] = code;
-									app.gchr_object_x[num] = num30;
-									app.gchr_object_y[num] = num31;
-									app.gchr_x[num] = num32;
-									app.gchr_y[num] = num33;
+									app.gchr_object_x[num] = ply_obj_x;
+									app.gchr_object_y[num] = ply_obj_y;
+									app.gchr_x[num] = ply_pos_x;
+									app.gchr_y[num] = ply_pos_y;
 									// 16.16 fixed point: whole units times 65536.
-									app.ply_fmov_x[num] = num32 * 65536;
-									app.ply_fmov_y[num] = num33 * 65536;
+									app.ply_fmov_x[num] = ply_pos_x * 65536;
+									app.ply_fmov_y[num] = ply_pos_y * 65536;
 									app.gchr_think_cnt[num] = 1;
 									app.gchr_spd[num] = (short)speed;
-									app.pshChr = num9;
+									app.pshChr = talk_chr;
 									app.gchr_old_move[app.pshChr] = code;
-									app.gchr_x[app.pshChr] = num10;
-									app.gchr_y[app.pshChr] = num11;
-									app.gchr_object_x[app.pshChr] = num28;
-									app.gchr_object_y[app.pshChr] = num29;
+									app.gchr_x[app.pshChr] = tgt_x;
+									app.gchr_y[app.pshChr] = tgt_y;
+									app.gchr_object_x[app.pshChr] = psh_obj_x;
+									app.gchr_object_y[app.pshChr] = psh_obj_y;
 									app.gchr_think_cnt[app.pshChr] = 1;
 									app.gchr_spd[app.pshChr] = (short)speed;
 									this.chr_height_set(app, num);
@@ -589,7 +589,7 @@ public partial class gameSystem
 				else if (app.gchr_move_type[num] >= 10 && app.gchr_move_type[num] <= 13)
 				{
 					app.worp_on_flg = 1;
-					app.genCnt = this.gctrl_chr_idx_search(app, num, num10, num11, 1);
+					app.genCnt = this.gctrl_chr_idx_search(app, num, tgt_x, tgt_y, 1);
 					if (app.genCnt != -1)
 					{
 						if (app.gchr_char_type[app.genCnt] == 4)
@@ -613,11 +613,11 @@ public partial class gameSystem
 				}
 			}
 		}
-		if (num17 != 0)
+		if (trace_flg != 0)
 		{
 			this.ply_trace(app);
 		}
-		return num3;
+		return ret;
 	}
 	/// <summary>
 	/// Advances character num one frame toward gchr_object. Returns 255 while still moving and 2 on
@@ -626,35 +626,35 @@ public partial class gameSystem
 	/// </summary>
 	private int gctrl_gchr_move_add(gameSystem.GameLib app, int num, int mode, int eve)
 	{
-		int num2 = 2;
+		int ret = 2;
 		if (eve == -1 && num == app.plyIdx)
 		{
 			this.player_old_mov = 2;
 		}
-		int num4 = 0;
-		int num5 = 0;
-		int num6 = (int)app.gchr_spd[num];
+		int fadd_x = 0;
+		int fadd_y = 0;
+		int spd = (int)app.gchr_spd[num];
 		if (eve == -1)
 		{
 			if (app.plyIdx == num)
 			{
-				app.old_speed = (short)num6;
+				app.old_speed = (short)spd;
 			}
 			if (app.ply_sub_num == num && !this.Scr_lock_chk(app) && app.move_chr_cnt == 0 && (app.scr_hensu[1434] & 3) == 0)
 			{
 				// -1 marks old_speed as unset, and speed 7 is used instead.
 				if (app.old_speed != -1)
 				{
-					num6 = (int)app.old_speed;
+					spd = (int)app.old_speed;
 				}
 				else
 				{
-					num6 = 7;
+					spd = 7;
 				}
 			}
 			if (num < 2 && app.ply_spd_chg[num] != 0)
 			{
-				num6 = (int)app.ply_spd_chg[num];
+				spd = (int)app.ply_spd_chg[num];
 			}
 		}
 		if (app.pshChr == num && app.gchr_think_cnt[num] != 0)
@@ -664,110 +664,110 @@ public partial class gameSystem
 			// still moving.
 			return 255;
 		}
-		short num7 = (short)(app.gchr_object_x[num] - app.gchr_x[num]);
-		short num8 = (short)(app.gchr_object_y[num] - app.gchr_y[num]);
-		short num9 = num7;
-		short num10 = num8;
-		if ((int)num9 < 0)
+		short dx = (short)(app.gchr_object_x[num] - app.gchr_x[num]);
+		short dy = (short)(app.gchr_object_y[num] - app.gchr_y[num]);
+		short step_x = dx;
+		short step_y = dy;
+		if ((int)step_x < 0)
 		{
-			num9 *= -1;
+			step_x *= -1;
 		}
-		if ((int)num10 < 0)
+		if ((int)step_y < 0)
 		{
-			num10 *= -1;
+			step_y *= -1;
 		}
-		int num11 = 0;
-		int num12 = 0;
-		int num17 = 0;
-		int num18 = 0;
+		int fdx = 0;
+		int fdy = 0;
+		int fpos_x = 0;
+		int fpos_y = 0;
 		if (num == app.plyIdx && eve == -1)
 		{
-			int num15 = (int)app.gchr_object_x[num] * 65536;
-			int num16 = (int)app.gchr_object_y[num] * 65536;
-			num17 = app.ply_fmov_x[num];
-			num18 = app.ply_fmov_y[num];
-			int num19 = num11 = num15 - app.ply_fmov_x[num];
-			int num20 = num12 = num16 - app.ply_fmov_y[num];
-			int num21;
+			int fobj_x = (int)app.gchr_object_x[num] * 65536;
+			int fobj_y = (int)app.gchr_object_y[num] * 65536;
+			fpos_x = app.ply_fmov_x[num];
+			fpos_y = app.ply_fmov_y[num];
+			int fstep_x = fdx = fobj_x - app.ply_fmov_x[num];
+			int fstep_y = fdy = fobj_y - app.ply_fmov_y[num];
+			int fspd;
 			if (app.ply_fmov_spd[num] != 0)
 			{
-				num21 = app.ply_fmov_spd[num];
+				fspd = app.ply_fmov_spd[num];
 			}
 			else
 			{
-				num21 = num6 << 16;
+				fspd = spd << 16;
 			}
-			if (app.chg_key_flg == 0L && ((app.ply_efe_num < 3 || app.ply_efe_num > 5) || app.ply_efe_cnt < 0) && (num11 != 0 && num12 != 0))
+			if (app.chg_key_flg == 0L && ((app.ply_efe_num < 3 || app.ply_efe_num > 5) || app.ply_efe_cnt < 0) && (fdx != 0 && fdy != 0))
 			{
 				// long arithmetic, because speeds in 16.16 times 49152 overflow int. The floor of
 				// 49152 is 0.75 unit per frame.
-				long num22 = (long)num21;
-				num22 *= 49152L;
-				num22 /= gameSystem._KEY_DIR_4;
-				num21 = (int)num22;
-				if (num21 < 49152)
+				long lspd = (long)fspd;
+				lspd *= 49152L;
+				lspd /= gameSystem._KEY_DIR_4;
+				fspd = (int)lspd;
+				if (fspd < 49152)
 				{
-					num21 = 49152;
+					fspd = 49152;
 				}
 				app.ply_buf_chk = 0;
 			}
-			if (num11 > 0)
+			if (fdx > 0)
 			{
-				num4 = num21;
+				fadd_x = fspd;
 			}
-			else if (num11 < 0)
+			else if (fdx < 0)
 			{
-				num4 = num21 * -1;
+				fadd_x = fspd * -1;
 			}
-			if (num12 > 0)
+			if (fdy > 0)
 			{
-				num5 = num21;
+				fadd_y = fspd;
 			}
-			else if (num12 < 0)
+			else if (fdy < 0)
 			{
-				num5 = num21 * -1;
+				fadd_y = fspd * -1;
 			}
 			// The fixed-point position gets the full step, while the integer position below is
 			// clamped to the target. The overshoot left in ply_fmov is what carries over into the
 			// next cell.
-			app.ply_fmov_x[num] += num4;
-			app.ply_fmov_y[num] += num5;
-			if (num19 < 0)
+			app.ply_fmov_x[num] += fadd_x;
+			app.ply_fmov_y[num] += fadd_y;
+			if (fstep_x < 0)
 			{
-				num19 *= -1;
+				fstep_x *= -1;
 			}
-			if (num20 < 0)
+			if (fstep_y < 0)
 			{
-				num20 *= -1;
+				fstep_y *= -1;
 			}
-			if (num19 > num21)
+			if (fstep_x > fspd)
 			{
-				num19 = num21;
+				fstep_x = fspd;
 			}
-			if (num20 > num21)
+			if (fstep_y > fspd)
 			{
-				num20 = num21;
+				fstep_y = fspd;
 			}
-			if (num11 < 0)
+			if (fdx < 0)
 			{
-				num19 *= -1;
+				fstep_x *= -1;
 			}
-			if (num12 < 0)
+			if (fdy < 0)
 			{
-				num20 *= -1;
+				fstep_y *= -1;
 			}
-			num17 += num19;
-			num18 += num20;
-			app.gchr_x[num] = (short)(num17 / 65536);
-			app.gchr_y[num] = (short)(num18 / 65536);
-			if (num17 != num15 || num18 != num16)
+			fpos_x += fstep_x;
+			fpos_y += fstep_y;
+			app.gchr_x[num] = (short)(fpos_x / 65536);
+			app.gchr_y[num] = (short)(fpos_y / 65536);
+			if (fpos_x != fobj_x || fpos_y != fobj_y)
 			{
 				this.shared_data.sys_window_flg |= 16;
-				num2 = 255;
+				ret = 255;
 				if (app.atrWlk[5] > 0)
 				{
-					int num23 = this.talk_chk(app, num, app.gchr_x[num], app.gchr_y[num], app.ply_fmov_muki[num], 3);
-					if (num23 > app.atrWlk[3] && num23 <= app.atrWlk[5] && !this.spike_chk(app))
+					int atr = this.talk_chk(app, num, app.gchr_x[num], app.gchr_y[num], app.ply_fmov_muki[num], 3);
+					if (atr > app.atrWlk[3] && atr <= app.atrWlk[5] && !this.spike_chk(app))
 					{
 						this.srip_spc_key_set(app);
 					}
@@ -788,31 +788,31 @@ public partial class gameSystem
 		}
 		else
 		{
-			if ((int)num9 > num6)
+			if ((int)step_x > spd)
 			{
-				num9 = (short)num6;
+				step_x = (short)spd;
 			}
-			if ((int)num10 > num6)
+			if ((int)step_y > spd)
 			{
-				num10 = (short)num6;
+				step_y = (short)spd;
 			}
-			if ((int)num7 < 0)
+			if ((int)dx < 0)
 			{
-				num9 *= -1;
+				step_x *= -1;
 			}
-			if ((int)num8 < 0)
+			if ((int)dy < 0)
 			{
-				num10 *= -1;
+				step_y *= -1;
 			}
-			app.gchr_x[num] = (short)((int)app.gchr_x[num] + (int)num9);
-			app.gchr_y[num] = (short)((int)app.gchr_y[num] + (int)num10);
+			app.gchr_x[num] = (short)((int)app.gchr_x[num] + (int)step_x);
+			app.gchr_y[num] = (short)((int)app.gchr_y[num] + (int)step_y);
 			if ((int)app.gchr_x[num] != (int)app.gchr_object_x[num] || (int)app.gchr_y[num] != (int)app.gchr_object_y[num])
 			{
 				if (num == app.ply_sub_num && eve == -1)
 				{
 					app.old_speed = -1;
 				}
-				num2 = 255;
+				ret = 255;
 			}
 			if (num < 2)
 			{
@@ -822,9 +822,9 @@ public partial class gameSystem
 		}
 		if (eve != -1)
 		{
-			return num2;
+			return ret;
 		}
-		if (num2 == 2)
+		if (ret == 2)
 		{
 			if (num == app.ply_sub_num && app.move_masu_flg == 2)
 			{
@@ -838,7 +838,7 @@ public partial class gameSystem
 					app.dmg_yuka_chk = 1;
 				}
 				// A difference here means the last step overshot the target.
-				if (num17 != app.ply_fmov_x[num] || num18 != app.ply_fmov_y[num])
+				if (fpos_x != app.ply_fmov_x[num] || fpos_y != app.ply_fmov_y[num])
 				{
 					int key_move = -1; // キー入力方向
 					if ((app.gchr_flg[num] & 1024) == 0)
@@ -856,96 +856,96 @@ public partial class gameSystem
 							key_move = this.key_vect_get(this.ply_next_pos_key_get(app));
 						}
 					}
-					int num19 = key_move;
+					int key_muki = key_move;
 					// Continues only while the held key matches the current fixed-point direction.
-					if (num19 == (int)app.ply_fmov_muki[num])
+					if (key_muki == (int)app.ply_fmov_muki[num])
 					{
-						int num21 = app.ply_fmov_x[num];
-						int num20 = num21;
-						if (num4 != 0)
+						int nxt_x = app.ply_fmov_x[num];
+						int chk_x = nxt_x;
+						if (fadd_x != 0)
 						{
-							num20 += num4;
+							chk_x += fadd_x;
 						}
-						num20 /= 65536;
-						num21 /= 65536;
-						if (num11 > 0)
+						chk_x /= 65536;
+						nxt_x /= 65536;
+						if (fdx > 0)
 						{
 							// Rounds to the next 15 grid point ahead: moving right, 37 becomes 45;
-							// moving left, 37 becomes 30. num20/num22 look one extra step ahead
+							// moving left, 37 becomes 30. chk_x/chk_y look one extra step ahead
 							// for the checks.
-							num20 = (num20 + 14) / 15 * 15;
-							num21 = (num21 + 14) / 15 * 15;
+							chk_x = (chk_x + 14) / 15 * 15;
+							nxt_x = (nxt_x + 14) / 15 * 15;
 						}
-						else if (num11 < 0)
+						else if (fdx < 0)
 						{
-							num20 = num20 / 15 * 15;
-							num21 = num21 / 15 * 15;
+							chk_x = chk_x / 15 * 15;
+							nxt_x = nxt_x / 15 * 15;
 						}
-						int num23 = app.ply_fmov_y[num];
-						int num22 = num23;
-						if (num5 != 0)
+						int nxt_y = app.ply_fmov_y[num];
+						int chk_y = nxt_y;
+						if (fadd_y != 0)
 						{
-							num22 += num5;
+							chk_y += fadd_y;
 						}
-						num22 /= 65536;
-						num23 /= 65536;
-						if (num12 > 0)
+						chk_y /= 65536;
+						nxt_y /= 65536;
+						if (fdy > 0)
 						{
-							num22 = (num22 + 14) / 15 * 15;
-							num23 = (num23 + 14) / 15 * 15;
+							chk_y = (chk_y + 14) / 15 * 15;
+							nxt_y = (nxt_y + 14) / 15 * 15;
 						}
-						else if (num12 < 0)
+						else if (fdy < 0)
 						{
-							num22 = num22 / 15 * 15;
-							num23 = num23 / 15 * 15;
+							chk_y = chk_y / 15 * 15;
+							nxt_y = nxt_y / 15 * 15;
 						}
-						bool flag = false;
-						int num25 = this.talk_chk(app, num, (short)num20, (short)num22, (sbyte)num19, 0);
-						if (num25 != -1)
+						bool stop_flg = false;
+						int talk_ret = this.talk_chk(app, num, (short)chk_x, (short)chk_y, (sbyte)key_muki, 0);
+						if (talk_ret != -1)
 						{
-							if (app.gchr_move_type[num25] == 16)
+							if (app.gchr_move_type[talk_ret] == 16)
 							{
-								flag = true;
+								stop_flg = true;
 							}
 							else
 							{
-								flag = this.Scr_event_go_chk_sub(app, (short)num25, 1);
+								stop_flg = this.Scr_event_go_chk_sub(app, (short)talk_ret, 1);
 							}
 						}
-						if (!flag)
+						if (!stop_flg)
 						{
 							if (this.map_fal_chk(app, num) != 0)
 							{
-								flag = true;
+								stop_flg = true;
 							}
 							else
 							{
-								num25 = this.talk_chk(app, num, (short)num20, (short)num22, (sbyte)num19, 99);
-								if (num25 >= 0 && app.atrWlk[3] > 0 && num25 <= app.atrWlk[3])
+								talk_ret = this.talk_chk(app, num, (short)chk_x, (short)chk_y, (sbyte)key_muki, 99);
+								if (talk_ret >= 0 && app.atrWlk[3] > 0 && talk_ret <= app.atrWlk[3])
 								{
-									flag = true;
+									stop_flg = true;
 								}
 							}
 						}
-						if (!flag)
+						if (!stop_flg)
 						{
-							int num24 = this.mov_hit_chk(app, num, (short)num20, (short)num22, app.ply_fmov_muki[num], 0);
-							if (num24 < app.atrWlk[1] && (num24 & 8192) == 0 && (this.Scr_lock_chk(app) || (app.ply_nor_skill_button == 0 && this.old_select_out_flg == 0 && (app.plyIdx != 1 || (app.joyTrg & 50331648L) == 0L))))
+							int hit = this.mov_hit_chk(app, num, (short)chk_x, (short)chk_y, app.ply_fmov_muki[num], 0);
+							if (hit < app.atrWlk[1] && (hit & 8192) == 0 && (this.Scr_lock_chk(app) || (app.ply_nor_skill_button == 0 && this.old_select_out_flg == 0 && (app.plyIdx != 1 || (app.joyTrg & 50331648L) == 0L))))
 							{
 								// Keeps the overshoot position and retargets the next grid point,
 								// so the move continues without a stop frame.
 								app.gchr_x[num] = (short)(app.ply_fmov_x[num] / 65536);
 								app.gchr_y[num] = (short)(app.ply_fmov_y[num] / 65536);
-								app.gchr_object_x[num] = (short)num21;
-								app.gchr_object_y[num] = (short)num23;
+								app.gchr_object_x[num] = (short)nxt_x;
+								app.gchr_object_y[num] = (short)nxt_y;
 								// Clears bit 4 set above, since the walk goes on.
 								app.player_walk_end_flg &= -5;
 								this.shared_data.sys_window_flg |= 16;
-								num2 = 255;
+								ret = 255;
 								if (app.atrWlk[5] > 0)
 								{
-									num24 = this.talk_chk(app, num, (short)num20, (short)num22, app.ply_fmov_muki[num], 3);
-									if (num24 > app.atrWlk[3] && num24 <= app.atrWlk[5] && !this.spike_chk(app))
+									hit = this.talk_chk(app, num, (short)chk_x, (short)chk_y, app.ply_fmov_muki[num], 3);
+									if (hit > app.atrWlk[3] && hit <= app.atrWlk[5] && !this.spike_chk(app))
 									{
 										this.srip_spc_key_set(app);
 									}
@@ -955,11 +955,11 @@ public partial class gameSystem
 						}
 						else
 						{
-							num2 = 0;
+							ret = 0;
 						}
 					}
 				}
-				if (num2 != 255)
+				if (ret != 255)
 				{
 					// With no carry-over, any fractional residue is dropped.
 					app.ply_fmov_x[num] = (int)app.gchr_x[num] * 65536;
@@ -968,8 +968,8 @@ public partial class gameSystem
 					{
 						if (app.atrWlk[5] > 0)
 						{
-							int num26 = this.talk_chk(app, num, app.gchr_x[num], app.gchr_y[num], app.ply_fmov_muki[num], 3);
-							if (num26 > app.atrWlk[3] && num26 <= app.atrWlk[5] && !this.spike_chk(app))
+							int end_atr = this.talk_chk(app, num, app.gchr_x[num], app.gchr_y[num], app.ply_fmov_muki[num], 3);
+							if (end_atr > app.atrWlk[3] && end_atr <= app.atrWlk[5] && !this.spike_chk(app))
 							{
 								this.srip_spc_key_set(app);
 							}
@@ -980,8 +980,8 @@ public partial class gameSystem
 			}
 			else if (app.gchr_char_type[num] == 4 && (app.gchr_flg[num] & 33554432) != 0)
 			{
-				int num24 = this.hit_chk(app, app.gchr_x[num], app.gchr_y[num], 0, 0);
-				if (num24 >= app.atrWlk[5])
+				int pos_hit = this.hit_chk(app, app.gchr_x[num], app.gchr_y[num], 0, 0);
+				if (pos_hit >= app.atrWlk[5])
 				{
 					app.gchr_move_type[num] = 1;
 					app.gchr_hp[num] = 0;
@@ -990,9 +990,9 @@ public partial class gameSystem
 			}
 		}
 		// Both bits 2 and 128 must be set.
-		if (num2 == 255 && num == app.plyIdx && (app.scr_hensu[1434] & 130) == 130)
+		if (ret == 255 && num == app.plyIdx && (app.scr_hensu[1434] & 130) == 130)
 		{
-			app.chr_ind_spd = (short)num6;
+			app.chr_ind_spd = (short)spd;
 			app.chr_ind_muki = app.ply_fmov_muki[num];
 		}
 		if (app.gchr_move_type[num] == 0 && num == app.plyIdx)
@@ -1000,6 +1000,6 @@ public partial class gameSystem
 			this.ply_buf_update(app);
 			app.ply_buf_chk = 0;
 		}
-		return num2;
+		return ret;
 	}
 }
