@@ -2,8 +2,8 @@ public partial class gameSystem
 {
 	int player_main_sub(GameLib app, int num)
 	{
-		int		num2 = 0;
-		return (num2);
+		int		ret = 0;
+		return (ret);
 	}
 
 	int speed_max_chk(GameLib app)
@@ -19,8 +19,8 @@ public partial class gameSystem
 	void boots_ctrl(GameLib app)
 	{
 		int		num;
-		int		num2 = (int)app.scr_hensu[269 + app.plyIdx];
-		if (app.scr_hensu[1456 + num2] > 0) {
+		int		chr = (int)app.scr_hensu[269 + app.plyIdx];
+		if (app.scr_hensu[1456 + chr] > 0) {
 			num = (int)app.boots_time;
 			if (num > 0) {
 				if (soubi_status_chk(app, app.plyIdx, 61440) == 0) {
@@ -29,9 +29,9 @@ public partial class gameSystem
 				else {
 					num--;
 					if (num <= 0 && bos_war_item_spc_chk(app, 2) == 0) {
-						app.scr_hensu[1456 + num2]--;
-						if (app.scr_hensu[1456 + num2] < 0) {
-							app.scr_hensu[1456 + num2] = 0;
+						app.scr_hensu[1456 + chr]--;
+						if (app.scr_hensu[1456 + chr] < 0) {
+							app.scr_hensu[1456 + chr] = 0;
 						}
 					}
 				}
@@ -54,8 +54,8 @@ public partial class gameSystem
 	{
 		bool bval = false;
 		int num;
-		int num2 = (int)app.scr_hensu[269 + app.plyIdx];
-		if (app.scr_hensu[1456 + num2] > 0) {
+		int chr = (int)app.scr_hensu[269 + app.plyIdx];
+		if (app.scr_hensu[1456 + chr] > 0) {
 			num = (int)app.boots_time;
 			if (num > 0) {
 				if (soubi_status_chk(app, app.plyIdx, 61440) == 0) {
@@ -83,7 +83,7 @@ public partial class gameSystem
 	{
 		bool bval = false;
 		int num;
-		int num2 = (int)app.scr_hensu[269 + app.plyIdx];
+		int chr = (int)app.scr_hensu[269 + app.plyIdx];
 		// A new spike run charges level*5 stamina up front. If stamina is short, nothing is
 		// charged and the timer stays 0. Level 2 costs 10 points and gives 10 ticks, already
 		// counting down to 9 in this call.
@@ -91,12 +91,12 @@ public partial class gameSystem
 			num = soubi_status_chk(app, app.plyIdx, 53248);
 			if (num > 0) {
 				num *= 5;
-				if ((int)app.scr_hensu[1456 + num2] < num) {
+				if ((int)app.scr_hensu[1456 + chr] < num) {
 					num = 0;
 				}
-				app.scr_hensu[1456 + num2] -= (short)num;
-				if (app.scr_hensu[1456 + num2] < 0) {
-					app.scr_hensu[1456 + num2] = 0;
+				app.scr_hensu[1456 + chr] -= (short)num;
+				if (app.scr_hensu[1456 + chr] < 0) {
+					app.scr_hensu[1456 + chr] = 0;
 				}
 			}
 			app.spike_time = num;
@@ -188,16 +188,16 @@ public partial class gameSystem
 		}
 		// Snaps the position down to a multiple of spd, capped at 15: x 37 with spd 10 becomes 30.
 		// spd must be nonzero. A negative remainder moves the value toward zero.
-		int num2 = (int)app.gchr_x[num] % spd;
-		int num3 = (int)app.gchr_y[num] % spd;
-		if (num2 != 0) {
-			app.gchr_x[num] = app.gchr_object_x[num] -= (short)num2;
+		int rem_x = (int)app.gchr_x[num] % spd;
+		int rem_y = (int)app.gchr_y[num] % spd;
+		if (rem_x != 0) {
+			app.gchr_x[num] = app.gchr_object_x[num] -= (short)rem_x;
 			// ply_fmov holds 16.16 fixed point and must be resynced whenever gchr_x or gchr_y is
 			// set directly.
 			app.ply_fmov_x[num] = (int)app.gchr_x[num] << 16;
 		}
-		if (num3 != 0) {
-			app.gchr_y[num] = app.gchr_object_y[num] -= (short)num3;
+		if (rem_y != 0) {
+			app.gchr_y[num] = app.gchr_object_y[num] -= (short)rem_y;
 			app.ply_fmov_y[num] = (int)app.gchr_y[num] << 16;
 		}
 	}
@@ -208,23 +208,23 @@ public partial class gameSystem
 	/// </summary>
 	sbyte line_hit_chk(GameLib app, int num, int chkNum)
 	{
-		int num2 = (int)app.gchr_atr_size_x[num] - 1;
-		int num3 = (int)app.gchr_atr_size_y[num] - 1;
-		int num4 = (int)app.gchr_object_x[chkNum] + (int)app.gchr_atr_size_x[chkNum] / 2;
-		int num5 = (int)app.gchr_object_y[chkNum] + (int)app.gchr_atr_size_y[chkNum] / 2;
-		if (app.gchr_x[num] <= num4 && (int)app.gchr_x[num] + num2 >= num4) {
+		int edge_x = (int)app.gchr_atr_size_x[num] - 1;
+		int edge_y = (int)app.gchr_atr_size_y[num] - 1;
+		int chk_cx = (int)app.gchr_object_x[chkNum] + (int)app.gchr_atr_size_x[chkNum] / 2;
+		int chk_cy = (int)app.gchr_object_y[chkNum] + (int)app.gchr_atr_size_y[chkNum] / 2;
+		if (app.gchr_x[num] <= chk_cx && (int)app.gchr_x[num] + edge_x >= chk_cx) {
 			if ((int)app.gchr_y[num] >= (int)app.gchr_object_y[chkNum] + ((int)app.gchr_atr_size_y[chkNum] - 1)) {
 				return (sbyte)(1);
 			}
-			if ((int)app.gchr_y[num] + num3 <= (int)app.gchr_object_y[chkNum]) {
+			if ((int)app.gchr_y[num] + edge_y <= (int)app.gchr_object_y[chkNum]) {
 				return (sbyte)(3);
 			}
 		}
-		else if (app.gchr_y[num] <= num5 && (int)app.gchr_y[num] + num3 >= num5) {
+		else if (app.gchr_y[num] <= chk_cy && (int)app.gchr_y[num] + edge_y >= chk_cy) {
 			if ((int)app.gchr_x[num] >= (int)app.gchr_object_x[chkNum] + ((int)app.gchr_atr_size_x[chkNum] - 1)) {
 				return (sbyte)(2);
 			}
-			if ((int)app.gchr_x[num] + num2 <= (int)app.gchr_object_x[chkNum]) {
+			if ((int)app.gchr_x[num] + edge_x <= (int)app.gchr_object_x[chkNum]) {
 				return (sbyte)(0);
 			}
 		}
@@ -238,15 +238,15 @@ public partial class gameSystem
 	sbyte move_muki_get(GameLib app, short srcX, short srcY, short dstX, short dstY)
 	{
 		short num = (short)((int)dstX - srcX);
-		short num2 = (short)((int)dstY - srcY);
+		short dis_y = (short)((int)dstY - srcY);
 		if (num < 0) {
 			num *= -1;
 		}
-		if (num2 < 0) {
-			num2 *= -1;
+		if (dis_y < 0) {
+			dis_y *= -1;
 		}
 		sbyte result;
-		if (num < num2) {
+		if (num < dis_y) {
 			if ((int)dstY > srcY) {
 				result = (sbyte)(3);
 			}
@@ -266,16 +266,16 @@ public partial class gameSystem
 	sbyte move_muki_get2(GameLib app, short srcX, short srcY, short dstX, short dstY)
 	{
 		short num = (short)((int)dstX - srcX);
-		short num2 = (short)((int)dstY - srcY);
+		short dis_y = (short)((int)dstY - srcY);
 		if (num < 0) {
 			num *= -1;
 		}
-		if (num2 < 0) {
-			num2 *= -1;
+		if (dis_y < 0) {
+			dis_y *= -1;
 		}
 		sbyte result;
 		// Any move on both axes is diagonal: 4 is +x-y, 5 is -x-y, 6 is -x+y, 7 is +x+y.
-		if (num != 0 && num2 != 0) {
+		if (num != 0 && dis_y != 0) {
 			if ((int)dstY > srcY) {
 				if ((int)dstX < srcX) {
 					result = (sbyte)(6);
@@ -291,7 +291,7 @@ public partial class gameSystem
 				result = (sbyte)(4);
 			}
 		}
-		else if (num < num2) {
+		else if (num < dis_y) {
 			if ((int)dstY > srcY) {
 				result = (sbyte)(3);
 			}
@@ -311,51 +311,51 @@ public partial class gameSystem
 	void worp_pos_para_set(GameLib app, int num)
 	{
 		int i = 0;
-		int num2 = 0;
-		int num3 = 0;
+		int lok_fall_flg = 0;
+		int partner = 0;
 		if (num < 2 && app.scr_hensu[269 + num] < 0) {
 			return;
 		}
 		if ((int)app.old_ply_act_num == num) {
 			app.old_ply_act_num = -1;
 		}
-		int num4 = (int)app.gchr_x[num] / 60;
-		int num5 = (int)app.gchr_y[num] / 60;
+		int pos_x = (int)app.gchr_x[num] / 60;
+		int pos_y = (int)app.gchr_y[num] / 60;
 		// Map key for the fall-area lookup: the low 6 bits of scr_hensu[299] shifted left by 2, OR
 		// scr_hensu[300]. For example, 5 and 2 give 22.
-		int num6 = ((int)app.scr_hensu[299] & 63) << 2 | (int)app.scr_hensu[300];
+		int map_key = ((int)app.scr_hensu[299] & 63) << 2 | (int)app.scr_hensu[300];
 		while (fall_area_tbl[i][0] != -1) {
 			i++;
 		}
-		// If no row matches, num7 ends at the -1 sentinel row, so fall_worp_tbl needs a row at
+		// If no row matches, area_idx ends at the -1 sentinel row, so fall_worp_tbl needs a row at
 		// that index too.
-		int num7 = 0;
-		while (num7 < i && (num6 != fall_area_tbl[num7][4] || num4 < fall_area_tbl[num7][0] || num5 < fall_area_tbl[num7][1] || num4 > fall_area_tbl[num7][2] || num5 > fall_area_tbl[num7][3] || fall_area_tbl[num7][5] != 0)) {
-			num7++;
+		int area_idx = 0;
+		while (area_idx < i && (map_key != fall_area_tbl[area_idx][4] || pos_x < fall_area_tbl[area_idx][0] || pos_y < fall_area_tbl[area_idx][1] || pos_x > fall_area_tbl[area_idx][2] || pos_y > fall_area_tbl[area_idx][3] || fall_area_tbl[area_idx][5] != 0)) {
+			area_idx++;
 		}
-		app.makParCnt = fall_worp_tbl[num7][0];
+		app.makParCnt = fall_worp_tbl[area_idx][0];
 		if ((int)app.scr_hensu[1437] != 0) {
 			app.scr_hensu[1437] = 0;
 			if (((int)app.scr_hensu[1434] & 64) == 0) {
 				app.scr_hensu[1434] &= -3;
 			}
-			num2 = 1;
+			lok_fall_flg = 1;
 		}
 		if (app.makParCnt > 0) {
 			int i2;
 			for (i2 = 0; i2 < 3; i2++) {
-				app.makParDat[i2] = fall_worp_tbl[num7][i2 + 1];
+				app.makParDat[i2] = fall_worp_tbl[area_idx][i2 + 1];
 			}
 			if (app.makParCnt > 3) {
 				// A count above 3 means the fourth entry is packed: the low 2 bits go last and the
 				// next 6 bits go before them. For example, 149 gives 37 and 1, and the count
 				// becomes 5.
-				int num8 = fall_worp_tbl[num7][i2 + 1];
-				int num9 = num8 & 3;
-				num8 >>= 2;
-				int num10 = num8 & 63;
-				app.makParDat[i2] = num10;
-				app.makParDat[i2 + 1] = num9;
+				int pack = fall_worp_tbl[area_idx][i2 + 1];
+				int pack_lo = pack & 3;
+				pack >>= 2;
+				int pack_hi = pack & 63;
+				app.makParDat[i2] = pack_hi;
+				app.makParDat[i2 + 1] = pack_lo;
 				app.makParCnt = 5;
 			}
 			if (app.gchr_char_type[num] == 0) {
@@ -367,7 +367,7 @@ public partial class gameSystem
 				app.scr_hensu[11] = (short)num;
 				app.scr_hensu[3] = 46;
 				app.scr_hensu[0] = 1;
-				if (num2 != 0) {
+				if (lok_fall_flg != 0) {
 					app.mst_lok_fall = 1;
 				}
 			}
@@ -378,49 +378,49 @@ public partial class gameSystem
 		}
 		else {
 			app.ply_ent_flg = 0;
-			num4 = (int)app.gchr_make_x[num];
-			num5 = (int)app.gchr_make_y[num];
+			pos_x = (int)app.gchr_make_x[num];
+			pos_y = (int)app.gchr_make_y[num];
 			if (app.gchr_char_type[num] == 0) {
 				app.ply_ent_flg = 3;
-				num4 = (int)app.scr_hensu[1466 + num];
-				num5 = (int)app.scr_hensu[1468 + num];
-				int num11 = 0;
-				int num12 = (int)app.scr_hensu[269 + num];
-				if (num12 >= 0 && num12 < 2) {
+				pos_x = (int)app.scr_hensu[1466 + num];
+				pos_y = (int)app.scr_hensu[1468 + num];
+				int dmg = 0;
+				int chr = (int)app.scr_hensu[269 + num];
+				if (chr >= 0 && chr < 2) {
 					// The fall penalty is 5% of max HP with integer division, so a max of 250
 					// costs 12. HP is then floored at 1, so a fall never kills.
-					num11 = (int)(app.scr_hensu[1454 + num12] * 5 / 100);
+					dmg = (int)(app.scr_hensu[1454 + chr] * 5 / 100);
 				}
-				app.gchr_hp[num] -= (short)num11;
+				app.gchr_hp[num] -= (short)dmg;
 				if ((int)app.gchr_hp[num] <= 0) {
 					app.gchr_hp[num] = 1;
 				}
 				if (((int)app.scr_hensu[1434] & 128) != 0) {
-					num3 = (num + 1 & 1);
-					num12 = (int)app.scr_hensu[269 + num3];
-					if (num12 >= 0 && num12 < 2) {
-						num11 = (int)(app.scr_hensu[1454 + num12] * 5 / 100);
-						app.gchr_hp[num3] -= (short)num11;
-						if ((int)app.gchr_hp[num3] <= 0) {
-							app.gchr_hp[num3] = 1;
+					partner = (num + 1 & 1);
+					chr = (int)app.scr_hensu[269 + partner];
+					if (chr >= 0 && chr < 2) {
+						dmg = (int)(app.scr_hensu[1454 + chr] * 5 / 100);
+						app.gchr_hp[partner] -= (short)dmg;
+						if ((int)app.gchr_hp[partner] <= 0) {
+							app.gchr_hp[partner] = 1;
 						}
 					}
 				}
 				app.cptDrw |= 2;
 				if (num == app.plyIdx) {
-					app.worpPosX = num4;
-					app.worpPosY = num5;
+					app.worpPosX = pos_x;
+					app.worpPosY = pos_y;
 					app.worpMuki = (sbyte)app.gchr_muki[num];
 					app.worpMap = (int)app.scr_hensu[1464 + app.plyIdx];
 					app.scr_hensu[6] = 6;
 					app.local_map_jmp = -1;
 				}
 				else {
-					gctrl_chara_worp(app, num, (short)num4, (short)num5, (short)app.gchr_muki[num]);
+					gctrl_chara_worp(app, num, (short)pos_x, (short)pos_y, (short)app.gchr_muki[num]);
 				}
 			}
 			else {
-				gctrl_chara_worp(app, num, (short)num4, (short)num5, (short)app.gchr_muki[num]);
+				gctrl_chara_worp(app, num, (short)pos_x, (short)pos_y, (short)app.gchr_muki[num]);
 			}
 			sp_chr_hensu_set(app, num);
 		}
@@ -466,32 +466,32 @@ public partial class gameSystem
 						app.scr_hensu[1653] = (short)((int)app.scr_hensu[1653] & 255 | (muki & 255) << 8);
 					}
 					if (app.plyIdx == num && ((int)app.scr_hensu[1434] & 2) == 0) {
-						int num2 = muki;
-						short num3 = chipx;
-						short num4 = chipy;
+						int pair_muki = muki;
+						short pair_x = chipx;
+						short pair_y = chipy;
 						// The Sub overrides replace the partner's facing and position once and are
 						// then reset to -1.
 						if (app.worpMukiSub != -1) {
-							num2 = (int)app.worpMukiSub;
+							pair_muki = (int)app.worpMukiSub;
 							app.worpMukiSub = -1;
 						}
 						if (app.worpPosXSub != -1) {
-							num3 = (short)app.worpPosXSub;
-							num4 = (short)app.worpPosYSub;
+							pair_x = (short)app.worpPosXSub;
+							pair_y = (short)app.worpPosYSub;
 							app.worpPosXSub = app.worpPosYSub = -1;
 						}
 						// (num + 1 & 1) parses as ((num + 1) & 1) and swaps 0 and 1. It must be
 						// swapped back below, because the rest of the method uses num.
 						num = (num + 1 & 1);
-						app.scr_hensu[1466 + num] = num3;
-						app.scr_hensu[1468 + num] = num4;
+						app.scr_hensu[1466 + num] = pair_x;
+						app.scr_hensu[1468 + num] = pair_y;
 						if (num == 0) {
-							app.scr_hensu[1653] = (short)((int)app.scr_hensu[1653] & 65280 | num2 & 255);
+							app.scr_hensu[1653] = (short)((int)app.scr_hensu[1653] & 65280 | pair_muki & 255);
 						}
 						else {
-							app.scr_hensu[1653] = (short)((int)app.scr_hensu[1653] & 255 | (num2 & 255) << 8);
+							app.scr_hensu[1653] = (short)((int)app.scr_hensu[1653] & 255 | (pair_muki & 255) << 8);
 						}
-						app.gchr_muki[num] = (app.gchr_move_muki[num] = (sbyte)num2);
+						app.gchr_muki[num] = (app.gchr_move_muki[num] = (sbyte)pair_muki);
 						num = (num + 1 & 1);
 					}
 				}
@@ -522,28 +522,28 @@ public partial class gameSystem
 						app.scr_hensu[1653] = (short)((int)app.scr_hensu[1653] & 255 | (muki & 255) << 8);
 					}
 					if (((int)app.scr_hensu[1434] & 2) == 0) {
-						int num5 = muki;
-						short num6 = chipx;
-						short num7 = chipy;
+						int sub_muki = muki;
+						short sub_x = chipx;
+						short sub_y = chipy;
 						if (app.worpMukiSub != -1) {
-							num5 = (int)app.worpMukiSub;
+							sub_muki = (int)app.worpMukiSub;
 							app.worpMukiSub = -1;
 						}
 						if (app.worpPosXSub != -1) {
-							num6 = (short)app.worpPosXSub;
-							num7 = (short)app.worpPosYSub;
+							sub_x = (short)app.worpPosXSub;
+							sub_y = (short)app.worpPosYSub;
 							app.worpPosXSub = app.worpPosYSub = -1;
 						}
 						num = (num + 1 & 1);
-						app.scr_hensu[1466 + num] = num6;
-						app.scr_hensu[1468 + num] = num7;
+						app.scr_hensu[1466 + num] = sub_x;
+						app.scr_hensu[1468 + num] = sub_y;
 						if (num == 0) {
-							app.scr_hensu[1653] = (short)((int)app.scr_hensu[1653] & 65280 | num5 & 255);
+							app.scr_hensu[1653] = (short)((int)app.scr_hensu[1653] & 65280 | sub_muki & 255);
 						}
 						else {
-							app.scr_hensu[1653] = (short)((int)app.scr_hensu[1653] & 255 | (num5 & 255) << 8);
+							app.scr_hensu[1653] = (short)((int)app.scr_hensu[1653] & 255 | (sub_muki & 255) << 8);
 						}
-						app.gchr_muki[num] = (app.gchr_move_muki[num] = (sbyte)num5);
+						app.gchr_muki[num] = (app.gchr_move_muki[num] = (sbyte)sub_muki);
 						num = (num + 1 & 1);
 					}
 				}
@@ -655,8 +655,8 @@ public partial class gameSystem
 				if (chk_scr_area(app, i, (int)app.gchr_x[i], (int)app.gchr_y[i], 0, 0)) {
 					if (gchr_chk_life(app, i)) {
 						if (((int)app.gchr_flg[i] & 32) == 0) {
-							int num2 = sub_dis_get_light(app, x, y, (int)app.gchr_x[i], (int)app.gchr_y[i]);
-							if (num2 < (int)app.gchr_atr_size_x[num] - 16) {
+							int dis = sub_dis_get_light(app, x, y, (int)app.gchr_x[i], (int)app.gchr_y[i]);
+							if (dis < (int)app.gchr_atr_size_x[num] - 16) {
 								break;
 							}
 						}
@@ -669,13 +669,13 @@ public partial class gameSystem
 
 	void move_lop_end_set(GameLib app, int num)
 	{
-		int num2 = move_chr_chk(app, num);
-		if (num2 >= 0) {
+		int mov_idx = move_chr_chk(app, num);
+		if (mov_idx >= 0) {
 			// Setting the index to the count marks the route finished.
-			app.move_pos_idx[num2] = app.move_pos_cnt[num2];
+			app.move_pos_idx[mov_idx] = app.move_pos_cnt[mov_idx];
 			app.gchr_object_x[num] = app.gchr_x[num];
 			app.gchr_object_y[num] = app.gchr_y[num];
-			app.move_lop_flg[num2] = 0;
+			app.move_lop_flg[mov_idx] = 0;
 			app.move_lop_chr = -1;
 			if (num < 2) {
 				app.ply_fmov_x[num] = (int)app.gchr_x[num] << 16;
@@ -702,21 +702,21 @@ public partial class gameSystem
 			app.scr_hensu[1450 + app.plyIdx] = app.gchr_object_y[app.plyIdx];
 			int num = scr_action_chk_sub(app, app.scr_label[(int)app.scr_hensu[15]], tbl_make_base[1], tbl_make_makFlg[1], mode);
 			if (num >= 0) {
-				int num2 = get_byte_code(app, num + 1);
-				if (num2 != 0) {
+				int eve_code = get_byte_code(app, num + 1);
+				if (eve_code != 0) {
 					sbyte b = 1;
 					// Event code 22 starts only if a message can be shown now.
-					if (num2 == 22 && !eve_msg_go_chk(app)) {
+					if (eve_code == 22 && !eve_msg_go_chk(app)) {
 						b = 0;
 					}
 					if (b == 1) {
-						if (num2 == 4 && app.set_par_flg == 0) {
+						if (eve_code == 4 && app.set_par_flg == 0) {
 							app.makParCnt = 0;
 						}
 						if (mode == 0) {
 							app.movKey = 0;
 							app.eve_chr_num = ev_num;
-							app.scr_hensu[3] = (short)num2;
+							app.scr_hensu[3] = (short)eve_code;
 							app.scr_hensu[0] = 2;
 							app.scr_flg[36] = 1;
 							app.scr_hensu[1438] = (short)app.plyIdx;
@@ -745,8 +745,8 @@ public partial class gameSystem
 				app.itemDspCnt[num] = 0;
 				return;
 			}
-			int num2 = item_dat_tbl[item][0];
-			if ((num2 & 16) != 0) {
+			int item_flg = item_dat_tbl[item][0];
+			if ((item_flg & 16) != 0) {
 				int num3 = item_dat_tbl[item][2];
 				app.selUse = 0;
 			}
@@ -780,75 +780,75 @@ public partial class gameSystem
 		}
 		num = (int)bos_war_item_stat_tbl[item][7];
 		if (num > 0) {
-			int num2 = 0;
-			int num3 = num;
+			int hp_up_flg = 0;
+			int hp_per = num;
 			int plyIdx = app.plyIdx;
-			int num4 = (int)app.scr_hensu[269 + plyIdx];
-			if (num4 >= 0 && num4 < 2) {
-				short num5 = app.scr_hensu[1454 + num4];
-				int num6 = (int)num5;
-				num = (int)num5;
-				if ((int)app.gchr_hp[plyIdx] < num6) {
+			int chr = (int)app.scr_hensu[269 + plyIdx];
+			if (chr >= 0 && chr < 2) {
+				short hp_max_s = app.scr_hensu[1454 + chr];
+				int hp_max = (int)hp_max_s;
+				num = (int)hp_max_s;
+				if ((int)app.gchr_hp[plyIdx] < hp_max) {
 					// Heals column 7 percent of max HP, capped at max: max 200 at 30% heals 60. It
 					// plays the sound only if HP rose.
-					num = num * num3 / 100;
-					int num7 = (int)app.gchr_hp[plyIdx];
-					if (num7 + num > num6) {
-						num = num6 - num7;
+					num = num * hp_per / 100;
+					int hp = (int)app.gchr_hp[plyIdx];
+					if (hp + num > hp_max) {
+						num = hp_max - hp;
 					}
-					num7 += num;
-					app.gchr_hp[plyIdx] = (short)num7;
-					app.scr_hensu[1452 + num4] = app.gchr_hp[plyIdx];
-					num2 = 1;
+					hp += num;
+					app.gchr_hp[plyIdx] = (short)hp;
+					app.scr_hensu[1452 + chr] = app.gchr_hp[plyIdx];
+					hp_up_flg = 1;
 				}
 			}
-			if (num2 != 0) {
+			if (hp_up_flg != 0) {
 				snd_req_sub(app, 14, 1);
 			}
 		}
 		num = (int)bos_war_item_stat_tbl[item][8];
 		if (num != 0) {
 			if (num > 0) {
-				int num9 = 0;
-				int num10 = num;
+				int sta_up_flg = 0;
+				int sta_per = num;
 				int plyIdx2 = app.plyIdx;
-				int num11 = (int)app.scr_hensu[269 + plyIdx2];
-				if (num11 >= 0 && num11 < 2) {
-					short num12 = app.scr_hensu[1458 + num11];
-					int num13 = (int)num12;
-					num = (int)num12;
-					if ((int)app.scr_hensu[1456 + num11] < num13) {
-						num = num * num10 / 100;
-						int num14 = (int)app.scr_hensu[1456 + num11];
-						if (num14 + num > num13) {
-							num = num13 - num14;
+				int chr2 = (int)app.scr_hensu[269 + plyIdx2];
+				if (chr2 >= 0 && chr2 < 2) {
+					short sta_max_s = app.scr_hensu[1458 + chr2];
+					int sta_max = (int)sta_max_s;
+					num = (int)sta_max_s;
+					if ((int)app.scr_hensu[1456 + chr2] < sta_max) {
+						num = num * sta_per / 100;
+						int sta = (int)app.scr_hensu[1456 + chr2];
+						if (sta + num > sta_max) {
+							num = sta_max - sta;
 						}
-						num14 += num;
-						app.scr_hensu[1456 + num11] = (short)num14;
-						num9 = 1;
+						sta += num;
+						app.scr_hensu[1456 + chr2] = (short)sta;
+						sta_up_flg = 1;
 					}
 				}
-				if (num9 != 0) {
+				if (sta_up_flg != 0) {
 					snd_req_sub(app, 14, 1);
 				}
 			}
 			else {
-				int num15 = 0;
-				int num16 = num * -1;
+				int sta_down_flg = 0;
+				int cut_per = num * -1;
 				int plyIdx3 = app.plyIdx;
-				int num17 = (int)app.scr_hensu[269 + plyIdx3];
-				if (num17 >= 0 && num17 < 2 && (int)app.scr_hensu[1456 + num17] > 0) {
-					num = (int)app.scr_hensu[1458 + num17];
-					num = num * num16 / 100;
-					int num18 = (int)app.scr_hensu[1456 + num17];
-					num18 -= num;
-					if (num18 < 0) {
-						num18 = 0;
+				int chr3 = (int)app.scr_hensu[269 + plyIdx3];
+				if (chr3 >= 0 && chr3 < 2 && (int)app.scr_hensu[1456 + chr3] > 0) {
+					num = (int)app.scr_hensu[1458 + chr3];
+					num = num * cut_per / 100;
+					int sta_rest = (int)app.scr_hensu[1456 + chr3];
+					sta_rest -= num;
+					if (sta_rest < 0) {
+						sta_rest = 0;
 					}
-					app.scr_hensu[1456 + num17] = (short)num18;
-					num15 = 1;
+					app.scr_hensu[1456 + chr3] = (short)sta_rest;
+					sta_down_flg = 1;
 				}
-				if (num15 != 0) {
+				if (sta_down_flg != 0) {
 					snd_req_sub(app, 14, 1);
 				}
 			}
@@ -880,43 +880,43 @@ public partial class gameSystem
 	{
 		if (bos_war_item_ctrl_now(app) != 0) {
 			int num = 75;
-			int num2 = 72 * num / 36 * 1;
-			int num3 = 72 * num / 36 * 1;
-			int num4 = 36 * num / 100 + 4;
-			int num5 = 36 * num / 100 - 8;
-			int num6 = USER_KEY_BUTTON_MAX;
-			int num7 = 4;
-			int num8 = (this.screen_width - num6 + num4) / 2;
-			int num9 = this.screen_height - 24;
-			// The bar width scales remaining time to num6 pixels. It is kept at least 1 px while
+			int icon_w = 72 * num / 36 * 1;
+			int icon_h = 72 * num / 36 * 1;
+			int icon_ofs_x = 36 * num / 100 + 4;
+			int icon_ofs_y = 36 * num / 100 - 8;
+			int bar_w = USER_KEY_BUTTON_MAX;
+			int bar_h = 4;
+			int bar_x = (this.screen_width - bar_w + icon_ofs_x) / 2;
+			int bar_y = this.screen_height - 24;
+			// The bar width scales remaining time to bar_w pixels. It is kept at least 1 px while
 			// any time is left.
-			int num10 = (int)app.bosWarItemGetTim * SYS_KEY_BUTTON_ON / ((int)app.bosWarItemGetTimMax * SYS_KEY_BUTTON_ON / num6);
-			if ((int)app.bosWarItemGetTim > 0 && num10 == 0) {
-				num10 = 1;
+			int fill_w = (int)app.bosWarItemGetTim * SYS_KEY_BUTTON_ON / ((int)app.bosWarItemGetTimMax * SYS_KEY_BUTTON_ON / bar_w);
+			if ((int)app.bosWarItemGetTim > 0 && fill_w == 0) {
+				fill_w = 1;
 			}
 			__setColor(app, 16777215);
-			_fillRect(num8 - 2, num9 - 2, num6 + 4, num7 + 4);
+			_fillRect(bar_x - 2, bar_y - 2, bar_w + 4, bar_h + 4);
 			__setColor(app, 65535);
-			_fillRect(num8, num9, num10, num7);
+			_fillRect(bar_x, bar_y, fill_w, bar_h);
 			__setColor(app, 0);
-			_fillRect(num8 + num10, num9, num6 - num10, num7);
-			int num11 = (int)app.bosWarItemGetNum;
-			int num12 = 2;
-			int num13 = 7;
-			int num14 = (int)bos_war_item_stat_tbl[num11][10];
+			_fillRect(bar_x + fill_w, bar_y, bar_w - fill_w, bar_h);
+			int item = (int)app.bosWarItemGetNum;
+			int tex_no = 2;
+			int per_row = 7;
+			int num14 = (int)bos_war_item_stat_tbl[item][10];
 			// Icons are 36 px cells, 7 per row: icon 9 is at (72,36). They are drawn at 72*75/36 =
 			// 150 px.
-			int num15 = num14 % num13 * 36 / 1;
-			int num16 = num14 / num13 * 36 / 1;
-			num14 = num8 - num4;
-			int num17 = num9 - num5 + num7;
-			SprReq(shared_data.sys_tex_font[num12], num14, num17, num15, num16, 36, 36, 0, 0, num2, num3, 0, -1, 0);
+			int src_x = num14 % per_row * 36 / 1;
+			int src_y = num14 / per_row * 36 / 1;
+			num14 = bar_x - icon_ofs_x;
+			int draw_y = bar_y - icon_ofs_y + bar_h;
+			SprReq(shared_data.sys_tex_font[tex_no], num14, draw_y, src_x, src_y, 36, 36, 0, 0, icon_w, icon_h, 0, -1, 0);
 			__setColor(app, 16777215);
-			num14 = (int)bos_war_item_stat_tbl[num11][12];
+			num14 = (int)bos_war_item_stat_tbl[item][12];
 			if (num14 >= 0) {
-				num = num8;
-				num17 = num9 - 32;
-				_drawString(bos_war_item_name_tbl[num14], num, num17);
+				num = bar_x;
+				draw_y = bar_y - 32;
+				_drawString(bos_war_item_name_tbl[num14], num, draw_y);
 			}
 		}
 	}
@@ -924,10 +924,10 @@ public partial class gameSystem
 	int bos_war_item_spc_chk(GameLib app, int chk_item_work)
 	{
 		int num = 0;
-		int num2 = (int)app.bosWarItemGetNum;
+		int item = (int)app.bosWarItemGetNum;
 		// Only power-ups 0 to 4 have effects. With none held, every column reads 0.
-		if (num2 >= 0 && num2 < 5) {
-			num = bos_war_item_stat_tbl[num2][chk_item_work];
+		if (item >= 0 && item < 5) {
+			num = bos_war_item_stat_tbl[item][chk_item_work];
 		}
 		return (num);
 	}
