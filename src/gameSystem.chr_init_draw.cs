@@ -496,15 +496,15 @@ public partial class gameSystem{
 			new sbyte[]{-1, 0},
 		};
 		int up=0 ;
-		sbyte num2=0;//画像の指し示す番号
+		sbyte open_img=0;//画像の指し示す番号
 		
 		for(;tblImg[up][0] != -1;up++){
 			if(app.gchr_image_num[num] == tblImg[up][0]){
-				num2 = tblImg[up][1] ;
+				open_img = tblImg[up][1] ;
 				break;
 			}
 		}
-		app.gchr_image_num[num] = num2 ;	
+		app.gchr_image_num[num] = open_img ;	
 		app.gchr_flg[num] |= 0x20000000;	// 鍵開けのpat処理用
 	}
 
