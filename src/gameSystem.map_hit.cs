@@ -199,14 +199,14 @@ public partial class gameSystem
 	private int chr_idx_search(gameSystem.GameLib app, int my, short x, short y, int mode)
 	{
 		int num;
-		int num2;
-		int num3;
-		int num4;
-		int num5 = -1;
+		int step;
+		int end_idx;
+		int dis;
+		int worp_idx = -1;
 		if (mode == 0 || mode == 4)
 		{
-			num5 = worp_hit_chk(app, my, x, y, 0);
-			if (num5 >= 0 && app.gchr_char_type[my] == 1)
+			worp_idx = worp_hit_chk(app, my, x, y, 0);
+			if (worp_idx >= 0 && app.gchr_char_type[my] == 1)
 			{
 				return SYS_KEY_BUTTON_ON;
 			}
@@ -214,55 +214,55 @@ public partial class gameSystem
 		if (mode != 0 && mode != 3 && mode != 4)
 		{
 			num = 0;
-			num2 = 1;
-			num3 = app.eveChrCnt;
+			step = 1;
+			end_idx = app.eveChrCnt;
 		}
 		else
 		{
 			num = app.eveChrCnt - 1;
-			num2 = -1;
-			num3 = -1;
+			step = -1;
+			end_idx = -1;
 		}
 		// The body runs before the test, so eveChrCnt must be at least 1. run_scr returns early
 		// when it is 0.
 		do
 		{
-			bool flag = false;
+			bool hit_flg = false;
 			// Modes 2 and above, other than 3 and 4, match by distance under 60 between points
 			// offset by KEY_DIR_18. The other modes need the searcher's box to lie inside the
 			// target's box at its object (destination) position.
 			if (mode > 1 && mode != 3 && mode != 4)
 			{
-				num4 = sub_dis_get(app, x + KEY_DIR_18, y + KEY_DIR_18, app.gchr_x[num] + KEY_DIR_18, app.gchr_y[num] + KEY_DIR_18);
-				if (num4 < 60)
+				dis = sub_dis_get(app, x + KEY_DIR_18, y + KEY_DIR_18, app.gchr_x[num] + KEY_DIR_18, app.gchr_y[num] + KEY_DIR_18);
+				if (dis < 60)
 				{
-					flag = true;
+					hit_flg = true;
 				}
 			}
 			else
 			{
-				if (num5 >= 0 && num == num5)
+				if (worp_idx >= 0 && num == worp_idx)
 				{
 					// Mode 4 only reports the warp. The parameters are not applied again while the
 					// player still stands on the event already recorded in ply_atr_now_eve.
-					if (mode != 4 && num5 != app.ply_atr_now_eve)
+					if (mode != 4 && worp_idx != app.ply_atr_now_eve)
 					{
 						worp_hit_para_set(app);
 					}
-					return num5;
+					return worp_idx;
 				}
 				if (x >= app.gchr_object_x[num] && x + app.gchr_atr_size_x[my] <= app.gchr_object_x[num] + app.gchr_atr_size_x[num] && y >= app.gchr_object_y[num] && y + app.gchr_atr_size_y[my] <= app.gchr_object_y[num] + app.gchr_atr_size_y[num])
 				{
-					flag = true;
+					hit_flg = true;
 				}
 			}
-			if (num != my && gchr_chk_life(app, num) && (app.gchr_flg[num] & KEY_DIR_20) == 0 && flag)
+			if (num != my && gchr_chk_life(app, num) && (app.gchr_flg[num] & KEY_DIR_20) == 0 && hit_flg)
 			{
 				return num;
 			}
-			num += num2;
+			num += step;
 		}
-		while (num != num3);
+		while (num != end_idx);
 		return -1;
 	}
 
@@ -396,29 +396,29 @@ public partial class gameSystem
 			return;
 		}
 		int num;
-		int num2;
+		int think_ret;
 		int num3 = 0;
 		app.map_rewrite_flg = 1;
-		bool flag2 = Scr_lock_chk(app);
+		bool scr_lock = Scr_lock_chk(app);
 		view_scrl_ctrl(app);
 		for (num = 0; num < app.eveChrCnt; num++)
 		{
 			if (app.gchr_flg[num] != 0)
 			{
-				num2 = 0;
-				if (num != app.plyIdx || flag2 || move_play_chk(app, num))
+				think_ret = 0;
+				if (num != app.plyIdx || scr_lock || move_play_chk(app, num))
 				{
-					num2 = 1;
+					think_ret = 1;
 					if (move_char_chk(app, num) || (app.scr_msg_idx == -1 && app.scr_msg_wait == 0))
 					{
-						num2 = gchr_think(app, num, 0);
+						think_ret = gchr_think(app, num, 0);
 						if (num == app.plyIdx)
 						{
 							app.map_rewrite_flg = 1;
 						}
 					}
 				}
-				if (num2 == 0 && chr_mov_code_get(app, num))
+				if (think_ret == 0 && chr_mov_code_get(app, num))
 				{
 					if (app.chr_mov_x != -1 && app.chr_mov_y != -1)
 					{
@@ -457,13 +457,13 @@ public partial class gameSystem
 	private void player_main(gameSystem.GameLib app)
 	{
 		int num2;
-		int num3;
-		int num4;
+		int new_key;
+		int land_ok;
 		int num5 = 0;
 		int p = -1;
-		int num7;
-		int num8;
-		int num9;
+		int dir_key;
+		int pos_x;
+		int pos_y;
 		app.map_rewrite_flg = 1;
 		if (move_play_chk(app, app.plyIdx))
 		{
@@ -491,19 +491,19 @@ public partial class gameSystem
 			if (app.air_ship_ofy <= 0)
 			{
 				p = chr_idx_search(app, app.plyIdx, app.gchr_x[app.plyIdx], app.gchr_y[app.plyIdx], 0);
-				num4 = 0;
+				land_ok = 0;
 				if (p < 0)
 				{
-					int num11 = hit_chk2(app, app.gchr_x[app.plyIdx], app.gchr_y[app.plyIdx], 0, 0);
-					if (num11 < (int)(map_hit_tbl[(int)(map_png_tbl[0][0])][0]) && num11 >= KEY_DIR_0)
+					int hit = hit_chk2(app, app.gchr_x[app.plyIdx], app.gchr_y[app.plyIdx], 0, 0);
+					if (hit < (int)(map_hit_tbl[(int)(map_png_tbl[0][0])][0]) && hit >= KEY_DIR_0)
 					{
-						if (num11 < KEY_DIR_25 || num11 > KEY_DIR_26)
+						if (hit < KEY_DIR_25 || hit > KEY_DIR_26)
 						{
-							num4 = 1;
+							land_ok = 1;
 						}
 					}
 				}
-				if (num4 == 0)
+				if (land_ok == 0)
 				{
 					app.air_ship_ofy = 0;
 					app.air_ship_addy = KEY_DIR_0;
@@ -629,7 +629,7 @@ public partial class gameSystem
 				else
 				{
 					app.ply_atr_now_eve = -1;
-					num4 = 0;
+					land_ok = 0;
 				}
 			}
 			if (p == -1)
@@ -675,11 +675,11 @@ public partial class gameSystem
 									p = talk_chk(app, app.gchr_x[app.plyIdx], app.gchr_y[app.plyIdx], app.gchr_muki[app.plyIdx], 1);
 								}
 								app.mini_map_wait = 0;
-								bool flag = false;
+								bool eve_go = false;
 								if (app.scr_flg[KEY_DIR_25] == 0 && p != -1 && app.gchr_char_type[p] == 8)
 								{
-									flag = Scr_event_go_chk(app, (short)p);
-									if (flag && (app.gchr_flg[p] & 192) == 0)
+									eve_go = Scr_event_go_chk(app, (short)p);
+									if (eve_go && (app.gchr_flg[p] & 192) == 0)
 									{
 										if (app.gchr_image_num[p] >= 0 && app.gchr_image_num[p] <= KEY_DIR_19)
 										{
@@ -716,12 +716,12 @@ public partial class gameSystem
 									}
 									else if (app.scr_flg[KEY_DIR_25] == 1)
 									{
-										num8 = (int)(muki_pos_get(app, 0, app.gchr_x[app.plyIdx], app.gchr_muki[app.plyIdx], 60));
-										num9 = (int)(muki_pos_get(app, 1, app.gchr_y[app.plyIdx], app.gchr_muki[app.plyIdx], 60));
-										num2 = hit_chk2(app, (short)num8, (short)num9, 0, 0);
+										pos_x = (int)(muki_pos_get(app, 0, app.gchr_x[app.plyIdx], app.gchr_muki[app.plyIdx], 60));
+										pos_y = (int)(muki_pos_get(app, 1, app.gchr_y[app.plyIdx], app.gchr_muki[app.plyIdx], 60));
+										num2 = hit_chk2(app, (short)pos_x, (short)pos_y, 0, 0);
 										if (num2 < (int)(map_hit_tbl[0][0]))
 										{
-											num2 = chr_idx_search(app, app.plyIdx, (short)num8, (short)num9, 1);
+											num2 = chr_idx_search(app, app.plyIdx, (short)pos_x, (short)pos_y, 1);
 											if (num2 < 0 || app.gchr_char_type[num2] == 11 || app.gchr_image_num[num2] == 96)
 											{
 												app.scr_hensu[3] = KEY_DIR_15;
@@ -751,10 +751,10 @@ public partial class gameSystem
 						{
 							app.gchr_think_cnt[app.plyIdx] = 0;
 							int b2 = -1;
-							int num12 = KEY_DIR_3;
+							int spd = KEY_DIR_3;
 							if (app.scr_hensu[299] == 0)
 							{
-								num12 = 6;
+								spd = 6;
 							}
 							if (app.worpWalk != 0)
 							{
@@ -762,32 +762,32 @@ public partial class gameSystem
 							}
 							else if (num5 == 0 && app.movKey == 0)
 							{
-								// num3 holds only the direction bits newly pressed this frame. 201
+								// new_key holds only the direction bits newly pressed this frame. 201
 								// is the union of the four direction bits 128, 64, 8 and 1.
-								num3 = (int)((app.joy ^ app.mov_joy_old) & app.joy & (201L));
+								new_key = (int)((app.joy ^ app.mov_joy_old) & app.joy & (201L));
 								// If no direction is newly pressed and the same set is still held,
 								// the previous vector is kept, so pressing a second key does not
 								// flip the walking direction.
-								if ((num3 & (201L)) == 0L && (app.joy & (201L)) != 0L && (app.mov_joy_old & (201L)) == (app.joy & (201L)))
+								if ((new_key & (201L)) == 0L && (app.joy & (201L)) != 0L && (app.mov_joy_old & (201L)) == (app.joy & (201L)))
 								{
 									b2 = app.mov_vec;
 								}
 								else
 								{
-									num7 = (int)((app.mov_joy_old & app.joy | num3) & (201L));
-									if ((num3 & 128L) != 0L)
+									dir_key = (int)((app.mov_joy_old & app.joy | new_key) & (201L));
+									if ((new_key & 128L) != 0L)
 									{
 										b2 = 2;
 									}
-									else if ((num3 & 64L) != 0L)
+									else if ((new_key & 64L) != 0L)
 									{
 										b2 = 0;
 									}
-									else if ((num3 & 1L) != 0L)
+									else if ((new_key & 1L) != 0L)
 									{
 										b2 = 1;
 									}
-									else if ((num3 & 8L) != 0L)
+									else if ((new_key & 8L) != 0L)
 									{
 										b2 = 3;
 									}
@@ -850,7 +850,7 @@ public partial class gameSystem
 							{
 								app.gchr_flg[app.plyIdx] |= 192;
 								b2 = app.gchr_muki[app.plyIdx];
-								num12 *= 2;
+								spd *= 2;
 							}
 							if (b2 >= 0)
 							{
@@ -858,31 +858,31 @@ public partial class gameSystem
 								int dis = 60;
 								if ((app.sys_save[KEY_DIR_12] & KEY_DIR_3) != 0)
 								{
-									num12 = KEY_DIR_18;
+									spd = KEY_DIR_18;
 								}
 								app.mini_map_wait = 8;
 								if (app.mag_atk_cnt == 0)
 								{
 									if (app.scr_flg[KEY_DIR_5] != 0)
 									{
-										num12 /= 2;
+										spd /= 2;
 									}
 									app.player_walk_end_flg = 1;
 									app.ply_old_x = app.gchr_x[app.plyIdx];
 									app.ply_old_y = app.gchr_y[app.plyIdx];
 									if (app.scr_flg[KEY_DIR_25] != 0)
 									{
-										num12 = KEY_DIR_18;
+										spd = KEY_DIR_18;
 										if ((app.sys_save[KEY_DIR_12] & KEY_DIR_3) != 0)
 										{
-											num12 = KEY_DIR_18;
+											spd = KEY_DIR_18;
 										}
 										dis = 60;
 									}
-									num8 = (int)(app.gchr_object_x[app.plyIdx]);
-									num9 = (int)(app.gchr_object_y[app.plyIdx]);
+									pos_x = (int)(app.gchr_object_x[app.plyIdx]);
+									pos_y = (int)(app.gchr_object_y[app.plyIdx]);
 									sbyte v = app.gchr_muki[app.plyIdx];
-									gchr_move(app, app.plyIdx, (sbyte)b2, (short)dis, 0, num12, 1);
+									gchr_move(app, app.plyIdx, (sbyte)b2, (short)dis, 0, spd, 1);
 									num2 = 0;
 									if (num2 == 0)
 									{
@@ -904,7 +904,7 @@ public partial class gameSystem
 											b2 = 2;
 										}
 									}
-									gchr_move(app, app.plyIdx, (sbyte)(b2 | KEY_DIR_4), (short)dis, 0, num12, 1);
+									gchr_move(app, app.plyIdx, (sbyte)(b2 | KEY_DIR_4), (short)dis, 0, spd, 1);
 								}
 							}
 						}
@@ -939,7 +939,7 @@ public partial class gameSystem
 	private void paint_scr(gameSystem.GameLib app)
 	{
 		int num;
-		int[] array = new int[]
+		int[] draw_ord = new int[]
 		{
 			1,
 			0
@@ -964,12 +964,12 @@ public partial class gameSystem
 			// Otherwise effects come first.
 			if (app.mnuFlg != 0)
 			{
-				array[0] = 0;
-				array[1] = 1;
+				draw_ord[0] = 0;
+				draw_ord[1] = 1;
 			}
 			for (num = 0; num < 2; num++)
 			{
-				if (array[num] == 0)
+				if (draw_ord[num] == 0)
 				{
 					cock_disp(app);
 				}
@@ -995,7 +995,7 @@ public partial class gameSystem
 		int num = 0;
 		{
 			// This holds at most 150 indices, so eveChrCnt must not exceed 150.
-			short[] array = new short[150];
+			short[] sort_tbl = new short[150];
 			num = 0;
 			for (int i = app.eveChrCnt - 1; i >= 0; i--)
 			{
@@ -1007,7 +1007,7 @@ public partial class gameSystem
 						// depth-sorted. The rest are drawn at once, before all sorted ones.
 						if (app.gchr_atr_size_x[i] / 60 == 1 && app.gchr_char_type[i] != 2 && app.gchr_char_type[i] != KEY_DIR_0)
 						{
-							array[num++] = (short)i;
+							sort_tbl[num++] = (short)i;
 						}
 						else
 						{
@@ -1022,19 +1022,19 @@ public partial class gameSystem
 			{
 				for (int j = num - 1; j > i; j--)
 				{
-					int num2 = (int)(app.gchr_y[(int)(array[j])]);
-					int num3 = (int)(app.gchr_y[(int)(array[j - 1])]);
-					if (num2 < num3 || app.gchr_image_num[(int)(array[j - 1])] == 85)
+					int cur_y = (int)(app.gchr_y[(int)(sort_tbl[j])]);
+					int prv_y = (int)(app.gchr_y[(int)(sort_tbl[j - 1])]);
+					if (cur_y < prv_y || app.gchr_image_num[(int)(sort_tbl[j - 1])] == 85)
 					{
-						int num4 = (int)(array[j]);
-						array[j] = array[j - 1];
-						array[j - 1] = (short)num4;
+						int wk = (int)(sort_tbl[j]);
+						sort_tbl[j] = sort_tbl[j - 1];
+						sort_tbl[j - 1] = (short)wk;
 					}
 				}
 			}
 			for (int i = 0; i < num; i++)
 			{
-				gchr_disp(app, (int)(array[i]));
+				gchr_disp(app, (int)(sort_tbl[i]));
 			}
 			return;
 		}
