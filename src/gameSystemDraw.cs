@@ -52,7 +52,7 @@ public partial class gameSystem
 	/// </summary>
 	private void drawRectPolyAng(gameSystem.GameLib app, int x, int y, int z, int w, int h, int color, int flg, int ang)
 	{
-		int[] array = new int[]
+		int[] corner_pos = new int[]
 		{
 			x,
 			y,
@@ -77,31 +77,31 @@ public partial class gameSystem
 			}
 			// e_pos serves as the in/out buffer for spr_rotate2, so each corner is loaded into it
 			// and read back.
-			app.e_pos[0] = array[0];
-			app.e_pos[1] = array[1];
+			app.e_pos[0] = corner_pos[0];
+			app.e_pos[1] = corner_pos[1];
 			gameSystem.spr_rotate2(ang, x + (w >> 1), y - (h >> 1), app.e_pos);
-			array[0] = app.e_pos[0];
-			array[1] = app.e_pos[1];
-			app.e_pos[0] = array[2];
-			app.e_pos[1] = array[3];
+			corner_pos[0] = app.e_pos[0];
+			corner_pos[1] = app.e_pos[1];
+			app.e_pos[0] = corner_pos[2];
+			app.e_pos[1] = corner_pos[3];
 			gameSystem.spr_rotate2(ang, x + (w >> 1), y - (h >> 1), app.e_pos);
-			array[2] = app.e_pos[0];
-			array[3] = app.e_pos[1];
-			app.e_pos[0] = array[4];
-			app.e_pos[1] = array[5];
+			corner_pos[2] = app.e_pos[0];
+			corner_pos[3] = app.e_pos[1];
+			app.e_pos[0] = corner_pos[4];
+			app.e_pos[1] = corner_pos[5];
 			gameSystem.spr_rotate2(ang, x + (w >> 1), y - (h >> 1), app.e_pos);
-			array[4] = app.e_pos[0];
-			array[5] = app.e_pos[1];
-			app.e_pos[0] = array[6];
-			app.e_pos[1] = array[7];
+			corner_pos[4] = app.e_pos[0];
+			corner_pos[5] = app.e_pos[1];
+			app.e_pos[0] = corner_pos[6];
+			app.e_pos[1] = corner_pos[7];
 			gameSystem.spr_rotate2(ang, x + (w >> 1), y - (h >> 1), app.e_pos);
-			array[6] = app.e_pos[0];
-			array[7] = app.e_pos[1];
+			corner_pos[6] = app.e_pos[0];
+			corner_pos[7] = app.e_pos[1];
 		}
-		this.drawLinePoly(array[0], array[1], array[2], array[3], z, color, flg);
-		this.drawLinePoly(array[2], array[3], array[4], array[5], z, color, flg);
-		this.drawLinePoly(array[4], array[5], array[6], array[7], z, color, flg);
-		this.drawLinePoly(array[6], array[7], array[0], array[1], z, color, flg);
+		this.drawLinePoly(corner_pos[0], corner_pos[1], corner_pos[2], corner_pos[3], z, color, flg);
+		this.drawLinePoly(corner_pos[2], corner_pos[3], corner_pos[4], corner_pos[5], z, color, flg);
+		this.drawLinePoly(corner_pos[4], corner_pos[5], corner_pos[6], corner_pos[7], z, color, flg);
+		this.drawLinePoly(corner_pos[6], corner_pos[7], corner_pos[0], corner_pos[1], z, color, flg);
 	}
 
 	private void drawLineHalf(gameSystem.GameLib app, int x, int y, int x2, int y2, int z, int color)
@@ -149,14 +149,14 @@ public partial class gameSystem
 		// degrees past angle_max. Example: 180 to 269 draws up to 270.
 		for (int i = fast_angle; i <= angle_max; i += 18)
 		{
-			int num = i + 18;
+			int end_ang = i + 18;
 			// The sin and cos values are divided by 65536 to scale to the radius. Casting to long
 			// keeps the product from overflowing int. Example: 65536 with rx 100 gives 100.
-			int num2 = (int)(gameSystem.cos_get(i) * (long)rx / 65536L);
-			int num3 = (int)(gameSystem.sin_get(i) * (long)ry / 65536L);
-			int num4 = (int)(gameSystem.cos_get(num) * (long)rx / 65536L);
-			int num5 = (int)(gameSystem.sin_get(num) * (long)ry / 65536L);
-			this.drawLinePoly(num2 + cen_x, num3 + cen_y, num4 + cen_x, num5 + cen_y, z, color, flg);
+			int sx = (int)(gameSystem.cos_get(i) * (long)rx / 65536L);
+			int sy = (int)(gameSystem.sin_get(i) * (long)ry / 65536L);
+			int ex = (int)(gameSystem.cos_get(end_ang) * (long)rx / 65536L);
+			int ey = (int)(gameSystem.sin_get(end_ang) * (long)ry / 65536L);
+			this.drawLinePoly(sx + cen_x, sy + cen_y, ex + cen_x, ey + cen_y, z, color, flg);
 		}
 	}
 
@@ -180,48 +180,48 @@ public partial class gameSystem
 	{
 		for (int i = fast_angle; i <= angle_max; i += 18)
 		{
-			int num = i + 18;
-			int num2 = (int)(gameSystem.cos_get(i) * (long)rx / 65536L);
-			int num3 = (int)(gameSystem.sin_get(i) * (long)ry / 65536L);
-			int num4 = (int)(gameSystem.cos_get(num) * (long)rx / 65536L);
-			int num5 = (int)(gameSystem.sin_get(num) * (long)ry / 65536L);
-			this.fillTrianglePoly(num2 + cen_x, num3 + cen_y, num4 + cen_x, num5 + cen_y, cen_x, cen_y, z, color, flg);
+			int end_ang = i + 18;
+			int sx = (int)(gameSystem.cos_get(i) * (long)rx / 65536L);
+			int sy = (int)(gameSystem.sin_get(i) * (long)ry / 65536L);
+			int ex = (int)(gameSystem.cos_get(end_ang) * (long)rx / 65536L);
+			int ey = (int)(gameSystem.sin_get(end_ang) * (long)ry / 65536L);
+			this.fillTrianglePoly(sx + cen_x, sy + cen_y, ex + cen_x, ey + cen_y, cen_x, cen_y, z, color, flg);
 		}
 	}
 
 	private void fillCirclePoly2(int rx, int ry, int cen_x, int cen_y, int z, int col, int col2, float fast_angle, float angle_max, int flg)
 	{
-		int num = col >> 16 & 255;
-		int num2 = col >> 8 & 255;
-		int num3 = col & 255;
-		int num4 = col2 >> 16 & 255;
-		int num5 = col2 >> 8 & 255;
-		int num6 = col2 & 255;
+		int r1 = col >> 16 & 255;
+		int g1 = col >> 8 & 255;
+		int b1 = col & 255;
+		int r2 = col2 >> 16 & 255;
+		int g2 = col2 >> 8 & 255;
+		int b2 = col2 & 255;
 		// Angles are shifted back 90 degrees, and the span is cut into 20 slices, each coloured
 		// one twentieth further from col toward col2. angle_max must exceed fast_angle, because
 		// with equal angles the step is zero and the loop does not advance.
 		fast_angle -= 90f;
 		angle_max -= 90f;
-		float num7 = (angle_max - fast_angle) / 20f;
-		float num8 = fast_angle;
-		int num9 = 0;
-		while (num8 <= angle_max)
+		float ang_step = (angle_max - fast_angle) / 20f;
+		float ang = fast_angle;
+		int slice = 0;
+		while (ang <= angle_max)
 		{
-			float num10 = num8 + num7;
-			if (num10 > angle_max)
+			float end_ang = ang + ang_step;
+			if (end_ang > angle_max)
 			{
-				num10 = angle_max;
+				end_ang = angle_max;
 			}
-			int num11 = num + (num4 - num) * num9 / 20;
-			int num12 = num2 + (num5 - num2) * num9 / 20;
-			int num13 = num3 + (num6 - num3) * num9 / 20;
-			int num14 = (int)(gameSystem.cos_get((int)num8) * (long)rx / 65536L);
-			int num15 = (int)(gameSystem.sin_get((int)num8) * (long)ry / 65536L);
-			int num16 = (int)(gameSystem.cos_get((int)num10) * (long)rx / 65536L);
-			int num17 = (int)(gameSystem.sin_get((int)num10) * (long)ry / 65536L);
-			this.fillTrianglePoly(num14 + cen_x, num15 + cen_y, num16 + cen_x, num17 + cen_y, cen_x, cen_y, z, (num11 << 16) + (num12 << 8) + num13, flg);
-			num8 += num7;
-			num9++;
+			int r = r1 + (r2 - r1) * slice / 20;
+			int g = g1 + (g2 - g1) * slice / 20;
+			int b = b1 + (b2 - b1) * slice / 20;
+			int sx = (int)(gameSystem.cos_get((int)ang) * (long)rx / 65536L);
+			int sy = (int)(gameSystem.sin_get((int)ang) * (long)ry / 65536L);
+			int ex = (int)(gameSystem.cos_get((int)end_ang) * (long)rx / 65536L);
+			int ey = (int)(gameSystem.sin_get((int)end_ang) * (long)ry / 65536L);
+			this.fillTrianglePoly(sx + cen_x, sy + cen_y, ex + cen_x, ey + cen_y, cen_x, cen_y, z, (r << 16) + (g << 8) + b, flg);
+			ang += ang_step;
+			slice++;
 		}
 	}
 
@@ -237,15 +237,15 @@ public partial class gameSystem
 		{
 			rh = h;
 		}
-		int num = rw / 2;
-		int num2 = rh / 2;
-		this.fillRectPoly(x + num, y, z, w - rw, num2, color, flg);
-		this.fillRectPoly(x, y + num2, z, w, h - rh, color, flg);
-		this.fillRectPoly(x + num, y + h - num2, z, w - rw, num2, color, flg);
-		this.fillCirclePoly(num, num2, x + num, y + num2, z, color, 180, 269, flg);
-		this.fillCirclePoly(num, num2, x + w - num, y + num2, z, color, 270, 359, flg);
-		this.fillCirclePoly(num, num2, x + w - num, y + h - num2 - 1, z, color, 0, 89, flg);
-		this.fillCirclePoly(num, num2, x + num, y + h - num2 - 1, z, color, 90, 179, flg);
+		int rx = rw / 2;
+		int ry = rh / 2;
+		this.fillRectPoly(x + rx, y, z, w - rw, ry, color, flg);
+		this.fillRectPoly(x, y + ry, z, w, h - rh, color, flg);
+		this.fillRectPoly(x + rx, y + h - ry, z, w - rw, ry, color, flg);
+		this.fillCirclePoly(rx, ry, x + rx, y + ry, z, color, 180, 269, flg);
+		this.fillCirclePoly(rx, ry, x + w - rx, y + ry, z, color, 270, 359, flg);
+		this.fillCirclePoly(rx, ry, x + w - rx, y + h - ry - 1, z, color, 0, 89, flg);
+		this.fillCirclePoly(rx, ry, x + rx, y + h - ry - 1, z, color, 90, 179, flg);
 	}
 
 	private void i3d_flush(gameSystem.GameLib app)
@@ -273,60 +273,60 @@ public partial class gameSystem
 
 	private void gradation(gameSystem.GameLib app, int x, int y, int w, int h, int col, int col2)
 	{
-		int num = col >> 16 & 255;
-		int num2 = col >> 8 & 255;
-		int num3 = col & 255;
-		int num4 = col2 >> 16 & 255;
-		int num5 = col2 >> 8 & 255;
-		int num6 = col2 & 255;
+		int r1 = col >> 16 & 255;
+		int g1 = col >> 8 & 255;
+		int b1 = col & 255;
+		int r2 = col2 >> 16 & 255;
+		int g2 = col2 >> 8 & 255;
+		int b2 = col2 & 255;
 		// Rows of one colour are merged into a single fillRect instead of one per row. A band is
 		// drawn only from the second colour change on. The last open band is drawn after the loop.
-		int num7 = -1;
-		int num8 = 0;
-		int num9 = 0;
-		int num10 = 0;
+		int last_col = -1;
+		int band_st = 0;
+		int band_len = 0;
+		int chg_cnt = 0;
 		int num11 = 0;
-		int num13;
-		int num12 = num13 = num11;
-		int num14 = num11;
-		int num15 = num11;
+		int end_b;
+		int b = end_b = num11;
+		int g = num11;
+		int r = num11;
 		// h must be at least 2, since each step divides by h - 1; h of 0 draws nothing. Example:
 		// red 0 to 255 over h = 256 gives red 128 at row 128.
 		for (int i = 0; i < h; i++)
 		{
-			num15 = num + (num4 - num) * i / (h - 1);
-			num14 = num2 + (num5 - num2) * i / (h - 1);
-			num13 = (num12 = num3 + (num6 - num3) * i / (h - 1));
-			num9++;
-			if (num7 != (num15 << 16) + (num14 << 8) + num12)
+			r = r1 + (r2 - r1) * i / (h - 1);
+			g = g1 + (g2 - g1) * i / (h - 1);
+			end_b = (b = b1 + (b2 - b1) * i / (h - 1));
+			band_len++;
+			if (last_col != (r << 16) + (g << 8) + b)
 			{
-				if (num10 >= 1)
+				if (chg_cnt >= 1)
 				{
-					if (num7 != -1)
+					if (last_col != -1)
 					{
-						this.__setColor(app, num7);
-						this._fillRect(x, y + num8, w, num9);
+						this.__setColor(app, last_col);
+						this._fillRect(x, y + band_st, w, band_len);
 					}
 					else
 					{
-						this.__setColor(app, (num15 << 16) + (num14 << 8) + num12);
+						this.__setColor(app, (r << 16) + (g << 8) + b);
 						this._drawLine(x, y, x + w - 1, y);
 					}
-					num8 = i + 1;
-					num9 = 0;
-					num10 = 0;
+					band_st = i + 1;
+					band_len = 0;
+					chg_cnt = 0;
 				}
 				else
 				{
-					num10++;
+					chg_cnt++;
 				}
-				num7 = (num15 << 16) + (num14 << 8) + num12;
+				last_col = (r << 16) + (g << 8) + b;
 			}
 		}
-		if (num9 != 0)
+		if (band_len != 0)
 		{
-			this.__setColor(app, (num15 << 16) + (num14 << 8) + num13);
-			this._fillRect(x, y + num8, w, num9);
+			this.__setColor(app, (r << 16) + (g << 8) + end_b);
+			this._fillRect(x, y + band_st, w, band_len);
 		}
 	}
 
@@ -335,56 +335,56 @@ public partial class gameSystem
 	/// </summary>
 	private void gradationV(gameSystem.GameLib app, int x, int y, int w, int h, int col, int col2)
 	{
-		int num = col >> 16 & 255;
-		int num2 = col >> 8 & 255;
-		int num3 = col & 255;
-		int num4 = col2 >> 16 & 255;
-		int num5 = col2 >> 8 & 255;
-		int num6 = col2 & 255;
-		int num7 = -1;
-		int num8 = 0;
-		int num9 = 0;
-		int num10 = 0;
+		int r1 = col >> 16 & 255;
+		int g1 = col >> 8 & 255;
+		int b1 = col & 255;
+		int r2 = col2 >> 16 & 255;
+		int g2 = col2 >> 8 & 255;
+		int b2 = col2 & 255;
+		int last_col = -1;
+		int band_st = 0;
+		int band_len = 0;
+		int chg_cnt = 0;
 		int num11 = 0;
-		int num13;
-		int num12 = num13 = num11;
-		int num14 = num11;
-		int num15 = num11;
+		int end_b;
+		int b = end_b = num11;
+		int g = num11;
+		int r = num11;
 		for (int i = 0; i < w; i++)
 		{
-			num15 = num + (num4 - num) * i / (w - 1);
-			num14 = num2 + (num5 - num2) * i / (w - 1);
-			num13 = (num12 = num3 + (num6 - num3) * i / (w - 1));
-			num9++;
-			if (num7 != (num15 << 16) + (num14 << 8) + num12)
+			r = r1 + (r2 - r1) * i / (w - 1);
+			g = g1 + (g2 - g1) * i / (w - 1);
+			end_b = (b = b1 + (b2 - b1) * i / (w - 1));
+			band_len++;
+			if (last_col != (r << 16) + (g << 8) + b)
 			{
-				if (num10 >= 1)
+				if (chg_cnt >= 1)
 				{
-					if (num7 != -1)
+					if (last_col != -1)
 					{
-						this.__setColor(app, num7);
-						this._fillRect(x + num8, y, num9, h);
+						this.__setColor(app, last_col);
+						this._fillRect(x + band_st, y, band_len, h);
 					}
 					else
 					{
-						this.__setColor(app, (num15 << 16) + (num14 << 8) + num12);
+						this.__setColor(app, (r << 16) + (g << 8) + b);
 						this._drawLine(x, y, x, y + h - 1);
 					}
-					num8 = i + 1;
-					num9 = 0;
-					num10 = 0;
+					band_st = i + 1;
+					band_len = 0;
+					chg_cnt = 0;
 				}
 				else
 				{
-					num10++;
+					chg_cnt++;
 				}
-				num7 = (num15 << 16) + (num14 << 8) + num12;
+				last_col = (r << 16) + (g << 8) + b;
 			}
 		}
-		if (num9 != 0)
+		if (band_len != 0)
 		{
-			this.__setColor(app, (num15 << 16) + (num14 << 8) + num13);
-			this._fillRect(x + num8, y, num9, h);
+			this.__setColor(app, (r << 16) + (g << 8) + end_b);
+			this._fillRect(x + band_st, y, band_len, h);
 		}
 	}
 
@@ -400,25 +400,25 @@ public partial class gameSystem
 
 	private void draw_ptn_key_sub(gameSystem.GameLib app, string str, int x, int y, int w, int h, int key, int idx, int csr, int sel)
 	{
-		int num = 100;
+		int col_par = 100;
 		this.__setColor(app, 16777215);
 		// The cursor highlight (16384) appears only when this button is the cursor and
 		// sys_save[31] is set. A selected button adds 32768 and a grey fill.
 		if (this.icade_active && csr == idx && app.sys_save[31] != 0)
 		{
-			num = this.icade_col_par_get();
+			col_par = this.icade_col_par_get();
 		}
-		int num2 = 1;
+		int win_flg = 1;
 		if (csr == idx && app.sys_save[31] != 0)
 		{
-			num2 |= 16384;
+			win_flg |= 16384;
 		}
 		if (sel != 0)
 		{
-			num2 |= 32768;
+			win_flg |= 32768;
 			this.__setColor(app, 11842740);
 		}
-		this.window_draw3(app, x, y, w, h, num2);
+		this.window_draw3(app, x, y, w, h, win_flg);
 		this.setFont(0, 36);
 		this.drawStringCenter(str, x + w / 2, y + 16 + 2);
 		// Puts back the 26 size font set as the default in golemCanvas.
@@ -564,22 +564,22 @@ public partial class gameSystem
 			// Shifts startGameTime forward by the time spent suspended, so that time does not
 			// count as play. Example: start 1000, suspended at 5000, now 8000: 3000 passed, so
 			// start becomes 4000. A negative gap from a clock going back counts as zero.
-			long num = currentTimeMillis();
-			num -= app.suspendTime;
-			if (num < 0L)
+			long start_tim = currentTimeMillis();
+			start_tim -= app.suspendTime;
+			if (start_tim < 0L)
 			{
-				num = 0L;
+				start_tim = 0L;
 			}
-			num += app.startGameTime;
-			if (num < 0L)
+			start_tim += app.startGameTime;
+			if (start_tim < 0L)
 			{
-				num = app.startGameTime;
-				if (num < 0L)
+				start_tim = app.startGameTime;
+				if (start_tim < 0L)
 				{
-					num = currentTimeMillis();
+					start_tim = currentTimeMillis();
 				}
 			}
-			app.startGameTime = num;
+			app.startGameTime = start_tim;
 			app.suspendTime = 0L;
 			// Clears input gathered around the suspend, so a key held then does not fire on
 			// resume.
