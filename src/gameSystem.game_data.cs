@@ -124,16 +124,16 @@ public partial class gameSystem
 			{
 				draw_gage(app, app.draw_gage_len);
 			}
-			int num = get_str_width(str);
+			int str_w = get_str_width(str);
 			if (i4 != KEY_DIR_12)
 			{
-				int num2 = get_str_width(app.diaSubStr);
-				if (num < num2)
+				int sub_w = get_str_width(app.diaSubStr);
+				if (str_w < sub_w)
 				{
-					num = num2;
+					str_w = sub_w;
 				}
 			}
-			x = (960 - num) / 2;
+			x = (960 - str_w) / 2;
 			__setColor(app, 16777215);
 		}
 		else
@@ -142,21 +142,21 @@ public partial class gameSystem
 			// Switches to the dialog font only to measure the text, then restores the caller's
 			// font size.
 			setFont(0, KEY_DIR_24);
-			int num3 = get_str_width(str);
+			int txt_w = get_str_width(str);
 			int height = 240;
 			int y = 160;
-			int num4 = 800;
+			int win_w = 800;
 			// The box is 800 px wide unless the text is wider. Then it is text width plus 60,
 			// capped at 960; a 920 px text gives 960 and a left edge of 0.
-			if (num4 < num3)
+			if (win_w < txt_w)
 			{
-				num4 = num3 + 60;
-				if (num4 > 960)
+				win_w = txt_w + 60;
+				if (win_w > 960)
 				{
-					num4 = 960;
+					win_w = 960;
 				}
 			}
-			int num5 = (960 - num4) / 2;
+			int win_x = (960 - win_w) / 2;
 			setFont(0, fontSize);
 			if (app.gamPha == KEY_DIR_1)
 			{
@@ -174,16 +174,16 @@ public partial class gameSystem
 			str_canvas_flush();
 			if (app.dialogFlg == 1)
 			{
-				window_draw3(app, num5, y, num4, height, 8);
+				window_draw3(app, win_x, y, win_w, height, 8);
 				// diaTim / 4 % 5 moves the marker down 0 to 4 px, one step every 4 calls.
-				draw_ptn(app, 279, num5 + num4 - 90, y + height - 72 + app.diaTim / 4 % 5);
+				draw_ptn(app, 279, win_x + win_w - 90, y + height - 72 + app.diaTim / 4 % 5);
 				x = 480;
 				last = 1;
 			}
 			else if (app.dialogFlg == 2)
 			{
-				window_draw3(app, num5, y, num4, height, 8);
-				draw_ptn(app, 279, num5 + num4 - 90, y + height - 72 + app.diaTim / 4 % 5);
+				window_draw3(app, win_x, y, win_w, height, 8);
+				draw_ptn(app, 279, win_x + win_w - 90, y + height - 72 + app.diaTim / 4 % 5);
 				x = 480;
 				last = 1;
 				dialog_col = 16711680;
@@ -192,8 +192,8 @@ public partial class gameSystem
 			}
 			else
 			{
-				window_draw3(app, num5, y, num4, height, 8);
-				draw_ptn(app, 279, num5 + num4 - 90, y + height - 72 + app.diaTim / 4 % 5);
+				window_draw3(app, win_x, y, win_w, height, 8);
+				draw_ptn(app, 279, win_x + win_w - 90, y + height - 72 + app.diaTim / 4 % 5);
 				x = 480;
 				last = 1;
 				sys_key_req(KEY_DIR_1, -screen_ofx, -screen_ofy, screen_width, screen_height, 1, 2);
@@ -384,17 +384,17 @@ public partial class gameSystem
 				app.sav_tmp_dat[i][USER_KEY_BUTTON_MAX] = any_buff_sel[140];
 				for (int j = 0; j < 6; j++)
 				{
-					int num = app.sav_tmp_dat[i][8 + j] = any_data[269 + j];
+					int chr_no = app.sav_tmp_dat[i][8 + j] = any_data[269 + j];
 					// Only character indexes 0 to 5 are summarised; other values leave that entry
 					// unfilled.
-					if (num >= 0 && num < 6)
+					if (chr_no >= 0 && chr_no < 6)
 					{
-						app.sav_tmp_dat[i][KEY_DIR_4 + j] = any_data[738 + num];
-						sint_set2(app, app.sav_tmp_dat[i], KEY_DIR_12 + j, 89 + j, sint_get2(app, any_data, 394 + num, 1115 + num));
-						app.sav_tmp_dat[i][KEY_DIR_20 + j] = any_data[410 + num];
-						app.sav_tmp_dat[i][KEY_DIR_28 + j] = any_data[864 + num];
-						sint_set2(app, app.sav_tmp_dat[i], KEY_DIR_SHARP + j, 97 + j, sint_get2(app, any_data, 402 + num, 1123 + num) + sint_get2(app, any_data, 546 + num, 1131 + num) + sint_get2(app, any_data, 722 + num, 1139 + num));
-						app.sav_tmp_dat[i][KEY_DIR_MAX + j] = (short)(any_data[418 + num] + any_data[554 + num] + any_data[730 + num]);
+						app.sav_tmp_dat[i][KEY_DIR_4 + j] = any_data[738 + chr_no];
+						sint_set2(app, app.sav_tmp_dat[i], KEY_DIR_12 + j, 89 + j, sint_get2(app, any_data, 394 + chr_no, 1115 + chr_no));
+						app.sav_tmp_dat[i][KEY_DIR_20 + j] = any_data[410 + chr_no];
+						app.sav_tmp_dat[i][KEY_DIR_28 + j] = any_data[864 + chr_no];
+						sint_set2(app, app.sav_tmp_dat[i], KEY_DIR_SHARP + j, 97 + j, sint_get2(app, any_data, 402 + chr_no, 1123 + chr_no) + sint_get2(app, any_data, 546 + chr_no, 1131 + chr_no) + sint_get2(app, any_data, 722 + chr_no, 1139 + chr_no));
+						app.sav_tmp_dat[i][KEY_DIR_MAX + j] = (short)(any_data[418 + chr_no] + any_data[554 + chr_no] + any_data[730 + chr_no]);
 					}
 				}
 			}
@@ -442,7 +442,7 @@ public partial class gameSystem
 			draw_win_cur_area(app, x, y, 880, 100, col, 0L);
 		}
 		__setColor(app, 16777215);
-		int num = 0;
+		int str_type = 0;
 		if (idx == sel)
 		{
 			if (app.sav_tmp_dat[sel][0] != 0)
@@ -453,12 +453,12 @@ public partial class gameSystem
 					// ends at 954.
 					int i2 = 7 + i * 237;
 					int i3 = 513 + ofy;
-					int num2 = app.sav_tmp_dat[idx][8 + i];
-					if (num2 >= 0)
+					int chr_no = app.sav_tmp_dat[idx][8 + i];
+					if (chr_no >= 0)
 					{
 						draw_ptn_sub2f(app, 65, i2, i3, 236f / get_ptn_width(app, 65), 127f / get_ptn_height(app, 65), 0, 100, 100, 0, 0, 0, 0, 0, 0);
 						app.save_item_chr_idx = (short)i;
-						ply_stat_one_draw(app, i2, i3, num2, 10, 0);
+						ply_stat_one_draw(app, i2, i3, chr_no, 10, 0);
 					}
 					else
 					{
@@ -481,52 +481,52 @@ public partial class gameSystem
 			{
 				__setColor(app, 16776960);
 				setHutiColor(app, 0);
-				num = 4;
+				str_type = 4;
 			}
 			else
 			{
 				__setColor(app, 16777215);
 			}
 		}
-		drawString_sub(app, app.menu_one_page_data[idx], x + 14, y + 9, num);
+		drawString_sub(app, app.menu_one_page_data[idx], x + 14, y + 9, str_type);
 		setFont(0, KEY_DIR_24);
 		if (app.sav_tmp_dat[idx][0] != 0)
 		{
 			if (japan)
 			{
-				drawString_sub(app, map_str[(int)app.sav_tmp_dat[idx][1]], x + 128, y + KEY_DIR_20, num);
+				drawString_sub(app, map_str[(int)app.sav_tmp_dat[idx][1]], x + 128, y + KEY_DIR_20, str_type);
 			}
 			else
 			{
-				drawString_sub(app, e_map_str[(int)app.sav_tmp_dat[idx][1]], x + 128, y + KEY_DIR_20, num);
+				drawString_sub(app, e_map_str[(int)app.sav_tmp_dat[idx][1]], x + 128, y + KEY_DIR_20, str_type);
 			}
 			// Set when variable 90 had nonzero low bits, which clear_save_make arranges by setting
 			// it to 1.
 			if ((app.sav_tmp_dat[idx][0] & 6) != 0)
 			{
-				drawString_sub(app, "◆", x + 128 - KEY_DIR_24, y + KEY_DIR_20, num);
+				drawString_sub(app, "◆", x + 128 - KEY_DIR_24, y + KEY_DIR_20, str_type);
 			}
-			int num3 = opt_dat_idx[14];
+			int opt_idx = opt_dat_idx[14];
 			setFont(0, KEY_DIR_14);
 			if (japan)
 			{
-				drawString_sub(app, opt_dat_str[num3][(int)app.sav_tmp_dat[idx][USER_KEY_BUTTON_MAX]], x + 780 - get_str_width(opt_dat_str[num3][(int)app.sav_tmp_dat[idx][USER_KEY_BUTTON_MAX]]), y + 66, num);
+				drawString_sub(app, opt_dat_str[opt_idx][(int)app.sav_tmp_dat[idx][USER_KEY_BUTTON_MAX]], x + 780 - get_str_width(opt_dat_str[opt_idx][(int)app.sav_tmp_dat[idx][USER_KEY_BUTTON_MAX]]), y + 66, str_type);
 			}
 			else
 			{
-				drawString_sub(app, e_opt_dat_str[num3][(int)app.sav_tmp_dat[idx][USER_KEY_BUTTON_MAX]], x + 780 - get_str_width(e_opt_dat_str[num3][(int)app.sav_tmp_dat[idx][USER_KEY_BUTTON_MAX]]), y + 66, num);
+				drawString_sub(app, e_opt_dat_str[opt_idx][(int)app.sav_tmp_dat[idx][USER_KEY_BUTTON_MAX]], x + 780 - get_str_width(e_opt_dat_str[opt_idx][(int)app.sav_tmp_dat[idx][USER_KEY_BUTTON_MAX]]), y + 66, str_type);
 			}
-			drawString_sub(app, " MODE", x + 780, y + 66, num);
+			drawString_sub(app, " MODE", x + 780, y + 66, str_type);
 		}
 		else
 		{
 			if (japan)
 			{
-				drawString_sub(app, map_str[(int)app.sav_tmp_dat[idx][1]], x + 440, y + KEY_DIR_20, num | 1);
+				drawString_sub(app, map_str[(int)app.sav_tmp_dat[idx][1]], x + 440, y + KEY_DIR_20, str_type | 1);
 			}
 			else
 			{
-				drawString_sub(app, e_map_str[(int)app.sav_tmp_dat[idx][1]], x + 440, y + KEY_DIR_20, num | 1);
+				drawString_sub(app, e_map_str[(int)app.sav_tmp_dat[idx][1]], x + 440, y + KEY_DIR_20, str_type | 1);
 			}
 		}
 		setFont(0, KEY_DIR_14);
@@ -645,13 +645,13 @@ public partial class gameSystem
 			{
 				// worpMap packs the place number in bits 0 to 1 and the map number in bits 2 to 7;
 				// 77 gives place 1, map 19.
-				short num = (short)(app.worpMap & 3);
-				short num2 = (short)(app.worpMap >> 2 & 63);
+				short pla_no = (short)(app.worpMap & 3);
+				short map_no = (short)(app.worpMap >> 2 & 63);
 				worp_char_make_set(app);
 				GSYS.route_ctrl_init(1);
 				zoom_tx = zoom_ty = -1;
 				// Same map and place with no forced reload skips reloading the map.
-				if (app.scr_hensu[299] == (int)num2 && app.scr_hensu[300] == (int)num && app.map_reload_flg == 0)
+				if (app.scr_hensu[299] == (int)map_no && app.scr_hensu[300] == (int)pla_no && app.map_reload_flg == 0)
 				{
 					app.gamPha = KEY_DIR_0;
 					app.niku_reset_cancel_flg = 1;
@@ -660,8 +660,8 @@ public partial class gameSystem
 				else
 				{
 					app.scr_flg[KEY_DIR_3] = 0;
-					app.scr_hensu[299] = (short)num2;
-					app.scr_hensu[300] = (short)num;
+					app.scr_hensu[299] = (short)map_no;
+					app.scr_hensu[300] = (short)pla_no;
 					app.gamPha = 11;
 					app.map_reload_flg = 0;
 					if (app.worp_name_bk != -1)
@@ -697,7 +697,7 @@ public partial class gameSystem
     
     private int msg_game_ctrl(GameLib app)
 	{
-		int num = 1;
+		int ret = 1;
 		// State 2 runs one-time setup for the kind in variable 277, moves to state 3 and falls
 		// through in the same call.
 		switch (app.scr_hensu[276])
@@ -720,7 +720,7 @@ public partial class gameSystem
 				// Kind 7 restores the kind saved by kind 0 or 2 and returns 0; every other path
 				// returns 1.
 				app.scr_hensu[277] = app.bk_HenMsgGamNum;
-				num = 0;
+				ret = 0;
 				break;
 			case 1:
 				shop_menu_make(app, app.scr_hensu[317], 0);
@@ -769,7 +769,7 @@ public partial class gameSystem
 			}
 			break;
 		}
-		return num;
+		return ret;
 	}
     
     private void key_proc(GameLib app)
@@ -808,7 +808,7 @@ public partial class gameSystem
 	
 	private void draw_gage(GameLib app, int len)
     {
-		int num = 280;
+		int bar_y = 280;
 		if (app.dialogFlg == 0)
 		{
 			__setColor(app, 0);
@@ -817,129 +817,129 @@ public partial class gameSystem
 			drawStringCenter("Please wait...", 480, 320);
 		}
 		__setColor(app, 16777215);
-		_fillRect(296, num, 366, 14);
+		_fillRect(296, bar_y, 366, 14);
 		__setColor(app, 0);
-		_fillRect(298, num + 2, 362, 10);
+		_fillRect(298, bar_y + 2, 362, 10);
 		__setColor(app, 255);
 		// Caps the bar at 360 px so it stays inside the 362 px black inner frame.
 		if (len > 360)
 		{
 			len = 360;
 		}
-		_fillRect(300, num + 4, len, 8);
+		_fillRect(300, bar_y + 4, len, 8);
 	}
 	private int mulFX(GameLib app, int a1w, int a2w)
     {
-		int num = a1w * 8;
-		int num2 = a2w * 8;
+		int a1 = a1w * 8;
+		int a2 = a2w * 8;
 		// Splits the scaled second factor into a whole part and its low 8 bits, and scales the
 		// first factor by 8 to keep precision.
-		int num3 = num * (num2 / SYS_KEY_BUTTON_ON);
+		int res = a1 * (a2 / SYS_KEY_BUTTON_ON);
 		// A small negative factor truncates to a whole part of 0. The whole part then becomes -1
 		// times the first factor, because the masked low bits added next are never negative.
-		if (num3 == 0 && num2 < 0)
+		if (res == 0 && a2 < 0)
 		{
-			num3 = num * -1;
+			res = a1 * -1;
 		}
-		num3 += num / KEY_DIR_4 * (num2 & 255) / KEY_DIR_4;
+		res += a1 / KEY_DIR_4 * (a2 & 255) / KEY_DIR_4;
 		// The result is cast to short, so values outside -32768 to 32767 wrap.
-		return (int)((short)(num3 / 8));
+		return (int)((short)(res / 8));
 	}
 	private short sub_deg_get(GameLib app, int x1, int y1, int x2, int y2)
     {
 		// The coordinate differences are squared as long so large values do not overflow int.
-		long num = ((long)x1 - (long)x2) * ((long)x1 - (long)x2);
-		num += ((long)y1 - (long)y2) * ((long)y1 - (long)y2);
-		if (num == 0L)
+		long dis = ((long)x1 - (long)x2) * ((long)x1 - (long)x2);
+		dis += ((long)y1 - (long)y2) * ((long)y1 - (long)y2);
+		if (dis == 0L)
 		{
 			return 0;
 		}
-		num = get_sqrt(app, num);
+		dis = get_sqrt(app, dis);
 		// The sine of the angle, scaled by 65535, is matched against sin90_tbl, which is read at
 		// indexes 0 to 90.
-		int num2 = (int)(((long)y2 - (long)y1) * 65535L / num);
-		int num3 = Mathf.Abs(num2);
-		int num4;
-		for (num4 = 0; num4 < 90; num4++)
+		int sin_val = (int)(((long)y2 - (long)y1) * 65535L / dis);
+		int sin_abs = Mathf.Abs(sin_val);
+		int deg;
+		for (deg = 0; deg < 90; deg++)
 		{
-			if (num3 >= sin90_tbl[num4] && num3 <= sin90_tbl[num4 + 1])
+			if (sin_abs >= sin90_tbl[deg] && sin_abs <= sin90_tbl[deg + 1])
 			{
-				if (num3 - sin90_tbl[num4] > sin90_tbl[num4] - num3)
+				if (sin_abs - sin90_tbl[deg] > sin90_tbl[deg] - sin_abs)
 				{
-					num4++;
+					deg++;
 					break;
 				}
 				break;
 			}
 		}
-		int num5;
+		int ret_deg;
 		// Quadrant mapping into 0 to 359. The x1 <= x2, y1 <= y2 case with a table index of 0
 		// gives 360, which is wrapped to 0 below.
 		if (y1 > y2)
 		{
 			if (x1 < x2)
 			{
-				num5 = num4;
+				ret_deg = deg;
 			}
 			else
 			{
-				num5 = 90 - num4 + 90;
+				ret_deg = 90 - deg + 90;
 			}
 		}
 		else if (x1 > x2)
 		{
-			num5 = num4 + 180;
+			ret_deg = deg + 180;
 		}
 		else
 		{
-			num5 = 90 - num4 + 270;
+			ret_deg = 90 - deg + 270;
 		}
-		if (num5 >= 360)
+		if (ret_deg >= 360)
 		{
-			num5 -= 360;
+			ret_deg -= 360;
 		}
-		return (short)num5;
+		return (short)ret_deg;
 	}
 	private int sub_dis_get(GameLib app, int x1, int y1, int x2, int y2)
     {
-		long num = ((long)x1 - (long)x2) * ((long)x1 - (long)x2);
-		num += ((long)y1 - (long)y2) * ((long)y1 - (long)y2);
-		if (num == 0L)
+		long dis = ((long)x1 - (long)x2) * ((long)x1 - (long)x2);
+		dis += ((long)y1 - (long)y2) * ((long)y1 - (long)y2);
+		if (dis == 0L)
 		{
 			return 0;
 		}
 		// Newton iteration for the integer square root of the squared distance. For (0,0) to
 		// (3,4), 25 goes to 12, 7, 5, 4 and then 5, where it stops with 5.
-		long num2 = num - 1L;
+		long num2 = dis - 1L;
 		if (num2 > 0L)
 		{
-			long num3;
-			long num8;
+			long next_dis;
+			long prev_dis;
 			do
 			{
-				num8 = num;
-				num3 = (num2 / num + num) / 2L;
-				num = num3;
+				prev_dis = dis;
+				next_dis = (num2 / dis + dis) / 2L;
+				dis = next_dis;
 			}
-			while (num8 > num3);
+			while (prev_dis > next_dis);
 		}
-		return (int)num;
+		return (int)dis;
 	}
 	private int sub_dis_get_light(GameLib app, int x1, int y1, int x2, int y2)
     {
-		int num = x2 - x1;
-		if (num < 0)
+		int dx = x2 - x1;
+		if (dx < 0)
 		{
-			num *= -1;
+			dx *= -1;
 		}
-		int num2 = y2 - y1;
-		if (num2 < 0)
+		int dy = y2 - y1;
+		if (dy < 0)
 		{
-			num2 *= -1;
+			dy *= -1;
 		}
 		// Half the Manhattan distance, used as a rough distance: (0,0) to (3,4) gives 3 where
 		// sub_dis_get gives 5.
-		return (num + num2) / 2;
+		return (dx + dy) / 2;
 	}
 	private void sel_ctrl_init(GameLib app, int vec, int sel, int max)
     {
@@ -1002,14 +1002,14 @@ public partial class gameSystem
 				else
 				{
 					// selMax rounded up to a whole number of rows; 7 items in rows of 3 give 9.
-					int num = (app.selMax + (app.selXlen - 1)) / app.selXlen * app.selXlen;
+					int grid_max = (app.selMax + (app.selXlen - 1)) / app.selXlen * app.selXlen;
 					if ((app.joyCnt & 128L) != 0L)
 					{
-						int num2 = app.selNum / app.selXlen;
+						int cur_row = app.selNum / app.selXlen;
 						app.selNum--;
 						// Moving back past a row start wraps to the end of the same row, stepping
 						// back over cells that do not exist in a short last row.
-						if (app.selNum < 0 || app.selNum / app.selXlen != num2)
+						if (app.selNum < 0 || app.selNum / app.selXlen != cur_row)
 						{
 							app.selNum += app.selXlen;
 							while (app.selNum >= app.selMax)
@@ -1020,15 +1020,15 @@ public partial class gameSystem
 					}
 					else if ((app.joyCnt & 64L) != 0L)
 					{
-						int num2 = app.selNum / app.selXlen;
+						int cur_row = app.selNum / app.selXlen;
 						app.selNum++;
-						if (app.selNum / app.selXlen != num2)
+						if (app.selNum / app.selXlen != cur_row)
 						{
 							app.selNum -= app.selXlen;
 						}
 						else if (app.selNum >= app.selMax)
 						{
-							app.selNum = num2 * app.selXlen;
+							app.selNum = cur_row * app.selXlen;
 						}
 					}
 					else if ((app.joyCnt & 8L) != 0L)
@@ -1049,7 +1049,7 @@ public partial class gameSystem
 							// Wraps to the same column in the last row, or the row above it when
 							// that cell is missing. From 1 with 7 items in rows of 3: -2 + 9 = 7,
 							// which is out of range, so 4.
-							app.selNum += num;
+							app.selNum += grid_max;
 							if (app.selNum >= app.selMax)
 							{
 								app.selNum -= app.selXlen;
@@ -1102,11 +1102,11 @@ public partial class gameSystem
     {
     }
     private int initRecordStore(GameLib app) {
-        int num = 0;
+        int ret = 0;
         if (data_idx_load(app, app.any_buff, 0, app.sys_save.Length) > 0)
 		{
-			num = 1;
+			ret = 1;
 		}
-		return num;
+		return ret;
     }
 }
