@@ -350,11 +350,11 @@ public partial class gameSystem
     /// </summary>
     private int target_set_chk(GameLib app, int idx)
     {
-        int num;
+        int i;
         int ret = 0;
-        for (num = 0; num < app.tag_set_idx_max; num++)
+        for (i = 0; i < app.tag_set_idx_max; i++)
         {
-            if (app.btl_tag_set_tbl[num] == idx)
+            if (app.btl_tag_set_tbl[i] == idx)
             {
                 ret = 1;
                 break;
@@ -381,76 +381,76 @@ public partial class gameSystem
         {
             return;
         }
-        int num;
+        int que_pos;
         // The old slot must be read before btl_que_chr_del runs, because the loop below uses it as
         // the frontmost slot allowed.
-        int num2 = que_tbl_pos_get(app, idx);
+        int old_pos = que_tbl_pos_get(app, idx);
         btl_que_chr_del(app, idx);
         // Only the first btl_chr_max - btl_chr_death slots are live; the scan starts at the last
         // of them.
-        for (num = app.btl_chr_max - app.btl_chr_death - 1; num > 0; num--)
+        for (que_pos = app.btl_chr_max - app.btl_chr_death - 1; que_pos > 0; que_pos--)
         {
             // Scanning from the back, each entry whose count is lower than this fighter's shifts
             // one slot later. The fighter lands behind the first entry with an equal or higher
             // count, so the queue runs from highest count to lowest and ties leave the fighter
-            // behind. Stopping at num2 means a re-sort can only keep the fighter in its slot or
+            // behind. Stopping at old_pos means a re-sort can only keep the fighter in its slot or
             // move it later, never ahead of where it stood.
-            if ((app.btl_act_que_time_cnt[idx] <= app.btl_act_que_time_cnt[app.btl_act_que_tbl[num - 1]]) || (num == num2))
+            if ((app.btl_act_que_time_cnt[idx] <= app.btl_act_que_time_cnt[app.btl_act_que_tbl[que_pos - 1]]) || (que_pos == old_pos))
             {
-                app.btl_act_que_tbl[num] = (short)idx;
+                app.btl_act_que_tbl[que_pos] = (short)idx;
                 break;
             }
-            app.btl_act_que_tbl[num] = app.btl_act_que_tbl[num - 1];
+            app.btl_act_que_tbl[que_pos] = app.btl_act_que_tbl[que_pos - 1];
         }
     }
 
     private void rand_ijyou_set(GameLib app, int idx)
     {
-        int num;
-        int num2;
-        int num3;
-        int num4;
-        int num5;
+        int chr_idx;
+        int ijyou_no;
+        int free_idx;
+        int chr_end;
+        int ijyou_max;
         // One flag per ailment, shared by every fighter in the loop, so each ailment is handed out
         // once per call before any repeats. Example: six living fighters get four different
-        // ailments in random order, and the fifth and sixth both get the first one, because num2
+        // ailments in random order, and the fifth and sixth both get the first one, because ijyou_no
         // falls back to 0 once all flags are cleared.
         int[] numArray = new int[] { 1,1,1,1 };
 
-        num = 0;
-        num4 = app.btl_ply_max;
+        chr_idx = 0;
+        chr_end = app.btl_ply_max;
         // idx >= 0 treats one fighter, -2 treats every enemy slot, and any other negative value
         // treats every player slot.
         if (idx >= 0)
         {
-            num = idx;
-            num4 = idx + 1;
+            chr_idx = idx;
+            chr_end = idx + 1;
         }
         else if (idx == -2)
         {
-            num = app.btl_ply_max;
-            num4 = app.btl_chr_max;
+            chr_idx = app.btl_ply_max;
+            chr_end = app.btl_chr_max;
         }
-        num5 = numArray.Length;
-        for (; num < num4; num++)
+        ijyou_max = numArray.Length;
+        for (; chr_idx < chr_end; chr_idx++)
         {
-            if (app.btl_chr_hp[num] <= 0)
+            if (app.btl_chr_hp[chr_idx] <= 0)
             {
                 continue;
             }
-            num3 = 0;
-            while (num3 < num5)
+            free_idx = 0;
+            while (free_idx < ijyou_max)
             {
-                if (numArray[num3] != 0)
+                if (numArray[free_idx] != 0)
                 {
                     break;
                 }
-                num3++;
+                free_idx++;
             }
 
-            if (num3 == num5)
+            if (free_idx == ijyou_max)
             {
-                num2 = 0;
+                ijyou_no = 0;
             }
             else
             {
@@ -458,10 +458,10 @@ public partial class gameSystem
                 // one flag is set, so the loop ends.
                 while(true)
                 {
-                    num2 = srnd(app) % num5;
-                    if (numArray[num2] != 0)
+                    ijyou_no = srnd(app) % ijyou_max;
+                    if (numArray[ijyou_no] != 0)
                     {
-                        numArray[num2] = 0;
+                        numArray[ijyou_no] = 0;
                         break;
                     }
                 }
@@ -470,38 +470,38 @@ public partial class gameSystem
             // btl_status_set reports success through attack_hit_flg, so it is cleared first and
             // the counter starts only when the ailment took.
             app.attack_hit_flg = false;
-            if (num2 == 0)
+            if (ijyou_no == 0)
             {
-                btl_status_set(app, num, 9, 100);
+                btl_status_set(app, chr_idx, 9, 100);
                 if (app.attack_hit_flg)
                 {
-                    stat_counter_set(app, num, 1, 3, 5);
+                    stat_counter_set(app, chr_idx, 1, 3, 5);
                 }
             }
-            else if (num2 == 1)
+            else if (ijyou_no == 1)
             {
-                btl_status_set(app, num, 10, 100);
+                btl_status_set(app, chr_idx, 10, 100);
                 if (app.attack_hit_flg)
                 {
-                    stat_counter_set(app, num, 2, 3, 5);
+                    stat_counter_set(app, chr_idx, 2, 3, 5);
                 }
             }
-            else if (num2 == 2)
+            else if (ijyou_no == 2)
             {
-                btl_status_set(app, num, 11, 100);
+                btl_status_set(app, chr_idx, 11, 100);
                 if (app.attack_hit_flg)
                 {
-                    stat_counter_set(app, num, 4, 3, 5);
+                    stat_counter_set(app, chr_idx, 4, 3, 5);
                     // Only this ailment also sets bit 0x40000 in btl_chr_flg.
-                    app.btl_chr_flg[num] |= 0x40000;
+                    app.btl_chr_flg[chr_idx] |= 0x40000;
                 }
             }
-            else if (num2 == 3)
+            else if (ijyou_no == 3)
             {
-                btl_status_set(app, num, 0xc, 100);
+                btl_status_set(app, chr_idx, 0xc, 100);
                 if (app.attack_hit_flg)
                 {
-                    stat_counter_set(app, num, 6, 3, 5);
+                    stat_counter_set(app, chr_idx, 6, 3, 5);
                 }
             }
         }
@@ -571,18 +571,18 @@ public partial class gameSystem
 
     private void btl_msg_log_draw(GameLib app)
     {
-        int num;
-        int num2 = 0;
+        int line_ofy;
+        int bg_h = 0;
         // The background grows 38 (0x26) pixels per visible line, so two lines give 76.
         if ((app.btl_msg_log_time != 0) || (app.btl_msg_log_time2 != 0))
         {
             if (app.btl_msg_log_time != 0)
             {
-                num2 += 0x26;
+                bg_h += 0x26;
             }
             if (app.btl_msg_log_time2 != 0)
             {
-                num2 += 0x26;
+                bg_h += 0x26;
             }
 
             // setColor changes req_col2, so it is saved and restored around the fills.
@@ -591,9 +591,9 @@ public partial class gameSystem
             // A solid band from x 280 to 680 at alpha 70, with 140-pixel fades on each side:
             // 140-280 rises from 0 and 680-820 falls to 0. Text is centred at 480, the middle of
             // 140-820.
-            fillRect_half(0x118, 0 - screen_ofy, 400, num2, 0x46);
-            fillRectGradationRGB(0x8c, 0 - screen_ofy, 0x8c, num2, 0, 0, 0, 70, 1);
-            fillRectGradationRGB(0x2a8, 0 - screen_ofy, 0x8c, num2, 0, 0, 70, 0, 1);
+            fillRect_half(0x118, 0 - screen_ofy, 400, bg_h, 0x46);
+            fillRectGradationRGB(0x8c, 0 - screen_ofy, 0x8c, bg_h, 0, 0, 0, 70, 1);
+            fillRectGradationRGB(0x2a8, 0 - screen_ofy, 0x8c, bg_h, 0, 0, 70, 0, 1);
             req_col2 = old_col;
         }
         if (app.btl_msg_log_time != 0)
@@ -603,20 +603,20 @@ public partial class gameSystem
             {
                 __setColor(app, 0xffff00);
             }
-            num = 0;
-            _code_drawString2(app, app.btl_msg_log_tbl, (-screen_ofx + 480) + disp_size_ofs, (0 - screen_ofy) + 2 + num, 0, 1, 0);
+            line_ofy = 0;
+            _code_drawString2(app, app.btl_msg_log_tbl, (-screen_ofx + 480) + disp_size_ofs, (0 - screen_ofy) + 2 + line_ofy, 0, 1, 0);
         }
         if (app.btl_msg_log_time2 != 0)
         {
-            num = 0;
+            line_ofy = 0;
             // The second line drops 38 pixels only when the top line is shown; on its own it takes
             // the top slot.
             if (app.btl_msg_log_time != 0)
             {
-                num = 0x26;
+                line_ofy = 0x26;
             }
             __setColor(app, 0xffffff);
-            _code_drawString2(app, app.btl_msg_log_tbl2, (-screen_ofx + 480) + disp_size_ofs, (0 - screen_ofy) + 2 + num, 0, 1, 0);
+            _code_drawString2(app, app.btl_msg_log_tbl2, (-screen_ofx + 480) + disp_size_ofs, (0 - screen_ofy) + 2 + line_ofy, 0, 1, 0);
         }
     }
 
@@ -642,7 +642,7 @@ public partial class gameSystem
     /// </summary>
     private void fast_tag_set_sub(GameLib app, int mode, int sel_mode, int target)
     {
-        int num = 0;
+        int tag_idx = 0;
         btl_target_reset(app);
         app.area_check = 0;
 
@@ -659,57 +659,57 @@ public partial class gameSystem
                         app.selUse = app.btl_act_que_tbl[0];
                         break;
                     }
-                    if ((num >= 0) && ((app.btl_chr_flg[num] & 0x1080000) == 0))
+                    if ((tag_idx >= 0) && ((app.btl_chr_flg[tag_idx] & 0x1080000) == 0))
                     {
                         // Items whose column 2 is 25 or 26, and skills whose column 8 is 20, look
                         // for a fighter at 0 HP or below instead of a living one.
                         if ((app.btl_com_dat == 3) && ((item_dat_tbl[app.have_item_list[app.itemIdx]][2] == 25) || (item_dat_tbl[app.have_item_list[app.itemIdx]][2] == 26)))
                         {
-                            if (app.btl_chr_hp[num] <= 0)
+                            if (app.btl_chr_hp[tag_idx] <= 0)
                             {
-                                app.selUse = num;
+                                app.selUse = tag_idx;
                                 break;
                             }
                         }
                         else if ((app.btl_com_dat == 2) && (skill_data_tbl[app.skillIdxSta][8] == 20))
                         {
-                            if (app.btl_chr_hp[num] <= 0)
+                            if (app.btl_chr_hp[tag_idx] <= 0)
                             {
-                                app.selUse = num;
+                                app.selUse = tag_idx;
                                 break;
                             }
                         }
-                        else if (app.btl_chr_hp[num] > 0)
+                        else if (app.btl_chr_hp[tag_idx] > 0)
                         {
                             // Targets 4, 5 and 6 accept only fighters with btl_chr_pos 0.
                             if ((target == 4) || (target == 6) || (target == 5))
                             {
-                                if (app.btl_chr_pos[num] == 0)
+                                if (app.btl_chr_pos[tag_idx] == 0)
                                 {
-                                    app.selUse = num;
+                                    app.selUse = tag_idx;
                                     break;
                                 }
                             }
                             else
                             {
-                                app.selUse = num;
+                                app.selUse = tag_idx;
                                 break;
                             }
                         }
                     }
 
-                    num++;
+                    tag_idx++;
                     // Past the last player, fall back to the first living player without the
                     // 0x1080000 flags. This fallback ignores the 0-HP and btl_chr_pos rules, and
                     // if nobody qualifies, selUse keeps its old value.
-                    if (num >= app.btl_ply_max)
+                    if (tag_idx >= app.btl_ply_max)
                     {
-                        num = 0;
-                        for (num = 0; num < app.btl_ply_max; num++)
+                        tag_idx = 0;
+                        for (tag_idx = 0; tag_idx < app.btl_ply_max; tag_idx++)
                         {
-                            if ((app.btl_chr_hp[num] > 0) && ((app.btl_chr_flg[num] & 0x1080000) == 0))
+                            if ((app.btl_chr_hp[tag_idx] > 0) && ((app.btl_chr_flg[tag_idx] & 0x1080000) == 0))
                             {
-                                app.selUse = num;
+                                app.selUse = tag_idx;
                                 break;
                             }
                         }
@@ -737,80 +737,80 @@ public partial class gameSystem
         {
             if (sel_mode == 0)
             {
-                int num2 = 4;
-                int num3 = -1;
+                int area_no = 4;
+                int emy_idx = -1;
                 // Find the first area from 4 to 10 that holds an enemy; if none does, start from
                 // the first enemy slot.
                 do 
                 {
-                    num3 = area_emy_idx_get(app, num2);
-                    num2++;
-                    if (num2 > 10)
+                    emy_idx = area_emy_idx_get(app, area_no);
+                    area_no++;
+                    if (area_no > 10)
                     {
-                        num2 = 4;
-                        num3 = app.btl_ply_max;
+                        area_no = 4;
+                        emy_idx = app.btl_ply_max;
                         break;
                     }
-                } while (num3 == -1);
+                } while (emy_idx == -1);
 
-                num = target_reset(app, num3, 0) - app.btl_ply_max;
+                tag_idx = target_reset(app, emy_idx, 0) - app.btl_ply_max;
 
                 while (true)
                 {
-                    if (num2 > 10)
+                    if (area_no > 10)
                     {
-                        num = 0;
+                        tag_idx = 0;
                         break;
                     }
 
-                    if (num >= 0)
+                    if (tag_idx >= 0)
                     {
-                        if ((app.btl_chr_hp[num + app.btl_ply_max] > 0) && ((app.btl_chr_flg[num + app.btl_ply_max] & 0x20000) == 0))
+                        if ((app.btl_chr_hp[tag_idx + app.btl_ply_max] > 0) && ((app.btl_chr_flg[tag_idx + app.btl_ply_max] & 0x20000) == 0))
                         {
                             if (app.kibako_open_flg)
                             {
                                 // While kibako_open_flg is set, the enemy at kibako_idx is never
                                 // picked.
-                                if (app.kibako_idx != (num + app.btl_ply_max))
+                                if (app.kibako_idx != (tag_idx + app.btl_ply_max))
                                 {
                                     // Enemies at pos 0, or of size 2, 4 or 6, are always
                                     // selectable; enemies at pos 1 only for targets other than 4,
                                     // 5 and 6.
-                                    if ((app.btl_chr_pos[num + app.btl_ply_max] == 0) || (app.btl_chr_size[num + app.btl_ply_max] == 4) || (app.btl_chr_size[num + app.btl_ply_max] == 6) || (app.btl_chr_size[num + app.btl_ply_max] == 2))
+                                    if ((app.btl_chr_pos[tag_idx + app.btl_ply_max] == 0) || (app.btl_chr_size[tag_idx + app.btl_ply_max] == 4) || (app.btl_chr_size[tag_idx + app.btl_ply_max] == 6) || (app.btl_chr_size[tag_idx + app.btl_ply_max] == 2))
                                     {
-                                        app.selUse = (sbyte)num;
+                                        app.selUse = (sbyte)tag_idx;
                                         break;
                                     }
                                     if ((target != 4) && (target != 6) && (target != 5))
                                     {
-                                        if (app.btl_chr_pos[num + app.btl_ply_max] == 1)
+                                        if (app.btl_chr_pos[tag_idx + app.btl_ply_max] == 1)
                                         {
-                                            app.selUse = (sbyte)num;
+                                            app.selUse = (sbyte)tag_idx;
                                             break;
                                         }
                                     }
                                 }
                             }
-                            else if ((app.btl_chr_pos[num + app.btl_ply_max] == 0) || (app.btl_chr_size[num + app.btl_ply_max] == 4) || (app.btl_chr_size[num + app.btl_ply_max] == 6) || (app.btl_chr_size[num + app.btl_ply_max] == 2))
+                            else if ((app.btl_chr_pos[tag_idx + app.btl_ply_max] == 0) || (app.btl_chr_size[tag_idx + app.btl_ply_max] == 4) || (app.btl_chr_size[tag_idx + app.btl_ply_max] == 6) || (app.btl_chr_size[tag_idx + app.btl_ply_max] == 2))
                             {
-                                app.selUse = (sbyte)num;
+                                app.selUse = (sbyte)tag_idx;
                                 break;
                             }
                             else if ((target != 4) && (target != 6) && (target != 5))
                             {
-                                if (app.btl_chr_pos[num + app.btl_ply_max] == 1)
+                                if (app.btl_chr_pos[tag_idx + app.btl_ply_max] == 1)
                                 {
-                                    app.selUse = (sbyte)num;
+                                    app.selUse = (sbyte)tag_idx;
                                     break;
                                 }
                             }
                         }
                     }
 
-                    // Move to the next area's enemy; a negative num is skipped by the check above.
-                    num3 = area_emy_idx_get(app, num2);
-                    num = num3 - app.btl_ply_max;
-                    num2 = (int)(num2 + 1);
+                    // Move to the next area's enemy; a negative tag_idx is skipped by the check above.
+                    emy_idx = area_emy_idx_get(app, area_no);
+                    tag_idx = emy_idx - app.btl_ply_max;
+                    area_no = (int)(area_no + 1);
                 }
             }
 
@@ -826,7 +826,7 @@ public partial class gameSystem
     /// </summary>
     private void tag_sel_draw(GameLib app)
     {
-        int num;
+        int emy_idx;
         switch (app.btl_pha)
         {
         case 6:
@@ -846,45 +846,45 @@ public partial class gameSystem
             btl_chr_icade_reset(app);
             if (app.btl_com_dat == 3)
             {
-                num = app.btl_ply_max;
-                for (; num < app.btl_chr_max; num++)
+                emy_idx = app.btl_ply_max;
+                for (; emy_idx < app.btl_chr_max; emy_idx++)
                 {
                     // In phase 7, enemies this command cannot reach are dimmed to 20% of their
                     // colour. For targets 4-6, these are enemies at pos 1 unless of size 2, 4 or
                     // 6; for com_dat 1, enemies where btl_atk_chk returns 0.
-                    if ((((app.btl_chr_size[num] != 4) && (app.btl_chr_size[num] != 6)) && (app.btl_chr_size[num] != 2)) && ((item_effect_no_tbl[app.have_item_list[app.itemIdx]][1] >= 4) && (item_effect_no_tbl[app.have_item_list[app.itemIdx]][1] <= 6)) && (app.btl_chr_pos[num] == 1))
+                    if ((((app.btl_chr_size[emy_idx] != 4) && (app.btl_chr_size[emy_idx] != 6)) && (app.btl_chr_size[emy_idx] != 2)) && ((item_effect_no_tbl[app.have_item_list[app.itemIdx]][1] >= 4) && (item_effect_no_tbl[app.have_item_list[app.itemIdx]][1] <= 6)) && (app.btl_chr_pos[emy_idx] == 1))
                     {
                         // For these monsters (column 19 bit 0x100, number 130 or more, before
                         // takara_op_end), draw slot btl_ply_max + 5 is tinted with the same colour
                         // so both stay in step.
-                        if (((app.monster_dat_tbl[num - app.btl_ply_max][19] & 0x100) != 0) && (app.btl_emy_no[num - app.btl_ply_max] >= 130) && !app.takara_op_end)
+                        if (((app.monster_dat_tbl[emy_idx - app.btl_ply_max][19] & 0x100) != 0) && (app.btl_emy_no[emy_idx - app.btl_ply_max] >= 130) && !app.takara_op_end)
                         {
-                            g3d_col_set_chr_sub(app, app.btl_ply_max + 5, app.btl_chr_col[num, 0] * 0.2f, app.btl_chr_col[num, 1] * 0.2f, app.btl_chr_col[num, 2] * 0.2f, app.btl_chr_alpha_now[num], 0, num);
+                            g3d_col_set_chr_sub(app, app.btl_ply_max + 5, app.btl_chr_col[emy_idx, 0] * 0.2f, app.btl_chr_col[emy_idx, 1] * 0.2f, app.btl_chr_col[emy_idx, 2] * 0.2f, app.btl_chr_alpha_now[emy_idx], 0, emy_idx);
                         }
-                        g3d_col_set_chr(app, num, app.btl_chr_col[num, 0] * 0.2f, app.btl_chr_col[num, 1] * 0.2f, app.btl_chr_col[num, 2] * 0.2f, app.btl_chr_alpha_now[num], 0);
+                        g3d_col_set_chr(app, emy_idx, app.btl_chr_col[emy_idx, 0] * 0.2f, app.btl_chr_col[emy_idx, 1] * 0.2f, app.btl_chr_col[emy_idx, 2] * 0.2f, app.btl_chr_alpha_now[emy_idx], 0);
                     }
                 }
                 skl_target_set(app, app.selUse + app.btl_ply_max, item_effect_no_tbl[app.have_item_list[app.itemIdx]][1]);
             }
             else
             {
-                num = app.btl_ply_max;
-                for (; num < app.btl_chr_max; num++)
+                emy_idx = app.btl_ply_max;
+                for (; emy_idx < app.btl_chr_max; emy_idx++)
                 {
-                    if (  (app.btl_com_dat == 1 && btl_atk_chk(app, num) == 0)
+                    if (  (app.btl_com_dat == 1 && btl_atk_chk(app, emy_idx) == 0)
                         || (app.btl_com_dat != 1
-                            && app.btl_chr_size[num] != 4
-                            && app.btl_chr_size[num] != 6
-                            && app.btl_chr_size[num] != 2
+                            && app.btl_chr_size[emy_idx] != 4
+                            && app.btl_chr_size[emy_idx] != 6
+                            && app.btl_chr_size[emy_idx] != 2
                             && skill_data_tbl[app.skillIdxSta][3] >= 4
                             && skill_data_tbl[app.skillIdxSta][3] <= 6 
-                            && app.btl_chr_pos[num] == 1) )
+                            && app.btl_chr_pos[emy_idx] == 1) )
                     {
-                        if (((app.monster_dat_tbl[num - app.btl_ply_max][19] & 0x100) != 0) && (app.btl_emy_no[num - app.btl_ply_max] >= 130) && !app.takara_op_end)
+                        if (((app.monster_dat_tbl[emy_idx - app.btl_ply_max][19] & 0x100) != 0) && (app.btl_emy_no[emy_idx - app.btl_ply_max] >= 130) && !app.takara_op_end)
                         {
-                            g3d_col_set_chr_sub(app, app.btl_ply_max + 5, app.btl_chr_col[num, 0] * 0.2f, app.btl_chr_col[num, 1] * 0.2f, app.btl_chr_col[num, 2] * 0.2f, app.btl_chr_alpha_now[num], 0, num);
+                            g3d_col_set_chr_sub(app, app.btl_ply_max + 5, app.btl_chr_col[emy_idx, 0] * 0.2f, app.btl_chr_col[emy_idx, 1] * 0.2f, app.btl_chr_col[emy_idx, 2] * 0.2f, app.btl_chr_alpha_now[emy_idx], 0, emy_idx);
                         }
-                        g3d_col_set_chr(app, num, app.btl_chr_col[num, 0] * 0.2f, app.btl_chr_col[num, 1] * 0.2f, app.btl_chr_col[num, 2] * 0.2f, app.btl_chr_alpha_now[num], 0);
+                        g3d_col_set_chr(app, emy_idx, app.btl_chr_col[emy_idx, 0] * 0.2f, app.btl_chr_col[emy_idx, 1] * 0.2f, app.btl_chr_col[emy_idx, 2] * 0.2f, app.btl_chr_alpha_now[emy_idx], 0);
                     }
                 }
                 skl_target_set(app, app.selUse + app.btl_ply_max, skill_data_tbl[app.skillIdxSta][3]);
@@ -902,12 +902,12 @@ public partial class gameSystem
 
     private void tag_area_draw_sub(GameLib app)
     {
-        int num;
-        for (num = 0; num < app.tag_set_idx_max; num++)
+        int i;
+        for (i = 0; i < app.tag_set_idx_max; i++)
         {
-            if (app.btl_tag_set_tbl[num] != -1)
+            if (app.btl_tag_set_tbl[i] != -1)
             {
-                tag_area_draw(app, app.btl_tag_set_tbl[num]);
+                tag_area_draw(app, app.btl_tag_set_tbl[i]);
             }
         }
     }
@@ -918,16 +918,16 @@ public partial class gameSystem
     /// </summary>
     private void btl_chr_icade_reset(GameLib app)
     {
-        int num;
-        for (num = 0; num < app.btl_chr_max; num++)
+        int chr_idx;
+        for (chr_idx = 0; chr_idx < app.btl_chr_max; chr_idx++)
         {
-            if ((app.btl_short_cut_num < 16) || (num < app.btl_ply_max))
+            if ((app.btl_short_cut_num < 16) || (chr_idx < app.btl_ply_max))
             {
-                if ((num >= app.btl_ply_max) && ((app.monster_dat_tbl[num - app.btl_ply_max][19] & 0x100) != 0) && (app.btl_emy_no[num - app.btl_ply_max] >= 130) && !app.takara_op_end)
+                if ((chr_idx >= app.btl_ply_max) && ((app.monster_dat_tbl[chr_idx - app.btl_ply_max][19] & 0x100) != 0) && (app.btl_emy_no[chr_idx - app.btl_ply_max] >= 130) && !app.takara_op_end)
                 {
-                    g3d_col_set_chr_sub(app, app.btl_ply_max + 5, app.btl_chr_col[num, 0], app.btl_chr_col[num, 1], app.btl_chr_col[num, 2], app.btl_chr_alpha_now[num], 0, num);
+                    g3d_col_set_chr_sub(app, app.btl_ply_max + 5, app.btl_chr_col[chr_idx, 0], app.btl_chr_col[chr_idx, 1], app.btl_chr_col[chr_idx, 2], app.btl_chr_alpha_now[chr_idx], 0, chr_idx);
                 }
-                g3d_col_set_chr(app, num, app.btl_chr_col[num, 0], app.btl_chr_col[num, 1], app.btl_chr_col[num, 2], app.btl_chr_alpha_now[num], 0);
+                g3d_col_set_chr(app, chr_idx, app.btl_chr_col[chr_idx, 0], app.btl_chr_col[chr_idx, 1], app.btl_chr_col[chr_idx, 2], app.btl_chr_alpha_now[chr_idx], 0);
             }
         }
     }
@@ -1006,16 +1006,16 @@ public partial class gameSystem
 
             // Highlight brightness is full colour unless sys_save[31] is set; then it scales by
             // the icade_col_par_get percent, so 150 gives 1.5 times.
-            float num5 = 1f;
+            float col_rate = 1f;
             if (app.sys_save[31] != 0)
             {
-                num5 = icade_col_par_get() / 100f;
+                col_rate = icade_col_par_get() / 100f;
             }
             if ((idx >= app.btl_ply_max) && ((app.monster_dat_tbl[idx - app.btl_ply_max][19] & 0x100) != 0) && (app.btl_emy_no[idx - app.btl_ply_max] >= 130) && !app.takara_op_end)
             {
-                g3d_col_set_chr_sub(app, app.btl_ply_max + 5, app.btl_chr_col[idx, 0] * num5, app.btl_chr_col[idx, 1] * num5, app.btl_chr_col[idx, 2] * num5, app.btl_chr_alpha_now[idx], 0, idx);
+                g3d_col_set_chr_sub(app, app.btl_ply_max + 5, app.btl_chr_col[idx, 0] * col_rate, app.btl_chr_col[idx, 1] * col_rate, app.btl_chr_col[idx, 2] * col_rate, app.btl_chr_alpha_now[idx], 0, idx);
             }
-            g3d_col_set_chr(app, idx, app.btl_chr_col[idx, 0] * num5, app.btl_chr_col[idx, 1] * num5, app.btl_chr_col[idx, 2] * num5, app.btl_chr_alpha_now[idx], 0);
+            g3d_col_set_chr(app, idx, app.btl_chr_col[idx, 0] * col_rate, app.btl_chr_col[idx, 1] * col_rate, app.btl_chr_col[idx, 2] * col_rate, app.btl_chr_alpha_now[idx], 0);
         }
         set_draw_ofs(screen_ofx, screen_ofy);
     }
@@ -1025,14 +1025,14 @@ public partial class gameSystem
     /// </summary>
     private int mon_zoku_idx_get(int zoku)
     {
-        int num;
-        int num2;
+        int i;
+        int list_len;
         int ret = 0;
-        for (num2 = mon_zoku_list.Length, num = 0; num < num2; num++)
+        for (list_len = mon_zoku_list.Length, i = 0; i < list_len; i++)
         {
-            if (zoku == mon_zoku_list[num])
+            if (zoku == mon_zoku_list[i])
             {
-                ret = num;
+                ret = i;
                 break;
             }
         }
@@ -1041,19 +1041,19 @@ public partial class gameSystem
 
     private void stat_emy_hp_draw(GameLib app, int num, int num_max, int zoku, int x, int y, int idx)
     {
-        int num2 = 0x19;
+        int gage_ofx = 0x19;
 
         // With a zoku, its icon uses pattern 0xea + index - 1 and the gauge moves 25 right to
         // clear it. Without one, the gauge moves only 12 (25 >> 1).
         if (zoku != 0)
         {
-            int num3 = mon_zoku_idx_get(zoku);
-            draw_ptn_sub(app, 0xea + (num3 - 1), x, y - 7, 0x4b, 0x4b, 0);
-            stat_gage_draw2(app, num, num_max, x + num2, y, 0);
+            int zoku_idx = mon_zoku_idx_get(zoku);
+            draw_ptn_sub(app, 0xea + (zoku_idx - 1), x, y - 7, 0x4b, 0x4b, 0);
+            stat_gage_draw2(app, num, num_max, x + gage_ofx, y, 0);
         }
         else
         {
-            stat_gage_draw2(app, num, num_max, x + (num2 >> 1), y, 0);
+            stat_gage_draw2(app, num, num_max, x + (gage_ofx >> 1), y, 0);
         }
     }
 
@@ -1063,7 +1063,7 @@ public partial class gameSystem
     /// </summary>
     private void emy_hp_bar_draw(GameLib app, int idx, int x, int y)
     {
-        int num = 10;
+        int up_ofs = 10;
         x -= 0x37;
         int h = (int)btl_mon_tap_aera_ofs_tbl[app.btl_chr_img_no[idx]][3];
         if (app.btl_chr_scale[idx, 0] <= 1f)
@@ -1078,7 +1078,7 @@ public partial class gameSystem
         {
             // Example: scaleY 1.5, height 100 and column 3 of 20 give 30, plus the pos_ofsz lift,
             // plus 10.
-            y = y - (int)((app.btl_chr_scale[idx, 1] - 1f) * (app.btl_chr_height[idx] + h)) / 2 - (int)(app.btl_chr_pos_ofsz[idx] * 90) - num;
+            y = y - (int)((app.btl_chr_scale[idx, 1] - 1f) * (app.btl_chr_height[idx] + h)) / 2 - (int)(app.btl_chr_pos_ofsz[idx] * 90) - up_ofs;
             if ((app.btl_chr_flg2[idx] & 0x400000) != 0)
             {
                 y += btl_mon_tap_aera_ofs_tbl[app.btl_chr_img_no[idx]][4];
