@@ -12,11 +12,11 @@ public partial class gameSystem
 
 	private void dam_draw(GameLib app)
 	{
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
-		int num4 = 0;
-		int num5 = 0;
+		int dam_x = 0;
+		int dam_y = 0;
+		int keta = 0;
+		int dam_val = 0;
+		int multi_ofx = 0;
 		app.draw_dam_num_chk = false;
 		for (int i = 0; i < app.dam_req_idx_max; i++)
 		{
@@ -45,20 +45,20 @@ public partial class gameSystem
 				}
 				else
 				{
-					num = pos_x_get(app, app.req_dam_tbl[i][0], app.btl_chr_cen_x[app.req_dam_tbl[i][0]]) + shared_data.btl_scr_ofs_x - screen_ofx;
-					num2 = pos_y_get(app, app.req_dam_tbl[i][0], app.btl_chr_down_y[app.req_dam_tbl[i][0]]) - ((int)((float)app.btl_chr_height[app.req_dam_tbl[i][0]] * app.btl_chr_scale[app.req_dam_tbl[i][0], 0]) >> 1);
+					dam_x = pos_x_get(app, app.req_dam_tbl[i][0], app.btl_chr_cen_x[app.req_dam_tbl[i][0]]) + shared_data.btl_scr_ofs_x - screen_ofx;
+					dam_y = pos_y_get(app, app.req_dam_tbl[i][0], app.btl_chr_down_y[app.req_dam_tbl[i][0]]) - ((int)((float)app.btl_chr_height[app.req_dam_tbl[i][0]] * app.btl_chr_scale[app.req_dam_tbl[i][0], 0]) >> 1);
 					if ((app.btl_chr_flg2[app.req_dam_tbl[i][0]] & 0x2000000) != 0)
 					{
-						num2 = pos_y_get(app, app.req_dam_tbl[i][0], app.btl_chr_down_y[app.req_dam_tbl[i][0]]) - (app.btl_chr_height[app.req_dam_tbl[i][0]] >> 1);
+						dam_y = pos_y_get(app, app.req_dam_tbl[i][0], app.btl_chr_down_y[app.req_dam_tbl[i][0]]) - (app.btl_chr_height[app.req_dam_tbl[i][0]] >> 1);
 					}
 					if (app.req_dam_tbl[i][0] >= app.btl_ply_max && (app.monster_dat_tbl[app.req_dam_tbl[i][0] - app.btl_ply_max][1] == 4 || app.monster_dat_tbl[app.req_dam_tbl[i][0] - app.btl_ply_max][1] == 6) && (app.btl_chr_flg2[app.req_dam_tbl[i][0]] & 0x400000) != 0)
 					{
-						num2 += app.btl_chr_height[app.req_dam_tbl[i][0]];
+						dam_y += app.btl_chr_height[app.req_dam_tbl[i][0]];
 					}
-					num4 = app.req_dam_tbl_num[i];
-					if (num4 < 0)
+					dam_val = app.req_dam_tbl_num[i];
+					if (dam_val < 0)
 					{
-						num4 *= -1;
+						dam_val *= -1;
 					}
 					// Negative amounts are losses and positive ones recovery; zero falls through
 					// to the icon kinds below.
@@ -67,23 +67,23 @@ public partial class gameSystem
 						if (app.req_dam_tbl[i][2] != 22 && app.req_dam_tbl[i][0] >= app.btl_ply_max)
 						{
 							app.dam_bar_write_flg[app.req_dam_tbl[i][0] - app.btl_ply_max] = true;
-							Update_Counter(app, 1103, num4);
+							Update_Counter(app, 1103, dam_val);
 						}
-						num3 = kazu_keta_get(app, num4);
+						keta = kazu_keta_get(app, dam_val);
 						// Multi-hit x offset is a quarter of the table value times the digit
 						// count; 8 with 3 digits gives 2 * 3 = 6.
-						num5 = multi_dam_pos[app.req_dam_tbl[i][5] * 2] / 4 * num3;
-						int num6 = multi_dam_pos[app.req_dam_tbl[i][5] * 2 + 1];
-						int num7 = 0;
+						multi_ofx = multi_dam_pos[app.req_dam_tbl[i][5] * 2] / 4 * keta;
+						int multi_ofy = multi_dam_pos[app.req_dam_tbl[i][5] * 2 + 1];
+						int kazu_col = 0;
 						if (app.req_dam_tbl[i][2] == 6)
 						{
-							num7 = 2;
+							kazu_col = 2;
 						}
 						if (app.req_dam_tbl[i][2] != 22)
 						{
 							// Numbers of 4 or more digits use the animated draw unless auto battle
 							// is on or being toggled.
-							if (num3 < 4 || app.btl_auto_flg || app.btl_auto_flg_chg_chk_flg)
+							if (keta < 4 || app.btl_auto_flg || app.btl_auto_flg_chg_chk_flg)
 							{
 								// dam_move is indexed by 14 minus the countdown, so a countdown
 								// above 14 would read before the start of the table; it is
@@ -93,11 +93,11 @@ public partial class gameSystem
 									app.req_dam_tbl[i][3] = 14;
 									app.req_dam_tbl[i][6] = app.req_dam_tbl[i][3];
 								}
-								draw_btl_kazu_img(app, num4, 1, num + num5, num2 - 30 - (int)dam_move[14 - app.req_dam_tbl[i][3]] + num6, num7, 0, 0);
+								draw_btl_kazu_img(app, dam_val, 1, dam_x + multi_ofx, dam_y - 30 - (int)dam_move[14 - app.req_dam_tbl[i][3]] + multi_ofy, kazu_col, 0, 0);
 							}
 							else
 							{
-								btl_kazu_ani_draw(app, i, num + num5, num2 + 5 + num6, num3, num7, 0);
+								btl_kazu_ani_draw(app, i, dam_x + multi_ofx, dam_y + 5 + multi_ofy, keta, kazu_col, 0);
 							}
 						}
 						// In auto battle a countdown at 2 jumps to 0, so the decrement below ends
@@ -114,7 +114,7 @@ public partial class gameSystem
 							{
 								if (app.req_dam_tbl[i][2] != 22)
 								{
-									Update_Counter(app, 1010, num4);
+									Update_Counter(app, 1010, dam_val);
 								}
 								if (app.req_dam_tbl[i][2] != 21)
 								{
@@ -217,7 +217,7 @@ public partial class gameSystem
 						{
 							// Subtraction binds tighter than the shift, so this is (10 -
 							// countdown) * 2; a countdown of 6 lifts the number 8 pixels.
-							draw_btl_kazu_img(app, num4, 1, num, num2 - (10 - (int)app.req_dam_tbl[i][3] << 1), 3, 0, 0);
+							draw_btl_kazu_img(app, dam_val, 1, dam_x, dam_y - (10 - (int)app.req_dam_tbl[i][3] << 1), 3, 0, 0);
 							if (app.req_dam_tbl[i][7] == 0)
 							{
 								app.btl_chr_sp_write[app.req_dam_tbl[i][0]] += (int)app.req_dam_tbl_num[i];
@@ -229,7 +229,7 @@ public partial class gameSystem
 						}
 						else
 						{
-							draw_btl_kazu_img(app, num4, 1, num, num2 - (10 - (int)app.req_dam_tbl[i][3] << 1), 1, 0, 0);
+							draw_btl_kazu_img(app, dam_val, 1, dam_x, dam_y - (10 - (int)app.req_dam_tbl[i][3] << 1), 1, 0, 0);
 							if (app.req_dam_tbl[i][0] >= app.btl_ply_max && app.btl_chr_hp_write[app.req_dam_tbl[i][0]] > 0)
 							{
 								app.dam_bar_write_flg[app.req_dam_tbl[i][0] - app.btl_ply_max] = true;
@@ -242,53 +242,53 @@ public partial class gameSystem
 					}
 					else if (app.req_dam_tbl[i][2] == 3)
 					{
-						draw_ptn_sub(app, 387, num - 110 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2], num2 + 8 - (10 - (int)app.req_dam_tbl[i][3]) * 4 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2 + 1], 65, 65, 0);
+						draw_ptn_sub(app, 387, dam_x - 110 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2], dam_y + 8 - (10 - (int)app.req_dam_tbl[i][3]) * 4 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2 + 1], 65, 65, 0);
 					}
 					else if (app.req_dam_tbl[i][2] == 11)
 					{
 						// up_move is indexed by 10 minus the countdown, so icon kinds 11 to 14
 						// need a countdown of 10 or less.
-						draw_ptn_sub(app, 116, num, num2 - (int)up_move[10 - app.req_dam_tbl[i][3]], 62, 62, 0);
-						draw_ptn_sub(app, 114, num - 28, num2 - (int)up_move[10 - app.req_dam_tbl[i][3]], 72, 72, 0);
+						draw_ptn_sub(app, 116, dam_x, dam_y - (int)up_move[10 - app.req_dam_tbl[i][3]], 62, 62, 0);
+						draw_ptn_sub(app, 114, dam_x - 28, dam_y - (int)up_move[10 - app.req_dam_tbl[i][3]], 72, 72, 0);
 					}
 					else if (app.req_dam_tbl[i][2] == 12)
 					{
-						draw_ptn_sub(app, 116, num, num2 - (int)up_move[10 - app.req_dam_tbl[i][3]], 62, 62, 0);
-						draw_ptn_sub(app, 112, num - 28, num2 - (int)up_move[10 - app.req_dam_tbl[i][3]], 72, 72, 0);
+						draw_ptn_sub(app, 116, dam_x, dam_y - (int)up_move[10 - app.req_dam_tbl[i][3]], 62, 62, 0);
+						draw_ptn_sub(app, 112, dam_x - 28, dam_y - (int)up_move[10 - app.req_dam_tbl[i][3]], 72, 72, 0);
 					}
 					else if (app.req_dam_tbl[i][2] == 13)
 					{
-						draw_ptn_sub(app, 116, num, num2 - (int)up_move[10 - app.req_dam_tbl[i][3]], 62, 62, 0);
-						draw_ptn_sub(app, 115, num - 28, num2 - (int)up_move[10 - app.req_dam_tbl[i][3]], 72, 72, 0);
+						draw_ptn_sub(app, 116, dam_x, dam_y - (int)up_move[10 - app.req_dam_tbl[i][3]], 62, 62, 0);
+						draw_ptn_sub(app, 115, dam_x - 28, dam_y - (int)up_move[10 - app.req_dam_tbl[i][3]], 72, 72, 0);
 					}
 					else if (app.req_dam_tbl[i][2] == 14)
 					{
-						draw_ptn_sub(app, 116, num, num2 - (int)up_move[10 - app.req_dam_tbl[i][3]], 62, 62, 0);
-						draw_ptn_sub(app, 113, num - 28, num2 - (int)up_move[10 - app.req_dam_tbl[i][3]], 72, 72, 0);
+						draw_ptn_sub(app, 116, dam_x, dam_y - (int)up_move[10 - app.req_dam_tbl[i][3]], 62, 62, 0);
+						draw_ptn_sub(app, 113, dam_x - 28, dam_y - (int)up_move[10 - app.req_dam_tbl[i][3]], 72, 72, 0);
 					}
 					else if (app.req_dam_tbl[i][2] == 15)
 					{
-						draw_ptn_sub(app, 117, num, num2 - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 62, 62, 0);
-						draw_ptn_sub(app, 114, num - 28, num2 - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 72, 72, 0);
+						draw_ptn_sub(app, 117, dam_x, dam_y - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 62, 62, 0);
+						draw_ptn_sub(app, 114, dam_x - 28, dam_y - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 72, 72, 0);
 					}
 					else if (app.req_dam_tbl[i][2] == 16)
 					{
-						draw_ptn_sub(app, 117, num, num2 - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 62, 62, 0);
-						draw_ptn_sub(app, 112, num - 28, num2 - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 72, 72, 0);
+						draw_ptn_sub(app, 117, dam_x, dam_y - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 62, 62, 0);
+						draw_ptn_sub(app, 112, dam_x - 28, dam_y - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 72, 72, 0);
 					}
 					else if (app.req_dam_tbl[i][2] == 17)
 					{
-						draw_ptn_sub(app, 117, num, num2 - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 62, 62, 0);
-						draw_ptn_sub(app, 115, num - 28, num2 - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 72, 72, 0);
+						draw_ptn_sub(app, 117, dam_x, dam_y - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 62, 62, 0);
+						draw_ptn_sub(app, 115, dam_x - 28, dam_y - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 72, 72, 0);
 					}
 					else if (app.req_dam_tbl[i][2] == 18)
 					{
-						draw_ptn_sub(app, 117, num, num2 - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 62, 62, 0);
-						draw_ptn_sub(app, 113, num - 28, num2 - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 72, 72, 0);
+						draw_ptn_sub(app, 117, dam_x, dam_y - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 62, 62, 0);
+						draw_ptn_sub(app, 113, dam_x - 28, dam_y - 30 + (10 - (int)app.req_dam_tbl[i][3]) * 3, 72, 72, 0);
 					}
 					else if (app.req_dam_tbl[i][2] == 19)
 					{
-						draw_ptn_sub(app, 110, num - 85 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2], num2 + 8 - (10 - (int)app.req_dam_tbl[i][3]) * 3 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2 + 1], 55, 55, 0);
+						draw_ptn_sub(app, 110, dam_x - 85 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2], dam_y + 8 - (10 - (int)app.req_dam_tbl[i][3]) * 3 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2 + 1], 55, 55, 0);
 						if (app.req_dam_tbl[i][3] == 0 && app.btl_act_que_tbl[0] < app.btl_ply_max)
 						{
 							// Kind 19 on its last frame gives a player who is acting 1/20 of max
@@ -305,7 +305,7 @@ public partial class gameSystem
 					}
 					else
 					{
-						draw_ptn_sub(app, 386, num - 90 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2], num2 - (10 - (int)app.req_dam_tbl[i][3]) * 2 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2 + 1], 60, 60, 0);
+						draw_ptn_sub(app, 386, dam_x - 90 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2], dam_y - (10 - (int)app.req_dam_tbl[i][3]) * 2 + (int)multi_dam_pos[app.req_dam_tbl[i][5] * 2 + 1], 60, 60, 0);
 					}
 					// Shown HP is kept between 0 (1 for non-death targets) and max for every kind.
 					if (app.btl_chr_hp_write[app.req_dam_tbl[i][0]] <= 0)
