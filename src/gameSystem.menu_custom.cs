@@ -12,9 +12,9 @@ public partial class gameSystem
     {
         int num;
         int b;
-        int[] array = new int[] { 309, 311, 312, 313, 310 };
-        int num3 = 3;
-        string[] array2 = japan ? item_nam_tbl : e_item_nam_tbl;
+        int[] tab_ptn = new int[] { 309, 311, 312, 313, 310 };
+        int draw_type = 3;
+        string[] str_tbl = japan ? item_nam_tbl : e_item_nam_tbl;
         if ((app.mnuFlg & 128) != 0)
         {
             return;
@@ -75,7 +75,7 @@ public partial class gameSystem
                     b = icade_col_par_get();
                 }
                 draw_ptn_sub2(app, 414, 338 + num * 95, -screen_ofy, 100, 100, 0, 100, b, 0, 0, 0, 0, 0, 0);
-                draw_ptn_center(app, array[num], 377 + num * 95, -screen_ofy + 26, 100, 100, 100, b);
+                draw_ptn_center(app, tab_ptn[num], 377 + num * 95, -screen_ofy + 26, 100, 100, 100, b);
                 // Tab touch keys are registered only when none of the mask flags are set and no
                 // dialog is open.
                 if ((app.mnuFlg & 135274624) == 0 && app.dialogFlg == 0)
@@ -85,8 +85,8 @@ public partial class gameSystem
             }
             if (app.selGrp == 1)
             {
-                num3 = 4;
-                array2 = app.menu_one_page_data;
+                draw_type = 4;
+                str_tbl = app.menu_one_page_data;
                 num = get_have_wep_num(app);
                 // While scr_hensu[20] is below 85 the count shown is one less, never below 0. It
                 // is drawn against a fixed 100.
@@ -113,7 +113,7 @@ public partial class gameSystem
         {
             num = -2;
         }
-        item_list_draw(app, 94, 192, 376, 100, 392, 106, app.have_item_list, array2, ref app.itemIdxSta, 6, app.have_item_list_max, 2, app.itemIdx, num, num3, -1);
+        item_list_draw(app, 94, 192, 376, 100, 392, 106, app.have_item_list, str_tbl, ref app.itemIdxSta, 6, app.have_item_list_max, 2, app.itemIdx, num, draw_type, -1);
         // Items sit two per row in 106 px rows, with two rows visible. With 11 items, num is 7 and
         // (7+1)/2 gives 4 rows, so the range is 424 px.
         num = app.have_item_list_max - 4;
@@ -226,10 +226,10 @@ public partial class gameSystem
                 {
                     // shop_item_list is reused to hold town numbers. Its first mnuMax entries are
                     // valid.
-                    short[] array = app.shop_item_list;
-                    short num;
-                    app.mnuMax = (short)((num = app.mnuMax) + 1);
-                    array[(int)num] = (short)i;
+                    short[] town_list = app.shop_item_list;
+                    short add_idx;
+                    app.mnuMax = (short)((add_idx = app.mnuMax) + 1);
+                    town_list[(int)add_idx] = (short)i;
                     break;
                 }
             }
@@ -241,7 +241,7 @@ public partial class gameSystem
     private void menu_item_warp_ctrl(GameLib app)
     {
         int num;
-        int num2 = 0;
+        int ok_flg = 0;
         if (app.genCnt == 0)
         {
             if (app.efe_draw_flg == 0)
@@ -259,7 +259,7 @@ public partial class gameSystem
                                 sel_ctrl_init(app, 1, (int)app.selOpt, (int)app.mnuMax);
                                 // With touch_mode 0, tapping a different town only moves the
                                 // cursor and plays sound 13. In touch mode the same tap also
-                                // confirms (num2 = 1). Tapping the town already selected always
+                                // confirms (ok_flg = 1). Tapping the town already selected always
                                 // confirms.
                                 if (touch_mode == 0)
                                 {
@@ -267,12 +267,12 @@ public partial class gameSystem
                                 }
                                 else
                                 {
-                                    num2 = 1;
+                                    ok_flg = 1;
                                 }
                             }
                             else
                             {
-                                num2 = 1;
+                                ok_flg = 1;
                             }
                         }
                     }
@@ -289,16 +289,16 @@ public partial class gameSystem
                             }
                             else
                             {
-                                num2 = 1;
+                                ok_flg = 1;
                             }
                         }
                         else
                         {
-                            num2 = 1;
+                            ok_flg = 1;
                         }
                     }
                 }
-                if ((app.joyTrg & 1024L) != 0L || num2 != 0)
+                if ((app.joyTrg & 1024L) != 0L || ok_flg != 0)
                 {
                     snd_req_sub(app, 14, 1);
                     // genFlg 0 is the town list and genFlg 1 is the yes/no prompt. The prompt
@@ -324,7 +324,7 @@ public partial class gameSystem
                         }
                     }
                 }
-                else if (num2 == 0)
+                else if (ok_flg == 0)
                 {
                     if (app.genFlg == 0)
                     {
@@ -480,7 +480,7 @@ public partial class gameSystem
     {
         int num;
         int i;
-        int num2 = 0;
+        int tap_flg = 0;
         if ((app.joyCnt & 1225L) == 0L && (app.joyTrg & 61440L) != 0L)
         {
             num = get_sc_key_idx(app.joyTrg & 61440L);
@@ -509,9 +509,9 @@ public partial class gameSystem
                     app.selSys = 1;
                 }
             }
-            num2 = 1;
+            tap_flg = 1;
         }
-        if (num2 == 0)
+        if (tap_flg == 0)
         {
             if ((app.joy & 4503599627370496L) != 0L && drag_button_stat_chk(0) == 0)
             {
@@ -592,22 +592,22 @@ public partial class gameSystem
         int b;
         for (num = 0; num < 4; num++)
         {
-            int num2 = app.scr_hensu[269 + num];
+            int chr_no = app.scr_hensu[269 + num];
             // Panels are 236 px wide, placed every 237 px, four across.
             b = 6 + num * 237;
             a = 90;
             // A negative scr_hensu[269 + n] marks an empty slot. It gets only the plain frame and
             // no touch key.
-            if (num2 >= 0)
+            if (chr_no >= 0)
             {
                 i = 100;
-                int num3 = 0;
+                int sel_flg = 0;
                 if (app.selGrp == num)
                 {
                     i = icade_col_par_get();
-                    num3 = 1;
+                    sel_flg = 1;
                 }
-                if (num3 == 0)
+                if (sel_flg == 0)
                 {
                     draw_ptn_sub2f(app, 65, b, a, 236f / (float)get_ptn_width(app, 65), 127f / (float)get_ptn_height(app, 65), 0, 100, i, 0, 0, 0, 0, 0, 0);
                 }
@@ -616,7 +616,7 @@ public partial class gameSystem
                     draw_ptn_sub2f(app, 256, b, a, 236f / (float)get_ptn_width(app, 256), 127f / (float)get_ptn_height(app, 256), 0, 100, i, 0, 0, 0, 0, 0, 0);
                 }
                 sys_key_req(12 + num, b, a, 236, 127, 1, 2);
-                ply_stat_one_draw(app, b, a, num, 5, num3);
+                ply_stat_one_draw(app, b, a, num, 5, sel_flg);
             }
             else
             {
@@ -683,36 +683,36 @@ public partial class gameSystem
         app.selItm = 0;
         app.selUse = app.have_item_list[app.itemIdx];
         app.custom_idx_max = 0;
-        short[] array = app.custom_idx_list;
+        short[] idx_list = app.custom_idx_list;
         sbyte b;
         app.custom_idx_max = (sbyte)((b = app.custom_idx_max) + 1);
         // 9999 always fills the first row, ahead of the weapon's own params.
-        array[(int)b] = 9999;
+        idx_list[(int)b] = 9999;
         // Reads up to four params (10 to 13) of the chosen weapon. A value above 0 other than 17
         // is added. A 0 is added once and ends the scan. A negative value or 17 ends it without
         // adding. With the leading 9999 entry the list holds 1 to 5 entries.
         for (int i = 0; i < 4; i++)
         {
-            int num;
+            int wep_prm;
             // Ids from 100 read scr_hensu[1694 + id - 100]. Lower ids take the high byte of
             // scr_hensu[1699 + id]. The sbyte cast makes bytes 128 to 255 negative.
             if ((int)app.have_item_list[app.itemIdx] >= 100)
             {
-                num = get_wep_param(app, app.scr_hensu[1694 + (app.have_item_list[app.itemIdx] - 100)], 10 + i);
+                wep_prm = get_wep_param(app, app.scr_hensu[1694 + (app.have_item_list[app.itemIdx] - 100)], 10 + i);
             }
             else
             {
-                num = get_wep_param(app, (sbyte)(app.scr_hensu[1699 + (int)app.have_item_list[app.itemIdx]] >> 8 & 255), 10 + i);
+                wep_prm = get_wep_param(app, (sbyte)(app.scr_hensu[1699 + (int)app.have_item_list[app.itemIdx]] >> 8 & 255), 10 + i);
             }
-            if (num > 0 && num != 17)
+            if (wep_prm > 0 && wep_prm != 17)
             {
-                short[] array2 = app.custom_idx_list;
+                short[] prm_list = app.custom_idx_list;
                 app.custom_idx_max = (sbyte)((b = app.custom_idx_max) + 1);
-                array2[(int)b] = (short)num;
+                prm_list[(int)b] = (short)wep_prm;
             }
             else
             {
-                if (num == 0)
+                if (wep_prm == 0)
                 {
                     short[] array3 = app.custom_idx_list;
                     app.custom_idx_max = (sbyte)((b = app.custom_idx_max) + 1);
