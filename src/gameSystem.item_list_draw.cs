@@ -273,7 +273,7 @@ public partial class gameSystem
                     {
                         int ni;
 
-                        int num0 = 0;
+                        int star_cnt = 0;
                         if (draw_type == 1 && app.battle_flg)
                         {
                             // Star ratings appear only for skill classes 0, 1 and 3, in battle,
@@ -285,44 +285,44 @@ public partial class gameSystem
                                 // two smaller rows. Other skills get one row of kind 0.
                                 if (((skill_data_tbl[(list[str_flg])][8] == KEY_ALL_WORK_IDX || skill_data_tbl[(list[str_flg])][9] == KEY_ALL_WORK_IDX || skill_data_tbl[(list[str_flg])][8] == 112 || skill_data_tbl[(list[str_flg])][8] == 143)))
                                 {
-                                    num0 = skl_star_num_get(app, ((list[str_flg])), 1);
-                                    // num0 counts half stars: num0/2 full stars are drawn, then
-                                    // one half star when num0 is odd. The half star lands in the
-                                    // slot after the last full star because ni ends at num0/2. For
-                                    // num0 5, full stars go in slots 0 and 1 and the half star in
+                                    star_cnt = skl_star_num_get(app, ((list[str_flg])), 1);
+                                    // star_cnt counts half stars: star_cnt/2 full stars are drawn, then
+                                    // one half star when star_cnt is odd. The half star lands in the
+                                    // slot after the last full star because ni ends at star_cnt/2. For
+                                    // star_cnt 5, full stars go in slots 0 and 1 and the half star in
                                     // slot 2.
-                                    for (ni = 0; ni < num0 / 2; ni++)
+                                    for (ni = 0; ni < star_cnt / 2; ni++)
                                     {
                                         draw_ptn_sub2(app, 186, draw_x + KEY_DIR_6 + KEY_DIR_30 + ni * KEY_DIR_16, draw_y + KEY_DIR_MOVE + 5 - 11, 60, 60, 0, 100, tmp_y, 0, 0, 0, 0, 0, 0);
                                     }
-                                    if ((num0 & 1) != 0)
+                                    if ((star_cnt & 1) != 0)
                                     {
                                         draw_ptn_sub2(app, 187, draw_x + KEY_DIR_6 + KEY_DIR_30 + ni * KEY_DIR_16, draw_y + KEY_DIR_MOVE + 5 - 11, 60, 60, 0, 100, tmp_y, 0, 0, 0, 0, 0, 0);
                                     }
                                     // The end marker sits one slot past the first row.
-                                    // (num0-1)/2+1 gives slot 3 for num0 5 and slot 1 for num0 0,
+                                    // (star_cnt-1)/2+1 gives slot 3 for star_cnt 5 and slot 1 for star_cnt 0,
                                     // since C# truncates -1/2 to 0.
-                                    draw_ptn_sub2(app, 188, draw_x + KEY_DIR_6 + KEY_DIR_30 + ((num0 - 1) / 2 + 1) * KEY_DIR_16, draw_y + KEY_DIR_MOVE, 60, 60, 0, 100, tmp_y, 0, 0, 0, 0, 0, 0);
-                                    num0 = skl_star_num_get(app, ((list[str_flg])), 2);
-                                    for (ni = 0; ni < num0 / 2; ni++)
+                                    draw_ptn_sub2(app, 188, draw_x + KEY_DIR_6 + KEY_DIR_30 + ((star_cnt - 1) / 2 + 1) * KEY_DIR_16, draw_y + KEY_DIR_MOVE, 60, 60, 0, 100, tmp_y, 0, 0, 0, 0, 0, 0);
+                                    star_cnt = skl_star_num_get(app, ((list[str_flg])), 2);
+                                    for (ni = 0; ni < star_cnt / 2; ni++)
                                     {
                                         // The second rating row is shifted right by KEY_DIR_MAX
                                         // and down by KEY_DIR_8, and gets no end marker.
                                         draw_ptn_sub2(app, 186, draw_x + KEY_DIR_6 + KEY_DIR_30 + ni * KEY_DIR_16 + KEY_DIR_MAX, draw_y + KEY_DIR_MOVE + 3 - 11 + KEY_DIR_8, 60, 60, 0, 100, tmp_y, 0, 0, 0, 0, 0, 0);
                                     }
-                                    if ((num0 & 1) != 0)
+                                    if ((star_cnt & 1) != 0)
                                     {
                                         draw_ptn_sub2(app, 187, draw_x + KEY_DIR_6 + KEY_DIR_30 + ni * KEY_DIR_16 + KEY_DIR_MAX, draw_y + KEY_DIR_MOVE + 3 - 11 + KEY_DIR_8, 60, 60, 0, 100, tmp_y, 0, 0, 0, 0, 0, 0);
                                     }
                                 }
                                 else
                                 {
-                                    num0 = skl_star_num_get(app, ((list[str_flg])), 0);
-                                    for (ni = 0; ni < num0 / 2; ni++)
+                                    star_cnt = skl_star_num_get(app, ((list[str_flg])), 0);
+                                    for (ni = 0; ni < star_cnt / 2; ni++)
                                     {
                                         draw_ptn_sub2(app, 186, draw_x + KEY_DIR_4 + KEY_DIR_30 + ni * KEY_DIR_23, draw_y + KEY_DIR_MOVE + 1, 75, 75, 0, 100, tmp_y, 0, 0, 0, 0, 0, 0);
                                     }
-                                    if ((num0 & 1) != 0)
+                                    if ((star_cnt & 1) != 0)
                                     {
                                         draw_ptn_sub2(app, 187, draw_x + KEY_DIR_4 + KEY_DIR_30 + ni * KEY_DIR_23, draw_y + KEY_DIR_MOVE + 1, 75, 75, 0, 100, tmp_y, 0, 0, 0, 0, 0, 0);
                                     }
