@@ -682,49 +682,49 @@ public partial class gameSystem
     /// </summary>
     private void scr_eve_move_para_set(gameSystem.GameLib app, string menustr, string cp_str, char cod, int pcnt, int idxcnt, int pmax)
     {
-        int num = 0;
+        int para_idx = 0;
         if (cod == 'V')
         {
-            app.wk_move_cmd_para[pcnt][idxcnt][num] = (short)((int)cod);
-            num++;
+            app.wk_move_cmd_para[pcnt][idxcnt][para_idx] = (short)((int)cod);
+            para_idx++;
             pmax++;
         }
         app.str_num_idx++;
         app.str_end_cod = '\0';
         while (app.str_end_cod != ')')
         {
-            int num2 = this.str_num_get(app, menustr, app.str_num_idx, ",)");
-            if (num < pmax)
+            int para_val = this.str_num_get(app, menustr, app.str_num_idx, ",)");
+            if (para_idx < pmax)
             {
                 switch (cod)
                 {
                     case 'D':
                     case 'F':
                     case 'U':
-                        app.wk_move_fset_para[pcnt][idxcnt][num] = (short)num2;
+                        app.wk_move_fset_para[pcnt][idxcnt][para_idx] = (short)para_val;
                         break;
                     case 'E':
                         // For effect type KEY_DIR_5, the fourth value is also split into two bytes
                         // in slots 5 and 6.
-                        if (num == 3 && (int)app.wk_move_efe_para[pcnt][0] == KEY_DIR_5)
+                        if (para_idx == 3 && (int)app.wk_move_efe_para[pcnt][0] == KEY_DIR_5)
                         {
-                            app.wk_move_efe_para[pcnt][5] = (sbyte)(num2 >> 8 & 255);
-                            app.wk_move_efe_para[pcnt][6] = (sbyte)(num2 >> KEY_DIR_4 & 255);
+                            app.wk_move_efe_para[pcnt][5] = (sbyte)(para_val >> 8 & 255);
+                            app.wk_move_efe_para[pcnt][6] = (sbyte)(para_val >> KEY_DIR_4 & 255);
                         }
-                        app.wk_move_efe_para[pcnt][num] = (sbyte)num2;
+                        app.wk_move_efe_para[pcnt][para_idx] = (sbyte)para_val;
                         break;
                     case 'H':
-                        app.wk_move_hset_para[pcnt][idxcnt][num] = (short)num2;
+                        app.wk_move_hset_para[pcnt][idxcnt][para_idx] = (short)para_val;
                         break;
                     case 'V':
-                        if (num < 2)
+                        if (para_idx < 2)
                         {
-                            app.wk_move_cmd_para[pcnt][idxcnt][num] = (short)num2;
+                            app.wk_move_cmd_para[pcnt][idxcnt][para_idx] = (short)para_val;
                         }
                         break;
                 }
             }
-            num++;
+            para_idx++;
         }
         app.str_end_cod = cp_str[app.str_num_idx];
         app.str_num_idx++;
@@ -733,10 +733,10 @@ public partial class gameSystem
         switch (cod)
         {
             case 'D':
-                app.wk_move_fset_para[pcnt][idxcnt][num] = 0;
+                app.wk_move_fset_para[pcnt][idxcnt][para_idx] = 0;
                 break;
             case 'U':
-                app.wk_move_fset_para[pcnt][idxcnt][num] = 1;
+                app.wk_move_fset_para[pcnt][idxcnt][para_idx] = 1;
                 break;
         }
     }
@@ -752,8 +752,8 @@ public partial class gameSystem
     {
         System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
         System.Text.StringBuilder stringBuilder2 = new System.Text.StringBuilder();
-        int num = shared_data.now_col;
-        int num2 = app.huti_col;
+        int old_col = shared_data.now_col;
+        int old_huti_col = app.huti_col;
         if (col_num > 9)
         {
             col_num = 9;
@@ -767,8 +767,8 @@ public partial class gameSystem
         int result = this._code_drawString(app, stringBuilder2.ToString(), 0, 65535, x, y, bold_num << KEY_DIR_0 | col_num << 8 | (cen_flg & 1), 65535);
         // _code_drawString can change the current and outline colours, so the colours saved at
         // entry are restored here.
-        this.__setColor(app, num);
-        this.setHutiColor(app, num2);
+        this.__setColor(app, old_col);
+        this.setHutiColor(app, old_huti_col);
         return result;
     }
 }
