@@ -856,8 +856,8 @@ public partial class gameSystem{
 			
 			if(up2 >0 && uv2 >0) {
 				drawTex_cut(app, idx, x-ax, y-ay, alpha, 0,1,cutData);	// Texを使用
-				app.trans_mode = 0;
 			}
+			app.trans_mode = 0;
 		}
 
 		shared_data.sprite_hanten_flg = 0;

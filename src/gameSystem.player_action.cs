@@ -8,7 +8,8 @@ public partial class gameSystem
 	
 
 	/// <summary>
-	/// Per-frame vertical steps for the arc in action 7, with the row chosen from ply_act_ach_max.
+	/// Per-frame vertical steps for the arc in action 7, with the row chosen from ply_act_ach_max
+	/// (4 steps row 0, 5 row 1, 6 and 7 row 2).
 	/// Each frame adds the entry at ply_act_ach_cnt, and the arc reads entries 0..ply_act_ach_max,
 	/// so a row must hold at least ply_act_ach_max+1 entries. Row 0 sums to -5, but the end
 	/// position is snapped to the target anyway.
@@ -258,7 +259,7 @@ public partial class gameSystem
 				f = 2;
 				break;
 			case 7:
-				f = 3;
+				f = 2;
 				break;
 			}
 			app.gchr_x[num] = (app.gchr_object_x[num] += (short)app.gchr_spd_x[num]);

@@ -104,4 +104,23 @@ public class FieldTests : Play
 		Assert.Equal(new[] { 13 * 60, 10 * 60 }, new[] { PlyX, PlyY });
 		Assert.Equal(-1, (short)Priv.Get(App, "ply_next_pos_disp_x"));
 	}
+
+	// a sideways throw (facing 0 is the arc, action 7): a character 4 tiles (250 px) from the
+	// target takes the longest arc, 7 steps, and lands on the target
+	[Fact]
+	public void A_character_thrown_four_tiles_lands_on_the_target()
+	{
+		NewGame(1);
+		short[] x = (short[])Priv.Get(App, "gchr_x"), y = (short[])Priv.Get(App, "gchr_y");
+		short[] target = (short[])Priv.Get(App, "ply_act_mov_pos");
+		((sbyte[])Priv.Get(App, "gchr_muki"))[A("plyIdx")] = 0;
+		target[0] = (short)(x[2] + 250);
+		target[1] = y[2];
+		Priv.Call(g, "ply_act_init", App, 2, 5);
+		Assert.Equal(7, A("ply_act_flg"));
+		Assert.Equal(7, A("ply_act_ach_max"));
+		for (int i = 0; i < 9 && A("ply_act_flg") == 7; i++) Priv.Call(g, "ply_act_go", App, 2);
+		Assert.Equal(-1, A("ply_act_flg"));
+		Assert.Equal(new int[] { target[0], target[1] }, new int[] { x[2], y[2] });
+	}
 }
